@@ -1,0 +1,21 @@
+using Android.Content;
+using Common.Utilities;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+
+namespace Common.Droid.CustomRenderers
+{
+    public class ActivityIndicatorColorFixRenderer : ActivityIndicatorRenderer
+    {
+        protected override void OnElementChanged(ElementChangedEventArgs<ActivityIndicator> e)
+        {
+            base.OnElementChanged(e);
+
+            var color = e.NewElement.Color;
+            if (color == Color.Default)
+                color = CalbedexUtil.CalbedexDarkGreenColor;
+
+            Control.IndeterminateDrawable.SetColorFilter(color.ToAndroid(), Android.Graphics.PorterDuff.Mode.SrcIn);
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace FM.ModuleFileStore.ViewModels
+{
+    public enum APP_FileStoreFolderTypeEnum
+    {
+        Files = 1
+    }
+}

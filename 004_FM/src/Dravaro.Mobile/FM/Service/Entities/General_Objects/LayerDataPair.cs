@@ -1,0 +1,13 @@
+namespace FM.Service
+{
+    using System.Reflection;
+    [Obfuscation(Feature = "renaming", Exclude = true, ApplyToMembers = true)]
+    public class LayerDataPair
+    {
+        #region Properties
+        public string Name { get; set; }
+        public string Value { get; set; }
+        #endregion
+
+    }
+}

@@ -1,0 +1,16 @@
+namespace FM.Common
+{
+    public enum AppLinkTypeEnum
+    {
+        OpenTask,
+        OpenTicket,
+        OpenAsset,
+        OpenFile,
+        OpenPreferences,
+        OpenDrawing,
+        OpenOutbox,
+        OpenAnnouncement,
+        OpenChecklist,
+        OpenActivity,
+    }
+}

@@ -1,0 +1,9 @@
+namespace FM.Common.Caching
+{
+    public enum FilterType
+    {
+        ListPageFilter,
+        DrawingPageFilter,
+        LocationPageFilter,
+    }
+}

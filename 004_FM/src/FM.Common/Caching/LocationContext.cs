@@ -1,0 +1,8 @@
+namespace FM.Common.Caching
+{
+    public enum LocationContext
+    {
+        FM,
+        HelpDesk,
+    }
+}

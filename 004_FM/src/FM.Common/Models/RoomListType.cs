@@ -1,0 +1,9 @@
+namespace FM.Common.Models
+{
+    public enum RoomListType
+    {
+        Unknown = 0,
+        Drawing = 1,
+        List = 2
+    }
+}

@@ -1,0 +1,11 @@
+namespace FM.Common.ViewModels
+{
+    public enum Mode
+    {
+        ViewRegistrations,
+        ViewLocation,
+        SelectLocation,
+        FreeBim,
+        ScreenCapture
+    }
+}

@@ -1,0 +1,10 @@
+namespace FM.Common.ViewModels
+{
+    public enum SelectLocationType
+    {
+        OnlyBuilding,
+        LotAndGPS,
+        GPS,
+        BuildingLotAndGps
+    }
+}

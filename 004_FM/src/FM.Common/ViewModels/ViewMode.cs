@@ -1,0 +1,8 @@
+namespace FM.Common.ViewModels
+{
+    public enum ViewMode
+    {
+        List,
+        Drawing
+    }
+}

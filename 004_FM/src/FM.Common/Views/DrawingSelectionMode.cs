@@ -1,0 +1,8 @@
+namespace FM.Common.Views
+{
+    public enum DrawingSelectionMode
+    {
+        FM,
+        Field
+    }
+}

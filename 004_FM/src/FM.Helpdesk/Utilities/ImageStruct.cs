@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace FM.PreventiveMaintenance.Utilities
+{
+    public struct ImageStruct
+    {
+        public string ImageSource;
+        public Color ImageColor;
+        public bool Secondary;
+    }
+}

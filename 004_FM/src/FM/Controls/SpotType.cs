@@ -1,0 +1,8 @@
+namespace FM.Controls
+{
+    public enum SpotType
+    {
+        Location,
+        Camera
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+
+using System.Reflection;
+
+namespace FM.Service
+{
+    [Obfuscation( ApplyToMembers = true, Feature = "renaming", Exclude = true )]
+    public class Section
+    {
+        public String Name { get; set; }
+        public String Description { get; set; }
+        public int MasterID { get; set; }
+    }
+}

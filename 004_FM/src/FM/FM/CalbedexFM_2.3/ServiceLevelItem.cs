@@ -1,0 +1,18 @@
+using System;
+using System.Reflection;
+
+using Common.Web;
+
+namespace FM.Service
+{
+    [Obfuscation( ApplyToMembers = true, Feature = "renaming", Exclude = true )]
+    public class ServiceLevelItem
+    {
+        public String Name { get; set; }
+
+        public String Description { get; set; }
+        public String VideoURL { get; set; }
+
+
+    }
+}

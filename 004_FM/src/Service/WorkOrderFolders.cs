@@ -1,0 +1,12 @@
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace FM.Service {
+    [Obfuscation(Feature = "renaming", ApplyToMembers = true, Exclude = true)]
+    public class WorkOrderFolders {
+
+        public List<WorkOrderFolder> Folders { get; set; }
+
+    }
+
+}

@@ -1,0 +1,6 @@
+namespace FM.Common.Controls
+{
+	public static class FormViewExtensions
+	{
+	}
+}

@@ -1,0 +1,115 @@
+using Common.Caching.Synchronization;
+using Common.Controls;
+using Common.Controls.Form;
+using Common.Controls.Form.Entries;
+using Common.Extensions;
+using Common.Models;
+using Common.Services;
+using Common.Utilities;
+using FM.Common.Caching;
+using FM.PreventiveMaintenance.Caching;
+using FM.Service;
+using FMApp.Common.ViewModels;
+using FMApp.PreventiveMaintenance.Views;
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using Xamarin.Forms;
+
+namespace FMApp.PreventiveMaintenance.ViewModels.EditWorkOrderAction
+{
+	public class SendMessageToCustomerViewModel : PMActionViewModel
+	{
+		#region New properties
+
+		private string _messageToEmployees;
+		public string MessageToCustomer
+		{
+			get => _messageToEmployees;
+			set
+			{
+				if (string.Equals(_messageToEmployees, value, StringComparison.Ordinal))
+					return;
+
+				_messageToEmployees = value;
+				OnPropertyChanged(nameof(MessageToCustomer));
+			}
+		}
+
+		private ObservableCollection<DocumentFile> _photos = new ObservableCollection<DocumentFile>();
+
+		public ObservableCollection<DocumentFile> Photos
+		{
+			get => _photos;
+			set
+			{
+				if (Equals(_photos, value))
+					return;
+
+				_photos = value;
+				OnPropertyChanged(nameof(Photos));
+			}
+		}
+		#endregion
+
+		public SendMessageToCustomerViewModel(WorkOrderMobile workOrder)
+			: base()
+		{
+			WorkOrder = workOrder;
+		}
+
+		public override List<FormSection> GetFormItems(EditWorkOrderActionPage page)
+		{
+			var allSections = new List<FormSection>();
+
+			allSections.Add(new FormSection
+			{
+				Title = "",
+				Children = new List<FormEntry>
+				{
+					new TextMultiLineFormEntry(this, nameof(MessageToCustomer), "")
+					{
+						Label = Language.Translate("Message to customer"),
+						MinimumLines = 3,
+						IsRequired = true
+					},
+					new PhotoFormEntry(page, this, nameof(Photos))
+				}
+			});
+
+			return allSections;
+		}
+
+		protected override void Persist()
+		{
+			WorkOrder.MessageToCustomer = MessageToCustomer?.Trim();
+			WorkOrder.Photos = Photos.Select(x => new MobilePhoto()
+			{
+				Data = x.FileBytes
+			}).ToList();
+
+			var sendAction = new WorkOrderAction(WorkOrder, WorkOrderMobileAction.SendMessageToCustomer);
+			Outbox<WorkOrderAction>.Instance.AddAction(sendAction);
+			Outbox<WorkOrderAction>.Instance.Fire();
+		}
+
+		protected override bool IsValid(List<string> missingFields)
+		{
+			if (string.IsNullOrWhiteSpace(MessageToCustomer))
+			{
+				if (Device.RuntimePlatform == Device.iOS)
+				{
+					missingFields.Add(Language.Translate("Message"));
+				}
+				else
+				{
+					OnPropertyChanged(nameof(MessageToCustomer));
+				}
+				return false;
+			}
+
+			return true;
+		}
+	}
+}
