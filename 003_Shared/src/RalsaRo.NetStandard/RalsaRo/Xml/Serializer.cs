@@ -9,7 +9,6 @@ using System.Xml.Linq;
 using System.Xml.Schema;
 using RalsaRo.Geometry2D;
 using RalsaRo.Geometry3D;
-using RalsaRo.Reflection;
 using System.Xml.Serialization;
 using Double2 = RalsaRo.Geometry2D.Double2;
 using RalsaRo.Util;
