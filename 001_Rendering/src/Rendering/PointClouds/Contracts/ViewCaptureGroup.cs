@@ -1,0 +1,6 @@
+namespace BimServer.Rendering.PointClouds.Contracts
+{
+  public class ViewCaptureGroup
+  {
+  }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace BimServer.Rendering.PointClouds
+{
+	public interface GPUBufferInterface : IDisposable
+	{
+		bool IsLoaded { get; }
+		bool IsDisposed { get; }
+	}
+}
