@@ -87,7 +87,7 @@ namespace RalsaRo.Util
             // north in the UI refers to the opposite direction, so we need to invert the Y offset.
 
             double x = pos.X + GPSMapping.OffsetX;
-            double y = -(pos.Z + GPSMapping.OffsetY);
+            double y = -pos.Z + GPSMapping.OffsetY;
 
             var res = ProjUtilities.ToWSG84(fromCode, grid, x, y, Proj4Reproject);
 
