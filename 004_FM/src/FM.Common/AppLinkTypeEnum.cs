@@ -12,5 +12,7 @@ namespace FM.Common
         OpenAnnouncement,
         OpenChecklist,
         OpenActivity,
+        OpenReport,
+        WorkOrderCompleted,
     }
 }

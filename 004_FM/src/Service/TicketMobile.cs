@@ -11,7 +11,7 @@ namespace FM.Service
         [DataMember(IsRequired = false)]
         public int ObjectMasterID { get; set; }
         [DataMember(IsRequired = false)]
-        public int DaluxFmObjectType { get; set; }
+        public int CalbedexFmObjectType { get; set; }
         [DataMember(IsRequired = false)]
         public string UserEmail { get; set; }
         [DataMember(IsRequired = false)]

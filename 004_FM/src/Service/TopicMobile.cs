@@ -6,7 +6,7 @@ using System.Reflection;
 namespace FM.Service {
     [Obfuscation(Feature = "renaming", ApplyToMembers = true, Exclude = true)]
     public class TopicMobile {
-        public DaluxFmObjectTypeEnum ObjectType { get; set; }
+        public CalbedexFmObjectTypeEnum ObjectType { get; set; }
         public int MasterId { get; set; }
         public string Name { get; set; }
         public string Description { get; set; }

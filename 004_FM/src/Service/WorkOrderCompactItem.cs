@@ -33,7 +33,7 @@ namespace FM.Service {
         [DataMember(IsRequired = false)]
         public string HelpDeskReporter { get; set; }
 
-        public DaluxFmObjectTypeEnum ObjectType { get; set; }
+        public CalbedexFmObjectTypeEnum ObjectType { get; set; }
 
         [DataMember(IsRequired = false)]
         public DateTime SortDate { get; set; }

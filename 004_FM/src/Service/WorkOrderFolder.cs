@@ -6,7 +6,7 @@ namespace FM.Service {
     [Obfuscation(Feature = "renaming", ApplyToMembers = true, Exclude = true)]
     public class WorkOrderFolder {
         public int FolderID { get; set; }
-        public DaluxFmObjectTypeEnum ObjectType { get; set; }
+        public CalbedexFmObjectTypeEnum ObjectType { get; set; }
         public string Name { get; set; }
         public string Count { get; set; }
         public int CountNumber { get; set; }

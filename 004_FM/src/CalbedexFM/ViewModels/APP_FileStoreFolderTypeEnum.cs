@@ -2,6 +2,7 @@ namespace FM.ModuleFileStore.ViewModels
 {
     public enum APP_FileStoreFolderTypeEnum
     {
-        Files = 1
+        Files = 1,
+        BuildingDocuments
     }
 }

@@ -5,5 +5,14 @@ namespace FM.Common.Caching
         ListPageFilter,
         DrawingPageFilter,
         LocationPageFilter,
+        AllObjects,
+        BuildingProgress,
+        ComponentsOutdoorArea,
+        Default,
+        PlacementPage,
+        Schedule,
+        View,
+        WorkOrderItems,
+        WorkOrders,
     }
 }

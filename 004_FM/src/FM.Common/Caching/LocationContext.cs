@@ -4,5 +4,10 @@ namespace FM.Common.Caching
     {
         FM,
         HelpDesk,
+        Asset,
+        COBie,
+        Dalux,
+        PM,
+        Working,
     }
 }

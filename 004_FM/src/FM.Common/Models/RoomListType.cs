@@ -4,6 +4,7 @@ namespace FM.Common.Models
     {
         Unknown = 0,
         Drawing = 1,
-        List = 2
+        List = 2,
+        None
     }
 }

@@ -6,6 +6,15 @@ namespace FM.Common.ViewModels
         ViewLocation,
         SelectLocation,
         FreeBim,
-        ScreenCapture
+        ScreenCapture,
+        AssetRegistration,
+        DRAWING,
+        Markup,
+        NewCase,
+        None,
+        Placement,
+        Position3DAssignment,
+        TEMPLATE,
+        Tasks
     }
 }

@@ -8,6 +8,7 @@ namespace FM.Common.ViewModels
         ServiceAgreement,
         Account,
         Project,
-        Priority
+        Priority,
+        WorkOrderPriority
     }
 }

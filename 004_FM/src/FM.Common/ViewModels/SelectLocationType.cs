@@ -5,6 +5,14 @@ namespace FM.Common.ViewModels
         OnlyBuilding,
         LotAndGPS,
         GPS,
-        BuildingLotAndGps
+        BuildingLotAndGps,
+        AutoNearest,
+        Building,
+        Lot,
+        MapLot,
+        OnSite,
+        SelectBuildingForAsset,
+        Site,
+        SubArea
     }
 }

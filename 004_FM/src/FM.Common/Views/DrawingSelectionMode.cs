@@ -3,6 +3,8 @@ namespace FM.Common.Views
     public enum DrawingSelectionMode
     {
         FM,
-        Field
+        Field,
+        AllFloors,
+        None
     }
 }

@@ -12,5 +12,6 @@ namespace FM.PreventiveMaintenance.Caching
         Edit = 1,
 		Start = 2,
 		Delete = 3,
+		CreateRequest,
     }
 }

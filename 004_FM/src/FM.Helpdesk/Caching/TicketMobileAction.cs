@@ -13,5 +13,7 @@ namespace FM.PreventiveMaintenance.Caching
 		Start = 2,
 		Delete = 3,
         SendMessage = 4,
+        Reject,
+        SendMessageToReporter,
     }
 }

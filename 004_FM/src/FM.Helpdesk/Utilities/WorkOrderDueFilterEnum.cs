@@ -7,6 +7,11 @@ namespace FM.PreventiveMaintenance.Utilities
         Today,
         Tomorrow,
         ThisWeek,
-        ThisMonth
+        ThisMonth,
+        All,
+        Due_long_term,
+        Due_this_week,
+        Due_today,
+        Upcoming
     }
 }

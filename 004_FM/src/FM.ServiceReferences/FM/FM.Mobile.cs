@@ -7,6 +7,7 @@ namespace FM.Service {
         Unknown,
         FMApp,
         HelpDeskApp,
+        FM,
     }
 
     [Obfuscation(Feature = "renaming", Exclude = true, ApplyToMembers = true)]
@@ -29,12 +30,16 @@ namespace FM.Service {
         Location,
         BuildingName,
         BuildingMasterID,
+        LastModified,
+        ReferenceID,
     }
 
     [Obfuscation(Feature = "renaming", Exclude = true, ApplyToMembers = true)]
     public enum BuildingActionEnum {
         Unknown,
         Edit,
+        EditBuilding,
+        None,
     }
 
     [Obfuscation(Feature = "renaming", Exclude = true, ApplyToMembers = true)]
@@ -44,6 +49,11 @@ namespace FM.Service {
         User,
         Reporter,
         Custom,
+        Contact,
+        External,
+        SectionUser,
+        Team,
+        TeamMember,
     }
 
     [Obfuscation(Feature = "renaming", Exclude = true, ApplyToMembers = true)]
@@ -53,6 +63,7 @@ namespace FM.Service {
         InProgress,
         Completed,
         Failed,
+        Done,
     }
 
     [Obfuscation(Feature = "renaming", Exclude = true, ApplyToMembers = true)]
@@ -294,6 +305,29 @@ namespace FM.Service {
         IndexUpdates = 244,
         RevitUploadJob = 245,
         PublicRegister = 246,
+        AssetOne,
+        AssetPart,
+        AssetType,
+        BUILDING,
+        BuildingComponent,
+        BuildingPart,
+        CompositeBuilding,
+        FunctionalMeasuringPoint,
+        HelpDeskCase,
+        HelpDeskEntry,
+        LightingArmatureItemType,
+        None,
+        PeriodicalInspection,
+        PreventiveMaintenance,
+        ROOM,
+        RecurringWorkOrderMobile,
+        Space,
+        Standard,
+        Ticket,
+        TicketMobile,
+        Undefined,
+        WorkOrder,
+        WorkOrderMobile,
     }
 
     [Obfuscation(Feature = "renaming", Exclude = true, ApplyToMembers = true)]
@@ -336,6 +370,8 @@ namespace FM.Service {
         Processing,
         Ready,
         Failed,
+        Active,
+        Uploaded,
     }
 
     [Obfuscation(Feature = "renaming", Exclude = true, ApplyToMembers = true)]
@@ -359,6 +395,11 @@ namespace FM.Service {
         CubicMetersWater,
         MegawattHours,
         CubicMetersNGas,
+        CubicMeterH2O,
+        CubicMeterNaturalGas,
+        LOil,
+        MWh,
+        kWh,
     }
 
     [Obfuscation(Feature = "renaming", Exclude = true, ApplyToMembers = true)]
@@ -368,6 +409,9 @@ namespace FM.Service {
         Completed = 4,
         Rejected = 5,
         Unknown = 9,
+        Cancelled,
+        Initiated,
+        Open,
     }
 
     [Obfuscation(Feature = "renaming", Exclude = true, ApplyToMembers = true)]
@@ -392,6 +436,12 @@ namespace FM.Service {
         TYPE_HEADER,
         TYPE_DATE,
         TYPE_URL = 30,
+        TYPE_CHAR,
+        TYPE_FILENAME,
+        TYPE_GROUP,
+        TYPE_IMAGE,
+        TYPE_SYSINT,
+        TYPE_VIRTUAL,
     }
 
     [Obfuscation(Feature = "renaming", Exclude = true, ApplyToMembers = true)]
@@ -400,6 +450,13 @@ namespace FM.Service {
         Month,
         Year,
         FixedInterval,
+        Day,
+        Minutes,
+        Months,
+        Never,
+        NoInterval,
+        NoPlan,
+        Years,
     }
 
     [Obfuscation(Feature = "renaming", Exclude = true, ApplyToMembers = true)]
@@ -407,6 +464,11 @@ namespace FM.Service {
         OpenAsset = 1,
         CreateWorkOrder,
         RegisterHelpdesk,
+        AddAssetToList,
+        MakeNewTicket,
+        MakePmRequest,
+        ReportAsset,
+        Workorder,
     }
 
     [Obfuscation(Feature = "renaming", Exclude = true, ApplyToMembers = true)]
@@ -421,12 +483,17 @@ namespace FM.Service {
         Url,
         ServiceAgreement,
         Header,
+        Email,
+        Link,
+        MeterReading,
     }
 
     [Obfuscation(Feature = "renaming", Exclude = true, ApplyToMembers = true)]
     public enum RoomActionEnum {
         Unknown,
         Edit,
+        EditRoom,
+        None,
     }
 
     [Obfuscation(Feature = "renaming", Exclude = true, ApplyToMembers = true)]
@@ -434,6 +501,7 @@ namespace FM.Service {
         Deprecated,
         Supported,
         Current,
+        Unsupported,
     }
 
     [Obfuscation(Feature = "renaming", Exclude = true, ApplyToMembers = true)]
@@ -559,6 +627,14 @@ namespace FM.Service {
         StoreRoom = 1000,
         MySectionCostItems = 1001,
         Dashboard = 1100,
+        All,
+        AllWorkOrdersMobile,
+        CreatedWorkOrdersMobile,
+        DraftWorkOrdersMobile,
+        DrawingWithObjects,
+        HandledWorkOrdersMobile,
+        LocationPage,
+        ScheduleAsset,
     }
 
     [Obfuscation(Feature = "renaming", Exclude = true, ApplyToMembers = true)]
@@ -588,12 +664,24 @@ namespace FM.Service {
         SendMessageToCustomer = 19,
         SendMessageToReporter = 12,
         AssignToEmployee = 24,
+        Activate,
+        Cancel,
+        Create,
+        Delete,
+        Finish,
+        FinishRestart,
+        HelpDeskStopped,
+        InternalApproved,
+        OrderWorkOrder,
+        Reject,
+        Save,
     }
 
     [Obfuscation(Feature = "renaming", Exclude = true, ApplyToMembers = true)]
     public enum WorkOrderFolderSortDirectionEnum {
         Ascending,
         Descending,
+        Default,
     }
 
     [Obfuscation(Feature = "renaming", Exclude = true, ApplyToMembers = true)]
@@ -612,6 +700,36 @@ namespace FM.Service {
         ExternalCompletionRejected = 13,
         EmployeeCompletedAwaitingDispatcher = 14,
         EmployeeCompletionRejected = 15,
+        Activated,
+        Answered,
+        AwaitingConfirmation,
+        Cancelled,
+        Closed,
+        Complete,
+        Created,
+        Finished,
+        HelpDesk,
+        HelpDeskClosed,
+        HelpDeskStopped,
+        InProgress,
+        Measure,
+        None,
+        Ongoing,
+        Ordered,
+        Ordering,
+        PendingApproval,
+        Planned,
+        Planned_ended,
+        Planned_paused,
+        Planned_recurring,
+        Processing,
+        ProposalApproved,
+        Reported,
+        Requested,
+        StandBy,
+        Suggested,
+        Suggested_active,
+        Suggested_rejected,
     }
 
     [Obfuscation(Feature = "renaming", Exclude = true, ApplyToMembers = true)]
@@ -620,5 +738,7 @@ namespace FM.Service {
         Replacement,
         Urgent,
         ServiceOrder,
+        None,
+        PreventiveMaintenance,
     }
 }

@@ -112,7 +112,7 @@ namespace FMApp.Common.Models
             {
                 include_due = false;
 
-                if (item.SortDate.Date < DateTime.Today.Date && WorkOrderDueFilter == WorkOrderDueFilterEnum.OverDue)
+                if (item.SortDate.Date < DateTime.Today.Date && WorkOrderDueFilter == WorkOrderDueFilterEnum.Overdue)
                     include_due = true;
 
                 else if (item.SortDate.Date == DateTime.Today.Date && WorkOrderDueFilter == WorkOrderDueFilterEnum.Today)

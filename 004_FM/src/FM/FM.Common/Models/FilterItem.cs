@@ -10,7 +10,7 @@ namespace FM.Common.Models
 {
     public class FilterItem : IFilterItem
     {
-        public DaluxFmObjectTypeEnum ObjectType { get; set; }
+        public CalbedexFmObjectTypeEnum ObjectType { get; set; }
         public String Title { get; set; }
         public String Status { get; set; }
         public String ResponsibleUser { get; set; }

@@ -13,7 +13,7 @@ namespace FM.Common.Models
 
         public int QRCodeVersion { get; set; }
 
-        public DaluxFmObjectTypeEnum ObjectType { get; set; }
+        public CalbedexFmObjectTypeEnum ObjectType { get; set; }
 
         public int MasterID { get; set; }
 
@@ -49,7 +49,7 @@ namespace FM.Common.Models
         {
             get
             {
-                if (ObjectType == DaluxFmObjectTypeEnum.Room)
+                if (ObjectType == CalbedexFmObjectTypeEnum.Room)
                 {
                     var strs = new List<String>();
 
@@ -61,7 +61,7 @@ namespace FM.Common.Models
                     
                     return String.Join(", ", strs);
                 }
-                else if (ObjectType == DaluxFmObjectTypeEnum.BP_BuildingPart)
+                else if (ObjectType == CalbedexFmObjectTypeEnum.BP_BuildingPart)
                 {
                     return this.ClassificationName + ", " + this.AssetLabel;
                 }
@@ -77,7 +77,7 @@ namespace FM.Common.Models
             {
                 if (QRCodeVersion == 1)
                 {
-                    if (ObjectType == DaluxFmObjectTypeEnum.Room)
+                    if (ObjectType == CalbedexFmObjectTypeEnum.Room)
                         return L.T("Placement") + ": " + CombinedPlacementText;
                     else
                         return "";
@@ -104,7 +104,7 @@ namespace FM.Common.Models
 
 				if (QRCodeVersion == 1)
 				{
-					if (ObjectType == DaluxFmObjectTypeEnum.Room)
+					if (ObjectType == CalbedexFmObjectTypeEnum.Room)
 					{
 						_PrettyDescription = new FormattedString
 						{
@@ -114,7 +114,7 @@ namespace FM.Common.Models
 							}
 						};
 					}
-					else if (ObjectType == DaluxFmObjectTypeEnum.BP_BuildingPart)
+					else if (ObjectType == CalbedexFmObjectTypeEnum.BP_BuildingPart)
 					{
 						_PrettyDescription = new FormattedString
 						{
@@ -128,12 +128,12 @@ namespace FM.Common.Models
 				else if(QRCodeVersion == 2)
 				{
 					var titleSpan = new Span { FontAttributes = FontAttributes.Bold, FontSize = 20 };
-					if (ObjectType == DaluxFmObjectTypeEnum.Room)
+					if (ObjectType == CalbedexFmObjectTypeEnum.Room)
 					{
 						titleSpan.Text = RoomCategory + ", " + RoomName;
 					}
 
-					if (ObjectType == DaluxFmObjectTypeEnum.BP_BuildingPart)
+					if (ObjectType == CalbedexFmObjectTypeEnum.BP_BuildingPart)
 					{
                         titleSpan.Text = this.ClassificationName + ", " + this.AssetLabel;
 					}
@@ -199,19 +199,19 @@ namespace FM.Common.Models
             {
                 QRCodeVersion = 2,
                 CustomerId = parts[1],
-                ObjectType = (DaluxFmObjectTypeEnum)int.Parse(parts[2]),
+                ObjectType = (CalbedexFmObjectTypeEnum)int.Parse(parts[2]),
                 MasterID = int.Parse(parts[3]),
                 BuildingMasterId = !string.IsNullOrWhiteSpace(parts[4]) ? int.Parse(parts[4]) : 0
             };
 
             switch (obj.ObjectType)
 			{
-    			case DaluxFmObjectTypeEnum.Room:
+    			case CalbedexFmObjectTypeEnum.Room:
                     obj.RoomCategory = parts[5];
                     obj.RoomName = parts[6];
 					break;
 
-                case DaluxFmObjectTypeEnum.BP_BuildingPart:
+                case CalbedexFmObjectTypeEnum.BP_BuildingPart:
                     obj.ClassificationMasterID = int.Parse(parts[5]);
                     obj.ClassificationName = parts[6];
                     obj.AssetLabel = parts[7];
@@ -227,7 +227,7 @@ namespace FM.Common.Models
         private static QRObject ParseVersion1(string qrCode)
         {
             var parts = qrCode.Split(new[] { "|?" }, StringSplitOptions.None);
-            var objectType = (DaluxFmObjectTypeEnum)int.Parse(parts[1]);
+            var objectType = (CalbedexFmObjectTypeEnum)int.Parse(parts[1]);
             var objectMasterID = int.Parse(parts[2]);
 
             var obj = new QRObject
@@ -240,13 +240,13 @@ namespace FM.Common.Models
 
             switch (objectType)
             {
-                case DaluxFmObjectTypeEnum.Room:
+                case CalbedexFmObjectTypeEnum.Room:
                     obj.RoomName = parts[5];
                     obj.RoomCategory = parts[6];
                     obj.CombinedPlacementText = parts[4] + ", " + parts[3];
                     break;
 
-                case DaluxFmObjectTypeEnum.BP_BuildingPart:
+                case CalbedexFmObjectTypeEnum.BP_BuildingPart:
                     var lobeledNr = parts[3];
                     var typeName = parts[4];
 

@@ -2,7 +2,6 @@ using System;
 using System.Reflection;
 using System.Runtime.Serialization;
 
-using Common.Web;
 
 namespace FM.Service
 {

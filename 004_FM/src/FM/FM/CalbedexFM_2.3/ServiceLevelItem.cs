@@ -1,7 +1,6 @@
 using System;
 using System.Reflection;
 
-using Common.Web;
 
 namespace FM.Service
 {

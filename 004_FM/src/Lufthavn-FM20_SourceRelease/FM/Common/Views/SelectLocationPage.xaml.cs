@@ -222,9 +222,9 @@ namespace FM.Common.Views
         {
             switch (entry.ObjectType)
             {
-                case DaluxFmObjectTypeEnum.Building:
+                case CalbedexFmObjectTypeEnum.Building:
                     return ViewModel.Settings.ZoomToBoundsForBuilding;
-                case DaluxFmObjectTypeEnum.Lot:
+                case CalbedexFmObjectTypeEnum.Lot:
                     return ViewModel.Settings.ZoomToBoundsForLot;
                 default:
                     return true;
@@ -235,9 +235,9 @@ namespace FM.Common.Views
         {
             switch (entry.ObjectType)
             {
-                case DaluxFmObjectTypeEnum.Building:
+                case CalbedexFmObjectTypeEnum.Building:
                     return ViewModel.Settings.BuildingColor;
-                case DaluxFmObjectTypeEnum.Lot:
+                case CalbedexFmObjectTypeEnum.Lot:
                     return ViewModel.Settings.LotColor;
                 default:
                     return 0;
@@ -248,9 +248,9 @@ namespace FM.Common.Views
         {
             switch (entry.ObjectType)
             {
-                case DaluxFmObjectTypeEnum.Building:
+                case CalbedexFmObjectTypeEnum.Building:
                     return ViewModel.Settings.SelectedBuildingColor;
-                case DaluxFmObjectTypeEnum.Lot:
+                case CalbedexFmObjectTypeEnum.Lot:
                     return ViewModel.Settings.SelectedLotColor;
                 default:
                     return 0;
@@ -410,7 +410,7 @@ namespace FM.Common.Views
                     break;
             }
 
-            if ((e.Entry?.ID > 0 && e.Entry.ObjectType == DaluxFmObjectTypeEnum.Building) &&
+            if ((e.Entry?.ID > 0 && e.Entry.ObjectType == CalbedexFmObjectTypeEnum.Building) &&
                 isBuildingSelectionAllowed)
             {
                 ViewModel.SelectedBuilding = BuildingPolygonCache.Instance.GetBuilding(e.Entry.ID);
@@ -419,7 +419,7 @@ namespace FM.Common.Views
                 return;
             }
 
-            if ((e.Entry?.ID > -1 && e.Entry.ObjectType == DaluxFmObjectTypeEnum.Lot) && isLotSelectionAllowed)
+            if ((e.Entry?.ID > -1 && e.Entry.ObjectType == CalbedexFmObjectTypeEnum.Lot) && isLotSelectionAllowed)
             {
                 ViewModel.SelectedBuilding = null;
                 ViewModel.SelectedLot = LotCache.Instance.GetLot(e.Entry.ID);

@@ -1,5 +1,4 @@
 using RalsaRo.Xml;
-using RalsaRo.Tools;
 using FM.Service;
 using System;
 using System.Linq;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using RalsaRo.Xml;
-using RalsaRo.Tools;
 using System.Reflection;
 
 namespace FM.Service
@@ -150,7 +149,7 @@ namespace FM.Service
 		public class ModuleRight 
 		{
 			// The FM module this right object is about
-			public DaluxFmModuleEnum Module { get;set;}			
+			public CalbedexFmModuleEnum Module { get;set;}			
 			// If set to true there is access to the module, otherwise not
 			public bool HasAccess { get;set;}			
 			// The date until which the module will be accessible - may be undefined, only significant when HasAccess is true
