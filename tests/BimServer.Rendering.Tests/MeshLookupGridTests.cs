@@ -22,6 +22,11 @@ namespace BimServer.Rendering.Tests
 
         void Write(int version, params (int X, int Y, int Z, int Mesh)[] cells)
         {
+            Write(version, 4, 2, cells);
+        }
+
+        void Write(int version, short sizeX, short sizeY, (int X, int Y, int Z, int Mesh)[] cells)
+        {
             using (var gz = new GZipStream(File.Create(file), CompressionLevel.Optimal))
             using (var w = new BinaryWriter(gz))
             {
@@ -30,12 +35,12 @@ namespace BimServer.Rendering.Tests
                 {
                     w.Write(9); w.Write(4); w.Write(120);                // model cache version, meshes, triangles
                     w.Write(10); w.Write(0); w.Write(0);                 // offset
-                    w.Write((ushort)2); w.Write((ushort)4); w.Write((ushort)2); w.Write((ushort)2);
+                    w.Write((ushort)2); w.Write(sizeX); w.Write(sizeY); w.Write((ushort)2);
                 }
                 else
                 {
                     w.Write(10); w.Write(0); w.Write(0);
-                    w.Write((short)2); w.Write((short)4); w.Write((short)2); w.Write((short)2);
+                    w.Write((short)2); w.Write(sizeX); w.Write(sizeY); w.Write((short)2);
                 }
                 foreach (var c in cells)
                 {
@@ -63,6 +68,17 @@ namespace BimServer.Rendering.Tests
             Assert.Equal(new[] { 1 }, grid.RayTraverse(new Double3(6.5, 0.5, 0.5), new Double3(1, 0, 0), 1));
             Assert.Equal(new[] { 1, 4 }, grid.RayTraverse(new Double3(6.5, 0.5, 0.5), Double3.Normalize(new Double3(1, 1, 0.01))).OrderBy(x => x));
             Assert.Empty(grid.RayTraverse(new Double3(-20, 10, 0.5), new Double3(1, 0, 0)));
+        }
+
+        [Fact]
+        public void LargeGridReadsWhole()
+        {
+            var random = new Random(3);
+            var cells = Enumerable.Range(0, 100 * 100).Select(i => (i / 100, i % 100, 0, random.Next(60000))).ToArray();
+            Write(2, 100, 100, cells);
+            var grid = MeshLookupGrid.ParseFromFile(file, new Double3(10, 0, 0));
+            var row = cells.Where(c => c.Item2 == 42).Select(c => c.Item4).Distinct().OrderBy(x => x);
+            Assert.Equal(row, grid.RayTraverse(new Double3(0.5, 84.5, 0.5), new Double3(1, 0, 0), 1000).OrderBy(x => x));
         }
 
         [Fact]

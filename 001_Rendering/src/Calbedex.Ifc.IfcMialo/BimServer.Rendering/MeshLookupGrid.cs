@@ -61,7 +61,7 @@ namespace BimServer.Rendering
                     MeshLookupGrid grid;
 
                     var vb = new byte[4];
-                    defstream.Read(vb,0,4);
+                    defstream.ReadExactly(vb,0,4);
                     var version = BitConverter.ToInt32(vb, 0);
                     switch (version)
                     {
@@ -107,7 +107,7 @@ namespace BimServer.Rendering
 
             int len = 32;
             var vb = new byte[len];
-            stream.Read(vb, 0, len);
+            stream.ReadExactly(vb, 0, len);
 
             grid.ModelCacheVersion = BitConverter.ToInt32(vb, 0);
             grid.NumMeshes = BitConverter.ToInt32(vb, 4);
@@ -130,12 +130,12 @@ namespace BimServer.Rendering
 
 
 
-            while (stream.Read(vb, 0, 6) > 0)
+            while (stream.ReadAtLeast(vb.AsSpan(0, 6), 6, false) > 0)
             {
                 var X = BitConverter.ToUInt16(vb, 0);
                 var Y = BitConverter.ToUInt16(vb, 2);
                 var Z = BitConverter.ToUInt16(vb, 4);
-                stream.Read(vb, 0, 2);
+                stream.ReadExactly(vb, 0, 2);
 
                 var n = BitConverter.ToUInt16(vb, 0);
 
@@ -158,7 +158,7 @@ namespace BimServer.Rendering
                     }
                     gar[X, Y, Z].Add(n);
 
-                    stream.Read(vb, 0, 2);
+                    stream.ReadExactly(vb, 0, 2);
 
                     n = BitConverter.ToUInt16(vb, 0);
                 }
@@ -190,7 +190,7 @@ namespace BimServer.Rendering
 
             int len = 20;
             var vb = new byte[len];
-            stream.Read(vb, 0, len);
+            stream.ReadExactly(vb, 0, len);
 
             var offsetX = BitConverter.ToInt32(vb, 0);
             var offsetY = BitConverter.ToInt32(vb, 4);
@@ -209,19 +209,19 @@ namespace BimServer.Rendering
             var maxMeshID = -1;
             Cell[,,] gar = new Cell[grid.SizeX, grid.SizeY, grid.SizeZ];
 
-            while (stream.Read(vb, 0, 6) > 0)
+            while (stream.ReadAtLeast(vb.AsSpan(0, 6), 6, false) > 0)
             {
                 var X = BitConverter.ToInt16(vb, 0);
                 var Y = BitConverter.ToInt16(vb, 2);
                 var Z = BitConverter.ToInt16(vb, 4);
 
-                stream.Read(vb, 0, 2);
+                stream.ReadExactly(vb, 0, 2);
                 var n = BitConverter.ToInt16(vb, 0);
 
                 while (n != -1)
                 {
 
-                    stream.Read(vb, 2, 2);
+                    stream.ReadExactly(vb, 2, 2);
 
                     var meshID = BitConverter.ToInt32(vb, 0);
                     maxMeshID = Math.Max(maxMeshID, meshID);
@@ -240,7 +240,7 @@ namespace BimServer.Rendering
                         };
                     }
                     gar[X, Y, Z].Add(meshID);
-                    stream.Read(vb, 0, 2);
+                    stream.ReadExactly(vb, 0, 2);
 
                     n = BitConverter.ToInt16(vb, 0);
                 }
