@@ -188,7 +188,7 @@ namespace FM.Common.Views
     {
         public int BuildingBaseID { get; set; }
         public int DrawingID { get; set; }
-        public BIMProxy.ViewDrawing Drawing { get; set; }
+        public ViewDrawing Drawing { get; set; }
         public DrawingHierarchyType Type { get; set; }
         public string Header { get; set; }
         public string Label { get; set; }

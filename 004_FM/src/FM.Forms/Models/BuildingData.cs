@@ -5,6 +5,7 @@ namespace FM.Models
     using BIMProxy;
 	using RalsaRo.RPC;
 	using RalsaRo.Geometry3D;
+	using FM.Service;
 
 	//bruges til preload + generelt i FM App
 	public class BuildingData
@@ -12,11 +13,11 @@ namespace FM.Models
 		public BIMProxy.ViewBuilding Building { get; set; }
 		public BIMProxy.BuildingStatusEnum Status { get; set; }
 		public List<BIMProxy.ViewLevel> Levels { get; set; }
-		public List<BIMProxy.ViewDrawing> Drawings { get; set; }
+		public List<ViewDrawing> Drawings { get; set; }
 
 		public List<BIMProxy.ViewBuildingModel> Models { get; set; }
 
-		public List<BIMProxy.DrawingHierarchyItem> DrawingHierarchy { get; set; }
+		public List<DrawingHierarchyItem> DrawingHierarchy { get; set; }
 
 		public List<RoomData> Rooms { get; set; }
 

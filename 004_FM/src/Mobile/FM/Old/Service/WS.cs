@@ -4,7 +4,6 @@ using CalbedexIDLib;
 using Common.Models;
 using Xamarin.Forms;
 using Common.Utilities;
-using FM.Functions;
 
 namespace FM.Service
 {
@@ -12,7 +11,7 @@ namespace FM.Service
 	{
 		public static bool IsHelpDesk = false;
 
-		private static string _endPoint = "https://fm.example/fm/service/Mobile/MobileService.aspx";
+		private static string _endPoint = ServerSetting.Apply("https://fm.example/fm/service/Mobile/MobileService.aspx");
 
 		public static string EndPoint
 		{

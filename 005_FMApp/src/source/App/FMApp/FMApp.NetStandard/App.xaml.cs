@@ -65,7 +65,7 @@ namespace FMApp
 
             UserData.LoadSettings();
 
-            Instance = new FM.Service.VersionCheck(AppIdentifierEnum.FM) { VersionURL = "http://accounts.fmapp.example/fmopgaverversions.xml" };
+            Instance = new FM.Service.VersionCheck(AppIdentifierEnum.FM) { VersionURL = ServerSetting.Apply("http://accounts.fmapp.example/fmopgaverversions.xml") };
 
             Instance.LogOut = LogOut;
             Instance.AppStoreURL = GetAppStoreURL();
