@@ -52,10 +52,16 @@ namespace BimServer.Rendering.Tests
         // indices and ids delta coded.
         string WriteDc3()
         {
-            var planar = Enumerable.Range(0, 4).SelectMany(c => Enumerable.Range(0, 4).Select(v => Coordinates[v * 4 + c])).ToArray();
+            return WriteDc3(Structure, Coordinates, Indices, Ids);
+        }
+
+        string WriteDc3(string structure, short[] coordinates, ushort[] indices, int[] ids)
+        {
+            int vertices = coordinates.Length / 4;
+            var planar = Enumerable.Range(0, 4).SelectMany(c => Enumerable.Range(0, vertices).Select(v => coordinates[v * 4 + c])).ToArray();
             var deltaShorts = planar.Select((x, i) => (short)(x - (i == 0 ? 0 : planar[i - 1]))).ToArray();
-            var deltaIndices = Indices.Select((x, i) => (short)(x - (i == 0 ? 0 : Indices[i - 1]))).ToArray();
-            var deltaIds = Ids.Select((x, i) => x - (i == 0 ? 0 : Ids[i - 1])).ToArray();
+            var deltaIndices = indices.Select((x, i) => (short)(x - (i == 0 ? 0 : indices[i - 1]))).ToArray();
+            var deltaIds = ids.Select((x, i) => x - (i == 0 ? 0 : ids[i - 1])).ToArray();
 
             var path = Path.Combine(dir, "model.dc3");
             using (var zip = ZipFile.Open(path, ZipArchiveMode.Create))
@@ -65,7 +71,7 @@ namespace BimServer.Rendering.Tests
                     using (var s = zip.CreateEntry(name).Open())
                         s.Write(bytes, 0, bytes.Length);
                 }
-                Add("structure.xml", System.Text.Encoding.UTF8.GetBytes(Structure));
+                Add("structure.xml", System.Text.Encoding.UTF8.GetBytes(structure));
                 Add("data.b00", Bytes(deltaShorts));
                 Add("data.b01", Bytes(deltaIndices));
                 Add("data.b02", Bytes(deltaIds));
@@ -80,10 +86,10 @@ namespace BimServer.Rendering.Tests
             return bytes;
         }
 
-        List<SlimNode> UnpackAndLoad(Double3 offset)
+        List<SlimNode> UnpackAndLoad(Double3 offset, string dc3 = null)
         {
             var basefile = Path.Combine(dir, "model");
-            SlimNode.Unpack(WriteDc3(), basefile);
+            SlimNode.Unpack(dc3 ?? WriteDc3(), basefile);
             Assert.True(SlimNode.HasAllFiles(basefile));
             return SlimNode.Load(basefile + ".xml", basefile + ".bin", offset).ToList();
         }
@@ -119,6 +125,21 @@ namespace BimServer.Rendering.Tests
             Assert.Null(nodes[1].ContainedIDs);
 
             SlimNode.ValidateBinaries(nodes);
+        }
+
+        [Fact]
+        public void LargeStreamsUnpackWhole()
+        {
+            var random = new Random(5);
+            var coordinates = Enumerable.Range(0, 4 * 30000).Select(i => (short)random.Next(short.MinValue, short.MaxValue)).ToArray();
+            var indices = Enumerable.Range(0, 30001).Select(i => (ushort)random.Next(30000)).ToArray();
+            var ids = Enumerable.Range(0, 30000).Select(i => random.Next()).ToArray();
+            var structure = Structure.Replace("count=\"4\"", "count=\"30000\"").Replace("count=\"6\"", "count=\"30001\"");
+
+            var node = UnpackAndLoad(Double3.Zero, WriteDc3(structure, coordinates, indices, ids))[0];
+            Assert.Equal(coordinates, node.VertexBuffer.ReadShortIndices());
+            Assert.Equal(indices, node.IndexBuffer.ReadUShortIndices());
+            Assert.Equal(ids, node.VertexIDBuffer.ReadIndices());
         }
 
         static void AssertNear(Float3 expected, Float3 actual)

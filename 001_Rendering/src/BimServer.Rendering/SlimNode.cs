@@ -105,7 +105,7 @@ namespace BimServer.Rendering
                                     var ints = mixbuf.Ints;
                                     while (l > 0)
                                     {
-                                        l = s.Read(mixbuf.Bytes, 0, mixbuf.Bytes.Length);
+                                        l = s.ReadAtLeast(mixbuf.Bytes, mixbuf.Bytes.Length, false);
                                         if (d16)
                                         {
                                             int ie = l / sizeof(short);
