@@ -1,0 +1,26 @@
+using System;
+using System.IO;
+using System.Net.Http;
+using System.Threading.Tasks;
+
+namespace RalsaRo.Util {
+    /// <summary>
+    /// Downloads a URL and hands the body on as a stream: Stream.Null when the server answers with an error status,
+    /// the error callback when the server can not be reached.
+    /// </summary>
+    public class SimpleHttpClient {
+        static readonly HttpClient Http = new HttpClient();
+
+        public async Task DownloadStreamAsync(string url, Action<Stream> callback, Action<Exception> error) {
+            Stream stream;
+            try {
+                var response = await Http.GetAsync(url);
+                stream = response.IsSuccessStatusCode ? await response.Content.ReadAsStreamAsync() : Stream.Null;
+            } catch (Exception e) {
+                error(e);
+                return;
+            }
+            callback(stream);
+        }
+    }
+}
