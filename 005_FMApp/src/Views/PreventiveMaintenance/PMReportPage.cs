@@ -82,7 +82,7 @@ namespace FMApp.PreventiveMaintenance.Views
 
         async void EditClicked(object sender, EventArgs e)
         {
-            if (PMViewModel.Ticket != default(MobileTicket) && PMViewModel.WorkOrder == default(MobileWorkOrder))
+            if (PMViewModel.Ticket != default(TicketMobile) && PMViewModel.WorkOrder == default(WorkOrderMobile))
             {
                 Device.BeginInvokeOnMainThread(async () =>
                 {
