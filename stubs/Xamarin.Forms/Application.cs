@@ -51,16 +51,13 @@ namespace Xamarin.Forms.Internals
 		{
 			properties = new Dictionary<string, object>(properties);
 			IIsolatedStorageFile store = Device.PlatformServices.GetUserStoreForApplication();
-			using (Stream stream = await store.OpenFileAsync(PropertyStoreFile + ".tmp", FileMode.Create, FileAccess.ReadWrite).ConfigureAwait(false))
+			using (Stream stream = await store.OpenFileAsync(PropertyStoreFile, FileMode.Create, FileAccess.ReadWrite).ConfigureAwait(false))
 			using (XmlDictionaryWriter writer = XmlDictionaryWriter.CreateBinaryWriter(stream))
 			{
 				var dcs = new DataContractSerializer(typeof(Dictionary<string, object>));
 				dcs.WriteObject(writer, properties);
 				writer.Flush();
 			}
-			using (Stream source = await store.OpenFileAsync(PropertyStoreFile + ".tmp", FileMode.Open, FileAccess.Read).ConfigureAwait(false))
-			using (Stream target = await store.OpenFileAsync(PropertyStoreFile, FileMode.Create, FileAccess.Write).ConfigureAwait(false))
-				await source.CopyToAsync(target).ConfigureAwait(false);
 		}
 	}
 }
@@ -76,7 +73,7 @@ namespace Xamarin.Forms
 	{
 	}
 
-	public class Application : Element, IResourcesProvider, IApplicationController
+	public partial class Application : Element, IResourcesProvider, IApplicationController
 	{
 		static Application s_current;
 		Task<IDictionary<string, object>> _propertiesTask;

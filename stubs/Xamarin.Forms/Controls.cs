@@ -119,7 +119,7 @@ namespace Xamarin.Forms
 		public override string ToString() => Name;
 	}
 
-	public class Button : View
+	public partial class Button : View
 	{
 		public sealed class ButtonContentLayout
 		{
@@ -694,7 +694,7 @@ namespace Xamarin.Forms
 		protected virtual void OnTextChanged(string oldValue, string newValue) => TextChanged?.Invoke(this, new TextChangedEventArgs(oldValue, newValue));
 	}
 
-	public class Entry : InputView
+	public partial class Entry : InputView
 	{
 		public static readonly BindableProperty ReturnTypeProperty = BindableProperty.Create(nameof(ReturnType), typeof(ReturnType), typeof(Entry), ReturnType.Default);
 
@@ -1653,7 +1653,10 @@ namespace Xamarin.Forms
 				SetInheritedBindingContext(Source, BindingContext);
 		}
 	}
+}
 
+namespace Xamarin.Forms.Internals
+{
 	public class EvalRequested : EventArgs
 	{
 		public EvalRequested(string script) => Script = script;

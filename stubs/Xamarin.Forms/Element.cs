@@ -205,7 +205,7 @@ namespace Xamarin.Forms
 					OnResourcesChanged();
 				object context = value?.BindingContext;
 				if (value != null)
-					SetChildInheritedBindingContext(this, context);
+					value.SetChildInheritedBindingContext(this, context);
 				else
 					SetInheritedBindingContext(this, null);
 				OnParentSet();
@@ -291,7 +291,7 @@ namespace Xamarin.Forms
 		protected virtual void OnChildRemoved(Element child)
 		{
 			child.Parent = null;
-			ChildRemoved?.Invoke(child, new ElementEventArgs(child));
+			ChildRemoved?.Invoke(this, new ElementEventArgs(child));
 			OnDescendantRemoved(child);
 			foreach (Element element in child.Descendants())
 				OnDescendantRemoved(element);

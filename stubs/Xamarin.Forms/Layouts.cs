@@ -100,8 +100,6 @@ namespace Xamarin.Forms
 
 		internal virtual Thickness PaddingDefaultValueCreator() => default(Thickness);
 
-		protected override void OnBindingContextChanged() => base.OnBindingContextChanged();
-
 		void InternalChildrenOnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
 		{
 			if (e.Action == NotifyCollectionChangedAction.Move)

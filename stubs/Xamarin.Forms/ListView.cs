@@ -333,7 +333,7 @@ namespace Xamarin.Forms
 		public bool ShouldAnimate { get; }
 	}
 
-	public class ListView : ItemsView<Cell>
+	public partial class ListView : ItemsView<Cell>
 	{
 		public static readonly BindableProperty IsPullToRefreshEnabledProperty = BindableProperty.Create(nameof(IsPullToRefreshEnabled), typeof(bool), typeof(ListView), false);
 

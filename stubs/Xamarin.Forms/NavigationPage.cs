@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 
 namespace Xamarin.Forms
 {
-	public class NavigationPage : Page, IPageContainer<Page>
+	public partial class NavigationPage : Page, IPageContainer<Page>
 	{
 		public static readonly BindableProperty BackButtonTitleProperty = BindableProperty.CreateAttached("BackButtonTitle", typeof(string), typeof(Page), null);
 

@@ -212,7 +212,7 @@ namespace Xamarin.Forms
 		public bool Handled { get; set; }
 	}
 
-	public class Page : VisualElement, IPageController
+	public partial class Page : VisualElement, IPageController
 	{
 		public const string BusySetSignalName = "Xamarin.BusySet";
 

@@ -131,7 +131,7 @@ namespace Xamarin.Forms
 		}
 	}
 
-	public class TabbedPage : MultiPage<Page>
+	public partial class TabbedPage : MultiPage<Page>
 	{
 		public static readonly BindableProperty BarBackgroundColorProperty = BindableProperty.Create(nameof(BarBackgroundColor), typeof(Color), typeof(TabbedPage), Color.Default);
 
