@@ -1453,44 +1453,6 @@ namespace Xamarin.Forms
 		public static implicit operator Easing(Func<double, double> func) => new Easing(func);
 	}
 
-	public static class ViewExtensions
-	{
-		public static Task<bool> FadeTo(this VisualElement view, double opacity, uint length = 250, Easing easing = null)
-		{
-			view.Opacity = opacity;
-			return Task.FromResult(true);
-		}
-
-		public static Task<bool> TranslateTo(this VisualElement view, double x, double y, uint length = 250, Easing easing = null)
-		{
-			view.TranslationX = x;
-			view.TranslationY = y;
-			return Task.FromResult(true);
-		}
-
-		public static Task<bool> ScaleTo(this VisualElement view, double scale, uint length = 250, Easing easing = null)
-		{
-			view.Scale = scale;
-			return Task.FromResult(true);
-		}
-
-		public static Task<bool> RotateTo(this VisualElement view, double rotation, uint length = 250, Easing easing = null)
-		{
-			view.Rotation = rotation;
-			return Task.FromResult(true);
-		}
-
-		public static Task<bool> LayoutTo(this VisualElement view, Rectangle bounds, uint length = 250, Easing easing = null)
-		{
-			view.Layout(bounds);
-			return Task.FromResult(true);
-		}
-
-		public static void CancelAnimations(VisualElement view)
-		{
-		}
-	}
-
 	static class NumericExtensions
 	{
 		public static double Clamp(this double self, double min, double max) => Math.Min(max, Math.Max(self, min));

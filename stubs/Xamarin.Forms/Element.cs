@@ -74,7 +74,7 @@ namespace Xamarin.Forms
 {
 	public static class NameScopeExtensions
 	{
-		public static T FindByName<T>(this Element element, string name) => (T)((INameScope)element).FindByName(name);
+		public static T FindByName<T>(this Element element, string name) => (T)element.FindByName(name);
 	}
 
 	public interface IResourcesProvider
@@ -257,7 +257,11 @@ namespace Xamarin.Forms
 
 		void IDynamicResourceHandler.SetDynamicResource(BindableProperty property, string key) => SetDynamicResource(property, key);
 
-		object INameScope.FindByName(string name) => GetNameScope()?.FindByName(name);
+		public object FindByName(string name)
+		{
+			INameScope scope = GetNameScope() ?? throw new InvalidOperationException("this element is not in a namescope");
+			return scope.FindByName(name);
+		}
 
 		void INameScope.RegisterName(string name, object scopedElement)
 		{

@@ -117,11 +117,7 @@ namespace Xamarin.Forms
 			{
 				int index = e.NewStartingIndex;
 				foreach (Element item in e.NewItems)
-				{
-					if (item is View view && view.RealParent != null && view.RealParent != this)
-						throw new InvalidOperationException("The view is already a child of another layout.");
 					AddLogicalChild(item, index < 0 ? -1 : index++);
-				}
 			}
 			InvalidateLayout();
 		}

@@ -130,13 +130,6 @@ namespace Xamarin.Forms
 
 		void IMessagingCenter.Unsubscribe<TSender>(object subscriber, string message) => InnerUnsubscribe(message, typeof(TSender), null, subscriber);
 
-		internal static void ClearSubscribers()
-		{
-			var center = (MessagingCenter)Instance;
-			lock (center._subscriptions)
-				center._subscriptions.Clear();
-		}
-
 		void InnerSend(string message, Type senderType, Type argType, object sender, object args)
 		{
 			if (message == null)
