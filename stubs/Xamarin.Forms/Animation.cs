@@ -77,10 +77,12 @@ namespace Xamarin.Forms
 
 		public Action<double> GetCallback() => x =>
 		{
-			_step(_start + (_end - _start) * x);
+			_step(Lerp(_start, _end, x));
 			foreach (Animation child in _children)
 				child.GetCallback()(x);
 		};
+
+		internal static double Lerp(double from, double to, double x) => x >= 1 ? to : from + (to - from) * x;
 
 		internal void Finish()
 		{
@@ -172,8 +174,8 @@ namespace Xamarin.Forms
 		public static Task<bool> LayoutTo(this VisualElement view, Rectangle bounds, uint length = 250, Easing easing = null)
 		{
 			Rectangle start = view.Bounds;
-			return AnimateTo(view, nameof(LayoutTo), v => view.Layout(new Rectangle(start.X + (bounds.X - start.X) * v, start.Y + (bounds.Y - start.Y) * v,
-				start.Width + (bounds.Width - start.Width) * v, start.Height + (bounds.Height - start.Height) * v)), 0, 1, length, easing);
+			return AnimateTo(view, nameof(LayoutTo), v => view.Layout(new Rectangle(Animation.Lerp(start.X, bounds.X, v), Animation.Lerp(start.Y, bounds.Y, v),
+				Animation.Lerp(start.Width, bounds.Width, v), Animation.Lerp(start.Height, bounds.Height, v))), 0, 1, length, easing);
 		}
 
 		public static Task<bool> RotateTo(this VisualElement view, double rotation, uint length = 250, Easing easing = null) =>
@@ -191,8 +193,8 @@ namespace Xamarin.Forms
 			double startX = view.TranslationX, startY = view.TranslationY;
 			return AnimateTo(view, nameof(TranslateTo), v =>
 			{
-				view.TranslationX = startX + (x - startX) * v;
-				view.TranslationY = startY + (y - startY) * v;
+				view.TranslationX = Animation.Lerp(startX, x, v);
+				view.TranslationY = Animation.Lerp(startY, y, v);
 			}, 0, 1, length, easing);
 		}
 	}
