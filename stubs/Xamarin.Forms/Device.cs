@@ -247,6 +247,29 @@ namespace Xamarin.Forms.Internals
 			}
 		}
 	}
+
+	public abstract class DeviceInfo : INotifyPropertyChanged, IDisposable
+	{
+		public abstract Size PixelScreenSize { get; }
+
+		public abstract Size ScaledScreenSize { get; }
+
+		public abstract double ScalingFactor { get; }
+
+		public event PropertyChangedEventHandler PropertyChanged;
+
+		protected void OnPropertyChanged(string propertyName = null) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+
+		public void Dispose()
+		{
+			Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+
+		protected virtual void Dispose(bool disposing)
+		{
+		}
+	}
 }
 
 namespace Xamarin.Forms
@@ -423,29 +446,6 @@ namespace Xamarin.Forms
 			public static readonly string ListItemTextStyleKey = "ListItemTextStyle";
 			public static readonly string ListItemDetailTextStyleKey = "ListItemDetailTextStyle";
 			public static readonly string CaptionStyleKey = "CaptionStyle";
-		}
-	}
-
-	public abstract class DeviceInfo : INotifyPropertyChanged, IDisposable
-	{
-		public abstract Size PixelScreenSize { get; }
-
-		public abstract Size ScaledScreenSize { get; }
-
-		public abstract double ScalingFactor { get; }
-
-		public event PropertyChangedEventHandler PropertyChanged;
-
-		protected void OnPropertyChanged(string propertyName = null) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-
-		public void Dispose()
-		{
-			Dispose(true);
-			GC.SuppressFinalize(this);
-		}
-
-		protected virtual void Dispose(bool disposing)
-		{
 		}
 	}
 }

@@ -20,7 +20,10 @@ namespace Xamarin.Forms
 
 		public string Name { get; }
 	}
+}
 
+namespace Xamarin.Forms.Internals
+{
 	[AttributeUsage(AttributeTargets.All)]
 	public class PreserveAttribute : Attribute
 	{
