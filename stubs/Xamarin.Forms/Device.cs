@@ -62,7 +62,8 @@ namespace Xamarin.Forms.Internals
 
 	/// <summary>The platform services used until a platform sets its own: main-thread work runs in order on one dedicated thread
 	/// ("Xamarin.Forms main") whose SynchronizationContext posts back to it, timers post their callbacks there, and the user store is
-	/// the folder <see cref="StorePath"/> (by default the local application-data folder).</summary>
+	/// the folder <see cref="StorePath"/> (by default the local application-data folder). A platform may derive from it and override
+	/// the main thread (IsInvokeRequired, BeginInvokeOnMainThread), RuntimePlatform, OpenUriAction and QuitApplication.</summary>
 	public class DefaultPlatformServices : IPlatformServices
 	{
 		sealed class MainThreadContext : SynchronizationContext
@@ -140,11 +141,11 @@ namespace Xamarin.Forms.Internals
 		/// <summary>The main thread's SynchronizationContext.</summary>
 		public static SynchronizationContext MainThreadSynchronizationContext => Context.Value;
 
-		public bool IsInvokeRequired => Thread.CurrentThread != Context.Value.Thread;
+		public virtual bool IsInvokeRequired => Thread.CurrentThread != Context.Value.Thread;
 
 		public virtual string RuntimePlatform => "";
 
-		public void BeginInvokeOnMainThread(Action action) => Context.Value.Post(_ => action(), null);
+		public virtual void BeginInvokeOnMainThread(Action action) => Context.Value.Post(_ => action(), null);
 
 		public virtual Assembly[] GetAssemblies() => AppDomain.CurrentDomain.GetAssemblies();
 
