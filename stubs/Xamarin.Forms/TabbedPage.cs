@@ -20,7 +20,7 @@ namespace Xamarin.Forms
 			propertyChanged: (bindable, oldValue, newValue) =>
 			{
 				var page = (MultiPage<T>)bindable;
-				T match = page.Children.FirstOrDefault(c => ReferenceEquals(c, newValue) || (c.BindingContext != null && Equals(c.BindingContext, newValue)));
+				T match = page.ItemsSource == null ? newValue as T : page.Children.FirstOrDefault(c => Equals(c.BindingContext, newValue));
 				if (match != null)
 					page.CurrentPage = match;
 			});
@@ -66,6 +66,7 @@ namespace Xamarin.Forms
 					previousPage?.SendDisappearing();
 				_current = value;
 				OnPropertyChanged();
+				SetValueCore(SelectedItemProperty, ItemsSource == null ? _current : _current?.BindingContext, Internals.SetValueFlags.None, SetValuePrivateFlags.Default);
 				OnCurrentPageChanged();
 				if (shown)
 					_current?.SendAppearing();
@@ -87,11 +88,7 @@ namespace Xamarin.Forms
 			return base.OnBackButtonPressed();
 		}
 
-		protected virtual void OnCurrentPageChanged()
-		{
-			SetValueCore(SelectedItemProperty, CurrentPage?.BindingContext ?? CurrentPage, Internals.SetValueFlags.None, SetValuePrivateFlags.Default);
-			CurrentPageChanged?.Invoke(this, EventArgs.Empty);
-		}
+		protected virtual void OnCurrentPageChanged() => CurrentPageChanged?.Invoke(this, EventArgs.Empty);
 
 		protected virtual void OnPagesChanged(NotifyCollectionChangedEventArgs e) => PagesChanged?.Invoke(this, e);
 
