@@ -495,8 +495,9 @@ namespace Xamarin.Forms
 
 		protected override void OnBindingContextChanged()
 		{
-			foreach (Behavior behavior in (IList<Behavior>)GetValue(BehaviorsProperty))
-				SetInheritedBindingContext(behavior, BindingContext);
+			if (IsSet(BehaviorsProperty))
+				foreach (Behavior behavior in Behaviors)
+					SetInheritedBindingContext(behavior, BindingContext);
 			base.OnBindingContextChanged();
 		}
 
