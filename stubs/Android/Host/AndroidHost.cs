@@ -90,10 +90,12 @@ namespace Android.Host
             VersionCode = (int?)manifest.Attribute(android + "versionCode") ?? 1;
             Resources = new Resources(new AppResources(app), new DisplayMetrics());
 
+            // .NET's special folders as Xamarin.Android maps them: Personal is the files folder, LocalApplicationData files/.local/share.
             var files = AppFolder("files").Path;
             System.Environment.SetEnvironmentVariable("HOME", files);
-            System.Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(files, ".local", "share"));
-            System.Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(files, ".config"));
+            System.Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", files);
+            System.Environment.SetEnvironmentVariable("XDG_DATA_HOME", AppFolder(Path.Combine("files", ".local", "share")).Path);
+            System.Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", AppFolder(Path.Combine("files", ".config")).Path);
 
             using var ready = new ManualResetEventSlim();
             thread = new Thread(() =>
