@@ -124,21 +124,31 @@ namespace Android.Host
                 throw new InvalidOperationException($"{app.GetName().Name} has {types.Count} activities marked MainLauncher");
             Current?.Dispose();
             var host = Current = new AndroidHost(app, dataDir);
-            host.Invoke(() =>
+            try
             {
-                var application = new Application();
-                Application.Context = application;
-                application.OnCreate();
-                var activity = (Activity)Activator.CreateInstance(types[0]);
-                activity.Intent = intent ?? new Intent(application, types[0]).SetAction(Intent.ActionMain).AddCategory(Intent.CategoryLauncher);
-                host.Activity = activity;
-                activity.PerformCreate(null);
-                activity.PerformStart();
-                activity.PerformResume();
-                host.resumed = true;
-            });
+                host.Start(types[0], intent);
+            }
+            catch
+            {
+                host.looper.Quit();
+                Current = null;
+                throw;
+            }
             return host;
         }
+
+        void Start(Type activityType, Intent intent) => Invoke(() =>
+        {
+            var application = new Application();
+            Application.Context = application;
+            application.OnCreate();
+            Activity = (Activity)Activator.CreateInstance(activityType);
+            Activity.Intent = intent ?? new Intent(application, activityType).SetAction(Intent.ActionMain).AddCategory(Intent.CategoryLauncher);
+            Activity.PerformCreate(null);
+            Activity.PerformStart();
+            Activity.PerformResume();
+            resumed = true;
+        });
 
         #region Main thread
 
