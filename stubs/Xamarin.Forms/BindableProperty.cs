@@ -215,11 +215,11 @@ namespace Xamarin.Forms
 			return null;
 		}
 
-		public static TypeConverter GetConverter(Type type)
+		public static TypeConverter GetConverter(MemberInfo member)
 		{
-			if (type == typeof(Uri))
+			if (member == typeof(Uri))
 				return new UriTypeConverter();
-			var attribute = type.GetCustomAttributes<TypeConverterAttribute>(true).FirstOrDefault();
+			var attribute = member.GetCustomAttributes<TypeConverterAttribute>(true).FirstOrDefault();
 			return attribute == null ? null : (TypeConverter)Activator.CreateInstance(Type.GetType(attribute.ConverterTypeName, true));
 		}
 	}
