@@ -1,0 +1,88 @@
+// Stands in for Xamarin.Forms.Platform.Android: Platform (renderers made on demand), the export attributes, ColorExtensions and ResourceManager.
+using System;
+using System.Linq;
+using System.Reflection;
+using Android.Content;
+using Android.Runtime;
+using Xamarin.Forms.Internals;
+using AColor = Android.Graphics.Color;
+
+namespace Xamarin.Forms
+{
+	[AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
+	public sealed class ExportRendererAttribute : HandlerAttribute
+	{
+		public ExportRendererAttribute(Type handler, Type target) : base(handler, target)
+		{
+		}
+
+		public ExportRendererAttribute(Type handler, Type target, Type[] supportedVisuals) : base(handler, target, supportedVisuals)
+		{
+		}
+	}
+
+	[AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
+	public sealed class ExportCellAttribute : HandlerAttribute
+	{
+		public ExportCellAttribute(Type handler, Type target) : base(handler, target)
+		{
+		}
+	}
+}
+
+namespace Xamarin.Forms.Platform.Android
+{
+	/// <summary>The stand-in draws nothing, so it makes a renderer only when asked: CreateRendererWithContext makes the one registered
+	/// for the element's type (ExportRenderer), hands it the element and keeps it for GetRenderer.</summary>
+	public static class Platform
+	{
+		internal static readonly BindableProperty RendererProperty = BindableProperty.CreateAttached("Renderer", typeof(IVisualElementRenderer), typeof(Platform), default(IVisualElementRenderer));
+
+		public static IVisualElementRenderer CreateRendererWithContext(VisualElement element, Context context)
+		{
+			Type handler = Registrar.GetHandlerType(element.GetType());
+			if (handler == null)
+				return null;
+			var renderer = (IVisualElementRenderer)(handler.GetConstructor(new[] { typeof(Context) }) != null
+				? Activator.CreateInstance(handler, context)
+				: Activator.CreateInstance(handler));
+			renderer.SetElement(element);
+			return renderer;
+		}
+
+		public static IVisualElementRenderer GetRenderer(VisualElement bindable) => (IVisualElementRenderer)bindable.GetValue(RendererProperty);
+
+		public static void SetRenderer(VisualElement bindable, IVisualElementRenderer value) => bindable.SetValue(RendererProperty, value);
+	}
+
+	public static class ColorExtensions
+	{
+		public static AColor ToAndroid(this Color self) =>
+			new AColor((byte)(byte.MaxValue * self.R), (byte)(byte.MaxValue * self.G), (byte)(byte.MaxValue * self.B), (byte)(byte.MaxValue * self.A));
+
+		public static Color ToColor(this AColor color) => Color.FromUint((uint)color.ToArgb());
+	}
+
+	/// <summary>Drawables by file name, from the app's Resource class (the assembly marked as the application's resource designer).</summary>
+	public static class ResourceManager
+	{
+		public static Type DrawableClass { get; set; }
+
+		internal static void Init()
+		{
+			if (DrawableClass != null)
+				return;
+			ResourceDesignerAttribute designer = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
+				.Select(a => a.GetCustomAttribute<ResourceDesignerAttribute>()).FirstOrDefault(d => d != null && d.IsApplication);
+			Type resource = designer == null ? null : AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(designer.FullName)).FirstOrDefault(t => t != null);
+			DrawableClass = resource?.GetNestedType("Drawable");
+		}
+
+		public static int GetDrawableByName(string name)
+		{
+			string memberName = System.IO.Path.GetFileNameWithoutExtension(name);
+			FieldInfo field = DrawableClass?.GetField(memberName, BindingFlags.Public | BindingFlags.Static | BindingFlags.IgnoreCase);
+			return field == null ? 0 : (int)field.GetValue(null);
+		}
+	}
+}
