@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace Common.Controls
+{
+    public class ExtendedToolbarItem : ToolbarItem
+    {
+    }
+}

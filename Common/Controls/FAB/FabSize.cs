@@ -1,0 +1,8 @@
+namespace Common.Controls.FAB
+{
+    public enum FabSize
+    {
+        Normal,
+        Mini
+    }
+}

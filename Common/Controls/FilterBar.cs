@@ -1,0 +1,58 @@
+using System.Windows.Input;
+using Xamarin.Forms;
+
+namespace Common.Controls
+{
+    /// <summary>A bar telling the filter in force (text and sub text); tapping it runs <see cref="TapCommand"/>, its clear button <see cref="ClearCommand"/>.</summary>
+    public class FilterBar : ContentView
+    {
+        public static readonly BindableProperty FilterTextProperty = BindableProperty.Create(nameof(FilterText), typeof(string), typeof(FilterBar), null);
+        public static readonly BindableProperty FilterSubTextProperty = BindableProperty.Create(nameof(FilterSubText), typeof(string), typeof(FilterBar), null);
+        public static readonly BindableProperty TapCommandProperty = BindableProperty.Create(nameof(TapCommand), typeof(ICommand), typeof(FilterBar), null);
+        public static readonly BindableProperty ClearCommandProperty = BindableProperty.Create(nameof(ClearCommand), typeof(ICommand), typeof(FilterBar), null);
+
+        public FilterBar()
+        {
+            var text = new Label { FontAttributes = FontAttributes.Bold };
+            text.SetBinding(Label.TextProperty, new Binding(nameof(FilterText), source: this));
+            var subText = new Label();
+            subText.SetBinding(Label.TextProperty, new Binding(nameof(FilterSubText), source: this));
+            var clearButton = new Button { Text = "X" };
+            clearButton.SetBinding(Button.CommandProperty, new Binding(nameof(ClearCommand), source: this));
+
+            var tap = new TapGestureRecognizer();
+            tap.SetBinding(TapGestureRecognizer.CommandProperty, new Binding(nameof(TapCommand), source: this));
+            GestureRecognizers.Add(tap);
+
+            Content = new StackLayout
+            {
+                Orientation = StackOrientation.Horizontal,
+                Children = { new StackLayout { Spacing = 0, HorizontalOptions = LayoutOptions.FillAndExpand, Children = { text, subText } }, clearButton }
+            };
+        }
+
+        public string FilterText
+        {
+            get => (string)GetValue(FilterTextProperty);
+            set => SetValue(FilterTextProperty, value);
+        }
+
+        public string FilterSubText
+        {
+            get => (string)GetValue(FilterSubTextProperty);
+            set => SetValue(FilterSubTextProperty, value);
+        }
+
+        public ICommand TapCommand
+        {
+            get => (ICommand)GetValue(TapCommandProperty);
+            set => SetValue(TapCommandProperty, value);
+        }
+
+        public ICommand ClearCommand
+        {
+            get => (ICommand)GetValue(ClearCommandProperty);
+            set => SetValue(ClearCommandProperty, value);
+        }
+    }
+}

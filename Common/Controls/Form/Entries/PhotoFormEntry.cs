@@ -1,0 +1,83 @@
+using System;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.Linq;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+using Common.DependencyServices;
+using Common.Models;
+using Common.Utilities;
+
+namespace Common.Controls.Form.Entries
+{
+    /// <summary>
+    /// The photos of what the form edits: a thumbnail per photo and a button adding photos from the device's
+    /// library. A long press on a photo offers to remove it.
+    /// </summary>
+    public class PhotoFormEntry : FormEntry<ObservableCollection<DocumentFile>>
+    {
+        readonly Page Page;
+        StackLayout thumbnails;
+
+        public PhotoFormEntry(Page page, object viewModel, string valuePropertyName, string visiblePropertyName = null)
+            : base(viewModel, valuePropertyName, visiblePropertyName)
+        {
+            Page = page;
+        }
+
+        public Action<DocumentFile> PhotoClicked { get; set; }
+
+        public async Task Image_LongPressed(DocumentFile photo)
+        {
+            if (await Page.DisplayAlert(L.T("Remove photo"), L.T("Do you want to remove the photo?"), L.T("Remove"), L.T("Cancel")))
+                Value?.Remove(photo);
+        }
+
+        public void AddPhotos()
+        {
+            DependencyServiceFactory.PhotoUtil.ShowPhotoPicker(photos => Device.BeginInvokeOnMainThread(() =>
+            {
+                foreach (var photo in photos)
+                    Value?.Add(DocumentFile.FromPhotoFile(photo));
+            }));
+        }
+
+        protected override void OnValueChanged(ObservableCollection<DocumentFile> value)
+        {
+            if (value != null)
+                value.CollectionChanged += Photos_CollectionChanged;
+            ShowThumbnails();
+            base.OnValueChanged(value);
+        }
+
+        void Photos_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            if (sender == Value)
+                ShowThumbnails();
+        }
+
+        void ShowThumbnails()
+        {
+            if (thumbnails == null)
+                return;
+            thumbnails.Children.Clear();
+            foreach (var photo in Value ?? Enumerable.Empty<DocumentFile>())
+            {
+                var image = new Image { Source = photo.ThumbnailPath, HeightRequest = 80, WidthRequest = 80 };
+                var tap = new TapGestureRecognizer();
+                tap.Tapped += (sender, e) => PhotoClicked?.Invoke(photo);
+                image.GestureRecognizers.Add(tap);
+                thumbnails.Children.Add(image);
+            }
+        }
+
+        protected override Cell CreateCell()
+        {
+            thumbnails = new StackLayout { Orientation = StackOrientation.Horizontal };
+            ShowThumbnails();
+            var add = new Button { Text = L.T("Add photo") };
+            add.Clicked += (sender, e) => AddPhotos();
+            return new ViewCell { View = new StackLayout { Children = { thumbnails, add } } };
+        }
+    }
+}

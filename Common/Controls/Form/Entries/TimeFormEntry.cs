@@ -1,0 +1,21 @@
+using System;
+using Xamarin.Forms;
+
+namespace Common.Controls.Form.Entries
+{
+    /// <summary>A time of day under its label.</summary>
+    public class TimeFormEntry : FormEntry<TimeSpan>
+    {
+        public TimeFormEntry(object viewModel, string valuePropertyName, string visiblePropertyName = null)
+            : base(viewModel, valuePropertyName, visiblePropertyName)
+        {
+        }
+
+        protected override Cell CreateCell()
+        {
+            var picker = new TimePicker();
+            picker.SetBinding(TimePicker.TimeProperty, nameof(Value), BindingMode.TwoWay);
+            return LabeledCell(picker);
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+
+namespace Common.Controls.Form
+{
+    /// <summary>A titled group of entries in a <see cref="FormView"/>.</summary>
+    public class FormSection
+    {
+        public string UID { get; set; }
+
+        public string Title { get; set; }
+
+        public List<FormEntry> Children { get; set; } = new List<FormEntry>();
+    }
+}
