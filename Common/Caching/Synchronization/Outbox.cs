@@ -1,0 +1,195 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json;
+using Plugin.Connectivity;
+using RalsaRo.RPC;
+using Common.Utilities;
+
+namespace Common.Caching.Synchronization
+{
+    /// <summary>
+    /// The changes of one kind made on the device, kept in Outbox.db3 and sent to the server in the order they were made.
+    /// Sending stops at the first action that fails: without a connection the action waits for the next try; an action the
+    /// server refuses keeps its error message and is only tried again when the caller asks to retry failed actions.
+    /// </summary>
+    public class Outbox<T> where T : SyncActionBase, new()
+    {
+        static readonly JsonSerializerSettings SerializerSettings = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto };
+
+        static Outbox<T> instance;
+        public static Outbox<T> Instance => instance ?? (instance = new Outbox<T>());
+
+        readonly List<KeyValuePair<int, T>> actions = new List<KeyValuePair<int, T>>();
+        readonly object sync = new object();
+        bool sending;
+
+        /// <summary>An action was added, sent or refused.</summary>
+        public event EventHandler<T> Changed;
+
+        public event EventHandler<T> Sent;
+
+        public event EventHandler<T> Failed;
+
+        /// <summary>Sending stopped for want of a connection.</summary>
+        public event EventHandler NoInternet;
+
+        Outbox()
+        {
+            lock (OutboxDatabase.Connection)
+            {
+                foreach (var entry in OutboxDatabase.Connection.Table<OutboxEntry>().Where(x => x.Outbox == typeof(T).Name).OrderBy(x => x.ID))
+                {
+                    actions.Add(new KeyValuePair<int, T>(entry.ID, JsonConvert.DeserializeObject<T>(entry.Serialized, SerializerSettings)));
+                }
+            }
+        }
+
+        public void AddAction(T action)
+        {
+            var entry = new OutboxEntry { Outbox = typeof(T).Name, Serialized = JsonConvert.SerializeObject(action, SerializerSettings) };
+            lock (OutboxDatabase.Connection)
+            {
+                OutboxDatabase.Connection.Insert(entry);
+            }
+            lock (sync)
+            {
+                actions.Add(new KeyValuePair<int, T>(entry.ID, action));
+            }
+            Changed?.Invoke(this, action);
+        }
+
+        public List<T> GetAllActions()
+        {
+            lock (sync)
+            {
+                return actions.Select(x => x.Value).ToList();
+            }
+        }
+
+        public int GetAllActionsCount()
+        {
+            lock (sync)
+            {
+                return actions.Count;
+            }
+        }
+
+        public List<T> GetActions(int objectID)
+        {
+            lock (sync)
+            {
+                return actions.Select(x => x.Value).Where(x => x.ObjectID == objectID).ToList();
+            }
+        }
+
+        public bool ContainsAction(int objectID)
+        {
+            lock (sync)
+            {
+                return actions.Any(x => x.Value.ObjectID == objectID);
+            }
+        }
+
+        /// <summary>
+        /// Sends the waiting actions in order, unless a send is already under way.
+        /// </summary>
+        /// <param name="retryFailed">Also send again an action the server refused before.</param>
+        public void Fire(bool retryFailed = false)
+        {
+            lock (sync)
+            {
+                if (sending || actions.Count == 0)
+                {
+                    return;
+                }
+                sending = true;
+            }
+
+            if (!CrossConnectivity.Current.IsConnected)
+            {
+                StopSending();
+                NoInternet?.Invoke(this, EventArgs.Empty);
+                return;
+            }
+            SendNext(retryFailed);
+        }
+
+        void SendNext(bool retryFailed)
+        {
+            KeyValuePair<int, T> next;
+            lock (sync)
+            {
+                next = actions.FirstOrDefault();
+            }
+            var action = next.Value;
+            if (action == null || (action.ErrorMessage != null && !retryFailed))
+            {
+                StopSending();
+                return;
+            }
+
+            action.Completed = error =>
+            {
+                action.Completed = null;
+                if (error == null)
+                {
+                    Remove(next);
+                    Sent?.Invoke(this, action);
+                    Changed?.Invoke(this, action);
+                    SendNext(retryFailed);
+                }
+                else if (error is BaseClient.NetworkException)
+                {
+                    StopSending();
+                    NoInternet?.Invoke(this, EventArgs.Empty);
+                }
+                else
+                {
+                    action.ErrorMessage = error.Message;
+                    Store(next);
+                    StopSending();
+                    Failed?.Invoke(this, action);
+                    Changed?.Invoke(this, action);
+                }
+            };
+
+            try
+            {
+                action.Process();
+            }
+            catch (Exception e)
+            {
+                action.Completed?.Invoke(e);
+            }
+        }
+
+        void StopSending()
+        {
+            lock (sync)
+            {
+                sending = false;
+            }
+        }
+
+        void Remove(KeyValuePair<int, T> item)
+        {
+            lock (sync)
+            {
+                actions.Remove(item);
+            }
+            lock (OutboxDatabase.Connection)
+            {
+                OutboxDatabase.Connection.Delete<OutboxEntry>(item.Key);
+            }
+        }
+
+        void Store(KeyValuePair<int, T> item)
+        {
+            lock (OutboxDatabase.Connection)
+            {
+                OutboxDatabase.Connection.Update(new OutboxEntry { ID = item.Key, Outbox = typeof(T).Name, Serialized = JsonConvert.SerializeObject(item.Value, SerializerSettings) });
+            }
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using System;
+using System.Globalization;
+using Xamarin.Forms;
+
+namespace Common.Converters
+{
+    /// <summary>
+    /// A colour sent by the server as a number, 0xAARRGGBB; a colour without alpha (0xRRGGBB) is opaque.
+    /// </summary>
+    public class ColorConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            if (value == null)
+            {
+                return Color.Default;
+            }
+            uint argb = System.Convert.ToUInt32(value, CultureInfo.InvariantCulture);
+            int alpha = (int)(argb >> 24);
+            return Color.FromRgba((int)((argb >> 16) & 0xFF), (int)((argb >> 8) & 0xFF), (int)(argb & 0xFF), alpha == 0 ? 255 : alpha);
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+}

@@ -1,0 +1,37 @@
+using System;
+using Xamarin.Forms;
+
+namespace Common.DependencyServices
+{
+    /// <summary>
+    /// Calls for places without a page at hand.
+    /// </summary>
+    public static class AppUtils
+    {
+        /// <summary>
+        /// Shows an alert with an OK button on the current page; <paramref name="closed"/> runs when it is closed.
+        /// </summary>
+        public static void DisplayAlert(string title, string message = null, Action closed = null)
+        {
+            Device.BeginInvokeOnMainThread(async () =>
+            {
+                var page = Utilities.CalbedexUtil.GetCurrentPage();
+                if (page != null)
+                {
+                    await page.DisplayAlert(title, message, Utilities.L.T("OK"));
+                }
+                closed?.Invoke();
+            });
+        }
+
+        public static void OpenShareSheet(string fileName, string localFilePath, bool deleteAfterSharing)
+        {
+            DependencyServiceFactory.AppUtils.OpenShareSheet(fileName, localFilePath, deleteAfterSharing);
+        }
+
+        public static void PerformHapticFeedback()
+        {
+            DependencyServiceFactory.AppUtils.PerformHapticFeedback();
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Common.Models;
+
+namespace Common.DependencyServices
+{
+    public interface IPhotoUtil
+    {
+        /// <summary>Lets the user pick photos from the device's gallery.</summary>
+        void ShowPhotoPicker(Action<List<PhotoFile>> completeHandler);
+
+        /// <summary>The photo's EXIF data: DateTime, DateTimeOriginal and Orientation.</summary>
+        List<KeyValuePair<string, string>> GetMetadata(Stream photoStream);
+    }
+}

@@ -1,0 +1,11 @@
+namespace Common.DependencyServices
+{
+    public enum Permission
+    {
+        Camera,
+        Location,
+        Storage,
+        Network,
+        Notification
+    }
+}

@@ -1,0 +1,7 @@
+namespace Common.DependencyServices
+{
+    public enum Service
+    {
+        Location
+    }
+}

@@ -1,0 +1,48 @@
+namespace Common.Utilities
+{
+    public abstract class AppRater<T> : AppRaterBase where T : AppRaterData
+    {
+        protected AppRater(T data)
+        {
+            Data = data;
+            Data.Load();
+        }
+
+        public T Data { get; }
+
+        /// <summary>The score of the use so far.</summary>
+        protected abstract int ComputeScore();
+
+        /// <summary>The score from which the user is asked.</summary>
+        protected abstract int MinimumScore { get; }
+
+        public override void AppLaunched()
+        {
+            Data.CrashedThisRun = false;
+            Data.Save();
+        }
+
+        public override void AppCrashed()
+        {
+            Data.CrashedThisRun = true;
+            Data.Save();
+        }
+
+        public override void ReportOpened()
+        {
+            Data.ReportsOpened++;
+            Data.Save();
+        }
+
+        public override void ReportActionTaken()
+        {
+            Data.ReportActionsTaken++;
+            Data.Save();
+        }
+
+        public override bool ShouldShowRatingPopup()
+        {
+            return !Data.CrashedThisRun && ComputeScore() >= MinimumScore;
+        }
+    }
+}

@@ -1,0 +1,47 @@
+using System;
+using System.Collections.Generic;
+
+namespace Common.Utilities
+{
+    /// <summary>
+    /// Compares texts ignoring case, with runs of digits compared by value ("Room 2" before "Room 10").
+    /// </summary>
+    public class NaturalStringComparer : IComparer<string>
+    {
+        public int Compare(string x, string y)
+        {
+            if (x == null || y == null)
+            {
+                return x == null ? (y == null ? 0 : -1) : 1;
+            }
+            int i = 0, j = 0;
+            while (i < x.Length && j < y.Length)
+            {
+                if (char.IsDigit(x[i]) && char.IsDigit(y[j]))
+                {
+                    int startX = i, startY = j;
+                    while (i < x.Length && char.IsDigit(x[i])) i++;
+                    while (j < y.Length && char.IsDigit(y[j])) j++;
+                    var numberX = x.Substring(startX, i - startX).TrimStart('0');
+                    var numberY = y.Substring(startY, j - startY).TrimStart('0');
+                    int result = numberX.Length != numberY.Length ? numberX.Length.CompareTo(numberY.Length) : string.CompareOrdinal(numberX, numberY);
+                    if (result != 0)
+                    {
+                        return result;
+                    }
+                }
+                else
+                {
+                    int result = string.Compare(x[i].ToString(), y[j].ToString(), StringComparison.CurrentCultureIgnoreCase);
+                    if (result != 0)
+                    {
+                        return result;
+                    }
+                    i++;
+                    j++;
+                }
+            }
+            return (x.Length - i).CompareTo(y.Length - j);
+        }
+    }
+}

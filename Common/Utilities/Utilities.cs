@@ -1,0 +1,95 @@
+using System;
+using System.IO;
+using Common.Caching;
+using Common.DependencyServices;
+using Common.Models;
+using Xamarin.Forms;
+
+namespace Common.Utilities
+{
+    public static class Utilities
+    {
+        const string SupportUrl = "https://www.calbedex.com/support";
+
+        /// <summary>
+        /// Makes an http URL https, except for local hosts (loopback and private networks), which serve plain http.
+        /// </summary>
+        public static string HTTPSify(this string url)
+        {
+            if (url == null || !url.StartsWith("http://", StringComparison.OrdinalIgnoreCase))
+            {
+                return url;
+            }
+            if (Uri.TryCreate(url, UriKind.Absolute, out Uri uri) && IsLocalHost(uri.Host))
+            {
+                return url;
+            }
+            return "https://" + url.Substring("http://".Length);
+        }
+
+        static bool IsLocalHost(string host)
+        {
+            if (host == "localhost" || host.StartsWith("127.") || host.StartsWith("10.") || host.StartsWith("192.168."))
+            {
+                return true;
+            }
+            var parts = host.Split('.');
+            return parts.Length == 4 && parts[0] == "172" && int.TryParse(parts[1], out int second) && second >= 16 && second <= 31;
+        }
+
+        /// <summary>
+        /// Opens a database of the app: among the caches, which may be cleared, or among the app's own files.
+        /// </summary>
+        public static ExtendedSQLiteConnection GetDatabase(string name, bool inCacheFolder)
+        {
+            var fileSystem = DependencyServiceFactory.FileSystem;
+            return new ExtendedSQLiteConnection(Path.Combine(inCacheFolder ? fileSystem.CacheFolderPath : fileSystem.RootFolderPath, name));
+        }
+
+        public static void OpenSupport()
+        {
+            Device.OpenUri(new Uri(SupportUrl));
+        }
+
+        /// <summary>The app's version and who uses it, as shown under About.</summary>
+        public static string GetAppDetails()
+        {
+            var details = L.T("Version") + ": " + VersionCheckBase.AppVersion;
+            if (!string.IsNullOrEmpty(UserData.CustomerID))
+            {
+                details += "\n" + L.T("Customer") + ": " + (UserData.CustomerName ?? UserData.CustomerID);
+            }
+            if (UserData.IsLoggedIn)
+            {
+                details += "\n" + L.T("User") + ": " + UserData.Email;
+            }
+            return details;
+        }
+
+        public static bool IsValidUrl(string url)
+        {
+            return Uri.TryCreate(url, UriKind.Absolute, out Uri uri) && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps);
+        }
+
+        public static bool IsFile(string url)
+        {
+            return url != null && url.StartsWith("file://", StringComparison.OrdinalIgnoreCase);
+        }
+
+        public static string RemoveFileProtocol(string url)
+        {
+            return IsFile(url) ? url.Substring("file://".Length) : url;
+        }
+
+        /// <summary>Puts the child at the back of the layout, below its siblings.</summary>
+        public static void LowerChild(this Layout<View> layout, View child)
+        {
+            layout.LowerChild(child);
+        }
+
+        public static Thickness Add(Thickness a, Thickness b)
+        {
+            return new Thickness(a.Left + b.Left, a.Top + b.Top, a.Right + b.Right, a.Bottom + b.Bottom);
+        }
+    }
+}

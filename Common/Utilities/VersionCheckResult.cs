@@ -1,0 +1,10 @@
+namespace Common.Utilities
+{
+    public enum VersionCheckResult
+    {
+        NotRun,
+        IsCurrentVersion,
+        VersionSupportedButUpdateIsAvailable,
+        VersionUnsupported
+    }
+}

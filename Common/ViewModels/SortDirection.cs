@@ -1,0 +1,12 @@
+namespace Common.ViewModels
+{
+    public enum SortDirection
+    {
+        Asc,
+        Desc,
+        Ascending = Asc,
+        Acsending = Asc,
+        Descending = Desc,
+        Decsending = Desc
+    }
+}

@@ -1,0 +1,210 @@
+using System;
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
+using System.Windows.Input;
+using Common.Caching;
+using Common.Utilities;
+using Xamarin.Forms;
+
+namespace Common.ViewModels
+{
+    public class ViewModelBase : INotifyPropertyChanged
+    {
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public event EventHandler StatusChanged;
+
+        public INavigation Navigation { get; set; }
+
+        #region Properties
+
+        bool isBusy;
+        public bool IsBusy
+        {
+            get { return isBusy; }
+            set
+            {
+                if (isBusy == value) return;
+                isBusy = value;
+                OnPropertyChanged();
+                OnPropertyChanged(nameof(ShowActivityIndicator));
+                OnIsBusyChanged();
+            }
+        }
+
+        bool isPullingToRefresh;
+        public bool IsPullingToRefresh
+        {
+            get { return isPullingToRefresh; }
+            set
+            {
+                if (isPullingToRefresh == value) return;
+                isPullingToRefresh = value;
+                OnPropertyChanged();
+                OnPropertyChanged(nameof(ShowActivityIndicator));
+            }
+        }
+
+        /// <summary>
+        /// The large activity indicator is only shown while busy without a pull-to-refresh, which shows its own.
+        /// </summary>
+        public bool ShowActivityIndicator => IsBusy && !IsPullingToRefresh;
+
+        string pageTitle;
+        public string PageTitle
+        {
+            get { return pageTitle; }
+            set
+            {
+                if (pageTitle == value) return;
+                pageTitle = value;
+                OnPropertyChanged();
+            }
+        }
+
+        bool noData;
+        public bool NoData
+        {
+            get { return noData; }
+            set
+            {
+                if (noData == value) return;
+                noData = value;
+                OnPropertyChanged();
+            }
+        }
+
+        bool showNoData;
+        public bool ShowNoData
+        {
+            get { return showNoData; }
+            set
+            {
+                if (showNoData == value) return;
+                showNoData = value;
+                OnPropertyChanged();
+            }
+        }
+
+        string noDataText;
+        public string NoDataText
+        {
+            get { return noDataText; }
+            set
+            {
+                if (noDataText == value) return;
+                noDataText = value;
+                OnPropertyChanged();
+            }
+        }
+
+        string noDataDetail;
+        public string NoDataDetail
+        {
+            get { return noDataDetail; }
+            set
+            {
+                if (noDataDetail == value) return;
+                noDataDetail = value;
+                OnPropertyChanged();
+            }
+        }
+
+        ICommand refreshCommand;
+        public ICommand RefreshCommand
+        {
+            get { return refreshCommand; }
+            set
+            {
+                if (Equals(refreshCommand, value)) return;
+                refreshCommand = value;
+                OnPropertyChanged();
+            }
+        }
+
+        ICommand pullToRefreshCommand;
+        public ICommand PullToRefreshCommand
+        {
+            get { return pullToRefreshCommand; }
+            set
+            {
+                if (Equals(pullToRefreshCommand, value)) return;
+                pullToRefreshCommand = value;
+                OnPropertyChanged();
+            }
+        }
+
+        #endregion
+
+        #region Status
+
+        /// <summary>
+        /// Shows the no-data text when <see cref="NoData"/> is set and nothing is loading, and tells listeners.
+        /// </summary>
+        protected void SetStatusChanged()
+        {
+            ShowNoData = NoData && !IsBusy;
+            StatusChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// Sets the status texts from the state of a load: loading hides them, a failed load shows the error text,
+        /// otherwise <paramref name="noDataMessage"/> is shown when <see cref="NoData"/> is set.
+        /// </summary>
+        /// <param name="setMessageAndIconAndShowStateInCell">The state is shown on the page even while old data is shown.</param>
+        protected void UpdateNoData(bool failed, bool loading, string noDataMessage, string noDataDetail = "", bool setMessageAndIconAndShowStateInCell = false)
+        {
+            if (!loading)
+            {
+                IsPullingToRefresh = false;
+            }
+            if (loading)
+            {
+                ShowNoData = false;
+            }
+            else if (failed && (NoData || setMessageAndIconAndShowStateInCell))
+            {
+                NoDataText = CalbedexUtil.GetErrorText();
+                NoDataDetail = "";
+                ShowNoData = true;
+            }
+            else if (NoData)
+            {
+                NoDataText = noDataMessage;
+                NoDataDetail = noDataDetail;
+                ShowNoData = true;
+            }
+            else
+            {
+                ShowNoData = false;
+            }
+            StatusChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        protected void UpdateNoData(ProgramCacheBase cache, bool showLoading = false, string noDataMessage = null, string noDataDetail = "", bool setMessageAndIconAndShowStateInCell = false)
+        {
+            IsBusy = cache.Updating;
+            UpdateNoData(cache.UpdateFailed, showLoading && cache.Updating, noDataMessage, noDataDetail, setMessageAndIconAndShowStateInCell);
+        }
+
+        protected void UpdateNoData(ProgramCacheBase cache, bool showLoading, string dataName)
+        {
+            UpdateNoData(cache, showLoading, dataName, "");
+        }
+
+        #endregion
+
+        protected virtual void OnIsBusyChanged()
+        {
+        }
+
+        public virtual void DisposeViewModel()
+        {
+        }
+
+        protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+    }
+}
