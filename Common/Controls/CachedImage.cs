@@ -12,6 +12,7 @@ namespace Common.Controls
         public static readonly BindableProperty SourceUrlProperty = BindableProperty.Create(nameof(SourceUrl), typeof(string), typeof(CachedImage), null,
             propertyChanged: (bindable, oldValue, newValue) => ((CachedImage)bindable).Source = string.IsNullOrEmpty((string)newValue) ? null : ImageSource.FromUri(new Uri((string)newValue)));
         public static readonly BindableProperty ImageLoadingProperty = BindableProperty.Create(nameof(ImageLoading), typeof(bool), typeof(CachedImage), false);
+        public static readonly BindableProperty IsOpaqueProperty = BindableProperty.Create(nameof(IsOpaque), typeof(bool), typeof(CachedImage), false);
 
         public CachedImage()
         {
@@ -35,6 +36,12 @@ namespace Common.Controls
         {
             get => (bool)GetValue(ImageLoadingProperty);
             set => SetValue(ImageLoadingProperty, value);
+        }
+
+        public bool IsOpaque
+        {
+            get => (bool)GetValue(IsOpaqueProperty);
+            set => SetValue(IsOpaqueProperty, value);
         }
 
         public static void DisposeImagesWithTag(string tag)

@@ -1,8 +1,22 @@
+using System;
 using Xamarin.Forms;
 
 namespace Common.Controls
 {
     public class ExtendedContentPage : ContentPage
     {
+        /// <summary>The page was popped off its <see cref="ExtendedNavigationPage"/>.</summary>
+        public event EventHandler Popped;
+
+        /// <summary>Releases what the page holds (images, subscriptions) once it has left its navigation stack.</summary>
+        public virtual void DisposePage()
+        {
+        }
+
+        internal void OnPopped()
+        {
+            Popped?.Invoke(this, EventArgs.Empty);
+            DisposePage();
+        }
     }
 }

@@ -2,10 +2,17 @@ using Xamarin.Forms;
 
 namespace Common.Controls
 {
+    /// <summary>A navigation page that tells the <see cref="ExtendedContentPage"/>s popped off it, which then dispose themselves.</summary>
     public class ExtendedNavigationPage : NavigationPage
     {
         public ExtendedNavigationPage(Page root) : base(root)
         {
+            Popped += (sender, e) => (e.Page as ExtendedContentPage)?.OnPopped();
+            PoppedToRoot += (sender, e) =>
+            {
+                foreach (var page in ((PoppedToRootEventArgs)e).PoppedPages)
+                    (page as ExtendedContentPage)?.OnPopped();
+            };
         }
     }
 }

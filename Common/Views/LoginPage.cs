@@ -32,6 +32,7 @@ namespace Common.Views
 
             var login = new Button { AutomationId = "ButtonLogin", Text = L.T("Log in") };
             login.SetBinding(Button.CommandProperty, nameof(LoginViewModelBase.LoginCommand));
+            login.SetBinding(IsEnabledProperty, nameof(LoginViewModelBase.LoginEnabled));
 
             var activityIndicator = new ActivityIndicator();
             activityIndicator.SetBinding(ActivityIndicator.IsRunningProperty, nameof(LoginViewModelBase.IsBusy));

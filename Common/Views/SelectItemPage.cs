@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
+using Common.Controls;
 using Common.Utilities;
 using Common.ViewModels;
 

@@ -1,6 +1,6 @@
 using Xamarin.Forms;
 
-namespace Common.Controls.Form.Entries
+namespace Common.Controls.Form
 {
     /// <summary>A switch; tapping the row toggles it.</summary>
     public class BoolFormEntry : FormEntry<bool>

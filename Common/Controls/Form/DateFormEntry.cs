@@ -1,7 +1,7 @@
 using System;
 using Xamarin.Forms;
 
-namespace Common.Controls.Form.Entries
+namespace Common.Controls.Form
 {
     /// <summary>A date under its label; no date until one is picked.</summary>
     public class DateFormEntry : FormEntry<DateTime?>

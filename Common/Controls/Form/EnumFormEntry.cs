@@ -3,7 +3,7 @@ using System.Linq;
 using Xamarin.Forms;
 using Common.Utilities;
 
-namespace Common.Controls.Form.Entries
+namespace Common.Controls.Form
 {
     /// <summary>A choice among the members of an enum; the value is the chosen member's number.</summary>
     public class EnumFormEntry : FormEntry<int>

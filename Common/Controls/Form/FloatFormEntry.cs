@@ -1,7 +1,7 @@
 using System.Globalization;
 using Xamarin.Forms;
 
-namespace Common.Controls.Form.Entries
+namespace Common.Controls.Form
 {
     /// <summary>
     /// A decimal number typed as text (<see cref="TypedValue"/>, with either decimal separator); the value is empty

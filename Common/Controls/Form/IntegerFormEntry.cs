@@ -1,7 +1,7 @@
 using System.Globalization;
 using Xamarin.Forms;
 
-namespace Common.Controls.Form.Entries
+namespace Common.Controls.Form
 {
     /// <summary>A whole number typed as text (<see cref="TypedValue"/>); the value is empty while the text is not a number.</summary>
     public class IntegerFormEntry : FormEntry<int?>

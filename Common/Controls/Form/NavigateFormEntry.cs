@@ -1,7 +1,7 @@
 using Xamarin.Forms;
 using Common.Extensions;
 
-namespace Common.Controls.Form.Entries
+namespace Common.Controls.Form
 {
     /// <summary>A row showing a label and a value that leads somewhere when tapped (<see cref="FormEntry.Clicked"/>).</summary>
     public class NavigateFormEntry : FormEntry<string>

@@ -1,6 +1,6 @@
 using Xamarin.Forms;
 
-namespace Common.Controls.Form.Entries
+namespace Common.Controls.Form
 {
     /// <summary>A one-line text field.</summary>
     public class TextFormEntry : FormEntry<string>

@@ -1,7 +1,7 @@
 using System;
 using Xamarin.Forms;
 
-namespace Common.Controls.Form.Entries
+namespace Common.Controls.Form
 {
     /// <summary>A time of day under its label.</summary>
     public class TimeFormEntry : FormEntry<TimeSpan>

@@ -1,7 +1,7 @@
 using System.Windows.Input;
 using Xamarin.Forms;
 
-namespace Common.Views
+namespace Common.Controls
 {
     /// <summary>An action of a <see cref="BottomSheet"/>.</summary>
     public class BottomSheetButton

@@ -4,7 +4,7 @@ using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 
-namespace Common.Views
+namespace Common.Controls
 {
     /// <summary>A popup sheet of actions at the bottom of the screen; tapping an action closes the sheet and runs the action.</summary>
     public class BottomSheet : PopupPage

@@ -1,6 +1,6 @@
-namespace Common.Views
+namespace Common.Controls
 {
-    /// <summary>An item of a <see cref="SelectItemPage"/>: its name, detail, and the object it stands for (<see cref="Data"/> or <see cref="ID"/>).</summary>
+    /// <summary>An item of a <see cref="Views.SelectItemPage"/>: its name, detail, and the object it stands for (<see cref="Data"/> or <see cref="ID"/>).</summary>
     public class ListItem
     {
         public int ID { get; set; }
