@@ -18,6 +18,12 @@ namespace FMServer
 			c = customer;
 		}
 
+		// Every command starts with the user's sign-in token.
+		internal void Authenticate(string token)
+		{
+			c.UserForToken(token);
+		}
+
 		Building Building(int baseID)
 		{
 			return c.Buildings.FirstOrDefault(b => b.BIM_BuildingBaseID == baseID && baseID > 0) ?? throw new Fault("UnknownObject", "Unknown BIM building: " + baseID);

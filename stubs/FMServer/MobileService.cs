@@ -25,25 +25,17 @@ namespace FMServer
 
 		string ServiceUrl => baseUrl + "/c/" + c.Id;
 
-		// Every command but the error log needs a user of this customer.
-		public void Authenticate(string command)
+		// Every command but the error log needs a user of this customer: the one RequestInfo.Authentication "IdAuth:{token}" names.
+		internal void Authenticate(string command)
 		{
 			if (command != nameof(LogClientError))
-				me = UserForToken(requestInfo?.Authentication);
-		}
-
-		// The sign-in token names the user's e-mail: the e-mail is what follows the token's last ':' (a bare e-mail, "id:{e-mail}",
-		// and the request's "IdAuth:{token}" all resolve).
-		User UserForToken(string token)
-		{
-			var email = (token ?? "").Substring((token ?? "").LastIndexOf(':') + 1).Trim();
-			return (email.Contains("@") ? c.FindUser(email) : null) ?? throw new Fault("UnknownUser", "Unknown user: Wrong password");
+				me = c.UserForToken(requestInfo?.Authentication);
 		}
 
 		#region Users and login
 		public UserMobile LoginWithIdAuth(string auth)
 		{
-			return UserForToken(auth);
+			return c.UserForToken(auth);
 		}
 
 		public UserMobile CheckUserRights()

@@ -118,6 +118,7 @@ namespace FMServer
 					if (method == null)
 						return null;
 					(service as MobileService)?.Authenticate(name);
+					(service as BimProxy)?.Authenticate(command.Attribute("token")?.Value);
 					var arguments = method.GetParameters().Select(p => reader.GetValue(p.ParameterType, p.Name, Serializer.GetDBNull(), command, name)).ToArray();
 					object value;
 					try

@@ -123,9 +123,13 @@ namespace FMServer
 			return Math.Max(1000, ids.DefaultIfEmpty().Max() + 1);
 		}
 
-		public User FindUser(string email)
+		// The sign-in token names the user's e-mail: the e-mail is what follows the token's last ':' (a bare e-mail, the
+		// sign-in stand-in's "id:{e-mail}" and the request's "IdAuth:{token}" all resolve).
+		public User UserForToken(string token)
 		{
-			return Users.FirstOrDefault(u => string.Equals(u.Email, email, StringComparison.OrdinalIgnoreCase));
+			var email = (token ?? "").Substring((token ?? "").LastIndexOf(':') + 1).Trim();
+			return Users.FirstOrDefault(u => email.Contains("@") && string.Equals(u.Email, email, StringComparison.OrdinalIgnoreCase))
+				?? throw new Fault("UnknownUser", "Unknown user: Wrong password");
 		}
 
 		public Building Building(int id) => Store.Find(Buildings, x => x.MasterID, id, "building");
