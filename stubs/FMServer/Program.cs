@@ -9,7 +9,8 @@
 // Endpoints (RalsaRo RPC: POST {endpoint}/{Command}, see stubs/FMServer/COMMANDS.md):
 //   /ConfigService.aspx, /accountservice/configservice.aspx   GetConfigForCustomerId/Alias; the Config's ServiceUrl is
 //                                                             {this server}/c/{customer id}, so the app follows it here
-//   /AppVersionService.aspx                                   GetSupportLevelForAppVersion (levels from the seed's AppVersions)
+//   /AppVersionService.aspx                                   GetSupportLevelForAppVersion (levels from the seed's AppVersions;
+//                                                             the app's own version, 1.0.0 now, is listed Current)
 //   GET /fmopgaverversions.xml                                the FM app's versions: <versions><version platform current minimum/>
 //   /fm/service/Mobile/MobileService.aspx                     MobileService for RequestInfo.CustomerId (before any config)
 //   /c/{customer id}/Mobile/MobileService.aspx                MobileService of that customer
@@ -17,8 +18,9 @@
 //   GET /c/{customer id}/files/{document|photo|drawing|report|backup}/{id}/{name}   the files the answers link to
 // Anything else is HTTP 404.
 //
-// Sign-in: the app signs in at the sign-in stand-in, which hands it a token naming the user's e-mail; MobileService reads
-// the e-mail as the text after the token's last ':' (RequestInfo.Authentication "IdAuth:{token}", LoginWithIdAuth's auth).
+// Sign-in: the app signs in at the sign-in stand-in, which hands it the token "id:{e-mail}"; MobileService and the BIM proxy
+// read the e-mail as the text after the token's last ':' (RequestInfo.Authentication "IdAuth:{token}", LoginWithIdAuth's
+// auth, the BIM commands' token).
 // Passwords are not checked here: the seed's users have none, the sign-in stand-in takes any.
 //
 // Errors (Result other than Success, Message says what): UnknownUser ("Unknown user: Wrong password": the token names no
