@@ -11,11 +11,11 @@ namespace Common.Converters
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            if (value == null)
-            {
-                return Color.Default;
-            }
-            uint argb = System.Convert.ToUInt32(value, CultureInfo.InvariantCulture);
+            return value == null ? Color.Default : UIntToColor(System.Convert.ToUInt32(value, CultureInfo.InvariantCulture));
+        }
+
+        public static Color UIntToColor(uint argb)
+        {
             int alpha = (int)(argb >> 24);
             return Color.FromRgba((int)((argb >> 16) & 0xFF), (int)((argb >> 8) & 0xFF), (int)(argb & 0xFF), alpha == 0 ? 255 : alpha);
         }

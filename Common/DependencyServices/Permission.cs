@@ -5,6 +5,7 @@ namespace Common.DependencyServices
         Camera,
         Location,
         Storage,
+        Write,
         Network,
         Notification
     }

@@ -22,7 +22,9 @@ namespace Common.Extensions
             return OnMainThread(() => navigation.NavigationStack.Count > 1 ? navigation.PopAsync(animated) : Task.CompletedTask);
         }
 
-        public static Task PushModalAsyncFixed(this INavigation navigation, Page page, bool animated = true)
+        /// <param name="pageSheet">iOS shows the page as a sheet over the one below unless this is false; Android always shows
+        /// modal pages full screen.</param>
+        public static Task PushModalAsyncFixed(this INavigation navigation, Page page, bool animated = true, bool pageSheet = true)
         {
             return OnMainThread(() => navigation.ModalStack.Contains(page) ? Task.CompletedTask : navigation.PushModalAsync(page, animated));
         }

@@ -13,14 +13,23 @@ namespace Common.Models
 
         public string Caption { get; set; }
 
+        /// <summary>Shows the lock mark over the file: it can no longer be changed.</summary>
+        public bool ShowOverlayImage { get; set; }
+
         public byte[] FileBytes => File.ReadAllBytes(FilePath);
+
+        /// <summary>The image shown over the file, or null.</summary>
+        public string GetOverlayImage()
+        {
+            return ShowOverlayImage ? "Lock.png" : null;
+        }
 
         public static DocumentFile FromPhotoFile(PhotoFile photo)
         {
             return new DocumentFile
             {
                 FilePath = photo.ImageFilePath,
-                ThumbnailPath = photo.ThumbnailPath ?? photo.ImageFilePath,
+                ThumbnailPath = photo.ThumbnailPath,
                 Caption = photo.Caption
             };
         }

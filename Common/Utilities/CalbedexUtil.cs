@@ -51,7 +51,7 @@ namespace Common.Utilities
 
         #region Error reporting
 
-        public static void ReportError(Exception exception, params string[] info)
+        public static void ReportError(this Exception exception, params string[] info)
         {
             if (exception == null)
             {

@@ -11,12 +11,16 @@ namespace Common.Utilities
     {
         static readonly TimeSpan DoubleTapInterval = TimeSpan.FromMilliseconds(500);
 
-        readonly Action execute;
+        readonly Action<object> execute;
         DateTime lastExecuted = DateTime.MinValue;
 
         public event EventHandler CanExecuteChanged;
 
-        public ClickCommand(Action execute)
+        public ClickCommand(Action execute) : this(_ => execute())
+        {
+        }
+
+        public ClickCommand(Action<object> execute)
         {
             this.execute = execute;
         }
@@ -34,7 +38,7 @@ namespace Common.Utilities
                 return;
             }
             lastExecuted = now;
-            execute();
+            execute(parameter);
         }
     }
 }

@@ -30,12 +30,12 @@ namespace Common.Utilities
             }
         }
 
-        public static string Translate(string key, params object[] args)
+        public static string Translate(this string key, params object[] args)
         {
             return Format(Lookup(key, true), args);
         }
 
-        public static string T(string key, params object[] args)
+        public static string T(this string key, params object[] args)
         {
             return Translate(key, args);
         }

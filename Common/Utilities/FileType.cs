@@ -1,0 +1,14 @@
+namespace Common.Utilities
+{
+    public enum FileType
+    {
+        Unknown,
+        Jpeg,
+        JPEG = Jpeg,
+        Png,
+        Gif,
+        PDF,
+        HTML,
+        Text
+    }
+}
