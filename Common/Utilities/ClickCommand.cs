@@ -9,9 +9,8 @@ namespace Common.Utilities
     /// </summary>
     public class ClickCommand : ICommand
     {
-        static readonly TimeSpan DoubleTapInterval = TimeSpan.FromMilliseconds(500);
-
         readonly Action<object> execute;
+        readonly TimeSpan doubleTapInterval;
         DateTime lastExecuted = DateTime.MinValue;
 
         public event EventHandler CanExecuteChanged;
@@ -20,9 +19,11 @@ namespace Common.Utilities
         {
         }
 
-        public ClickCommand(Action<object> execute)
+        /// <param name="doubleTapMilliseconds">How long after a tap another is ignored.</param>
+        public ClickCommand(Action<object> execute, int doubleTapMilliseconds = 500)
         {
             this.execute = execute;
+            doubleTapInterval = TimeSpan.FromMilliseconds(doubleTapMilliseconds);
         }
 
         public bool CanExecute(object parameter)
@@ -33,7 +34,7 @@ namespace Common.Utilities
         public void Execute(object parameter)
         {
             var now = DateTime.UtcNow;
-            if (now - lastExecuted < DoubleTapInterval)
+            if (now - lastExecuted < doubleTapInterval)
             {
                 return;
             }

@@ -19,6 +19,8 @@ namespace Common.Utilities
 
         public static void ReportError(Task task) => CalbedexUtil.ReportError(task);
 
+        public static void ReportError(string error) => CalbedexUtil.ReportError(error);
+
         public static bool ContainsWords(string searchString, params string[] texts) => CalbedexUtil.ContainsWords(searchString, texts);
 
         static uint ToUint(Color color)

@@ -48,6 +48,11 @@ namespace Common.Utilities
             }
         }
 
+        public static FileClass GetFileClass(string fileName)
+        {
+            return GetFileClass(GetFileType(fileName));
+        }
+
         /// <summary>The name of the icon image for files of the type.</summary>
         public static string GetFileIcon(FileType fileType)
         {

@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using Common.DependencyServices;
 using Common.Models;
 using Plugin.Geolocator;
 using Plugin.Geolocator.Abstractions;
@@ -81,7 +82,7 @@ namespace Common.Utilities
         /// </summary>
         public async Task<GeoPosition> GetLocation()
         {
-            bool granted = await PermissionUtil.CheckPermission(DependencyServices.Permission.Location);
+            bool granted = await PermissionUtil.CheckPermission(Permission.Location);
             if (granted != permissionGranted)
             {
                 permissionGranted = granted;

@@ -17,8 +17,8 @@ namespace Common.Caching.Synchronization
     {
         static readonly JsonSerializerSettings SerializerSettings = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto };
 
-        static Outbox<T> instance;
-        public static Outbox<T> Instance => instance ?? (instance = new Outbox<T>());
+        static readonly Lazy<Outbox<T>> instance = new Lazy<Outbox<T>>(() => new Outbox<T>());
+        public static Outbox<T> Instance => instance.Value;
 
         readonly List<KeyValuePair<int, T>> actions = new List<KeyValuePair<int, T>>();
         readonly object sync = new object();

@@ -1,5 +1,3 @@
-using Common.Utilities;
-
 namespace Common.Caching.Synchronization
 {
     /// <summary>
@@ -7,20 +5,13 @@ namespace Common.Caching.Synchronization
     /// </summary>
     static class OutboxDatabase
     {
-        static ExtendedSQLiteConnection connection;
-
-        internal static ExtendedSQLiteConnection Connection
+        static readonly System.Lazy<ExtendedSQLiteConnection> connection = new System.Lazy<ExtendedSQLiteConnection>(() =>
         {
-            get
-            {
-                if (connection == null)
-                {
-                    var database = Utilities.Utilities.GetDatabase("Outbox.db3", false);
-                    database.CreateTable<OutboxEntry>();
-                    connection = database;
-                }
-                return connection;
-            }
-        }
+            var database = Utilities.Utilities.GetDatabase("Outbox.db3", false);
+            database.CreateTable<OutboxEntry>();
+            return database;
+        });
+
+        internal static ExtendedSQLiteConnection Connection => connection.Value;
     }
 }

@@ -1,8 +1,7 @@
 using System.Threading.Tasks;
-using Common.DependencyServices;
 using Xamarin.Forms;
 
-namespace Common.Utilities
+namespace Common.DependencyServices
 {
     public static class PermissionUtil
     {
