@@ -251,7 +251,7 @@ namespace Common.Droid.ARCore
 
                 try
                 {
-                    Frame frame = session.Update();
+                    var frame = session.Update();
                     Camera cam = frame.Camera;
                     float[] cameraProjectionMatrix = new float[16];
                     cam.GetProjectionMatrix(cameraProjectionMatrix, 0, 0.1f, 200f);
@@ -271,7 +271,7 @@ namespace Common.Droid.ARCore
             }
             try
             {
-                Frame frame = session.Update();
+                var frame = session.Update();
                 Camera cam = frame.Camera;
                 Pose pose = cam.Pose;
                 if (cam.TrackingState == TrackingState.Tracking)

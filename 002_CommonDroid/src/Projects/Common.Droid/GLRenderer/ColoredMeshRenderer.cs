@@ -258,7 +258,7 @@ namespace Common.Droid.GLRenderer
 
         private int CreateGLArrayBuffer(Float2[] array)
         {
-            GL.GenBuffers(1, out var result);
+            GL.GenBuffers(1, out int result);
             GL.BindBuffer(BufferTarget.ArrayBuffer, result);
             GL.BufferData(BufferTarget.ArrayBuffer, (IntPtr)(array.Length * 4 * 2), array, BufferUsage.StaticDraw);
             GL.BindBuffer(BufferTarget.ArrayBuffer, 0);

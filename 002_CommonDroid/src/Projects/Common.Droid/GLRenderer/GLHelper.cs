@@ -92,7 +92,7 @@ namespace Common.Droid.GLRenderer
 				throw new Exception(string.Format("Resource ending with {0} not found.", resourceFileName));
 
 			if (resourceNames.Count() > 1)
-				throw new Exception(string.Format("Multiple resources ending with {0} found: {1}{2}", resourceFileName, Environment.NewLine, string.Join(Environment.NewLine, resourceNames)));
+				throw new Exception(string.Format("Multiple resources ending with {0} found: {1}{2}", resourceFileName, System.Environment.NewLine, string.Join(System.Environment.NewLine, resourceNames)));
 
 			return assembly.GetManifestResourceStream(resourceNames.Single());
 		}
