@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Newtonsoft.Json;
@@ -7,8 +8,9 @@ using Xamarin.Forms;
 namespace Common.Models
 {
     /// <summary>
-    /// Settings kept in the application's properties: every public property with a setter, of the object itself and the
-    /// static ones of the type given, each stored as JSON under the prefix, the type name and the property name.
+    /// Settings kept in the application's properties: the public auto-properties and fields of the object itself, and the
+    /// static ones of the type given, each stored as JSON under the prefix, the type name and the member name. Properties
+    /// computed from others and the settings' own instance are left out.
     /// </summary>
     public class SettingsBase
     {
@@ -28,13 +30,13 @@ namespace Common.Models
             {
                 return;
             }
-            foreach (var (property, target) in GetSettings())
+            foreach (var setting in GetSettings())
             {
-                if (properties.TryGetValue(GetKey(property), out object value) && value is string json)
+                if (properties.TryGetValue(GetKey(setting.Member), out object value) && value is string json)
                 {
                     try
                     {
-                        property.SetValue(target, JsonConvert.DeserializeObject(json, property.PropertyType));
+                        setting.Set(JsonConvert.DeserializeObject(json, setting.Type));
                     }
                     catch (JsonException)
                     {
@@ -50,27 +52,56 @@ namespace Common.Models
             {
                 return;
             }
-            foreach (var (property, target) in GetSettings())
+            foreach (var setting in GetSettings())
             {
-                application.Properties[GetKey(property)] = JsonConvert.SerializeObject(property.GetValue(target));
+                application.Properties[GetKey(setting.Member)] = JsonConvert.SerializeObject(setting.Get());
             }
             application.SavePropertiesAsync();
         }
 
-        string GetKey(PropertyInfo property)
+        string GetKey(MemberInfo member)
         {
-            return Prefix + property.DeclaringType.Name + "." + property.Name;
+            return Prefix + member.DeclaringType.Name + "." + member.Name;
         }
 
-        System.Collections.Generic.IEnumerable<(PropertyInfo, object)> GetSettings()
+        IEnumerable<Setting> GetSettings()
         {
-            var instanceProperties = GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance)
-                .Where(p => p.CanRead && p.CanWrite && p.GetIndexParameters().Length == 0 && p.DeclaringType != typeof(SettingsBase))
-                .Select(p => (p, (object)this));
-            var staticProperties = (staticType ?? GetType()).GetProperties(BindingFlags.Public | BindingFlags.Static)
-                .Where(p => p.CanRead && p.CanWrite)
-                .Select(p => (p, (object)null));
-            return instanceProperties.Concat(staticProperties);
+            var instanceType = GetType();
+            return GetSettings(instanceType, BindingFlags.Instance, this)
+                .Concat(GetSettings(staticType ?? instanceType, BindingFlags.Static, null))
+                .Where(s => s.Member.DeclaringType != typeof(SettingsBase) && !typeof(SettingsBase).IsAssignableFrom(s.Type));
+        }
+
+        static IEnumerable<Setting> GetSettings(Type type, BindingFlags kind, object target)
+        {
+            foreach (var property in type.GetProperties(BindingFlags.Public | kind))
+            {
+                var backingField = property.DeclaringType.GetField("<" + property.Name + ">k__BackingField", BindingFlags.NonPublic | kind);
+                if (backingField != null && property.CanWrite)
+                {
+                    yield return new Setting(property, property.PropertyType, () => property.GetValue(target), v => property.SetValue(target, v));
+                }
+            }
+            foreach (var field in type.GetFields(BindingFlags.Public | kind).Where(f => !f.IsInitOnly && !f.IsLiteral))
+            {
+                yield return new Setting(field, field.FieldType, () => field.GetValue(target), v => field.SetValue(target, v));
+            }
+        }
+
+        class Setting
+        {
+            public Setting(MemberInfo member, Type type, Func<object> get, Action<object> set)
+            {
+                Member = member;
+                Type = type;
+                Get = get;
+                Set = set;
+            }
+
+            public MemberInfo Member { get; }
+            public Type Type { get; }
+            public Func<object> Get { get; }
+            public Action<object> Set { get; }
         }
     }
 }
