@@ -77,7 +77,7 @@ namespace Common.Caching
             }
 
             bool stale = !lastUpdate.HasValue || DateTime.Now - lastUpdate.Value > TimeLimit;
-            if ((stale || ignoreTimelimit || force || updateData) && !Updating)
+            if (stale || ignoreTimelimit || force || updateData)
             {
                 UpdateFailed = false;
                 Updating = true;

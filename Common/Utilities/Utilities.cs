@@ -11,6 +11,14 @@ namespace Common.Utilities
     {
         const string SupportUrl = "https://www.calbedex.com/support";
 
+        /// <summary>The header of a group in a grouped list: the group's name.</summary>
+        public static DataTemplate ListGroupHeaderTemplate { get; } = new DataTemplate(() =>
+        {
+            var cell = new TextCell { TextColor = CalbedexUtil.CardSecondaryColor };
+            cell.SetBinding(TextCell.TextProperty, nameof(ViewModels.ItemGroup.Name));
+            return cell;
+        });
+
         /// <summary>
         /// Makes an http URL https, except for local hosts (loopback and private networks), which serve plain http.
         /// </summary>
