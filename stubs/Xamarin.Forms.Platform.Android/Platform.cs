@@ -9,14 +9,15 @@ using AColor = Android.Graphics.Color;
 
 namespace Xamarin.Forms
 {
+	/// <summary>[assembly: ExportRenderer(typeof(element), typeof(renderer))], as in Xamarin.Forms; the Registrar keeps the renderer as the handler of the element type.</summary>
 	[AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
 	public sealed class ExportRendererAttribute : HandlerAttribute
 	{
-		public ExportRendererAttribute(Type handler, Type target) : base(handler, target)
+		public ExportRendererAttribute(Type handler, Type target) : base(target, handler)
 		{
 		}
 
-		public ExportRendererAttribute(Type handler, Type target, Type[] supportedVisuals) : base(handler, target, supportedVisuals)
+		public ExportRendererAttribute(Type handler, Type target, Type[] supportedVisuals) : base(target, handler, supportedVisuals)
 		{
 		}
 	}
@@ -24,7 +25,7 @@ namespace Xamarin.Forms
 	[AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
 	public sealed class ExportCellAttribute : HandlerAttribute
 	{
-		public ExportCellAttribute(Type handler, Type target) : base(handler, target)
+		public ExportCellAttribute(Type handler, Type target) : base(target, handler)
 		{
 		}
 	}
