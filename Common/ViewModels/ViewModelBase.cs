@@ -1,4 +1,3 @@
-using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Windows.Input;
@@ -11,8 +10,6 @@ namespace Common.ViewModels
     public class ViewModelBase : INotifyPropertyChanged
     {
         public event PropertyChangedEventHandler PropertyChanged;
-
-        public event EventHandler StatusChanged;
 
         public INavigation Navigation { get; set; }
 
@@ -139,57 +136,67 @@ namespace Common.ViewModels
         #region Status
 
         /// <summary>
-        /// Shows the no-data text when <see cref="NoData"/> is set and nothing is loading, and tells listeners.
+        /// Shows the no-data text when <see cref="NoData"/> is set and nothing is loading.
         /// </summary>
         protected void SetStatusChanged()
         {
             ShowNoData = NoData && !IsBusy;
-            StatusChanged?.Invoke(this, EventArgs.Empty);
         }
 
         /// <summary>
-        /// Sets the status texts from the state of a load: loading hides them, a failed load shows the error text,
-        /// otherwise <paramref name="noDataMessage"/> is shown when <see cref="NoData"/> is set.
+        /// Sets the status texts from the state of a load: loading hides them, a failed load shows the error text when
+        /// there is no data, otherwise <paramref name="noDataMessage"/> is shown when <see cref="NoData"/> is set.
         /// </summary>
-        /// <param name="setMessageAndIconAndShowStateInCell">The state is shown on the page even while old data is shown.</param>
+        /// <param name="setMessageAndIconAndShowStateInCell">The error text is also set when old data is shown, for the
+        /// page's own status cell; the no-data text still only covers the page without data.</param>
         protected void UpdateNoData(bool failed, bool loading, string noDataMessage, string noDataDetail = "", bool setMessageAndIconAndShowStateInCell = false)
         {
             if (!loading)
             {
                 IsPullingToRefresh = false;
             }
-            if (loading)
-            {
-                ShowNoData = false;
-            }
-            else if (failed && (NoData || setMessageAndIconAndShowStateInCell))
-            {
-                NoDataText = CalbedexUtil.GetErrorText();
-                NoDataDetail = "";
-                ShowNoData = true;
-            }
-            else if (NoData)
-            {
-                NoDataText = noDataMessage;
-                NoDataDetail = noDataDetail;
-                ShowNoData = true;
-            }
-            else
-            {
-                ShowNoData = false;
-            }
-            StatusChanged?.Invoke(this, EventArgs.Empty);
+            SetNoDataState(failed, loading, noDataMessage, noDataDetail, setMessageAndIconAndShowStateInCell);
         }
 
         protected void UpdateNoData(ProgramCacheBase cache, bool showLoading = false, string noDataMessage = null, string noDataDetail = "", bool setMessageAndIconAndShowStateInCell = false)
         {
             IsBusy = cache.Updating;
-            UpdateNoData(cache.UpdateFailed, showLoading && cache.Updating, noDataMessage, noDataDetail, setMessageAndIconAndShowStateInCell);
+            if (!cache.Updating)
+            {
+                IsPullingToRefresh = false;
+            }
+            SetNoDataState(cache.UpdateFailed, showLoading && cache.Updating, noDataMessage, noDataDetail, setMessageAndIconAndShowStateInCell);
         }
 
         protected void UpdateNoData(ProgramCacheBase cache, bool showLoading, string dataName)
         {
             UpdateNoData(cache, showLoading, dataName, "");
+        }
+
+        void SetNoDataState(bool failed, bool loading, string noDataMessage, string noDataDetail, bool setMessageWithData)
+        {
+            if (loading)
+            {
+                ShowNoData = false;
+            }
+            else if (failed)
+            {
+                if (NoData || setMessageWithData)
+                {
+                    NoDataText = CalbedexUtil.GetErrorText();
+                    NoDataDetail = "";
+                }
+                ShowNoData = NoData;
+            }
+            else
+            {
+                if (NoData)
+                {
+                    NoDataText = noDataMessage;
+                    NoDataDetail = noDataDetail;
+                }
+                ShowNoData = NoData;
+            }
         }
 
         #endregion
