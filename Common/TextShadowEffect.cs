@@ -1,0 +1,22 @@
+using Xamarin.Forms;
+
+namespace Common
+{
+    /// <summary>
+    /// A shadow behind a label's text, drawn by the platform's effect "Calbedex.TextShadowEffect".
+    /// </summary>
+    public class TextShadowEffect : RoutingEffect
+    {
+        public TextShadowEffect() : base("Calbedex.TextShadowEffect")
+        {
+        }
+
+        public float Radius { get; set; }
+
+        public float DistanceX { get; set; }
+
+        public float DistanceY { get; set; }
+
+        public Color Color { get; set; }
+    }
+}
