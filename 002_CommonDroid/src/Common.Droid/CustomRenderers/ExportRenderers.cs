@@ -19,6 +19,8 @@ using Xamarin.Forms;
 [assembly: ExportRenderer(typeof(Image), typeof(CustomImageRenderer))]
 [assembly: ExportRenderer(typeof(CustomListView), typeof(CustomListViewRenderer))]
 [assembly: ExportRenderer(typeof(BorderlessImageButton), typeof(BorderlessImageButtonRenderer))]
+[assembly: ExportRenderer(typeof(QrScannerView), typeof(QrScannerViewRenderer))]
+[assembly: ExportRenderer(typeof(CameraPreview), typeof(CameraPreviewRenderer))]
 [assembly: ExportCell(typeof(FileStoreCell), typeof(FileStoreCellRenderer))]
 [assembly: ExportCell(typeof(ListItemCell), typeof(ListItemCellRenderer))]
 [assembly: ExportCell(typeof(TreeViewCell), typeof(TreeViewCellRenderer))]
