@@ -10,9 +10,10 @@ namespace Common.Extensions
         /// <summary>Run when the title in the navigation bar is tapped.</summary>
         public static readonly BindableProperty ToolbarTitleCommandProperty = BindableProperty.CreateAttached("ToolbarTitleCommand", typeof(ICommand), typeof(PageExtensions), null);
 
-        /// <summary>Lets the view model navigate from the page.</summary>
+        /// <summary>Makes the view model the page's binding context and lets it navigate from the page.</summary>
         public static void SetViewModel(this Page page, ViewModelBase viewModel)
         {
+            page.BindingContext = viewModel;
             viewModel.Navigation = page.Navigation;
         }
 
