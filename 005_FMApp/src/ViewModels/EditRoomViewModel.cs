@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
 using Xamarin.Forms;
-using FM.Common.Controls.Form;
 
 namespace FMApp.Common.ViewModels
 {

@@ -5,7 +5,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using FM.Service;
 using FM.Common.Caching;
-using FM.ViewModels;
 using FM.Common.ViewModels;
 using Common.Views;
 using Common.Models;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
 using Common.Utilities;
-using Common.ViewModels.Contact;
 using Common.Extensions;
 
 namespace Common.Views

@@ -11,7 +11,6 @@ using Common.Utilities;
 using Common.DependencyServices;
 using System.Xml.Linq;
 using Common.Extensions;
-using FM.Common.Utilities;
 using FM.Common.Controls;
 using FM.Common;
 using FMApp.Common.ViewModels;

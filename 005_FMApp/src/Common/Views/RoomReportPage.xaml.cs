@@ -5,10 +5,11 @@ using Common.Extensions;
 
 namespace FMApp.Common.Views
 {
-    public class RoomReportPage : FMAppReportPage
+    public partial class RoomReportPage : FMAppReportPage
     {
         public RoomReportPage(int masterId, string title) : base(new RoomReportViewModel(masterId, title))
         {
+            InitializeComponent();
             RoomViewModel = (RoomReportViewModel)ViewModel;
             RoomViewModel.RoomDeleted += RoomViewModel_RoomDeleted;
             RoomViewModel.RoomEdited += RoomViewModel_RoomEdited;

@@ -435,7 +435,7 @@ namespace Common.Views
 
 
             var localDrawingInfo = (
-                drawings?.Select(x => FloorItem.From(x, floorStatus: "")).OrderByDescending(x => x.FloorNumber)
+                drawings?.Select(x => FloorItem.From(x, false, false)).OrderByDescending(x => x.FloorNumber)
                 ?? new List<FloorItem>()
             ).ToList();
 

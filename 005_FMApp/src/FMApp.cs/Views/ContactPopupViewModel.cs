@@ -1,5 +1,4 @@
 using Common.DependencyServices;
-using Common.Services;
 using Common.Utilities;
 using Common.ViewModels;
 using FM.Common.Caching;

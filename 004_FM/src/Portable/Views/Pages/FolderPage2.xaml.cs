@@ -10,10 +10,8 @@ using Common.Views;
 using BimServer.Rendering;
 using System.Threading.Tasks;
 using Plugin.Connectivity;
-using Common.Offline;
 using Newtonsoft.Json;
 using Common.Controls.Cells;
-using RalsaRo.NetStandard.Utilities;
 
 namespace FM.ModuleFileStore.Views {
     public partial class FolderPage : ExtendedContentPage {
@@ -66,7 +64,7 @@ namespace FM.ModuleFileStore.Views {
 				return;
 			}
 
-			var page = await FileStoreUtilities.GetFilePage(item, showTitleButton: false);
+			var page = await FileStoreUtilities.GetFilePage(item, false);
 
 			if (page is GalleryPage gp) {
 				gp.Closed += FolderPage_Closed;	

@@ -5,7 +5,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Rg.Plugins.Popup.Extensions;
 using FMApp.Common.ViewModels;
-using FMApp.Common.Interfaces;
 using FM.Service;
 using Common.Utilities;
 using Common.Extensions;

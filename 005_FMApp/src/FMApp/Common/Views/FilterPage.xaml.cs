@@ -14,7 +14,6 @@ using Xamarin.Forms.Xaml;
 using Common.Controls.Form;
 using Common.Extensions;
 using Common.Utilities;
-using FM.Service.Database;
 using FMApp.Common.Models;
 using RalsaRo.Geometry2D;
 using FM.Common.Views;

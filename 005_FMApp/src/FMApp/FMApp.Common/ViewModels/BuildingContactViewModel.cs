@@ -7,7 +7,7 @@ using Xamarin.Forms;
 using FM.Service;
 using FMApp.Common.ViewModels;
 using FM.Common.Caching;
-using FMApp.Common.Views.BuildingContactPage;
+using static FMApp.Common.Views.BuildingContactPage;
 
 namespace FMApp.Common.ViewModels
 {

@@ -5,11 +5,9 @@ using Common.Caching.Synchronization;
 using Common.Utilities;
 using FM.Assets.Caching;
 using FM.Common.Caching;
-using FM.Common.LocalDatabase;
 using FM.PreventiveMaintenance.Caching;
 using FM.Service;
 using FMApp.Common.Helpers;
-using FMApp.Common.Views.WorkOrderPage;
 using Xamarin.Forms;
 
 namespace FMApp.Common.ViewModels

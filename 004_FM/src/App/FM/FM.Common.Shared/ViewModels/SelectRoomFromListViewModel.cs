@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Common.Caching;
-using Common.Geometry;
 using Common.Utilities;
 using Common.ViewModels;
 using RalsaRo.Geometry2D;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Common.Caching;
-using RalsaRo.Tasks;
 using FM.Controls;
 using FM.Service;
 using SQLite;

@@ -6,11 +6,8 @@ using FMApp.Common.ViewModels;
 using System;
 using Xamarin.Forms;
 using FMApp.Common.Views;
-using Common.Caching.Webservice.Data;
 using Common.Extensions;
-using FMApp.Common.Utilities;
 using Common.Models;
-using Common.Services;
 
 namespace FMApp.Buildings.Views
 {

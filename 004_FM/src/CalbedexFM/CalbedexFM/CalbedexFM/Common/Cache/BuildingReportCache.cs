@@ -2,7 +2,6 @@ using Xamarin.Forms;
 using Common;
 using Common.Caching;
 using FM.Service;
-using Common.Sync;
 
 namespace FM.Common.Caching
 {

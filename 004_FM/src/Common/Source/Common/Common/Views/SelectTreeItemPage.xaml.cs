@@ -5,10 +5,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Common;
 
-using Common.Module;
 using Common.Utilities;
-using Common.Controls.Grid;
-using RalsaRo.NetStandard.Correspondence;
 
 namespace FM.Common.Views
 {
