@@ -65,9 +65,9 @@ namespace FMServer
 		public string PrintPdfReport(int masterID, CalbedexFmObjectTypeEnum objectType, bool isInternal)
 		{
 			ViewReport report;
-			if (objectType == CalbedexFmObjectTypeEnum.OAM_WorkOrder)
+			if (IsWorkOrder(objectType))
 				report = WorkOrderReport(c.WorkOrder(masterID)).Report;
-			else if (objectType == CalbedexFmObjectTypeEnum.OAM_HelpDeskEntry)
+			else if (IsTicket(objectType))
 				report = TicketReport(c.Ticket(masterID)).Report;
 			else if (IsAsset(objectType))
 				report = GetAssetReport(masterID).Report;

@@ -1,5 +1,5 @@
 // Stands in for the Calbedex FM MobileService, tickets and helpdesk: topics, ticket filter items, ticket list items and
-// the ticket report, and the helpdesk layer fields.
+// the ticket report, the helpdesk layer fields, and the changes the app's TicketAction and HelpDeskAction send.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -34,6 +34,109 @@ namespace FMServer
 				return item;
 			}).ToList();
 		}
+
+		#region Changes
+		static readonly HelpDeskStatusEnum[] ClosedTicket = { HelpDeskStatusEnum.Completed, HelpDeskStatusEnum.Rejected, HelpDeskStatusEnum.Cancelled };
+
+		// A ticket made or changed in the app; its Action says what: Edit (or a new ticket), Start, Reject, Delete or a message.
+		public bool UpdateTicket(TicketMobile ticket)
+		{
+			var stored = c.Tickets.FirstOrDefault(t => ticket.MasterID > 0 ? t.MasterID == ticket.MasterID : !string.IsNullOrEmpty(t.GUID) && t.GUID == ticket.GUID);
+			if (stored == null && ticket.MasterID > 0)
+				throw new Fault("UnknownObject", "Unknown ticket: " + ticket.MasterID);
+			if (stored != null && ticket.MasterID == 0)
+				return true;
+			if (stored == null)
+			{
+				stored = NewTicket();
+				Copy(ticket, stored, nameof(TicketMobile.MasterID), nameof(TicketMobile.HDStatus), nameof(TicketMobile.Photos), nameof(TicketMobile.RegisteredBy), nameof(TicketMobile.DeadlineDaysAfter));
+				Reported(stored, ticket.Photos);
+				return true;
+			}
+			if (ClosedTicket.Contains(stored.HDStatus))
+				throw new Fault("InvalidOperation", "Ticket " + stored.Number + " is closed");
+
+			switch (ticket.Action)
+			{
+				case WorkOrderActionEnum.Delete:
+					c.Tickets.Remove(stored);
+					break;
+				case WorkOrderActionEnum.Start:
+				case WorkOrderActionEnum.StartHelpDesk:
+					stored.HDStatus = HelpDeskStatusEnum.Started;
+					stored.Log.Add(Entry("Started by", null));
+					break;
+				case WorkOrderActionEnum.Reject:
+				case WorkOrderActionEnum.RejectHelpDesk:
+					stored.HDStatus = HelpDeskStatusEnum.Rejected;
+					stored.Log.Add(Entry("Rejected by", ticket.MessageToReporter, ticket.Photos));
+					if (!string.IsNullOrEmpty(ticket.InternalRejectionText))
+					{
+						var reason = Entry("Reason for rejection", ticket.InternalRejectionText);
+						reason.Internal = true;
+						stored.Log.Add(reason);
+					}
+					break;
+				case WorkOrderActionEnum.SendMessageToReporter:
+					stored.Log.Add(Entry("Message to reporter from", ticket.MessageToReporter, ticket.Photos));
+					break;
+				default:
+					CheckPlacement(ticket.RelatedBuildingMasterID, ticket.RelatedRoomMasterID, ticket.RelatedBuildingPartMasterID);
+					Copy(ticket, stored, nameof(TicketMobile.MasterID), nameof(TicketMobile.HDStatus), nameof(TicketMobile.Photos), nameof(TicketMobile.GUID), nameof(TicketMobile.RegisteredBy));
+					stored.TopicName = Store.Find(c.Topics, t => t.MasterId, stored.TopicMasterID, "topic").Name;
+					stored.Log.Add(Entry("Changed by", null, ticket.Photos));
+					break;
+			}
+			return true;
+		}
+
+		// A helpdesk request: a new ticket on the topic and the object it was reported on.
+		public bool UpdateHelpDesk(HelpDeskMobile helpDesk)
+		{
+			if (helpDesk.MasterID > 0)
+				throw new Fault("InvalidOperation", "Helpdesk requests can only be registered");
+			var topic = Store.Find(c.Topics, t => t.MasterId, helpDesk.TopicMasterId, "topic");
+			CheckPlacement(helpDesk.RelatedBuildingMasterID, helpDesk.RelatedRoomMasterID, helpDesk.RelatedBuildingPartMasterID);
+			var stored = NewTicket();
+			stored.TopicMasterID = topic.MasterId;
+			stored.Description = helpDesk.Description;
+			stored.PlacementDescription = helpDesk.PlacementDescription;
+			stored.RelatedBuildingMasterID = helpDesk.RelatedBuildingMasterID;
+			stored.RelatedRoomMasterID = helpDesk.RelatedRoomMasterID;
+			stored.RelatedBuildingPartMasterID = helpDesk.RelatedBuildingPartMasterID;
+			stored.LotMasterID = helpDesk.LotMasterID;
+			stored.Latitude = helpDesk.Latitude;
+			stored.Longitude = helpDesk.Longitude;
+			stored.AssignedSectionMasterID = helpDesk.AssignedSectionMasterID;
+			stored.AssignedUserMasterID = helpDesk.AssignedUserMasterID;
+			stored.ContactPersons = helpDesk.ContactPersons;
+			Reported(stored, helpDesk.Photos);
+			return true;
+		}
+
+		Ticket NewTicket()
+		{
+			var ticket = new Ticket { MasterID = c.NextId(), Created = DateTime.UtcNow, HDStatus = HelpDeskStatusEnum.New, DeadlineDaysAfter = 3, LayerData = new List<LayerFieldInstanceMobile>() };
+			ticket.Number = "T-" + ticket.MasterID;
+			ticket.GUID = Guid.NewGuid().ToString();
+			return ticket;
+		}
+
+		// Completes a new ticket with what the server knows (topic, reporter, placement names) and stores it.
+		void Reported(Ticket ticket, List<MobilePhoto> photos)
+		{
+			ticket.TopicName = Store.Find(c.Topics, t => t.MasterId, ticket.TopicMasterID, "topic").Name;
+			ticket.RegisteredBy = me.Name;
+			ticket.UserName = me.Name;
+			ticket.UserEmail = me.Email;
+			ticket.UserPhoneNo = me.PhoneNumber;
+			ticket.BuildingName = BuildingOrNull(ticket.RelatedBuildingMasterID)?.Name;
+			ticket.RoomName = RoomOrNull(ticket.RelatedRoomMasterID) is Room room ? RoomName(room) : null;
+			ticket.BuildingPartName = AssetOrNull(ticket.RelatedBuildingPartMasterID)?.Name;
+			ticket.Log.Add(Entry("Reported by", null, photos));
+			c.Tickets.Add(ticket);
+		}
+		#endregion
 
 		static DateTime Deadline(Ticket t) => t.Created.AddDays(t.DeadlineDaysAfter);
 

@@ -125,6 +125,19 @@ namespace FMServer
 		#endregion
 
 		#region Report
+		static bool IsWorkOrder(CalbedexFmObjectTypeEnum type) => type == CalbedexFmObjectTypeEnum.OAM_WorkOrder || type == CalbedexFmObjectTypeEnum.WorkOrderMobile || type == CalbedexFmObjectTypeEnum.WorkOrder;
+
+		static bool IsTicket(CalbedexFmObjectTypeEnum type) => type == CalbedexFmObjectTypeEnum.OAM_HelpDeskEntry || type == CalbedexFmObjectTypeEnum.TicketMobile || type == CalbedexFmObjectTypeEnum.Ticket;
+
+		public ResponsePMReport GetPMReport(int masterID, CalbedexFmObjectTypeEnum objectType)
+		{
+			if (IsWorkOrder(objectType))
+				return WorkOrderReport(c.WorkOrder(masterID));
+			if (IsTicket(objectType))
+				return TicketReport(c.Ticket(masterID));
+			throw new Fault("UnknownObject", "No work-order reports of type " + objectType);
+		}
+
 		ResponsePMReport WorkOrderReport(WorkOrder w)
 		{
 			var priority = c.Priorities.FirstOrDefault(p => p.MasterID == w.PriorityMasterID);
@@ -348,6 +361,26 @@ namespace FMServer
 			stored.Log.Add(entry);
 			stored.MinutesRegistered = stored.Log.Sum(l => l.Minutes);
 			return true;
+		}
+
+		// The organisation the work-order and ticket forms pick from; an external user's own company's employees.
+		public ResponseOrganisationStructure GetOrganisationStructure()
+		{
+			return new ResponseOrganisationStructure
+			{
+				Sections = c.Sections,
+				Users = c.Users.Where(u => u.SectionID > 0).Select(u => new SectionUser { MasterID = u.MasterID, Name = u.Name, Email = u.Email, SectionID = u.SectionID, PhoneNumber = u.PhoneNumber ?? "" }).ToList(),
+				Accounts = c.Accounts,
+				Projects = c.Projects,
+				Companies = c.Companies,
+				Priorities = c.Priorities.OrderBy(p => p.Value).Select(p => p.Name).ToList(),
+				WorkOrderTypes = Enum.GetNames(typeof(WorkOrderTypeEnum)).ToList(),
+				ServiceContracts = c.ServiceAgreements,
+				Language = c.Language,
+				OwnCompanyEmployees = me.CompanyMasterID > 0 ? c.Users.Where(u => u.CompanyMasterID == me.CompanyMasterID).Select(u => new CompanyUserMobile { MasterID = u.MasterID, Name = u.Name, Email = u.Email }).ToList() : new List<CompanyUserMobile>(),
+				WorkOrderPriorities = c.Priorities,
+				AllTopics = c.Topics
+			};
 		}
 
 		public List<TimeAccountMobile> GetTimeAccountMobiles()

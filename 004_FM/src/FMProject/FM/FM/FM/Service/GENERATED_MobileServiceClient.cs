@@ -216,6 +216,14 @@ namespace FM.Service
 		{
 			 BeginSendCommandBoxed<bool>(NewCommand("UpdateRoom").AddArgument<RoomMobile>("room", room), errorhandler, callback); 
 		}
+		public void BeginUpdateHelpDesk(HelpDeskMobile helpDesk, Action<Exception, System.Xml.Linq.XElement> errorhandler, Action<bool> callback)
+		{
+			 BeginSendCommandBoxed<bool>(NewCommand("UpdateHelpDesk").AddArgument<HelpDeskMobile>("helpDesk", helpDesk), errorhandler, callback); 
+		}
+		public void BeginUpdateTicket(TicketMobile ticket, Action<Exception, System.Xml.Linq.XElement> errorhandler, Action<bool> callback)
+		{
+			 BeginSendCommandBoxed<bool>(NewCommand("UpdateTicket").AddArgument<TicketMobile>("ticket", ticket), errorhandler, callback); 
+		}
 		public void BeginUpdateWorkOrder(WorkOrderMobile workOrder, Action<Exception, System.Xml.Linq.XElement> errorhandler, Action<bool> callback)
 		{
 			 BeginSendCommandBoxed<bool>(NewCommand("UpdateWorkOrder").AddArgument<WorkOrderMobile>("workOrder", workOrder), errorhandler, callback); 
@@ -303,6 +311,18 @@ namespace FM.Service
 		{
 			var data = await SendCommandXmlAsync(NewCommand("GetFloorPlanLabelsHelpdesk").AddArgumentSimple("drawingMasterID", drawingMasterID));
 			return (List<SignPosition>)serializer.GetValue(typeof(List<SignPosition>), "Value", RalsaRo.Xml.Serializer.GetDBNull(), data, "Response");
+		}
+
+        async public Task<ResponseOrganisationStructure> GetOrganisationStructureAsync()
+		{
+			var data = await SendCommandXmlAsync(NewCommand("GetOrganisationStructure"));
+			return (ResponseOrganisationStructure)serializer.GetValue(typeof(ResponseOrganisationStructure), "Value", RalsaRo.Xml.Serializer.GetDBNull(), data, "Response");
+		}
+
+        async public Task<ResponsePMReport> GetPMReportAsync(int masterID, CalbedexFmObjectTypeEnum objectType)
+		{
+			var data = await SendCommandXmlAsync(NewCommand("GetPMReport").AddArgumentSimple("masterID", masterID).AddArgument<CalbedexFmObjectTypeEnum>("objectType", objectType));
+			return (ResponsePMReport)serializer.GetValue(typeof(ResponsePMReport), "Value", RalsaRo.Xml.Serializer.GetDBNull(), data, "Response");
 		}
 
         async public Task<RoomMobile> GetRoomUnrestrictedAsync(int masterID)
