@@ -1,0 +1,11 @@
+namespace Common.Models
+{
+    public enum LocationType
+    {
+        None,
+        Position,
+        Element,
+        FromBIM,
+        ServerDefined
+    }
+}
