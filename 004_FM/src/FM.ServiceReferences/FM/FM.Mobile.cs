@@ -328,6 +328,7 @@ namespace FM.Service {
         Undefined,
         WorkOrder,
         WorkOrderMobile,
+        PreventiveMaintenanceWorkOrder = RecurringWorkOrderMobile,
     }
 
     [Obfuscation(Feature = "renaming", Exclude = true, ApplyToMembers = true)]
