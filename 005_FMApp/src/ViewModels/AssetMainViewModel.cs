@@ -19,7 +19,7 @@ namespace FMApp.Assets.ViewModels
     /// <summary>
     /// This is the main viewmodel. Which handles all handling of assets folders, and running operations on them.
     /// </summary>
-    public class AssetMainViewModel : Common.ViewModels.ViewModelBase
+    public class AssetMainViewModel : global::Common.ViewModels.ViewModelBase
     {
         public event EventHandler NewAsset;
         public event EventHandler<List<AssetFolder>> FoldersReady;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Common.Utilities;
 using FM.Assets.Caching;
-using FM.PreventiveMaintenance.Models;
 using FM.PreventiveMaintenance.Utilities;
 
 namespace FMApp.Assets.Utilities

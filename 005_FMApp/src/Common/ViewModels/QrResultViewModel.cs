@@ -66,7 +66,7 @@ namespace FMApp.Common.ViewModels
             List<QrActionEnum> actions = new List<QrActionEnum>();
 
             UserSettings settings = UserCache.Instance.Settings;
-            if (HelpdeskObject.ObjectType == CalbedexFmObjectTypeEnum.BuildingPart)
+            if (HelpdeskObject.ObjectType == CalbedexFmObjectTypeEnum.BP_BuildingPart)
             {
                 if (settings.HasBuildingPartsAccess || settings.IsExternal)
                 {
@@ -121,7 +121,7 @@ namespace FMApp.Common.ViewModels
 
             HelpdeskObject = result.HelpdeskObject;
 
-            if (result.HelpdeskObject.ObjectType == CalbedexFmObjectTypeEnum.BuildingPart)
+            if (result.HelpdeskObject.ObjectType == CalbedexFmObjectTypeEnum.BP_BuildingPart)
             {
                 ExecuteAction?.Invoke(this, QrActionEnum.AddAssetToList);
                 return;

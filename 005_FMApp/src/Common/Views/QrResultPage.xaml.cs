@@ -1,6 +1,5 @@
 using Common.Controls;
 using Common.Controls.Form;
-using Common.Controls.Form.ViewModels;
 using Common.Extensions;
 using Common.Utilities;
 using FM.Common.Caching;
@@ -91,10 +90,10 @@ namespace FMApp.Common.Views
 
             switch (action)
             {
-                case QrActionEnum.ReportAsset:
+                case QrActionEnum.AddAssetToList:
                     page = new AssetReportPage(obj.MasterID, obj.AssetLabel);
                     break;
-                case QrActionEnum.MakePmRequest:
+                case QrActionEnum.Workorder:
                     var workOrder = new EditWorkOrderViewModel(RpcUtilities.GetEmptyWorkOrder(), WorkOrderMobileAction.NewWorkOrderFromMobile);
                     var building = BuildingCache.Instance.GetBuilding(obj.BuildingMasterId);
 
@@ -124,7 +123,7 @@ namespace FMApp.Common.Views
                     page = new EditWorkOrderPage(workOrder);
                     isModal = true;
                     break;
-                case QrActionEnum.MakeNewTicket:
+                case QrActionEnum.RegisterHelpdesk:
                     building = BuildingCache.Instance.GetBuilding(obj.BuildingMasterId);
                     page = new EditTicketPage(new EditTicketViewModel(obj, building));
                     isModal = true;

@@ -9,7 +9,6 @@ using RalsaRo.Geometry2D;
 using FM.Assets.Caching;
 using FM.Common.Caching;
 using FM.Common.Models;
-using FM.Common.Utilities;
 
 using FM.Common.ViewModels;
 using FM.Common.Views;

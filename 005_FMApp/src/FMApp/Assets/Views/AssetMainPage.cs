@@ -22,7 +22,6 @@ using Common.Models;
 using Common.Caching.Synchronization;
 using FM.Common.Controls;
 using Common;
-using FM.Assets.Models;
 
 namespace FMApp.Assets.Views
 {
@@ -134,7 +133,7 @@ namespace FMApp.Assets.Views
 
             Navigation.PopAsyncFixed();
 
-            if(qrObject.ObjectType == CalbedexFmObjectTypeEnum.AssetType)
+            if(qrObject.ObjectType == CalbedexFmObjectTypeEnum.BP_BuildingPart)
             {
                 Device.BeginInvokeOnMainThread(async () =>
                 {

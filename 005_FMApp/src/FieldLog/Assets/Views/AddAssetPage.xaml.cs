@@ -18,7 +18,6 @@ using Common.Views;
 using Common.Models;
 using Common.ViewModels;
 using Common.Controls;
-using FM.Common.Extensions;
 using FM.Common.Controls;
 using FMApp.Assets.ViewModels;
 using FMApp.Products.Views;
@@ -66,7 +65,7 @@ namespace FMApp.Assets.Views
             _ = Task.Factory.StartNew(() => DocumentFileUtilities.CleanUpDocumentFileTempDirectory());
         }
 
-        public AddAssetPage(AssetMobile asset, ViewReport report = null) : this(asset, false, report)
+        public AddAssetPage(AssetMobile asset, ViewReport report) : this(asset, false, report)
         {
             this.report = report;
         }
@@ -477,7 +476,7 @@ namespace FMApp.Assets.Views
             Navigation.PushAsyncFixed(page);
         }
 
-        void ClassificationSelected(object sender, Common.Controls.Tree.TreeNode treeNode)
+        void ClassificationSelected(object sender, global::Common.Controls.Tree.TreeNode treeNode)
         {
             ViewModel.ClassificationMasterID = treeNode?.ID ?? 0;
 

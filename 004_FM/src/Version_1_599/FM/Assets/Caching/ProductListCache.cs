@@ -39,6 +39,14 @@ namespace FM.Assets.Caching
 			});
 		}
 
+		public override void Clear()
+		{
+			lock (Database)
+			{
+				Database.DeleteAll<ProductListEntry>();
+			}
+		}
+
 		protected override void SaveToCache()
 		{
 			lock (Database)
