@@ -50,7 +50,7 @@ namespace Common.Caching
 
         protected abstract bool LoadFromCache();
 
-        public abstract void Clear();
+        public virtual void Clear() { }
 
         /// <summary>
         /// Loads the saved data first when <paramref name="loadFromCache"/> is set, then loads from the server when the data

@@ -5,7 +5,6 @@ namespace FM.ModuleFileStore.Caching
 	using System.Linq;
 	using global::Common.Caching;
 	using global::Common.ViewModels;
-	using FM.ModuleFileStore.Utilities;
 	using FM.ModuleFileStore.ViewModels;
 	using FM.Service;
 	using SQLite;

@@ -6,8 +6,6 @@ using FM.Assets.Caching;
 using FM.Common.Helpers;
 using FM.Common.Models;
 using FM.Measurements.Caching;
-using FM.Measurements.Models;
-using FM.Measurements.ViewModels;
 using FM.ModuleFileStore.Caching;
 using FM.ModuleFileStore.ViewModels;
 using FM.PreventiveMaintenance.Caching;

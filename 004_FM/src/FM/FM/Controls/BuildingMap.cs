@@ -13,8 +13,6 @@ using FM.Common;
 using FM.Common.Caching;
 using FM.Common.Controls;
 using FM.Service;
-using FM.Shared.Misc;
-using FM.Utils;
 using TileEngine.TileProvider;
 using Xamarin.Forms;
 
@@ -423,7 +421,7 @@ namespace FM.Controls
                 }
                 else //we need a new cluster
                 {
-                    newClusters.Add(new MapCluster(entry));
+                    newClusters.Add(new MapCluster(entry, CLUSTERING_ZOOM_LEVEL));
                 }
             }
             ClusterDict[zoomLevel] = newClusters;
@@ -453,7 +451,7 @@ namespace FM.Controls
                 }
                 else //we need a new cluster
                 {
-                    newClusters.Add(new MapCluster(oldCluster));
+                    newClusters.Add(new MapCluster(oldCluster, CLUSTERING_ZOOM_LEVEL));
                 }
             }
             ClusterDict[zoomLevel] = newClusters;

@@ -8,7 +8,6 @@ using Common.DependencyServices;
 using Common.Models;
 using Common.Utilities;
 using RalsaRo.Geometry2D;
-using FM.Common.Dependencies;
 using FM.Database;
 using FM.Service;
 using Newtonsoft.Json;

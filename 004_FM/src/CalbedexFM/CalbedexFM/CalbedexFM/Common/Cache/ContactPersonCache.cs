@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Common.Caching;
-using Common.Framework;
 using FM.Service;
 using SQLite;
 namespace FM.Common.Caching

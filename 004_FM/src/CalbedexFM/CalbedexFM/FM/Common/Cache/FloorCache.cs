@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Common.Caching;
-using Common.Framework;
-using Common.Sync;
 using FM.Service;
 using SQLite;
 
