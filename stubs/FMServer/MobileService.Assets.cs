@@ -79,7 +79,8 @@ namespace FMServer
 		public List<ProductListItem> GetProductList(ProductFilter filter)
 		{
 			var classification = filter.ClassificationMasterID > 0 ? filter.ClassificationMasterID : c.Classifications.FirstOrDefault(x => x.Code == filter.ClassificationCode)?.MasterID ?? -1;
-			return c.Products.Where(p => p.ClassificationMasterID == classification)
+			var all = filter.ClassificationMasterID == 0 && string.IsNullOrEmpty(filter.ClassificationCode);
+			return c.Products.Where(p => all || p.ClassificationMasterID == classification)
 				.Select(p => new ProductListItem { MasterID = p.MasterID, Title = p.Name, Detail = (p.Producer + " " + p.Typename).Trim(), Warranty = p.Warranty }).ToList();
 		}
 		#endregion
