@@ -48,7 +48,7 @@ namespace Common.ViewModels
         public bool ShowActivityIndicator => IsBusy && !IsPullingToRefresh;
 
         string pageTitle;
-        public string PageTitle
+        public virtual string PageTitle
         {
             get { return pageTitle; }
             set

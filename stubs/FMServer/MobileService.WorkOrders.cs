@@ -57,6 +57,25 @@ namespace FMServer
 			}
 		}
 
+		// The work orders on a scanned object (asset, room or building), the latest deadline first.
+		public List<WorkOrderListItem> GetWorkOrderHistory(int masterID, CalbedexFmObjectTypeEnum objectType)
+		{
+			Func<WorkOrder, bool> on;
+			if (IsAsset(objectType))
+				on = w => w.RelatedBuildingPartMasterID == c.Asset(masterID).MasterID;
+			else if (objectType == CalbedexFmObjectTypeEnum.Room)
+				on = w => w.RelatedRoomMasterID == c.Room(masterID).MasterID;
+			else if (objectType == CalbedexFmObjectTypeEnum.Building)
+				on = w => w.RelatedBuildingMasterID == c.Building(masterID).MasterID;
+			else
+				throw new Fault("UnknownObject", "No history of type " + objectType);
+			return c.WorkOrders.Where(on).OrderByDescending(w => w.EndDate).Select(w => new WorkOrderListItem
+			{
+				MasterID = w.MasterID, Title = w.Name, Description = w.Description ?? "", Related = Placement(w.RelatedBuildingMasterID, w.RelatedRoomMasterID, w.RelatedBuildingPartMasterID),
+				Status = StatusText(w.Status), DisplayDate = Date(w.EndDate), SortDate = w.EndDate, WorkOrderNumber = w.Number
+			}).ToList();
+		}
+
 		public List<FilterItemRPC> GetWorkOrderFilterItems(List<int> masterIDs)
 		{
 			return masterIDs.Select(id => c.WorkOrder(id)).Select(w =>

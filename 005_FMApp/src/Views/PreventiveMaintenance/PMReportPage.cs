@@ -6,8 +6,6 @@ using Common.Extensions;
 using Common.Utilities;
 using Common.ViewModels;
 using FMApp.Common.Controls;
-using FMApp.Common.Services;
-using FMApp.Common.Utilities;
 using FMApp.Common.Views;
 using FMApp.PreventiveMaintenance.ViewModels;
 using FM.Common.Views;

@@ -26,7 +26,6 @@ using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Device = Xamarin.Forms.Device;
-using DownloadableCachedItem = FM.Common.Caching.DownloadableCachedItem;
 using SimpleHttpClient = RalsaRo.Util.SimpleHttpClient;
 
 namespace FM.Common.ViewModels

@@ -7,14 +7,11 @@ using System.Collections.Generic;
 using System.Windows.Input;
 using System.Linq;
 using System.Collections.ObjectModel;
-using FM.Common.Cells;
-using RalsaRo.Models;
 using FM.Common.Caching;
 using FM.Service;
 using Common.Converters;
 using Xamarin.Forms;
 using FM.PreventiveMaintenance.Caching;
-using FM.Common.Enums;
 
 namespace FM.Common.ViewModels
 {

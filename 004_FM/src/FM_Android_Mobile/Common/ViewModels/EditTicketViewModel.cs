@@ -12,7 +12,6 @@ using RalsaRo.Geometry2D;
 using FM.Common.Caching;
 using FM.Common.Models;
 using FM.Controls.PlacementControl;
-using FM.Common.Utilities;
 using FM.Database;
 using FM.Rooms.Caching;
 using FM.Service;

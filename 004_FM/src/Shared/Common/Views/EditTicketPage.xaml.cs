@@ -16,18 +16,14 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using FormView = Common.Controls.Form.FormView;
 using FM.Common.Controls;
-using FM.Common.Dtos;
 using FM.Common.Helpers;
 using FM.Common.Models;
 using FM.PreventiveMaintenance.Caching;
-using FM.PreventiveMaintenance.Network;
 using FM.Service;
 using Color = Xamarin.Forms.Color;
 using FM.PreventiveMaintenance.Views;
 using Common.Caching.Synchronization;
 using Common.Extensions;
-using Common.Services;
-using RalsaRo.Caching.Serialization;
 using CarouselView.FormsPlugin.Abstractions;
 
 namespace FM.Common.Views

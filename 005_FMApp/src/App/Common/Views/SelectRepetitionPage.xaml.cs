@@ -3,15 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using Common.Controls.Form;
 using Common.Extensions;
-using Common.Other;
 using Common.Utilities;
 using FM.Common.Controls;
 using FM.Common.Models;
 using FM.Service;
-using Utilities;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using FM.Helpers;
 using FMApp.Common.ViewModels;
 
 namespace FMApp.Common.Views

@@ -16,7 +16,6 @@ using Common.Controls;
 using System.ComponentModel;
 using FM.Common.Helpers;
 using Common.Controls.Form;
-using es = Common.Extensions.StringExtensions;
 using Common.Extensions;
 
 namespace FMApp.PreventiveMaintenance.Views

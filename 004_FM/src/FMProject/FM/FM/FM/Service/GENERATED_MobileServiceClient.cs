@@ -349,6 +349,12 @@ namespace FM.Service
 			return (WorkOrderFolders)serializer.GetValue(typeof(WorkOrderFolders), "Value", RalsaRo.Xml.Serializer.GetDBNull(), data, "Response");
 		}
 
+        async public Task<List<WorkOrderListItem>> GetWorkOrderHistoryAsync(int masterID, CalbedexFmObjectTypeEnum objectType)
+		{
+			var data = await SendCommandXmlAsync(NewCommand("GetWorkOrderHistory").AddArgumentSimple("masterID", masterID).AddArgument<CalbedexFmObjectTypeEnum>("objectType", objectType));
+			return (List<WorkOrderListItem>)serializer.GetValue(typeof(List<WorkOrderListItem>), "Value", RalsaRo.Xml.Serializer.GetDBNull(), data, "Response");
+		}
+
         async public Task<bool> PrepareReportAsync(int masterID, CalbedexFmObjectTypeEnum objectType)
 		{
 			var data = await SendCommandXmlAsync(NewCommand("PrepareReport").AddArgumentSimple("masterID", masterID).AddArgument<CalbedexFmObjectTypeEnum>("objectType", objectType));

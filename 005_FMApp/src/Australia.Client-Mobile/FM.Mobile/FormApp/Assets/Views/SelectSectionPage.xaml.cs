@@ -1,4 +1,3 @@
-using FM.Mobile.Shared;
 using FMApp.Assets.ViewModels;
 using FMApp.Common.ViewModels;
 using Common.Controls.Form;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Common.Caching.Synchronization;
-using Common.Constants;
 using Common.Controls.Form;
 using Common.Controls.Form.Entries;
 using Common.Utilities;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Common.Caching.Synchronization;
-using Common.Constants;
 using Common.Controls.Form;
 using Common.Controls.Form.Entries;
 using Common.Models;

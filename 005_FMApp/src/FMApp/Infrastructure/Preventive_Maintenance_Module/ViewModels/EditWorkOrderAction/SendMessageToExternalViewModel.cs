@@ -4,7 +4,6 @@ using Common.Controls.Form;
 using Common.Controls.Form.Entries;
 using Common.Extensions;
 using Common.Models;
-using Common.Services;
 using Common.Utilities;
 using FM.Common.Caching;
 using FM.PreventiveMaintenance.Caching;

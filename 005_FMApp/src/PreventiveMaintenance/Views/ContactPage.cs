@@ -1,0 +1,44 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Common.Controls;
+using Common.Utilities;
+using FM.Service;
+using Xamarin.Forms;
+
+namespace FMApp.PreventiveMaintenance.Views
+{
+    /// <summary>The contact persons of a work order or ticket; a tap offers to call or write to one.</summary>
+    public class ContactPage : ContentPage
+    {
+        public ContactPage(List<MobileContactPerson> contactPersons)
+        {
+            Title = L.T("Contacts");
+            var list = new ListView { ItemTemplate = new DataTemplate(typeof(ListItemCell)), ItemsSource = contactPersons };
+            list.ItemTemplate.SetBinding(ListItemCell.LabelProperty, new Binding(nameof(MobileContactPerson.Name)));
+            list.ItemTemplate.SetBinding(ListItemCell.HorizontalDetailProperty, new Binding(nameof(MobileContactPerson.Title)));
+            list.ItemTemplate.SetBinding(ListItemCell.VerticalDetailProperty, new Binding(nameof(MobileContactPerson.Company)));
+            list.ItemTapped += ContactTapped;
+            Content = list;
+        }
+
+        async void ContactTapped(object sender, ItemTappedEventArgs e)
+        {
+            var contact = (MobileContactPerson)e.Item;
+            var options = new Dictionary<string, string>();
+            if (!string.IsNullOrEmpty(contact.PhoneNumber))
+            {
+                options[L.T("Call") + " " + contact.PhoneNumber] = "tel:" + contact.PhoneNumber.Replace(" ", "");
+            }
+            if (!string.IsNullOrEmpty(contact.Email))
+            {
+                options[L.T("Send e-mail") + " " + contact.Email] = "mailto:" + contact.Email;
+            }
+            var option = await DisplayActionSheet(contact.Name, L.T("Cancel"), null, options.Keys.ToArray());
+            if (option != null && options.ContainsKey(option))
+            {
+                Device.OpenUri(new Uri(options[option]));
+            }
+        }
+    }
+}
