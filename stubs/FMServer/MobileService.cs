@@ -25,10 +25,10 @@ namespace FMServer
 
 		string ServiceUrl => baseUrl + "/c/" + c.Id;
 
-		// Every command but the error log needs a user of this customer: the one RequestInfo.Authentication "IdAuth:{token}" names.
+		// Every command but the error log and the login settings needs a user of this customer: the one RequestInfo.Authentication "IdAuth:{token}" names.
 		internal void Authenticate(string command)
 		{
-			if (command != nameof(LogClientError))
+			if (command != nameof(LogClientError) && command != nameof(GetCalbedexFmInstanceSettings))
 				me = c.UserForToken(requestInfo?.Authentication);
 		}
 
@@ -36,6 +36,23 @@ namespace FMServer
 		public UserMobile LoginWithIdAuth(string auth)
 		{
 			return c.UserForToken(auth);
+		}
+
+		// Asked before anyone logs in. The ID service's own realm is 1; an instance with an external login has its own.
+		public MobileCalbedexFmInstanceSettings GetCalbedexFmInstanceSettings()
+		{
+			var external = c.ExternalLogin;
+			return new MobileCalbedexFmInstanceSettings
+			{
+				CalbedexIDUrl = baseUrl + "/id",
+				RealmID = external == null ? 1 : c.RealmID,
+				ExternalLoginUrl = external?.ExternalLoginUrl ?? "",
+				ExternalLoginButtonText = external?.ExternalLoginButtonText ?? "",
+				ExternalLoginGreeting = external?.ExternalLoginGreeting ?? "",
+				ExternalLoginHelperText = external?.ExternalLoginHelperText ?? "",
+				ExternalLoginHelperLink = external?.ExternalLoginHelperLink ?? "",
+				Language = ""
+			};
 		}
 
 		public UserMobile CheckUserRights()

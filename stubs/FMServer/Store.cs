@@ -74,6 +74,8 @@ namespace FMServer
 		public string Language { get; set; }
 		public int RealmID { get; set; }
 		public List<CalbedexFmModuleEnum> Modules { get; set; } = new List<CalbedexFmModuleEnum>();
+		// The instance's external (SSO) login; none: its users log in on the ID service's own realm.
+		public MobileCalbedexFmInstanceSettings ExternalLogin { get; set; }
 
 		public List<User> Users { get; set; } = new List<User>();
 		public List<Section> Sections { get; set; } = new List<Section>();

@@ -1579,10 +1579,14 @@ namespace Xamarin.Forms
 
 		public void Eval(string script) => EvalRequested?.Invoke(this, new EvalRequested(script));
 
-		public Task<string> EvaluateJavaScriptAsync(string script)
+		/// <summary>The host's browser runs the script in its page and answers with the result.</summary>
+		[EditorBrowsable(EditorBrowsableState.Never)]
+		public event EvaluateJavaScriptDelegate EvaluateJavaScriptRequested;
+
+		public async Task<string> EvaluateJavaScriptAsync(string script)
 		{
-			Eval(script);
-			return Task.FromResult<string>(null);
+			var handler = EvaluateJavaScriptRequested;
+			return handler == null ? null : await handler(script);
 		}
 
 		public void GoBack() => GoBackRequested?.Invoke(this, EventArgs.Empty);
@@ -1619,6 +1623,8 @@ namespace Xamarin.Forms
 
 namespace Xamarin.Forms.Internals
 {
+	public delegate Task<string> EvaluateJavaScriptDelegate(string script);
+
 	public class EvalRequested : EventArgs
 	{
 		public EvalRequested(string script) => Script = script;

@@ -4,7 +4,6 @@ using Common.Utilities;
 using Common.ViewModels;
 using CalbedexID.ClientLib.Portable;
 using CalbedexID.ClientLib.UserService;
-using FM.Common.Exceptions;
 using FM.Common.Models;
 using FM.Common.ViewModels;
 using Xamarin.Forms;
@@ -37,7 +36,7 @@ namespace FM.Common.ViewModels
         public void TokenReceived(string token)
         {
             ServiceConnection.GetService().BeginGetAuthFromSSOToken(token,
-                CalbedexFmSettings.Instance.RealmID, (e, x) => { DispatchLoginFailed("User could not be logged in"); },
+                DaluxFmSettings.Instance.RealmID, (e, x) => { DispatchLoginFailed("User could not be logged in"); },
                 response =>
                 {
                     UserData.Auth = response.Auth;

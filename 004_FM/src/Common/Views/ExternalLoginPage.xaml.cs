@@ -23,7 +23,7 @@ namespace FM.Common.Views
             BindingContext = ViewModel;
             InitializeComponent();            
             Title = pageTitle;            
-            webView.Source = CalbedexFmSettings.Instance.ExternalLoginUrl;
+            webView.Source = DaluxFmSettings.Instance.ExternalLoginUrl;
             webView.Navigated += WebView_Navigated;            
             webView.JavascriptResultReceived += WebView_JavascriptResultReceived;
         }

@@ -5,7 +5,6 @@ using Common.ViewModels;
 using Common.Views;
 using RalsaRo.Geometry2D;
 using RalsaRo.Util;
-using RalsaRo.Views.Bim;
 using FM.Service;
 using FMApp.DependencyServices;
 

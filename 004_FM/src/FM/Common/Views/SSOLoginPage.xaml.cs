@@ -31,7 +31,7 @@ namespace FM.Common.Views
 
         private void ViewModel_ExternalLoginClicked(object sender, EventArgs e)
         {
-            var ep = new ExternalLoginPage(CalbedexFmSettings.Instance.ExternalLoginButtonText);
+            var ep = new ExternalLoginPage(DaluxFmSettings.Instance.ExternalLoginButtonText);
             ep.LoginComplete += ExternalLoginPage_LoginComplete;
 
             Navigation.PushAsyncFixed(ep);
@@ -43,7 +43,7 @@ namespace FM.Common.Views
             {
                 Navigation.PopAsyncFixed();
 
-                ViewModel.LoginWithCalbedexId();
+                ViewModel.LoginWithDaluxId();
             });
         }
 

@@ -245,7 +245,7 @@ namespace FMApp
             Device.BeginInvokeOnMainThread(
                     () =>
                     {
-                        if (FM.Common.Models.CalbedexFmSettings.Instance.HasExternalLogin)
+                        if (FM.Common.Models.DaluxFmSettings.Instance.HasExternalLogin)
                         {
                             Application.Current.MainPage = new ExtendedNavigationPage(new SSOLoginPage(GetSSOLoginViewModel()));
                         }

@@ -76,6 +76,10 @@ namespace FM.Service
 		{
 			 BeginSendCommandBoxed<BuildingReport>(NewCommand("GetBuildingUnrestricted").AddArgumentSimple("masterID", masterID), errorhandler, callback); 
 		}
+		public void BeginGetCalbedexFmInstanceSettings(Action<Exception, System.Xml.Linq.XElement> errorhandler, Action<MobileCalbedexFmInstanceSettings> callback)
+		{
+			 BeginSendCommandBoxed<MobileCalbedexFmInstanceSettings>(NewCommand("GetCalbedexFmInstanceSettings"), errorhandler, callback); 
+		}
 		public void BeginGetContactPersons(Action<Exception, System.Xml.Linq.XElement> errorhandler, Action<MobileContactPersons> callback)
 		{
 			 BeginSendCommandBoxed<MobileContactPersons>(NewCommand("GetContactPersons"), errorhandler, callback); 
