@@ -7,8 +7,9 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using System.Xml.Linq;
-using BIMProxy;
+using Common.Models;
 using FM.Service;
+using RalsaRo.Xml;
 using Xunit;
 
 namespace FMApp.Service.Tests
@@ -71,12 +72,32 @@ namespace FMApp.Service.Tests
         }
 
         [Fact]
+        public async Task ConfigServiceFindsTheCustomerAndTheAppFollowsItsServiceUrl()
+        {
+            var answer = new XElement("Response", new XAttribute("Result", "Success"), new XAttribute("Message", ""));
+            var config = new Config { CustomerId = "4711", CustomerAlias = "demo", Name = "Demo", ServiceUrl = server + "/c/4711/", DaluxIDServiceBaseUrl = server + "/id", ModuleRights = new List<ModuleRight>() };
+            new FlexCompatibleSerializer().SerializeProperty(typeof(Config), "Value", config, answer, null);
+            answers["GetConfigForCustomerAlias"] = answer.ToString();
+            UserData.CustomerID = "demo";
+
+            ConfigService.Instance.ApplyConfig(await ConfigService.Instance.GetConfigForCustomerAliasAsync("demo"));
+
+            Assert.Equal("/ConfigService.aspx/GetConfigForCustomerAlias", path);
+            Assert.Equal("demo", (string)command.Attribute("customerAlias"));
+            Assert.Equal("4711", WS.CustomerID);
+            Assert.Equal(server + "/c/4711/Mobile/MobileService.aspx", WS.EndPoint);
+            Assert.Equal(server + "/id", WS.IDEndpoint);
+        }
+
+        [Fact]
         public async Task FMServiceSendsTheRequestInfoWithEachCommand()
         {
             answers["GetTimeAccountMobiles"] = "<Response Result=\"Success\" Message=\"\"><Value><Element MasterID=\"3\" Name=\"Ordinary hours\"/></Value></Response>";
-            var requestInfo = new RequestInfo { Authentication = "IdAuth:token-1", CustomerId = "acme" };
+            UserData.Auth = "token-1";
+            UserData.CustomerID = "acme";
+            WS.EndPoint = server + "/fm/service/Mobile/MobileService.aspx";
 
-            var accounts = await new FMService(requestInfo, server + "/fm/service/Mobile/MobileService.aspx").GetTimeAccountMobilesAsync();
+            var accounts = await WS.S.GetTimeAccountMobilesAsync();
 
             Assert.Equal("/fm/service/Mobile/MobileService.aspx/GetTimeAccountMobiles", path);
             Assert.Equal("IdAuth:token-1", (string)command.Element("requestInfo").Attribute("Authentication"));
@@ -90,9 +111,13 @@ namespace FMApp.Service.Tests
         {
             answers["LevelGetForBuilding"] = "<Response Result=\"Success\" Message=\"\"><Value><Element ID=\"11\" ExternalID=\"L1\" Elevation=\"3.5\"/></Value></Response>";
 
-            var levels = await new ProxyClient("token-1", 4, server + "/bim/BIMProxy.aspx").LevelGetForBuildingAsync(5, false);
+            UserData.Auth = "token-1";
+            UserData.SiteRightsID = 4;
+            WS.EndPoint = server + "/c/4711/Mobile/MobileService.aspx";
 
-            Assert.Equal("/bim/BIMProxy.aspx/LevelGetForBuilding", path);
+            var levels = await WS.Bim.LevelGetForBuildingAsync(5, false);
+
+            Assert.Equal("/c/4711/bim/BIMProxy.aspx/LevelGetForBuilding", path);
             Assert.Equal("token-1", (string)command.Attribute("token"));
             Assert.Equal("4", (string)command.Attribute("siteRightsID"));
             Assert.Equal("5", (string)command.Attribute("buildingID"));
