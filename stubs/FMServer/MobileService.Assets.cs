@@ -112,13 +112,18 @@ namespace FMServer
 					a.WarrantyEndDate is DateTime warranty ? Line("Warranty until", Date(warranty)) : null,
 					string.IsNullOrEmpty(asset.RemainingWarranty) ? null : Line("Remaining warranty", asset.RemainingWarranty))
 			};
+			ViewBodyPart meterData = null;
 			var readings = new List<ViewBodyPart>();
 			if (asset.Meter != null)
 			{
 				var m = asset.Meter;
-				headers.Add(Header("Meter data", Line("Meter number", m.MeterNumber), Line("Type", m.MeterType), Line("Unit", m.Unit.ToString()),
-					Line("Latest reading", m.LatestMeasurementValue?.ToString(System.Globalization.CultureInfo.InvariantCulture) ?? "-"),
-					m.LatestMeasurementDate is DateTime read ? Line("Read", Date(read)) : null));
+				meterData = new ViewBodyPart
+				{
+					EntryTitle = "Meter data", EntryDateString = "", ViewBodyPartType = ViewBodyPartTypeEnum.Unknown, Attachments = new List<ViewCommentAttachmentBase>(),
+					ReportLines = new[] { Line("Meter number", m.MeterNumber), Line("Type", m.MeterType), Line("Unit", m.Unit.ToString()),
+						Line("Latest reading", m.LatestMeasurementValue?.ToString(System.Globalization.CultureInfo.InvariantCulture) ?? "-", ReportLineTypeEnum.MeterReading),
+						m.LatestMeasurementDate is DateTime read ? Line("Read", Date(read)) : null }.Where(l => l != null).ToList()
+				};
 				readings = c.Readings.Where(r => r.MeterMasterID == m.MasterID).OrderByDescending(r => r.MeasurementDate).Select(r => new ViewBodyPart
 				{
 					EntryDate = r.MeasurementDate, EntryDateString = Date(r.MeasurementDate), EntryTitle = "Reading", ViewBodyPartType = ViewBodyPartTypeEnum.Unknown,
@@ -131,6 +136,8 @@ namespace FMServer
 				headers.Add(Header("Information", layer));
 			var report = PlacedReport(a.Name, ClassificationName(a), headers[0], a.RelatedBuildingMasterID, a.RelatedRoomMasterID, 0, a.RelatedDrawingMasterID, a.RelatedFloorMasterID, a.MapX, a.MapY, new List<LogEntry>());
 			report.Headers = headers;
+			if (meterData != null)
+				report.BodyParts.Insert(0, meterData);
 			report.BodyParts.AddRange(readings);
 			return new AssetReport { MasterID = a.MasterID, Report = report, Asset = asset };
 		}
