@@ -56,13 +56,13 @@ namespace FMServer
 			return Rooms(c.Rooms.Where(r => r.FloorMasterId == floor.MasterID));
 		}
 
-		// Room coordinates are the drawings' metres, which are the site's.
+		// Room coordinates are the drawings' metres, which are the site's (x, z; y is up).
 		static ResponseRoom Rooms(IEnumerable<Room> rooms)
 		{
 			return new ResponseRoom
 			{
 				Rooms = rooms.Select(r => new ViewRoom { Triangles = Mesh(r.Outline) }).ToList(),
-				Room2Site = new ViewUVTransformation { Origin = new ViewUVTransformationVec3(), UVec = new ViewUVTransformationVec3 { X = 1 }, VVec = new ViewUVTransformationVec3 { Y = 1 } }
+				Room2Site = new ViewUVTransformation { Origin = new ViewUVTransformationVec3(), UVec = new ViewUVTransformationVec3 { X = 1 }, VVec = new ViewUVTransformationVec3 { Z = 1 } }
 			};
 		}
 

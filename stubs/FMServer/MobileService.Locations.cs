@@ -1,10 +1,12 @@
 // Stands in for the Calbedex FM MobileService, locations: estates, lots, buildings (by radius, for the helpdesk, the
-// dashboard, the report and its edits), floors, drawings and their labels, rooms, plan signs, layer fields and contacts.
+// dashboard, the report and its edits), floors, drawings and their labels, rooms and their outlines on a drawing, plan
+// signs, layer fields and contacts.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using FM.Service;
+using RalsaRo.Geometry2D;
 
 namespace FMServer
 {
@@ -217,14 +219,14 @@ namespace FMServer
 			};
 		}
 
-		// Drawing units are metres on the building's site grid; the floor's height lifts it.
+		// Drawing units are metres on the building's site grid (x, z; y is up); the floor's height lifts it.
 		static ViewUVTransformation DrawingToSite(FloorInfo floor)
 		{
 			return new ViewUVTransformation
 			{
-				Origin = new ViewUVTransformationVec3 { Z = floor.BIMLevelHeight ?? 0 },
+				Origin = new ViewUVTransformationVec3 { Y = floor.BIMLevelHeight ?? 0 },
 				UVec = new ViewUVTransformationVec3 { X = 1 },
-				VVec = new ViewUVTransformationVec3 { Y = 1 }
+				VVec = new ViewUVTransformationVec3 { Z = 1 }
 			};
 		}
 
@@ -232,6 +234,23 @@ namespace FMServer
 		{
 			var d = c.Drawing(drawingMasterID);
 			return new DrawingInfo { DrawingMasterID = d.MasterID, Status = DrawingStatusEnum.Ready, URL = FileUrl("drawing", d.MasterID, d.Number + ".svg"), Mapping = DrawingToSite(c.Floor(d.FloorMasterID)) };
+		}
+
+		// The outlines of the rooms of the drawing's floor, triangulated, in drawing units (z 0).
+		public GetRoomPolygonMeshResult GetRoomPolygonMesh(int drawingMasterID)
+		{
+			var d = c.Drawing(drawingMasterID);
+			RoomPolygonMesh Mesh(Room r)
+			{
+				var outline = Enumerable.Range(0, r.Outline.Count / 2).Select(i => new Double2(r.Outline[2 * i], r.Outline[2 * i + 1])).ToList();
+				return new RoomPolygonMesh
+				{
+					roomMasterID = r.MasterID,
+					points = outline.SelectMany(p => new[] { p.X, p.Y, 0 }).ToList(),
+					indices = Mesher2DLibTess.Triangulate(new List<List<Double2>> { outline }).ToList()
+				};
+			}
+			return new GetRoomPolygonMeshResult { roomPolygons = c.Rooms.Where(r => r.FloorMasterId == d.FloorMasterID && r.Outline?.Count >= 6).Select(Mesh).ToList() };
 		}
 
 		public DrawingInfo GetDefaultDrawingInfoForFloor(int floorMasterID)

@@ -1,6 +1,5 @@
 using FM.Common.Models;
 using FM.Common.ViewModels;
-using FM.LanguageResource;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
@@ -8,7 +7,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using CarouselView.FormsPlugin.Abstractions;
 using FM.Common.Controls;
-using FM.CustomPlugin.Abstractions;
 using System.Collections.Generic;
 using MR.Gestures;
 using Common.Utilities;
@@ -19,7 +17,7 @@ using FM.Service;
 namespace FM.Common.Views
 {
 	[XamlCompilation(XamlCompilationOptions.Compile)]
-	public partial class DrawingSelectionTreePage : Common.Controls.ExtendedContentPage
+	public partial class DrawingSelectionTreePage : global::Common.Controls.ExtendedContentPage
 	{
 		DrawingSelectionTreeViewModel ViewModel;
 		bool IsDisposed;

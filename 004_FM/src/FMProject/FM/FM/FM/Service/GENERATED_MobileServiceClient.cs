@@ -329,10 +329,22 @@ namespace FM.Service
 			return (ResponsePMReport)serializer.GetValue(typeof(ResponsePMReport), "Value", RalsaRo.Xml.Serializer.GetDBNull(), data, "Response");
 		}
 
+        async public Task<GetRoomPolygonMeshResult> GetRoomPolygonMeshAsync(int drawingMasterID)
+		{
+			var data = await SendCommandXmlAsync(NewCommand("GetRoomPolygonMesh").AddArgumentSimple("drawingMasterID", drawingMasterID));
+			return (GetRoomPolygonMeshResult)serializer.GetValue(typeof(GetRoomPolygonMeshResult), "Value", RalsaRo.Xml.Serializer.GetDBNull(), data, "Response");
+		}
+
         async public Task<RoomMobile> GetRoomUnrestrictedAsync(int masterID)
 		{
 			var data = await SendCommandXmlAsync(NewCommand("GetRoomUnrestricted").AddArgumentSimple("masterID", masterID));
 			return (RoomMobile)serializer.GetValue(typeof(RoomMobile), "Value", RalsaRo.Xml.Serializer.GetDBNull(), data, "Response");
+		}
+
+        async public Task<List<SignPosition>> GetSignPositionsAsync()
+		{
+			var data = await SendCommandXmlAsync(NewCommand("GetSignPositions"));
+			return (List<SignPosition>)serializer.GetValue(typeof(List<SignPosition>), "Value", RalsaRo.Xml.Serializer.GetDBNull(), data, "Response");
 		}
 
         async public Task<List<TimeAccountMobile>> GetTimeAccountMobilesAsync()

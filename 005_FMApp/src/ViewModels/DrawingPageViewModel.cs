@@ -1,0 +1,604 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows.Input;
+using Common.BimEngine.Loader;
+using Common.Controls;
+using Common.DependencyServices;
+using Common.Utilities;
+using Common.ViewModels;
+using FM.Common.Caching;
+using FM.Common.ViewModels;
+using FM.Controls;
+using FM.Rooms.Caching;
+using FM.Service;
+using FMApp.Common.Helpers;
+using FMApp.DependencyServices;
+using FMApp.ViewModels.Popups;
+using RalsaRo.Geometry2D;
+using RalsaRo.Geometry3D;
+using TileEngine.TileProvider;
+using Xamarin.Forms;
+
+namespace FMApp.Common.ViewModels
+{
+    /// <summary>
+    /// A floor plan with its rooms and registrations, and the building's model in 3D beside it: loads the drawing, tells the
+    /// page when its tiles, rooms and registrations are there, and keeps what the plan and the model show.
+    /// </summary>
+    public class DrawingPageViewModel : global::Common.ViewModels.ViewModelBase
+    {
+        const double EyeHeight = 1.6;
+
+        List<SignPosition> signPositions = new List<SignPosition>();
+        bool engineReady;
+
+        public event EventHandler<Point> DrawingSelectionClicked;
+        public event EventHandler FilterClicked;
+        public event EventHandler ClearFilterClicked;
+        public event EventHandler RegistrationsUpdated;
+        public event EventHandler<TileProviderBase> ProviderChanged;
+        public event EventHandler<GetRoomPolygonMeshResult> RoomsChanged;
+        public event EventHandler UpdatingRooms;
+        public event EventHandler RetryClicked;
+        public event EventHandler MoreClicked;
+        public event EventHandler Opening3D;
+        public event EventHandler Closing3D;
+        public event EventHandler ToggledFullScreen;
+        public event EventHandler RemoveCutGizmo;
+        public event EventHandler<Filter3DArguments> Filter3DClicked;
+        public event EventHandler AugmentedRealityClicked;
+        public event EventHandler FreeViewerReady;
+        public event EventHandler LoadFreeViewerFailed;
+
+        public DrawingPageViewModel()
+        {
+            ButtonsPadding = CalbedexUtil.IPhoneXVerticalOffset;
+            FilterCommand = new Command(() => FilterClicked?.Invoke(this, EventArgs.Empty));
+            ClearFilterCommand = new Command(() => ClearFilterClicked?.Invoke(this, EventArgs.Empty));
+            DrawingSelectionTappedCommand = new Command(() => DrawingSelectionClicked?.Invoke(this, new Point()));
+            RetryCommand = new Command(() =>
+            {
+                RetryClicked?.Invoke(this, EventArgs.Empty);
+                _ = SetDrawing(DrawingMasterID);
+            });
+            Open3DCommand = new Command(Open3DHandler);
+            Close3DCommand = new Command(() =>
+            {
+                Showing3D = false;
+                ShowingFullScreen = false;
+                Closing3D?.Invoke(this, EventArgs.Empty);
+            });
+            ToggleFullScreenCommand = new Command(() =>
+            {
+                ShowingFullScreen = !ShowingFullScreen;
+                ToggledFullScreen?.Invoke(this, EventArgs.Empty);
+            });
+            RemoveCutGizmoCommand = new Command(() =>
+            {
+                IsCutting = false;
+                RemoveCutGizmo?.Invoke(this, EventArgs.Empty);
+            });
+            Filter3DCommand = new Command(() => Filter3DClicked?.Invoke(this, new Filter3DArguments(null, true)));
+            AugmentedRealityCommand = new Command(() => AugmentedRealityClicked?.Invoke(this, EventArgs.Empty));
+
+            var augmentedReality = DependencyService.Get<IAugmentedRealityService>();
+            if (augmentedReality == null)
+            {
+                ARNotSupportedReason = L.T("AR is not supported on this device.");
+            }
+            else
+            {
+                augmentedReality.IsSupported((supported, reason) => ARNotSupportedReason = supported ? null : reason);
+            }
+        }
+
+        #region Commands
+        public ICommand FilterCommand { get; }
+        public ICommand ClearFilterCommand { get; }
+        public ICommand DrawingSelectionTappedCommand { get; }
+        public ICommand RetryCommand { get; }
+        public ICommand Open3DCommand { get; }
+        public ICommand Close3DCommand { get; }
+        public ICommand ToggleFullScreenCommand { get; }
+        public ICommand RemoveCutGizmoCommand { get; }
+        public ICommand Filter3DCommand { get; }
+        public ICommand AugmentedRealityCommand { get; }
+        #endregion
+
+        #region Selection
+        BimSelection selection;
+        public BimSelection Selection
+        {
+            get => selection;
+            set
+            {
+                selection = value;
+                OnPropertyChanged();
+                UpdateFloatBarLabelText();
+            }
+        }
+
+        Mode mode = Mode.Tasks;
+        /// <summary>A page opened without a mode shows the registrations and creates them (<see cref="Mode.Tasks"/>).</summary>
+        public Mode Mode
+        {
+            get => mode;
+            set => mode = value == Mode.None ? Mode.Tasks : value;
+        }
+
+        public int DrawingMasterID { get; private set; }
+
+        public int? SelectedRoomMasterID { get; set; }
+
+        public CalbedexFmObjectTypeEnum ObjectTypeToDisplay { get; set; } = CalbedexFmObjectTypeEnum.WorkOrder;
+
+        public bool CanShowRegistrations => DrawingMasterID > 0;
+
+        public bool CanCreateRegistrations => !UserCache.Instance.Settings.NoCreationAccess
+            && (UserCache.Instance.Settings.AllowEditPreventiveMaintenance || UserCache.Instance.Settings.AllowEditBuildingParts);
+
+        public FormattedString DrawingBreadcrumb => DrawingUtilities.GetFormattedBreadcrumbLabel(Selection?.BuildingFM, Selection?.FloorFM);
+
+        public void UpdateFloatBarLabelText()
+        {
+            PageTitle = Selection?.FloorFM?.Name;
+            OnPropertyChanged(nameof(DrawingBreadcrumb));
+        }
+
+        public void SetMapPosition(Double2? mapPosition)
+        {
+            Selection.MapPosition = mapPosition;
+        }
+        #endregion
+
+        #region Page state
+        double buttonsPadding;
+        public double ButtonsPadding
+        {
+            get => buttonsPadding;
+            set
+            {
+                buttonsPadding = value;
+                OnPropertyChanged();
+                OnPropertyChanged(nameof(TranslationY));
+            }
+        }
+
+        public double TranslationY => ButtonsPadding;
+
+        public bool EnableStatusBar => true;
+
+        bool isDrawingSelected;
+        public bool IsDrawingSelected
+        {
+            get => isDrawingSelected;
+            private set
+            {
+                isDrawingSelected = value;
+                OnPropertyChanged();
+                On3DStateChanged();
+            }
+        }
+
+        bool isLoadingRegistrations;
+        public bool IsLoadingRegistrations
+        {
+            get => isLoadingRegistrations;
+            private set
+            {
+                isLoadingRegistrations = value;
+                OnPropertyChanged();
+            }
+        }
+
+        string statusLabel;
+        public string StatusLabel
+        {
+            get => statusLabel;
+            private set
+            {
+                statusLabel = value;
+                OnPropertyChanged();
+            }
+        }
+
+        string statusDetail;
+        public string StatusDetail
+        {
+            get => statusDetail;
+            private set
+            {
+                statusDetail = value;
+                OnPropertyChanged();
+            }
+        }
+
+        bool showRetryButton;
+        public bool ShowRetryButton
+        {
+            get => showRetryButton;
+            private set
+            {
+                showRetryButton = value;
+                OnPropertyChanged();
+            }
+        }
+
+        public bool ShowStatusLabel => !string.IsNullOrEmpty(StatusLabel) || IsBusy;
+
+        public Color PageStatusBackgroundColor => string.IsNullOrEmpty(StatusLabel) ? Color.Transparent : Color.White;
+
+        void SetStatus(string label, string detail, bool busy, bool canRetry)
+        {
+            StatusLabel = label;
+            StatusDetail = detail;
+            ShowRetryButton = canRetry;
+            IsBusy = busy;
+            OnPropertyChanged(nameof(ShowStatusLabel));
+            OnPropertyChanged(nameof(PageStatusBackgroundColor));
+        }
+
+        string filterText;
+        public string FilterText
+        {
+            get => filterText;
+            set
+            {
+                filterText = value;
+                OnPropertyChanged();
+            }
+        }
+
+        string filterSubText;
+        public string FilterSubText
+        {
+            get => filterSubText;
+            set
+            {
+                filterSubText = value;
+                OnPropertyChanged();
+            }
+        }
+
+        bool showFilterButton = true;
+        public bool ShowFilterButton
+        {
+            get => showFilterButton && !ShowingFullScreen;
+            set
+            {
+                showFilterButton = value;
+                OnPropertyChanged();
+            }
+        }
+
+        bool showFilterBar;
+        public bool ShowFilterBar
+        {
+            get => showFilterBar && !ShowingFullScreen;
+            set
+            {
+                showFilterBar = value;
+                OnPropertyChanged();
+            }
+        }
+
+        public bool ShowDrawingSelection => !ShowingFullScreen;
+        #endregion
+
+        #region Drawing
+        /// <summary>Loads the drawing and hands its tiles to the page; the page tells when its view is ready.</summary>
+        public async Task SetDrawing(int drawingMasterID)
+        {
+            DrawingMasterID = drawingMasterID;
+            IsDrawingSelected = false;
+            SetStatus(L.T("Loading drawing"), null, true, false);
+            try
+            {
+                if (Selection.DrawingInfo?.DrawingMasterID != drawingMasterID)
+                {
+                    Selection.DrawingInfo = await WS.S.GetDrawingInfoAsync(drawingMasterID);
+                    Selection.MapPosition = null;
+                    Selection.Center = null;
+                    Selection.ZoomLevel = null;
+                }
+
+                if (Selection.DrawingInfo.Status == DrawingStatusEnum.NoDrawing)
+                {
+                    SetStatus(CalbedexUtil.NoDrawingsToBrowseMessage, null, false, false);
+                    return;
+                }
+
+                var provider = (DrawingTileProvider)await RoomDrawingTileMapView.CreateProvider(Selection.DrawingInfo);
+                Selection.Center = Selection.Center ?? Selection.MapPosition ?? new Double2(provider.Width, provider.Height) / 2;
+                UpdateFloatBarLabelText();
+                SetStatus(null, null, false, false);
+                ProviderChanged?.Invoke(this, provider);
+            }
+            catch (Exception e)
+            {
+                DaluxUtil.ReportError(e);
+                SetStatus(CalbedexUtil.GetErrorText(), L.T("The drawing could not be loaded."), false, true);
+            }
+        }
+
+        /// <summary>The page shows the drawing: now its rooms and registrations are loaded, and 3D opened when asked.</summary>
+        public async void SetTileIsReady()
+        {
+            IsDrawingSelected = true;
+            RoomReportCache.Instance.UpdatePlacement(Selection.BuildingFM?.MasterID ?? 0, Selection.FloorFM?.MasterID ?? 0);
+            UpdatingRooms?.Invoke(this, EventArgs.Empty);
+            RegistrationsUpdated?.Invoke(this, EventArgs.Empty);
+
+            try
+            {
+                RoomsChanged?.Invoke(this, await WS.S.GetRoomPolygonMeshAsync(DrawingMasterID));
+            }
+            catch (Exception e)
+            {
+                DaluxUtil.ReportError(e);
+            }
+
+            if (Open3DOnReady && !Showing3D)
+            {
+                Open3DHandler();
+            }
+        }
+
+        public void OnLeavePage()
+        {
+            if (Selection?.BuildingFM?.BIM_BuildingBaseID > 0)
+            {
+                Loader.RequestAbort(Selection.BuildingFM.BIM_BuildingBaseID);
+            }
+        }
+        #endregion
+
+        #region Registrations
+        /// <summary>The registrations of the kind shown placed on this drawing or its floor; their filter data is fetched.</summary>
+        public async Task<List<SignPosition>> GetSignPositions()
+        {
+            IsLoadingRegistrations = true;
+            try
+            {
+                var type = SignType(ObjectTypeToDisplay);
+                var floor = Selection?.FloorFM?.MasterID ?? 0;
+                signPositions = (await WS.S.GetSignPositionsAsync())
+                    .Where(x => x.ObjectType == type && (x.DrawingMasterID == DrawingMasterID || (floor > 0 && x.FloorMasterID == floor)))
+                    .ToList();
+
+                var filterItemCache = UserCache.Instance.FilterItemCache;
+                filterItemCache.IdAndType = new IdAndType { MasterIDs = signPositions.Select(x => x.MasterID).ToList(), ObjectType = type, FilterType = FilterType.DrawingPageFilter };
+                if (signPositions.Any())
+                {
+                    filterItemCache.Update(false, true);
+                }
+                else
+                {
+                    Device.BeginInvokeOnMainThread(() => filterItemCache.Update(fireChanged: true));
+                }
+            }
+            catch (Exception e)
+            {
+                DaluxUtil.ReportError(e);
+            }
+            finally
+            {
+                IsLoadingRegistrations = false;
+            }
+            return signPositions;
+        }
+
+        /// <summary>The registrations shown near a tapped canvas point, as the page's callout lists them.</summary>
+        public List<DrawingCalloutItem> GetNearestRegistrations(Double2 canvasPosition, Func<Double2, Double2> mapToCanvasSpace, double zoomLevel)
+        {
+            return DrawingUtilities.GetNearestRegistrations(signPositions, canvasPosition, mapToCanvasSpace, zoomLevel)
+                .Select(x => (DrawingCalloutItem)new FMDrawingCalloutItem(x) { TypeID = (int)CalloutType(x.ObjectType) })
+                .ToList();
+        }
+
+        /// <summary>The kind of registration placed on plans that an object type shown stands for.</summary>
+        internal static CalbedexFmObjectTypeEnum SignType(CalbedexFmObjectTypeEnum objectType)
+        {
+            switch (objectType)
+            {
+                case CalbedexFmObjectTypeEnum.HelpDeskEntry:
+                case CalbedexFmObjectTypeEnum.PeriodicalInspection:
+                case CalbedexFmObjectTypeEnum.Ticket:
+                case CalbedexFmObjectTypeEnum.OAM_HelpDeskEntry:
+                    return CalbedexFmObjectTypeEnum.OAM_HelpDeskEntry;
+                case CalbedexFmObjectTypeEnum.Asset:
+                case CalbedexFmObjectTypeEnum.AssetOne:
+                case CalbedexFmObjectTypeEnum.AssetPart:
+                case CalbedexFmObjectTypeEnum.BP_BuildingPart:
+                    return CalbedexFmObjectTypeEnum.BP_BuildingPart;
+                default:
+                    return CalbedexFmObjectTypeEnum.OAM_WorkOrder;
+            }
+        }
+
+        static CalbedexFmObjectTypeEnum CalloutType(CalbedexFmObjectTypeEnum signType)
+        {
+            switch (signType)
+            {
+                case CalbedexFmObjectTypeEnum.OAM_HelpDeskEntry:
+                    return CalbedexFmObjectTypeEnum.PeriodicalInspection;
+                case CalbedexFmObjectTypeEnum.BP_BuildingPart:
+                    return CalbedexFmObjectTypeEnum.AssetOne;
+                default:
+                    return CalbedexFmObjectTypeEnum.WorkOrder;
+            }
+        }
+        #endregion
+
+        #region 3D
+        bool showing3D;
+        public bool Showing3D
+        {
+            get => showing3D;
+            set
+            {
+                showing3D = value;
+                On3DStateChanged();
+            }
+        }
+
+        bool showingFullScreen;
+        public bool ShowingFullScreen
+        {
+            get => showingFullScreen;
+            set
+            {
+                showingFullScreen = value;
+                OnPropertyChanged(nameof(ShowFilterButton));
+                OnPropertyChanged(nameof(ShowFilterBar));
+                OnPropertyChanged(nameof(ShowDrawingSelection));
+            }
+        }
+
+        bool isCutting;
+        public bool IsCutting
+        {
+            get => isCutting;
+            set
+            {
+                isCutting = value;
+                OnPropertyChanged(nameof(ShowRemoveCutButton));
+            }
+        }
+
+        /// <summary>3D is opened as soon as the drawing is shown.</summary>
+        public bool Open3DOnReady { get; set; }
+
+        public int ViewFilterID { get; set; }
+
+        public bool? FreeModeSupported => Selection?.BuildingFM?.BIM_BuildingBaseID > 0;
+
+        LoadedModelData freeModelData;
+        public LoadedModelData FreeModelData
+        {
+            get => freeModelData;
+            private set
+            {
+                freeModelData = value;
+                OnPropertyChanged(nameof(EnableAugmentedRealityButton));
+            }
+        }
+
+        public string ARNotSupportedReason { get; private set; }
+
+        public bool Show3DView => Showing3D;
+        public bool Show3DButton => IsDrawingSelected && !Showing3D && FreeModeSupported == true;
+        public bool Show3DButtonPopover => Show3DButton;
+        public bool ShowCloseButton => Showing3D;
+        public bool ShowFullScreenButton => Showing3D;
+        public bool Show3DFilterButton => Showing3D;
+        public bool ShowRemoveCutButton => Showing3D && IsCutting;
+        public bool ShowAugmentedRealityButton => Showing3D && UserCache.Instance.Settings.ARModeEnabled;
+        public bool EnableAugmentedRealityButton => FreeModelData != null;
+
+        string status3DLabel;
+        public string Status3DLabel
+        {
+            get => status3DLabel;
+            private set
+            {
+                status3DLabel = value;
+                OnPropertyChanged();
+                OnPropertyChanged(nameof(ShowStatus3DLabel));
+            }
+        }
+
+        public string Status3DDetail => null;
+
+        public bool ShowStatus3DLabel => !string.IsNullOrEmpty(Status3DLabel);
+
+        void On3DStateChanged()
+        {
+            foreach (var name in new[] { nameof(Showing3D), nameof(Show3DView), nameof(Show3DButton), nameof(ShowCloseButton), nameof(ShowFullScreenButton),
+                nameof(Show3DFilterButton), nameof(ShowRemoveCutButton), nameof(ShowAugmentedRealityButton) })
+            {
+                OnPropertyChanged(name);
+            }
+        }
+
+        public Action Open3DHandler => () =>
+        {
+            if (Showing3D)
+            {
+                return;
+            }
+            if (FreeModelData == null)
+            {
+                Status3DLabel = L.T("Loading 3D model");
+            }
+            Opening3D?.Invoke(this, EventArgs.Empty);
+        };
+
+        /// <summary>Called by the 3D view once its engine runs.</summary>
+        public Action FreeEngineReady => () =>
+        {
+            engineReady = true;
+            DispatchFreeViewerReady();
+        };
+
+        /// <summary>Loads the building's model from the device, once it is there.</summary>
+        public void LoadFreeViewer(bool downloaded = false)
+        {
+            var bimBuildingBaseID = Selection?.BuildingFM?.BIM_BuildingBaseID ?? 0;
+            if (bimBuildingBaseID <= 0)
+            {
+                Status3DLabel = null;
+                LoadFreeViewerFailed?.Invoke(this, EventArgs.Empty);
+                return;
+            }
+
+            FreeModelData = new LoadedModelData { ElementsDirName = ModelDownloadViewModel.ElementsFolder(bimBuildingBaseID) };
+            DispatchFreeViewerReady();
+        }
+
+        void DispatchFreeViewerReady()
+        {
+            if (!engineReady || FreeModelData == null)
+            {
+                return;
+            }
+            Status3DLabel = null;
+            FreeViewerReady?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>Where the camera stands at a position on the drawing: at eye height above the floor.</summary>
+        public Double3 Get3DPosition(Double2 mapPosition)
+        {
+            return Selection.Mapping.To3D(mapPosition) + new Double3(0, EyeHeight, 0);
+        }
+
+        /// <summary>Names the model element picked, from the model's element index, and asks the server for its BIM element
+        /// and asset.</summary>
+        public void GetElementName(int elementID, Action<string, AssetReport, BIMElement> callback)
+        {
+            Selection.ElementID = elementID;
+            Selection.ElementExternalID = null;
+            var (name, uniqueID) = FreeModelData?.ElementsDirName == null
+                ? (null, null)
+                : LuceneElementBase.GetBimElementName(FreeModelData.ElementsDirName, elementID, e => DaluxUtil.ReportError(e));
+            Selection.ElementName = name ?? L.T("BIM element");
+            Selection.ElementUniqueID = uniqueID;
+
+            if (uniqueID == null)
+            {
+                callback(Selection.ElementName, null, null);
+                return;
+            }
+
+            WS.S.BeginCheckBIMUniqueID(Selection.BuildingFM.BIM_BuildingBaseID, uniqueID, (e, x) => callback(Selection.ElementName, null, null), r =>
+            {
+                Selection.ElementExternalID = r.UniqueID;
+                Selection.ElementName = r.BIMElement?.Name ?? Selection.ElementName;
+                callback(Selection.ElementName, r.AssetReport, r.BIMElement);
+            });
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,64 @@
+using System;
+using System.IO;
+using Common.DependencyServices;
+using Common.Utilities;
+using Common.ViewModels;
+using FM.Service;
+
+namespace FMApp.ViewModels.Popups
+{
+    /// <summary>
+    /// Downloads a building's model for the full 3D viewer, shown in a popup: it ends with success, or tells the error and
+    /// is closed by its button.
+    /// </summary>
+    public class ModelDownloadViewModel : ActivityPopupViewModelBase
+    {
+        readonly int bimBuildingBaseID;
+        bool stopped;
+
+        public ModelDownloadViewModel(int bimBuildingBaseID)
+        {
+            this.bimBuildingBaseID = bimBuildingBaseID;
+            HeaderLabel = L.T("Download model");
+            ShowProgress = true;
+        }
+
+        /// <summary>Where a building's downloaded model keeps its element index.</summary>
+        public static string ElementsFolder(int bimBuildingBaseID)
+        {
+            return Path.Combine(DependencyServiceFactory.FileSystem.CacheFolderPath, "Models", bimBuildingBaseID.ToString(), "Elements");
+        }
+
+        public override async void Start()
+        {
+            IsBusy = true;
+            Label = L.T("Downloading model...");
+            try
+            {
+                await WS.Bim.BuildingGetByBaseIDAsync(bimBuildingBaseID, true);
+                Directory.CreateDirectory(ElementsFolder(bimBuildingBaseID));
+                if (stopped)
+                {
+                    return;
+                }
+                SetProgress(1);
+                IsBusy = false;
+                DispatchClosedEvent(ClosedEvent.Success);
+            }
+            catch (Exception e)
+            {
+                DaluxUtil.ReportError(e);
+                IsBusy = false;
+                Label = L.T("An error occured while downloading drawing models. Please try again.");
+                ButtonLabel = L.T("OK");
+                ShowButton = true;
+                ShowCancelButton = false;
+            }
+        }
+
+        public override void Stop()
+        {
+            stopped = true;
+        }
+    }
+}
