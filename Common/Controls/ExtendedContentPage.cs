@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Xamarin.Forms;
 
 namespace Common.Controls
@@ -11,6 +12,16 @@ namespace Common.Controls
         /// <summary>Releases what the page holds (images, subscriptions) once it has left its navigation stack.</summary>
         public virtual void DisposePage()
         {
+        }
+
+        /// <summary>Shows these toolbar items instead of the page's current ones.</summary>
+        public void SetToolbarItems(IEnumerable<ToolbarItem> items)
+        {
+            ToolbarItems.Clear();
+            foreach (var item in items)
+            {
+                ToolbarItems.Add(item);
+            }
         }
 
         internal void OnPopped()

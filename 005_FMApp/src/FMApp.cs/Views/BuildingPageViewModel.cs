@@ -436,7 +436,7 @@ namespace Common.Views
 
             var localDrawingInfo = (
                 drawings?.Select(x => FloorItem.From(x, false, false)).OrderByDescending(x => x.FloorNumber)
-                ?? new List<FloorItem>()
+                ?? Enumerable.Empty<FloorItem>()
             ).ToList();
 
             var items = new ObservableCollection<FloorItem>(localDrawingInfo);

@@ -106,6 +106,11 @@ namespace FM.ModuleFileStore.Caching
 			});
 		}
 
+		public override void Clear()
+		{
+			Database.Execute((db) => db.DeleteAll<FileEntry>());
+		}
+
 		public void UpdateDetails()
 		{
 			foreach (var file in Files ?? new List<APP_FileStoreFile>())

@@ -11,6 +11,7 @@ using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
+using Common.Controls;
 using Common.Controls.Form;
 using Common.Extensions;
 using Common.Utilities;
