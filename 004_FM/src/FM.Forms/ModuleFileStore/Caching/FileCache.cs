@@ -106,11 +106,6 @@ namespace FM.ModuleFileStore.Caching
 			});
 		}
 
-		public override void Clear()
-		{
-			Database.Execute((db) => db.DeleteAll<FileEntry>());
-		}
-
 		public void UpdateDetails()
 		{
 			foreach (var file in Files ?? new List<APP_FileStoreFile>())
