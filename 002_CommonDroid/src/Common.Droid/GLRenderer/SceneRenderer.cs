@@ -227,11 +227,11 @@ namespace Common.Droid.GLRenderer
                 }
             }
 
-            pickProgram = GLHelper.CreateProgram("pick.vert", "pick.frag", isRenderer:true, new[] { "vPositionNormal", "vFaceID" });
-            pickProgramClip = GLHelper.CreateProgram("pick.vert", "pick.frag", isRenderer: true, new[] { "vPositionNormal", "vFaceID" }, "#define CLIP\n");
+            pickProgram = GLHelper.CreateProgram("pick.vert", "pick.frag", isfilenames: true, new[] { "vPositionNormal", "vFaceID" });
+            pickProgramClip = GLHelper.CreateProgram("pick.vert", "pick.frag", isfilenames: true, new[] { "vPositionNormal", "vFaceID" }, "#define CLIP\n");
 
-            measureProgram = GLHelper.CreateProgram("pick.vert", "measure.frag",  isRenderer:true,  new[] { "vPositionNormal", "vFaceID" });
-            measureProgramClip = GLHelper.CreateProgram("pick.vert", "measure.frag", isRenderer: true, new[] { "vPositionNormal", "vFaceID" }, "#define CLIP\n");
+            measureProgram = GLHelper.CreateProgram("pick.vert", "measure.frag",  isfilenames: true,  new[] { "vPositionNormal", "vFaceID" });
+            measureProgramClip = GLHelper.CreateProgram("pick.vert", "measure.frag", isfilenames: true, new[] { "vPositionNormal", "vFaceID" }, "#define CLIP\n");
 
             string vs =
 @"uniform highp mat4 WorldViewProjection;
@@ -616,7 +616,7 @@ gl_FragColor =  vec4(vec3(1.0), 0.3);
         List<int> renderBuffers = new List<int>();
         List<int> frameBuffers = new List<int>();
 
-        protected void SetupTarget(bool userenderbuffer, bool clear, Action backgroundColorFill)
+        protected void SetupTarget(bool userenderbuffer, bool clear, Action backgroundColorFill = null)
         {
             if (userenderbuffer)
             {

@@ -1,0 +1,21 @@
+using Common.DependencyServices;
+
+namespace Common.Droid.GLRenderer
+{
+    /// <summary>A flat 2D mesh drawn in one color (ARGB), optionally textured, as points, lines or triangles.</summary>
+    public abstract class Colored2DMeshBase
+    {
+        public enum PrimitiveTopology
+        {
+            PointList,
+            LineList,
+            TriangleList
+        }
+
+        public uint Color;
+        public Texture Texture;
+        public float LineWidth = 1;
+        public float? Depth;
+        public PrimitiveTopology Topology = PrimitiveTopology.TriangleList;
+    }
+}

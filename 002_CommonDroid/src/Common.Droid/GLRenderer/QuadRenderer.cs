@@ -1,0 +1,31 @@
+using OpenTK;
+using OpenTK.Graphics.ES20;
+
+namespace Common.Droid.GLRenderer
+{
+    /// <summary>
+    /// Draws textured quads with a program that reads attribute vec2 inpos (the unit square's corners) and the
+    /// uniforms positions (x1, y1, x2, y2) and uvs (u1, v1, u2, v2); the texture is bound to unit 0.
+    /// </summary>
+    public static class QuadRenderer
+    {
+        private static readonly float[] UnitSquare = { 0, 0, 1, 0, 0, 1, 1, 1 };
+
+        public static void RenderNoShader(TexturedQuad[] quads, int program)
+        {
+            GL.UseProgram(program);
+            GL.ActiveTexture(TextureUnit.Texture0);
+            int inpos = GL.GetAttribLocation(program, "inpos");
+            GL.EnableVertexAttribArray(inpos);
+            GL.VertexAttribPointer(inpos, 2, VertexAttribPointerType.Float, false, 0, UnitSquare);
+            foreach (var quad in quads)
+            {
+                (quad.texture as GLTexture)?.Bind();
+                GL.Uniform4(GL.GetUniformLocation(program, "positions"), new Vector4(quad.x1, quad.y1, quad.x2, quad.y2));
+                GL.Uniform4(GL.GetUniformLocation(program, "uvs"), new Vector4(quad.u1, quad.v1, quad.u2, quad.v2));
+                GL.DrawArrays(BeginMode.TriangleStrip, 0, 4);
+            }
+            GL.DisableVertexAttribArray(inpos);
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using Common.DependencyServices;
+
+namespace Common.Droid.GLRenderer
+{
+    /// <summary>A texture's (u, v) rectangle drawn over an (x, y) rectangle in normalized device coordinates.</summary>
+    public class TexturedQuad
+    {
+        public Texture texture;
+        public float u1, u2, v1, v2;
+        public float x1, x2, y1, y2;
+    }
+}
