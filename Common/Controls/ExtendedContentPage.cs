@@ -24,6 +24,11 @@ namespace Common.Controls
             }
         }
 
+        public void ClearToolbarItems()
+        {
+            ToolbarItems.Clear();
+        }
+
         internal void OnPopped()
         {
             Popped?.Invoke(this, EventArgs.Empty);

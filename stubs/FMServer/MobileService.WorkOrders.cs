@@ -394,7 +394,14 @@ namespace FMServer
 				Companies = c.Companies,
 				Priorities = c.Priorities.OrderBy(p => p.Value).Select(p => p.Name).ToList(),
 				WorkOrderTypes = Enum.GetNames(typeof(WorkOrderTypeEnum)).ToList(),
-				ServiceContracts = c.ServiceAgreements,
+				ServiceContracts = c.ServiceAgreements.Select(a => new RPC_ServiceAgreement
+				{
+					MasterID = a.MasterID, Name = a.Name, CompanyName = a.CompanyName, CompanyMasterID = a.CompanyMasterID,
+					Report = Report(a.Name, "", new List<ViewHeaderPart>
+					{
+						Header("Service agreement", Line("Company", a.CompanyName), Line("Work orders", string.Join(", ", c.WorkOrders.Where(w => w.AssignedServiceAgreementMasterID == a.MasterID).Select(w => w.Number + " " + w.Name))))
+					}, new List<ViewBodyPart>())
+				}).ToList(),
 				Language = c.Language,
 				OwnCompanyEmployees = me.CompanyMasterID > 0 ? c.Users.Where(u => u.CompanyMasterID == me.CompanyMasterID).Select(u => new CompanyUserMobile { MasterID = u.MasterID, Name = u.Name, Email = u.Email }).ToList() : new List<CompanyUserMobile>(),
 				WorkOrderPriorities = c.Priorities,

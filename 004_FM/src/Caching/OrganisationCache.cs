@@ -74,6 +74,11 @@ namespace FM.PreventiveMaintenance.Caching
 			return Accounts?.FirstOrDefault(a => a.MasterID == masterID);
 		}
 
+		public RPC_ServiceAgreement GetServiceAgreement(int masterID)
+		{
+			return ServiceContracts?.FirstOrDefault(a => a.MasterID == masterID);
+		}
+
 		public List<RPC_Account> GetAccounts(List<int> masterIDs)
 		{
 			return Accounts?.Where(a => masterIDs?.Contains(a.MasterID) == true).ToList();

@@ -21,6 +21,11 @@ namespace FM.Common.Models
 		public SelectLocationType Type = SelectLocationType.BuildingLotAndGps;
 		public LocationContext LocationContext = WS.IsHelpDesk ? LocationContext.HelpDesk : LocationContext.Working;
 
+		public SelectLocationPageSettings(SelectLocationType type)
+		{
+			Type = type;
+		}
+
 		public SelectLocationPageSettings(SelectLocationType type, LocationContext locationContext)
 		{
 			Type = type;

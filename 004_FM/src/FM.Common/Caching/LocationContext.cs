@@ -9,5 +9,6 @@ namespace FM.Common.Caching
         Dalux,
         PM,
         Working,
+        None,
     }
 }

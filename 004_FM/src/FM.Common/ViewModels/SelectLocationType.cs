@@ -13,6 +13,7 @@ namespace FM.Common.ViewModels
         OnSite,
         SelectBuildingForAsset,
         Site,
-        SubArea
+        SubArea,
+        Location
     }
 }

@@ -84,6 +84,7 @@ namespace FM.PreventiveMaintenance.Caching
 		RequestPrice,
 		StartTicket,
 		StateRequired,
-		TakeOnPlanning
+		TakeOnPlanning,
+		Upsert
     }
 }

@@ -101,6 +101,8 @@ namespace FM.PreventiveMaintenance.Utilities
 				case WorkOrderMobileAction.NewWorkOrderFromMobile:
 				case WorkOrderMobileAction.CreateFromTakePhotoQR:
 					return WorkOrderActionEnum.Create;
+				case WorkOrderMobileAction.Upsert:
+					return WorkOrderActionEnum.Save;
 				case WorkOrderMobileAction.Comment:
 					return WorkOrderActionEnum.AddInformation;
 				case WorkOrderMobileAction.Email:

@@ -132,11 +132,11 @@ namespace FMApp.PreventiveMaintenance.Views
                     Title = L.T("Deadline"),
                     Children = new List<FormEntry>
                     {
-                        deadline = new DateFormEntry(ViewModel, nameof(ViewModel.EndDate))
+                        (deadline = new DateFormEntry(ViewModel, nameof(ViewModel.EndDate))
                         {
                             Label = L.T("Deadline"),
                             IsRequired = true
-                        },
+                        }),
 
                         new IntegerFormEntry(ViewModel, nameof(ViewModel.Duration))
                         {

@@ -14,7 +14,8 @@ namespace FMApp.Common.Models
             Date = 0,
             ClosestGPS = 1,
             ClosestFloor = 2,
-            Estate = 3
+            Estate = 3,
+            Deadline
         }
 
         public SortType GetSortOrder()

@@ -30,7 +30,7 @@ namespace FMApp.Common.Views
                 // cancel button
                 var CancelButton = new ToolbarItem() { Text = L.T("Cancel"), Order = ToolbarItemOrder.Primary };
                 CancelButton.SetIsLeftBarButton();
-                CancelButton.Command = new Command(delegate { Navigation.PopModalAsyncFixed(); } );
+                CancelButton.Command = new Command(() => { Navigation.PopModalAsyncFixed(); } );
                 this.ToolbarItems.Add(CancelButton);
             }
 

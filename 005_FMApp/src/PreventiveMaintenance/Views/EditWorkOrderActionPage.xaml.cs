@@ -22,7 +22,7 @@ namespace FMApp.PreventiveMaintenance.Views
 		private PMActionViewModel ViewModel;
 		public bool PushToNavigation = true;
 
-		public EditWorkOrderActionPage(WorkOrderMobileAction action, WorkOrderMobile workOrder, TicketMobile helpDesk)
+		public EditWorkOrderActionPage(WorkOrderMobileAction action, WorkOrderMobile workOrder, TicketMobile helpDesk = null)
 		{
 			RalsaRo.Xml.Serializer xSer = new RalsaRo.Xml.Serializer();
 			if (workOrder != null)

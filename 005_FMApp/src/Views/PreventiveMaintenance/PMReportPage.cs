@@ -93,7 +93,7 @@ namespace FMApp.PreventiveMaintenance.Views
             {
                 await Navigation.PushModalAsyncFixed(
                     new ExtendedNavigationPage(new EditWorkOrderPage((((PMReportViewModel)ViewModel).WorkOrder),
-                        mobileAction: WorkOrderMobileAction.Edit)));
+                        action: WorkOrderMobileAction.Edit)));
             }
         }
 

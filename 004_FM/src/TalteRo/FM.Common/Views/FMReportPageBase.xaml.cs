@@ -15,6 +15,7 @@ using FM.Common.ViewModels;
 using Rg.Plugins.Popup.Pages;
 using FM.Controls;
 using FM.Service;
+using FMApp.Views;
 using Newtonsoft.Json;
 using SQLite;
 using System;

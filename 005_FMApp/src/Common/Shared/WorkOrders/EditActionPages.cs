@@ -167,8 +167,8 @@ namespace FMApp.PreventiveMaintenance.ViewModels.EditWorkOrderAction
 			WorkOrder.CompletionMessage = Comment?.Trim();
 			WorkOrder.Photos = Photos.Select(x => new FM.Service.MobilePhoto { Data = x.FileBytes }).ToList();
 			FM.PreventiveMaintenance.Caching.WorkOrderAction action = new WorkOrderAction(WorkOrder, WorkOrderMobileAction.AcceptCompletion);
-			Common.Caching.Synchronization.Outbox<WorkOrderAction>.Instance.AddAction(action);
-			Common.Caching.Synchronization.Outbox<WorkOrderAction>.Instance.Fire();
+			global::Common.Caching.Synchronization.Outbox<WorkOrderAction>.Instance.AddAction(action);
+			global::Common.Caching.Synchronization.Outbox<WorkOrderAction>.Instance.Fire();
 		}
 
 		protected override bool IsValid(List<string> missingFields)
@@ -258,8 +258,8 @@ namespace FMApp.PreventiveMaintenance.ViewModels.EditWorkOrderAction
 			WorkOrder.Photos = Photos.Select(x => new FM.Service.MobilePhoto { Data = x.FileBytes }).ToList();
 
 			FM.PreventiveMaintenance.Caching.WorkOrderAction action = new WorkOrderAction(WorkOrder, WorkOrderMobileAction.AddNote);
-			Common.Caching.Synchronization.Outbox<WorkOrderAction>.Instance.AddAction(action);
-			Common.Caching.Synchronization.Outbox<WorkOrderAction>.Instance.Fire();
+			global::Common.Caching.Synchronization.Outbox<WorkOrderAction>.Instance.AddAction(action);
+			global::Common.Caching.Synchronization.Outbox<WorkOrderAction>.Instance.Fire();
 		}
 
 		protected override bool IsValid(List<string> missingFields)
@@ -443,8 +443,8 @@ namespace FMApp.PreventiveMaintenance.ViewModels.EditWorkOrderAction
 				};
 
 				FM.PreventiveMaintenance.Caching.WorkOrderAction action = new WorkOrderAction(WorkOrder, timeConsumption);
-				Common.Caching.Synchronization.Outbox<WorkOrderAction>.Instance.AddAction(action);
-				Common.Caching.Synchronization.Outbox<WorkOrderAction>.Instance.Fire();
+				global::Common.Caching.Synchronization.Outbox<WorkOrderAction>.Instance.AddAction(action);
+				global::Common.Caching.Synchronization.Outbox<WorkOrderAction>.Instance.Fire();
 			}
 		}
 
@@ -556,8 +556,8 @@ namespace FMApp.PreventiveMaintenance.ViewModels.EditWorkOrderAction
 			WorkOrder.Photos = Photos.Select(x => new FM.Service.MobilePhoto { Data = x.FileBytes }).ToList();
 			FM.PreventiveMaintenance.Caching.WorkOrderAction action = new WorkOrderAction(WorkOrder, WorkOrderMobileAction.AssignToEmployee);
 
-			Common.Caching.Synchronization.Outbox<WorkOrderAction>.Instance.AddAction(action);
-			Common.Caching.Synchronization.Outbox<WorkOrderAction>.Instance.Fire();
+			global::Common.Caching.Synchronization.Outbox<WorkOrderAction>.Instance.AddAction(action);
+			global::Common.Caching.Synchronization.Outbox<WorkOrderAction>.Instance.Fire();
 		}
 
 		protected override bool IsValid(List<string> missingFields)

@@ -1023,7 +1023,7 @@ namespace FMApp.PreventiveMaintenance.ViewModels
 				Send();
 			});
 			Serializer serializer = new Serializer();
-			WorkOrder = serializer.Deserialize<WorkOrderMobile>(serializer.Serialize(workOrder, null));
+			WorkOrder = serializer.Deserialize<WorkOrderMobile>(serializer.Serialize(workOrder));
 			WorkOrder.MinutesRegistered = -1;
 			if (workOrder.MasterID <= 0 && action != WorkOrderMobileAction.HelpDeskCloseSuccess && HasNoPlacement())
 			{

@@ -16,7 +16,7 @@ using static Common.Utilities.L;
 
 namespace FMApp.PreventiveMaintenance.ViewModels
 {
-    public class RegisterHelpdeskViewModel : Common.ViewModels.ViewModelBase
+    public class RegisterHelpdeskViewModel : global::Common.ViewModels.ViewModelBase
     {
 
         public HelpdeskObjectInfo ObjectInfo;
@@ -88,8 +88,8 @@ namespace FMApp.PreventiveMaintenance.ViewModels
             }
         }
 
-        private ObservableCollection<Common.Models.PhotoFile> photos;
-        public ObservableCollection<Common.Models.PhotoFile> Photos
+        private ObservableCollection<global::Common.Models.PhotoFile> photos;
+        public ObservableCollection<global::Common.Models.PhotoFile> Photos
         {
             get { return photos; }
             set
@@ -113,7 +113,7 @@ namespace FMApp.PreventiveMaintenance.ViewModels
             ObjectInfo = objectInfo;
             FormattedDescription = RpcUtilities.GetFormattedDescription(ObjectInfo);
             SendCommand = new Command(Send);
-            Photos = new ObservableCollection<Common.Models.PhotoFile>();
+            Photos = new ObservableCollection<global::Common.Models.PhotoFile>();
 
             PageTitle = T("New ticket");
 
@@ -165,7 +165,7 @@ namespace FMApp.PreventiveMaintenance.ViewModels
             var missingParameters = new List<string>();
             if (HelpDesk.TopicMasterId <= 0)
             {
-                missingParameters.Add(Common.Utilities.Language.Translate("Topic"));
+                missingParameters.Add(global::Common.Utilities.Language.Translate("Topic"));
             }
             
 

@@ -7,7 +7,7 @@ using static Common.Utilities.L;
 
 namespace FMApp.PreventiveMaintenance.ViewModels
 {
-    public class SelectMultiAccountsViewModel : Common.ViewModels.ViewModelBase
+    public class SelectMultiAccountsViewModel : global::Common.ViewModels.ViewModelBase
     {
         #region Commands
         public ICommand SelectMultiAccountCommand { get; }

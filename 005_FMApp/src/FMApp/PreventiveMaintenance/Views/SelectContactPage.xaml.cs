@@ -73,7 +73,7 @@ namespace FMApp.PreventiveMaintenance.Views
 				Command = new Command(Send)
 			};
 
-			NavigationPage.SetBackButtonTitle(this, Common.Utilities.Language.Translate("Back"));
+			NavigationPage.SetBackButtonTitle(this, global::Common.Utilities.Language.Translate("Back"));
 		}
 
 		private void SetupUI()
@@ -81,7 +81,7 @@ namespace FMApp.PreventiveMaintenance.Views
 			CustomView.Items = GetEditItems();
 		}
 
-		List<Common.Controls.Form.FormSection> GetEditItems()
+		List<global::Common.Controls.Form.FormSection> GetEditItems()
 		{
 			var tableSections = new List<FormSection>();
 

@@ -514,7 +514,7 @@ namespace FMApp.PreventiveMaintenance.ViewModels
 
       foreach (var workOrderCompactItem in groupedItems)
       {
-        var distance = GeoPosition.Distance(LocationHelper.SavedPosition.Latitude, LocationHelper.SavedPosition.Longitude, workOrderCompactItem.Latitude, workOrderCompactItem.Longitude);
+        var distance = FMApp.Common.Models.GeoPosition.Distance(LocationHelper.SavedPosition.Latitude, LocationHelper.SavedPosition.Longitude, workOrderCompactItem.Latitude, workOrderCompactItem.Longitude);
 
         if (distance < 0.1)
         {

@@ -80,8 +80,8 @@ namespace FMApp.PreventiveMaintenance.ViewModels.EditWorkOrderAction
 			}).ToList();
 
 			var action = new WorkOrderAction(WorkOrder, WorkOrderMobileAction.DispatcherRejectEmployeeCompletion);
-			Common.Caching.Synchronization.Outbox<WorkOrderAction>.Instance.AddAction(action);
-			Common.Caching.Synchronization.Outbox<WorkOrderAction>.Instance.Fire();
+			global::Common.Caching.Synchronization.Outbox<WorkOrderAction>.Instance.AddAction(action);
+			global::Common.Caching.Synchronization.Outbox<WorkOrderAction>.Instance.Fire();
 		}
 
 		protected override bool IsValid(List<string> missingFields)
