@@ -113,7 +113,7 @@ namespace Common.Droid.CustomRenderers
                 Photo.LoadedBitmap = BitmapFactory.DecodeFile(photo.OriginalPath);
             }
 
-            imageView.SetImageBitmap(Photo.LoadedBitmap);
+            imageView.SetImageBitmap((Bitmap)Photo.LoadedBitmap);
             RedrawShapes();
         }
 

@@ -21,6 +21,7 @@ using Xamarin.Forms;
 [assembly: ExportRenderer(typeof(BorderlessImageButton), typeof(BorderlessImageButtonRenderer))]
 [assembly: ExportRenderer(typeof(QrScannerView), typeof(QrScannerViewRenderer))]
 [assembly: ExportRenderer(typeof(CameraPreview), typeof(CameraPreviewRenderer))]
+[assembly: ExportRenderer(typeof(EditableImage), typeof(EditableImageRenderer))]
 [assembly: ExportCell(typeof(FileStoreCell), typeof(FileStoreCellRenderer))]
 [assembly: ExportCell(typeof(ListItemCell), typeof(ListItemCellRenderer))]
 [assembly: ExportCell(typeof(TreeViewCell), typeof(TreeViewCellRenderer))]

@@ -56,7 +56,7 @@ namespace Common.Droid.Controls
 
         private void SetupChildren()
         {
-            Orientation = Orientation.Horizontal;
+            Orientation = Android.Widget.Orientation.Horizontal;
             LayoutParameters = new LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
 
             RadioButtonList = new List<SegmentButton>();
