@@ -2,7 +2,31 @@ using Xamarin.Forms;
 
 namespace Common.Controls
 {
+    /// <summary>A tabbed page whose tabs carry badges (a tab page's <see cref="BadgeProperty"/>), chosen by index.</summary>
     public class ExtendedTabbedPage : TabbedPage
     {
+        public static readonly BindableProperty BadgeProperty = BindableProperty.CreateAttached("Badge", typeof(string), typeof(ExtendedTabbedPage), null);
+
+        public Color SelectedItemColor { get; set; }
+
+        public int DefaultTabIndex { get; set; }
+
+        public int CurrentTab => Children.IndexOf(CurrentPage);
+
+        public void SetBadge(int tabIndex, string badge)
+        {
+            if (tabIndex >= 0 && tabIndex < Children.Count)
+            {
+                Children[tabIndex].SetValue(BadgeProperty, badge);
+            }
+        }
+
+        public void SetCurrentPage(int tabIndex)
+        {
+            if (tabIndex >= 0 && tabIndex < Children.Count)
+            {
+                CurrentPage = Children[tabIndex];
+            }
+        }
     }
 }

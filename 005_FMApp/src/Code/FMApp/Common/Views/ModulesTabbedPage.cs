@@ -219,7 +219,7 @@ namespace FMApp.Common.Views
             if (appLinkIn == null) { return; }
             appLink = appLinkIn;
 
-            if (appLink.Type == AppLinkTypeEnum.OpenReport)
+            if (appLink.Type == AppLinkTypeEnum.OpenReport || appLink.Type == AppLinkTypeEnum.OpenTask)
             {
                 openReportFromLinkActivityPopupViewModel.Closed += ClosePopupPage;
                 openReportFromLinkActivityPopupViewModel.ShowCancelButton = false;

@@ -10,13 +10,11 @@ using FMApp.Common.Views;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Xml.Linq;
-using FM.Service.Shared;
 using System.IO;
 using FM.PreventiveMaintenance.Caching;
 using FM.Assets.Caching;
 using FM.Measurements.Caching;
 using Common.Controls;
-using FM.Utilities;
 using Plugin.Connectivity;
 using Plugin.Connectivity.Abstractions;
 using FMApp.Common.Helpers;
@@ -72,6 +70,7 @@ namespace FMApp
             LanguageUtilities.LoadLanguage();
             global::Common.Models.PhotoFileConfiguration.QuadraticPhotoSideLength = 2048;
             WS.LoginCompletedHandler = ShowMainPage;
+            PushNotifications.NotificationReceived = PushNotifications_NotificationReceived;
 
             VersionMigration.Run();
 
