@@ -71,7 +71,7 @@ namespace FM.Common.Views
         //Invoke the event depending on the value selected
         private void OnItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
-            var listItem = e.SelectedItem as ListItem;
+            var listItem = e.SelectedItem as LocationListItem;
             
             var selectedLocation = new SelectedLocation
             {
