@@ -157,7 +157,7 @@ namespace FMServer
 				PlacementPrecision = t.PlacementDescription ?? "",
 				HelpDeskDescription = t.Description,
 				HelpDeskReporter = t.RegisteredBy,
-				ObjectType = CalbedexFmObjectTypeEnum.OAM_HelpDeskEntry,
+				ObjectType = CalbedexFmObjectTypeEnum.TicketMobile,
 				SortDate = Deadline(t),
 				StatusInt = (int)t.HDStatus,
 				RelatedEstateMasterIDs = building == null ? new List<int>() : new List<int> { building.EstateMasterID },
@@ -189,7 +189,7 @@ namespace FMServer
 			return new ResponsePMReport
 			{
 				MasterID = t.MasterID,
-				ObjectType = CalbedexFmObjectTypeEnum.OAM_HelpDeskEntry,
+				ObjectType = CalbedexFmObjectTypeEnum.TicketMobile,
 				Report = PlacedReport(t.TopicName, t.Number, header, t.RelatedBuildingMasterID, t.RelatedRoomMasterID, t.RelatedBuildingPartMasterID, t.DrawingMasterID, t.FloorMasterID, t.MapX, t.MapY, t.Log),
 				TicketMobile = mobile
 			};

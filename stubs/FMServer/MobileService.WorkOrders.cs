@@ -119,7 +119,7 @@ namespace FMServer
 				PlacementPrecision = w.RelatedBuildingPartMasterID > 0 ? "Asset" : w.RelatedRoomMasterID > 0 ? "Room" : w.RelatedBuildingMasterID > 0 ? "Building" : "",
 				HelpDeskDescription = "",
 				HelpDeskReporter = "",
-				ObjectType = CalbedexFmObjectTypeEnum.OAM_WorkOrder,
+				ObjectType = CalbedexFmObjectTypeEnum.WorkOrderMobile,
 				SortDate = w.EndDate,
 				StatusInt = (int)w.Status,
 				PriorityMasterID = w.PriorityMasterID,
@@ -181,7 +181,7 @@ namespace FMServer
 			return new ResponsePMReport
 			{
 				MasterID = w.MasterID,
-				ObjectType = CalbedexFmObjectTypeEnum.OAM_WorkOrder,
+				ObjectType = CalbedexFmObjectTypeEnum.WorkOrderMobile,
 				Report = PlacedReport(w.Name, w.Number, Header("Work order", lines.ToArray()), w.RelatedBuildingMasterID, w.RelatedRoomMasterID, w.RelatedBuildingPartMasterID, w.DrawingMasterID, w.FloorMasterID, w.MapX, w.MapY, w.Log),
 				WorkOrderMobile = mobile
 			};

@@ -43,13 +43,14 @@ namespace FM.PreventiveMaintenance.Utilities
 		{
 			switch (action)
 			{
+				// One name for the QR actions: the report scans the code and checks in or out, as the work order's state says.
+				case WorkOrderMobileAction.CheckIn:
+				case WorkOrderMobileAction.CheckOut:
 				case WorkOrderMobileAction.QrCode:
-					return L.T("Check in with QR code");
 				case WorkOrderMobileAction.QrStop:
-					return L.T("Check out with QR code");
+					return L.T("Check in or out with QR code");
 				case WorkOrderMobileAction.Download:
-				case WorkOrderMobileAction.DownloadReport:
-					return L.T("Download report");
+					return L.T("Download PDF report");
 				default:
 					return L.T(ToText(action));
 			}
