@@ -59,7 +59,6 @@ using FM.Common.ViewModels;
 
 namespace FMApp.Common.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DrawingPage : ExtendedContentPage
     {
         public DrawingPage(FMApp.DependencyServices.BimSelection selection = null, Mode mode = Mode.None)
@@ -533,11 +532,6 @@ namespace FMApp.Common.Views
                 CloseCallout2D();
                 TileView.DeselectRoom();
             });
-        }
-
-        private void TileView_ScreenshotTaken(object sender, byte[] e)
-        {
-            ViewModel.ScreenshotData = e;
         }
 
         private void TileViewShowSpot(global::Common.Resources.ResourceManager.Type type, Double2? mapoffset = null, Double2? mapPosition = null)

@@ -262,11 +262,6 @@ namespace FMApp.Common.Views
             ((ARPage)sender).Popped -= ARPage_OnPopped;
             SetOpenGLVisibility(true);
         }
-        
-        private void BackButton_OnButtonClicked(object sender, EventArgs e)
-        {
-            Navigation.PopAsyncFixed(true);
-        }
 
         private void StatusBar_OnSizeChanged(object sender, EventArgs e)
         {
