@@ -1,4 +1,5 @@
 using Common.BimEngine;
+using Common.BimEngine.Loader;
 using Common.Extensions;
 using Common.Utilities;
 using Common.ViewModels;
