@@ -13,7 +13,7 @@ namespace Common.Models
         public static string Auth { get; set; }
         public static string Email { get; set; }
         public static string DisplayedName { get; set; }
-        public static string CustomerID { get; set; }
+        public static string CustomerID { get; set; } = "";
         public static string CustomerName { get; set; }
         public static string CustomerAlias { get; set; }
         public static string EndPoint { get; set; }
@@ -32,7 +32,7 @@ namespace Common.Models
             Auth = Get(properties, nameof(Auth)) as string;
             Email = Get(properties, nameof(Email)) as string;
             DisplayedName = Get(properties, nameof(DisplayedName)) as string;
-            CustomerID = Get(properties, nameof(CustomerID)) as string;
+            CustomerID = Get(properties, nameof(CustomerID)) as string ?? "";
             CustomerName = Get(properties, nameof(CustomerName)) as string;
             CustomerAlias = Get(properties, nameof(CustomerAlias)) as string;
             EndPoint = Get(properties, nameof(EndPoint)) as string;
