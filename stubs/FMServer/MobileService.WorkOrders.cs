@@ -10,7 +10,7 @@ namespace FMServer
 {
 	public partial class MobileService
 	{
-		static readonly WorkOrderStatusEnum[] Closed = { WorkOrderStatusEnum.Completed, WorkOrderStatusEnum.Rejected, WorkOrderStatusEnum.Cancelled };
+		static readonly WorkOrderStatusEnum[] Closed = { WorkOrderStatusEnum.Completed, WorkOrderStatusEnum.Complete, WorkOrderStatusEnum.Rejected, WorkOrderStatusEnum.Cancelled };
 
 		#region Folders and lists
 		public WorkOrderFolders GetWorkOrderFolders()
@@ -273,7 +273,7 @@ namespace FMServer
 			CheckPlacement(workOrder.RelatedBuildingMasterID, workOrder.RelatedRoomMasterID, workOrder.RelatedBuildingPartMasterID);
 			if (stored == null)
 			{
-				stored = new WorkOrder { MasterID = c.NextId(), Created = DateTime.UtcNow, Status = WorkOrderStatusEnum.New };
+				stored = new WorkOrder { MasterID = c.NextId(), Created = DateTime.UtcNow, Status = workOrder.Status != 0 ? workOrder.Status : WorkOrderStatusEnum.New };
 				stored.Number = "WO-" + stored.MasterID;
 				c.WorkOrders.Add(stored);
 				Copy(workOrder, stored, nameof(WorkOrderMobile.MasterID), nameof(WorkOrderMobile.Status), nameof(WorkOrderMobile.Photos));
@@ -282,13 +282,13 @@ namespace FMServer
 			}
 			else
 			{
-				if (Closed.Contains(stored.Status) && workOrder.Action != WorkOrderActionEnum.Reopen)
+				if (Closed.Contains(stored.Status) && workOrder.Action != WorkOrderActionEnum.Reopen && workOrder.Action != WorkOrderActionEnum.Activate)
 					throw new Fault("InvalidOperation", "Work order " + stored.Number + " is closed");
 				Copy(workOrder, stored, nameof(WorkOrderMobile.MasterID), nameof(WorkOrderMobile.Status), nameof(WorkOrderMobile.Photos), nameof(WorkOrderMobile.GUID));
 			}
 
 			var action = workOrder.Action == WorkOrderActionEnum.StartHelpDesk ? workOrder.StartHelpDeskAction : workOrder.Action;
-			var status = NextStatus(stored, action);
+			var status = NextStatus(stored, action, workOrder.Status);
 			if (status != stored.Status || workOrder.Photos?.Any() == true || !string.IsNullOrEmpty(workOrder.CompletionMessage) || workOrder.MinutesRegistered > 0)
 			{
 				var entry = Entry(status != stored.Status ? StatusText(action) + " by" : "Changed by", workOrder.CompletionMessage, workOrder.Photos);
@@ -310,16 +310,18 @@ namespace FMServer
 			return true;
 		}
 
-		// The status an action leads to; an action without a status of its own (edit, save) keeps the status.
-		static WorkOrderStatusEnum NextStatus(WorkOrder w, WorkOrderActionEnum action)
+		// The status an action leads to; an action without a status of its own (edit, save) takes the status the app sent.
+		// A work order requested, answered or in progress (the report's own statuses) moves on among those.
+		static WorkOrderStatusEnum NextStatus(WorkOrder w, WorkOrderActionEnum action, WorkOrderStatusEnum sent)
 		{
 			var external = w.AssignedCompanyMasterID > 0;
 			switch (action)
 			{
-				case WorkOrderActionEnum.Start: return WorkOrderStatusEnum.Started;
+				case WorkOrderActionEnum.Start: return w.Status == WorkOrderStatusEnum.Requested ? WorkOrderStatusEnum.InProgress : WorkOrderStatusEnum.Started;
+				case WorkOrderActionEnum.Activate: return WorkOrderStatusEnum.Activated;
 				case WorkOrderActionEnum.StartOrOrder: return external ? WorkOrderStatusEnum.OrderedAwaitingExternal : WorkOrderStatusEnum.Started;
 				case WorkOrderActionEnum.Order:
-				case WorkOrderActionEnum.OrderWorkOrder: return WorkOrderStatusEnum.OrderedAwaitingExternal;
+				case WorkOrderActionEnum.OrderWorkOrder: return w.Status == WorkOrderStatusEnum.Answered || w.Status == WorkOrderStatusEnum.ProposalApproved ? WorkOrderStatusEnum.Ordered : WorkOrderStatusEnum.OrderedAwaitingExternal;
 				case WorkOrderActionEnum.CancelExternalOrder: return WorkOrderStatusEnum.NewAwaitingOrder;
 				case WorkOrderActionEnum.ExternalApproveOrder: return WorkOrderStatusEnum.OrderedApprovedByExternal;
 				case WorkOrderActionEnum.ExternalRejected: return WorkOrderStatusEnum.RejectedByExternal;
@@ -336,7 +338,7 @@ namespace FMServer
 				case WorkOrderActionEnum.Reject: return WorkOrderStatusEnum.Rejected;
 				case WorkOrderActionEnum.Cancel: return WorkOrderStatusEnum.Cancelled;
 				case WorkOrderActionEnum.Reopen: return external ? WorkOrderStatusEnum.StartedExternal : WorkOrderStatusEnum.Started;
-				default: return w.Status;
+				default: return sent != 0 ? sent : w.Status;
 			}
 		}
 
