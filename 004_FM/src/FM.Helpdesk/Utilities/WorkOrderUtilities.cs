@@ -100,7 +100,6 @@ namespace FM.PreventiveMaintenance.Utilities
 				case WorkOrderMobileAction.New:
 				case WorkOrderMobileAction.CreateNewWorkOrder:
 				case WorkOrderMobileAction.NewWorkOrderFromMobile:
-				case WorkOrderMobileAction.CreateFromTakePhotoQR:
 					return WorkOrderActionEnum.Create;
 				case WorkOrderMobileAction.Upsert:
 					return WorkOrderActionEnum.Save;
@@ -108,6 +107,7 @@ namespace FM.PreventiveMaintenance.Utilities
 					return WorkOrderActionEnum.AddInformation;
 				case WorkOrderMobileAction.Email:
 					return WorkOrderActionEnum.SendMessageToReporter;
+				case WorkOrderMobileAction.CreateFromTakePhotoQR:
 				case WorkOrderMobileAction.StartTicket:
 				case WorkOrderMobileAction.HelpDeskClose:
 				case WorkOrderMobileAction.HelpDeskCloseSuccess:
