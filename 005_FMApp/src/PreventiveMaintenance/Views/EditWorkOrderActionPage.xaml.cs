@@ -134,24 +134,28 @@ namespace FMApp.PreventiveMaintenance.Views
 					return new ViewModels.EditWorkOrderAction.AddTimeConsumptionViewModel(workOrder);
 
 				case WorkOrderMobileAction.SendMessageToReporter:
+				case WorkOrderMobileAction.Email:
 					return new ViewModels.EditWorkOrderAction.SendMessageToReporterViewModel(workOrder, helpDesk);
 
 				case WorkOrderMobileAction.SendMessageToCustomer:
 					return new ViewModels.EditWorkOrderAction.SendMessageToCustomerViewModel(workOrder);
 
 				case WorkOrderMobileAction.SendMessageToExternal:
+				case WorkOrderMobileAction.RequestPrice:
 					return new ViewModels.EditWorkOrderAction.SendMessageToExternalViewModel(workOrder);
 
 				case WorkOrderMobileAction.ReopenWorkOrder:
 					return new ViewModels.EditWorkOrderAction.ReopenWorkOrderViewModel(workOrder, helpDesk);
 
 				case WorkOrderMobileAction.AddNote:
+				case WorkOrderMobileAction.Comment:
 					return new ViewModels.EditWorkOrderAction.AddNoteViewModel(workOrder);
 
 				case WorkOrderMobileAction.CompleteAndClose:
 					return new ViewModels.EditWorkOrderAction.CompleteAndCloseViewModel(workOrder);
 
 				case WorkOrderMobileAction.RejectAndClose:
+				case WorkOrderMobileAction.Reject:
 					return new ViewModels.EditWorkOrderAction.RejectAndCloseViewModel(workOrder);
 
 				case WorkOrderMobileAction.RejectCompletion:

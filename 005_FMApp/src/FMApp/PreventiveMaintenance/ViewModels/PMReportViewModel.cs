@@ -325,6 +325,17 @@ namespace FMApp.PreventiveMaintenance.ViewModels {
                     UpdateWorkOrderWithoutForm(WorkOrderMobileAction.Cancel);
                     await page.DisplayAlert(L.T("Action executed"), L.T("The order has been cancelled."), "OK");
                     break;
+                case WorkOrderMobileAction.Activate:
+                case WorkOrderMobileAction.Delete:
+                    UpdateWorkOrderWithoutForm(action);
+                    await page.DisplayAlert(L.T("Action executed"), "", "OK");
+                    break;
+                case WorkOrderMobileAction.StartTicket:
+                case WorkOrderMobileAction.DeleteTicket:
+                    Outbox<TicketAction>.Instance.AddAction(new TicketAction(Ticket, action == WorkOrderMobileAction.StartTicket ? TicketMobileAction.Start : TicketMobileAction.Delete));
+                    Outbox<TicketAction>.Instance.Fire(false);
+                    await page.DisplayAlert(L.T("Action executed"), "", "OK");
+                    break;
                 case WorkOrderMobileAction.ChangePM:
                 {
                     await page.Navigation.PushModalAsyncFixed(new ExtendedNavigationPage(new EditWorkOrderPage(WorkOrder, WorkOrderMobileAction.ChangePM)));
