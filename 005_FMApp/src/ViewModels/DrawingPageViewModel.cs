@@ -7,7 +7,7 @@ using Common.BimEngine.Loader;
 using Common.Controls;
 using Common.DependencyServices;
 using Common.Utilities;
-using Common.ViewModels;
+using FMApp.Common.ViewModels;
 using FM.Common.Caching;
 using FM.Common.ViewModels;
 using FM.Controls;
@@ -21,13 +21,13 @@ using RalsaRo.Geometry3D;
 using TileEngine.TileProvider;
 using Xamarin.Forms;
 
-namespace FMApp.Common.ViewModels
+namespace Common.ViewModels
 {
     /// <summary>
     /// A floor plan with its rooms and registrations, and the building's model in 3D beside it: loads the drawing, tells the
     /// page when its tiles, rooms and registrations are there, and keeps what the plan and the model show.
     /// </summary>
-    public class DrawingPageViewModel : global::Common.ViewModels.ViewModelBase
+    public class DrawingPageViewModel : ViewModelBase
     {
         const double EyeHeight = 1.6;
 
@@ -582,7 +582,7 @@ namespace FMApp.Common.ViewModels
             Selection.ElementExternalID = null;
             var (name, uniqueID) = FreeModelData?.ElementsDirName == null
                 ? (null, null)
-                : LuceneElementBase.GetBimElementName(FreeModelData.ElementsDirName, elementID, e => DaluxUtil.ReportError(e));
+                : LuceneElementBase.GetBimElementName(FreeModelData.ElementsDirName, elementID, DaluxUtil.ReportError);
             Selection.ElementName = name ?? L.T("BIM element");
             Selection.ElementUniqueID = uniqueID;
 

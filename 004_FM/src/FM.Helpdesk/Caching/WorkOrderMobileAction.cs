@@ -74,6 +74,7 @@ namespace FM.PreventiveMaintenance.Caching
 		New,
 		NewWorkOrderFromMobile,
 		OrderWorkOrder,
+		Post,
 		QrCode,
 		QrStop,
 		Reject,

@@ -98,6 +98,7 @@ namespace FM.PreventiveMaintenance.Utilities
 					return WorkOrderActionEnum.Edit;
 				case WorkOrderMobileAction.Add:
 				case WorkOrderMobileAction.New:
+				case WorkOrderMobileAction.Post:
 				case WorkOrderMobileAction.CreateNewWorkOrder:
 				case WorkOrderMobileAction.NewWorkOrderFromMobile:
 					return WorkOrderActionEnum.Create;

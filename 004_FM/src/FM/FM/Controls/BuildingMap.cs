@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BimServer.Geometry;
 using BimServer.Rendering.BitmapFont;
 using Common.Controls;
 using Common.DependencyServices;
 using Common.Overlay;
-using CalbedexHLO;
 using RalsaRo;
 using RalsaRo.Geometry2D;
 using FM.Common;

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using System.Xml.Linq;
 using BIMProxy;
 using Common.BimEngine.Loader;
-using Common.BimEngine.Rendering;
 using Common.Caching;
 using Common.Controls;
 using Common.DependencyServices;

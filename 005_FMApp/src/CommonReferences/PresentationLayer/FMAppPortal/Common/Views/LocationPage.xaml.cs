@@ -29,7 +29,6 @@ using FMApp.Common.Views;
 using FMApp.PreventiveMaintenance.ViewModels;
 using FMApp.PreventiveMaintenance.Views;
 using TileEngine.TileProvider;
-using TileEngine.TileRender;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using GeoPosition = Common.Models.GeoPosition;
