@@ -29,7 +29,7 @@ namespace Common.Controls
             ToolbarItems.Clear();
         }
 
-        internal void OnPopped()
+        protected internal void OnPopped()
         {
             Popped?.Invoke(this, EventArgs.Empty);
             DisposePage();

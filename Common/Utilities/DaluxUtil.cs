@@ -17,6 +17,9 @@ namespace Common.Utilities
 
         public static void ReportError(Exception exception, params string[] info) => CalbedexUtil.ReportError(exception, info);
 
+        /// <summary>The form an error callback (Action&lt;Exception&gt;) takes.</summary>
+        public static void ReportError(Exception exception) => CalbedexUtil.ReportError(exception);
+
         public static void ReportError(Task task) => CalbedexUtil.ReportError(task);
 
         public static void ReportError(string error) => CalbedexUtil.ReportError(error);

@@ -64,6 +64,8 @@ namespace Common.Controls
 
 		public double FieldOfViewY => camera.FieldOfViewY;
 
+		public Camera Camera => camera;
+
 		Double3 RenderOffset => Scene?.RenderOffset ?? Double3.Zero;
 
 		public Double3 Position => camera.EyePos + RenderOffset;
