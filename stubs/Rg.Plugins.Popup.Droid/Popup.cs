@@ -1,11 +1,12 @@
-// Stands in for Rg.Plugins.Popup.Popup on Android: Init has no views to attach to here; the back button closes the
-// topmost popup unless the popup keeps it, and otherwise goes on to the activity's own handling.
+// Stands in for Rg.Plugins.Popup.Popup on Android: Init has no views to attach to here, it puts the popup stack on the device's
+// screen; the back button closes the topmost popup unless the popup keeps it, and otherwise goes on to the activity's own handling.
 using System;
 using System.Linq;
 using Android.Content;
 using Android.OS;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
 
 namespace Rg.Plugins.Popup
 {
@@ -13,6 +14,7 @@ namespace Rg.Plugins.Popup
     {
         public static void Init(Context context, Bundle bundle)
         {
+            Screen.Overlays = () => PopupNavigation.Instance.PopupStack;
         }
 
         public static bool SendBackPressed(Action backPressedHandler = null)

@@ -1,0 +1,300 @@
+// Stands in for the device's screen and touch: nothing is drawn, so a host reads what the Forms app shows (the current page, its
+// title, tabs, toolbar items, texts in tree order and the open dialogs) from the element tree, and acts as a user on it: tap,
+// type, pick, answer a dialog, the back button. Every call runs on the host's main thread. MR.Gestures controls: the host
+// calls GestureHost.SendTap on the element Find returns.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Android.Host;
+using Xamarin.Forms.Internals;
+
+namespace Xamarin.Forms.Platform.Android
+{
+	public sealed class Screen : IDisposable
+	{
+		/// <summary>An alert, action sheet or prompt the app shows.</summary>
+		public sealed class Dialog
+		{
+			internal Dialog(string title, string message, IEnumerable<string> buttons, Action<string> answer)
+			{
+				Title = title;
+				Message = message;
+				Buttons = buttons.Where(b => b != null).ToList();
+				Answer = answer;
+			}
+
+			public string Title { get; }
+			public string Message { get; }
+			public IReadOnlyList<string> Buttons { get; }
+			internal Action<string> Answer { get; }
+
+			public override string ToString() => $"{Title}: {Message} {string.Concat(Buttons.Select(b => $"[{b}]"))}";
+		}
+
+		readonly AndroidHost _host;
+		readonly List<Dialog> _dialogs = new List<Dialog>();
+		readonly Queue<string> _answers = new Queue<string>();
+
+		/// <summary>Pages shown above the application's pages, topmost last (a popup plug-in registers its stack here).</summary>
+		public static Func<IReadOnlyList<Page>> Overlays { get; set; }
+
+		public Screen(AndroidHost host)
+		{
+			_host = host;
+			MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (p, a) =>
+				Show(new Dialog(a.Title, a.Message, new[] { a.Accept, a.Cancel }, b => a.SetResult(b == a.Accept))));
+			MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (p, a) =>
+				Show(new Dialog(a.Title, null, a.Buttons.Append(a.Destruction).Append(a.Cancel), a.SetResult)));
+			MessagingCenter.Subscribe<Page, PromptArguments>(this, Page.PromptSignalName, (p, a) =>
+				Show(new Dialog(a.Title, a.Message, new[] { a.Accept, a.Cancel }, text => a.SetResult(text == a.Cancel ? null : text))));
+		}
+
+		public void Dispose()
+		{
+			MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
+			MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName);
+			MessagingCenter.Unsubscribe<Page, PromptArguments>(this, Page.PromptSignalName);
+		}
+
+		#region What the screen shows
+
+		/// <summary>The pages shown, from the topmost popup (else the last modal page or the main page) down through navigation and tabs.</summary>
+		public IReadOnlyList<Page> Pages => _host.Invoke(() => Chain().ToList());
+
+		/// <summary>The page on top, the last of Pages.</summary>
+		public Page Page => _host.Invoke(() => Chain().LastOrDefault());
+
+		public string Title => _host.Invoke(() => Chain().LastOrDefault()?.Title);
+
+		public IReadOnlyList<string> Tabs => _host.Invoke(() => Chain().OfType<TabbedPage>().SelectMany(t => t.Children).Select(p => p.Title).ToList());
+
+		public IReadOnlyList<string> ToolbarItems => _host.Invoke(() => Chain().SelectMany(p => p.ToolbarItems).Select(t => t.Text).ToList());
+
+		/// <summary>The texts of the visible elements of the page on top, in tree order (an input shows its text, else its placeholder).</summary>
+		public IReadOnlyList<string> Texts => _host.Invoke(() => Shown().Select(s => s.text).Where(t => !string.IsNullOrEmpty(t)).ToList());
+
+		/// <summary>The open dialogs, the last one on top.</summary>
+		public IReadOnlyList<Dialog> Dialogs
+		{
+			get { lock (_dialogs) return _dialogs.ToList(); }
+		}
+
+		public bool Shows(string text) => _host.Invoke(() => Title == text || Texts.Contains(text) || Tabs.Contains(text) || ToolbarItems.Contains(text)
+			|| Dialogs.Any(d => d.Title == text || d.Message == text));
+
+		/// <summary>Waits until the screen shows the text (see Shows); false when the time (default 10 s) is up.</summary>
+		public bool WaitFor(string text, TimeSpan? timeout = null) => WaitFor(() => Shows(text), timeout);
+
+		public bool WaitFor(Func<bool> condition, TimeSpan? timeout = null) => _host.WaitFor(condition, timeout ?? TimeSpan.FromSeconds(10));
+
+		/// <summary>The screen as lines: the page (type and title), tabs (current one starred), toolbar, texts ([button], &lt;input&gt;) and dialogs.</summary>
+		public string Describe() => _host.Invoke(() =>
+		{
+			var pages = Chain().ToList();
+			if (pages.Count == 0)
+				return "(nothing shown)";
+			var lines = new List<string> { $"== {pages[^1].GetType().Name} {pages[^1].Title}".TrimEnd() + " ==" };
+			foreach (TabbedPage tabs in pages.OfType<TabbedPage>())
+				lines.Add("tabs: " + string.Join(" | ", tabs.Children.Select(p => p == tabs.CurrentPage ? p.Title + "*" : p.Title)));
+			if (ToolbarItems.Count > 0)
+				lines.Add("toolbar: " + string.Join(" ", ToolbarItems.Select(t => $"[{t}]")));
+			lines.AddRange(Shown().Where(s => !string.IsNullOrEmpty(s.text))
+				.Select(s => s.element is Button || s.element is MenuItem ? $"  [{s.text}]" : s.element is InputView ? $"  <{s.text}>" : "  " + s.text));
+			lines.AddRange(Dialogs.Select(d => "dialog " + d));
+			return string.Join(Environment.NewLine, lines);
+		});
+
+		IEnumerable<Page> Chain()
+		{
+			IReadOnlyList<Page> overlays = Overlays?.Invoke();
+			Page main = Application.Current?.MainPage;
+			Page page = overlays?.Count > 0 ? overlays[^1] : main?.Navigation.ModalStack.LastOrDefault() ?? main;
+			for (; page != null; page = (page as IPageContainer<Page>)?.CurrentPage)
+				yield return page;
+		}
+
+		IEnumerable<(Element element, string text)> Shown() => Chain().LastOrDefault() is Page page ? Shown(page) : Enumerable.Empty<(Element, string)>();
+
+		static IEnumerable<(Element element, string text)> Shown(Element element)
+		{
+			if (element is VisualElement visual && !visual.IsVisible)
+				yield break;
+			foreach (string text in TextsOf(element).DefaultIfEmpty())
+				yield return (element, text);
+			IEnumerable<Element> children = element switch
+			{
+				ListView list => list.TemplatedItems.Prepend(list.HeaderElement).Append(list.FooterElement),
+				TableView table => Enumerable.Empty<Element>(),
+				_ => element.LogicalChildren,
+			};
+			foreach (Element child in children.Where(c => c != null))
+				foreach (var shown in Shown(child))
+					yield return shown;
+			if (element is TableView tableView && tableView.Root != null)
+				foreach (TableSection section in tableView.Root)
+				{
+					yield return (tableView, section.Title);
+					foreach (var shown in section.SelectMany(Shown))
+						yield return shown;
+				}
+		}
+
+		static IEnumerable<string> TextsOf(Element element)
+		{
+			switch (element)
+			{
+				case Label label:
+					yield return label.FormattedText?.ToString() ?? label.Text;
+					break;
+				case Button button:
+					yield return button.Text;
+					break;
+				case Entry entry when entry.IsPassword && !string.IsNullOrEmpty(entry.Text):
+					yield return new string('•', entry.Text.Length);
+					break;
+				case InputView input:
+					yield return string.IsNullOrEmpty(input.Text) ? input.Placeholder : input.Text;
+					break;
+				case Picker picker:
+					yield return picker.SelectedIndex >= 0 ? picker.Items[picker.SelectedIndex] : picker.Title;
+					break;
+				case DatePicker date:
+					yield return date.Date.ToString(date.Format);
+					break;
+				case Switch toggle:
+					yield return toggle.IsToggled ? "[x]" : "[ ]";
+					break;
+				case CheckBox check:
+					yield return check.IsChecked ? "[x]" : "[ ]";
+					break;
+				case TextCell cell:
+					yield return cell.Text;
+					yield return cell.Detail;
+					break;
+				case SwitchCell cell:
+					yield return cell.Text + (cell.On ? " [x]" : " [ ]");
+					break;
+				case EntryCell cell:
+					yield return cell.Label;
+					yield return string.IsNullOrEmpty(cell.Text) ? cell.Placeholder : cell.Text;
+					break;
+			}
+		}
+
+		/// <summary>The visible element whose AutomationId or text (an input's placeholder, a picker's title, a tab's or toolbar item's title)
+		/// is the key: toolbar items and tabs first, then the page on top in tree order.</summary>
+		public Element Find(string key) => _host.Invoke(() =>
+			Chain().SelectMany(p => p.ToolbarItems).FirstOrDefault(t => t.Text == key || t.AutomationId == key)
+			?? (Element)Chain().OfType<TabbedPage>().SelectMany(t => t.Children).FirstOrDefault(p => p.Title == key || p.AutomationId == key)
+			?? Shown().Select(s => s.element).FirstOrDefault(e => e.AutomationId == key || TextsOf(e).Contains(key)
+				|| (e as InputView)?.Placeholder == key || (e as Picker)?.Title == key || (e as EntryCell)?.Placeholder == key)
+			?? throw new InvalidOperationException($"The screen shows no \"{key}\"."));
+
+		#endregion
+
+		#region What the user does
+
+		/// <summary>Taps the element found by the key, or the nearest element around it on its page that takes a tap.</summary>
+		public void Tap(string key) => _host.Invoke(() => Tap(Find(key)));
+
+		public void Tap(Element element) => _host.Invoke(() =>
+		{
+			for (Element e = element; e != null && (e == element || !(e is Page)); e = e.Parent)
+			{
+				if (e is VisualElement visual && !visual.IsEnabled || e is Cell c && !c.IsEnabled || e is MenuItem m && !m.IsEnabled)
+					throw new InvalidOperationException($"\"{TextsOf(element).FirstOrDefault() ?? element.AutomationId}\" is disabled.");
+				switch (e)
+				{
+					case MenuItem item:
+						item.Activate();
+						return;
+					case Button button:
+						button.SendClicked();
+						return;
+					case ImageButton button:
+						button.SendClicked();
+						return;
+					case Switch toggle:
+						toggle.IsToggled = !toggle.IsToggled;
+						return;
+					case CheckBox check:
+						check.IsChecked = !check.IsChecked;
+						return;
+					case SwitchCell cell:
+						cell.On = !cell.On;
+						return;
+					case Cell cell when cell.Parent is ListView list:
+						list.NotifyItemTapped(cell.BindingContext);
+						return;
+					case Cell cell when cell.Parent is TableView table:
+						table.SendCellTapped(cell);
+						return;
+					case Page page when page.Parent is TabbedPage tabs:
+						tabs.CurrentPage = page;
+						return;
+					case View view when view.GestureRecognizers.OfType<TapGestureRecognizer>().Any():
+						foreach (TapGestureRecognizer tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
+							tap.SendTapped(view);
+						return;
+				}
+			}
+			throw new InvalidOperationException($"Nothing takes a tap at \"{TextsOf(element).FirstOrDefault() ?? element.AutomationId}\".");
+		});
+
+		/// <summary>Types the text into the input found by the key (or the first input inside it), replacing what it held.</summary>
+		public void Type(string key, string text) => _host.Invoke(() =>
+		{
+			Element element = Find(key);
+			if (element is EntryCell cell)
+				cell.Text = text;
+			else if ((element as InputView ?? element.Descendants().OfType<InputView>().FirstOrDefault()) is InputView input && input.IsEnabled && !input.IsReadOnly)
+				input.Text = text;
+			else
+				throw new InvalidOperationException($"\"{key}\" takes no typing.");
+		});
+
+		public void Pick(string key, string item) => _host.Invoke(() =>
+		{
+			var picker = Find(key) as Picker ?? throw new InvalidOperationException($"\"{key}\" is no picker.");
+			int index = picker.Items.IndexOf(item);
+			picker.SelectedIndex = index >= 0 ? index : throw new InvalidOperationException($"The picker \"{key}\" has no \"{item}\".");
+		});
+
+		/// <summary>Answers the dialog on top with one of its buttons (a prompt: the text typed, or its cancel button); without an open
+		/// dialog the answer waits for the next one.</summary>
+		public void Answer(string button)
+		{
+			Dialog dialog;
+			lock (_dialogs)
+			{
+				if (_dialogs.Count == 0)
+				{
+					_answers.Enqueue(button);
+					return;
+				}
+				dialog = _dialogs[^1];
+				_dialogs.RemoveAt(_dialogs.Count - 1);
+			}
+			_host.Invoke(() => dialog.Answer(button));
+		}
+
+		public void Back() => _host.BackPressed();
+
+		void Show(Dialog dialog)
+		{
+			string answer;
+			lock (_dialogs)
+			{
+				if (_answers.Count == 0)
+				{
+					_dialogs.Add(dialog);
+					return;
+				}
+				answer = _answers.Dequeue();
+			}
+			dialog.Answer(answer);
+		}
+
+		#endregion
+	}
+}
