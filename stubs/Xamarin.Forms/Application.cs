@@ -1,5 +1,6 @@
 // Stands in for Xamarin.Forms: Application (current application, main page, modal stack, lifecycle, resources, persisted properties).
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
@@ -243,7 +244,8 @@ namespace Xamarin.Forms
 		async Task<IDictionary<string, object>> GetPropertiesAsync()
 		{
 			IDictionary<string, object> properties = await GetDeserializer().DeserializePropertiesAsync().ConfigureAwait(false);
-			return properties ?? new Dictionary<string, object>(4);
+			// The app writes settings from background work too, while the main thread saves them.
+			return new ConcurrentDictionary<string, object>(properties ?? new Dictionary<string, object>(4));
 		}
 
 		async Task SetPropertiesAsync()
