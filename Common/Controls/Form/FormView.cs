@@ -98,7 +98,7 @@ namespace Common.Controls.Form
             var root = new TableRoot();
             foreach (var section in Items ?? Enumerable.Empty<FormSection>())
             {
-                var tableSection = new TableSection(section.Title);
+                var tableSection = new TableSection(section.Title ?? "");
                 foreach (var entry in section.Children.Where(x => x.Visible))
                     tableSection.Add(entry.Cell);
                 root.Add(tableSection);
