@@ -277,19 +277,21 @@ namespace FMServer
 			return GetFloorPlanLabels(drawingMasterID);
 		}
 
-		// The registrations placed on a plan: open work orders, open tickets and assets.
+		// The registrations placed on a plan or by GPS: open work orders, open tickets and assets.
 		public List<SignPosition> GetSignPositions()
 		{
-			SignPosition Sign(string name, string detail, int id, CalbedexFmObjectTypeEnum type, int drawing, int floor, double x, double y, uint color)
+			SignPosition Sign(string name, string detail, int id, CalbedexFmObjectTypeEnum type, int drawing, int floor, double x, double y, double? latitude, double? longitude, uint color)
 			{
-				return new SignPosition { Name = name, Detail = detail, MasterID = id, ObjectType = type, DrawingMasterID = drawing, FloorMasterID = floor, MapX = x, MapY = y, Color = color };
+				return new SignPosition { Name = name, Detail = detail, MasterID = id, ObjectType = type, DrawingMasterID = drawing, FloorMasterID = floor, MapX = x, MapY = y,
+					Latitude = latitude ?? 0, Longitude = longitude ?? 0, Color = color };
 			}
-			var signs = c.WorkOrders.Where(w => w.DrawingMasterID > 0 && !Closed.Contains(w.Status))
-				.Select(w => Sign(w.Name, w.Number, w.MasterID, CalbedexFmObjectTypeEnum.OAM_WorkOrder, w.DrawingMasterID, w.FloorMasterID, w.MapX, w.MapY, Color(c.Priorities.FirstOrDefault(p => p.MasterID == w.PriorityMasterID)?.Color)))
-				.Concat(c.Tickets.Where(t => t.DrawingMasterID > 0 && t.HDStatus != HelpDeskStatusEnum.Completed && t.HDStatus != HelpDeskStatusEnum.Rejected)
-				.Select(t => Sign(t.TopicName, t.Number, t.MasterID, CalbedexFmObjectTypeEnum.OAM_HelpDeskEntry, t.DrawingMasterID, t.FloorMasterID, t.MapX, t.MapY, 0xFFE08000)))
-				.Concat(c.Assets.Where(a => a.RelatedDrawingMasterID > 0)
-				.Select(a => Sign(a.Name, c.Classifications.FirstOrDefault(x => x.MasterID == a.ClassificationMasterID)?.Name, a.MasterID, CalbedexFmObjectTypeEnum.BP_BuildingPart, a.RelatedDrawingMasterID, a.RelatedFloorMasterID, a.MapX, a.MapY, 0xFF2060C0)));
+			bool Placed(int drawing, double? latitude) => drawing > 0 || (latitude ?? 0) != 0;
+			var signs = c.WorkOrders.Where(w => Placed(w.DrawingMasterID, w.Latitude) && !Closed.Contains(w.Status))
+				.Select(w => Sign(w.Name, w.Number, w.MasterID, CalbedexFmObjectTypeEnum.OAM_WorkOrder, w.DrawingMasterID, w.FloorMasterID, w.MapX, w.MapY, w.Latitude, w.Longitude, Color(c.Priorities.FirstOrDefault(p => p.MasterID == w.PriorityMasterID)?.Color)))
+				.Concat(c.Tickets.Where(t => Placed(t.DrawingMasterID, t.Latitude) && t.HDStatus != HelpDeskStatusEnum.Completed && t.HDStatus != HelpDeskStatusEnum.Rejected)
+				.Select(t => Sign(t.TopicName, t.Number, t.MasterID, CalbedexFmObjectTypeEnum.OAM_HelpDeskEntry, t.DrawingMasterID, t.FloorMasterID, t.MapX, t.MapY, t.Latitude, t.Longitude, 0xFFE08000)))
+				.Concat(c.Assets.Where(a => Placed(a.RelatedDrawingMasterID, a.Latitude))
+				.Select(a => Sign(a.Name, c.Classifications.FirstOrDefault(x => x.MasterID == a.ClassificationMasterID)?.Name, a.MasterID, CalbedexFmObjectTypeEnum.BP_BuildingPart, a.RelatedDrawingMasterID, a.RelatedFloorMasterID, a.MapX, a.MapY, a.Latitude, a.Longitude, 0xFF2060C0)));
 			return signs.ToList();
 		}
 		#endregion

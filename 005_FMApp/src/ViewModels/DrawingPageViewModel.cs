@@ -132,7 +132,17 @@ namespace Common.ViewModels
 
         public int? SelectedRoomMasterID { get; set; }
 
-        public CalbedexFmObjectTypeEnum ObjectTypeToDisplay { get; set; } = CalbedexFmObjectTypeEnum.WorkOrder;
+        CalbedexFmObjectTypeEnum objectTypeToDisplay = CalbedexFmObjectTypeEnum.WorkOrder;
+        /// <summary>The kind of registrations shown; setting it shows them again.</summary>
+        public CalbedexFmObjectTypeEnum ObjectTypeToDisplay
+        {
+            get => objectTypeToDisplay;
+            set
+            {
+                objectTypeToDisplay = value;
+                RegistrationsUpdated?.Invoke(this, EventArgs.Empty);
+            }
+        }
 
         public bool CanShowRegistrations => DrawingMasterID > 0;
 

@@ -162,9 +162,9 @@ namespace FM.Common.ViewModels
 
         #region Map entries
 
-        bool ShowsBuildings => SelectLocationType == SelectLocationType.OnlyBuilding || SelectLocationType == SelectLocationType.BuildingLotAndGps;
+        bool ShowsBuildings => SelectLocationType == SelectLocationType.OnlyBuilding || SelectLocationType == SelectLocationType.BuildingLotAndGps || SelectLocationType == SelectLocationType.AutoNearest;
 
-        bool ShowsLots => SelectLocationType == SelectLocationType.LotAndGPS || SelectLocationType == SelectLocationType.BuildingLotAndGps;
+        bool ShowsLots => SelectLocationType == SelectLocationType.LotAndGPS || SelectLocationType == SelectLocationType.BuildingLotAndGps || SelectLocationType == SelectLocationType.AutoNearest;
 
         /// <summary>
         /// Shows the buildings and lots the caches hold and loads them again when they are old.

@@ -21,8 +21,6 @@ using FM.Common.Views;
 using FM.Controls;
 using FM.PreventiveMaintenance.Caching;
 using FM.PreventiveMaintenance.Utilities;
-using FM.PreventiveMaintenance.ViewModels;
-using FM.PreventiveMaintenance.Views;
 using FM.Service;
 using FMApp.Assets.Views;
 using FMApp.Common.Views;
