@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Newtonsoft.Json;
+using RalsaRo.Geometry2D;
 using Xamarin.Forms;
 
 namespace Common.Models
@@ -14,6 +15,8 @@ namespace Common.Models
     /// </summary>
     public class SettingsBase
     {
+        static readonly JsonSerializerSettings JsonSettings = new JsonSerializerSettings { Converters = { new Double2Converter() } };
+
         readonly Type staticType;
 
         public string Prefix { get; set; } = "";
@@ -36,7 +39,7 @@ namespace Common.Models
                 {
                     try
                     {
-                        setting.Set(JsonConvert.DeserializeObject(json, setting.Type));
+                        setting.Set(JsonConvert.DeserializeObject(json, setting.Type, JsonSettings));
                     }
                     catch (JsonException)
                     {
@@ -54,7 +57,7 @@ namespace Common.Models
             }
             foreach (var setting in GetSettings())
             {
-                application.Properties[GetKey(setting.Member)] = JsonConvert.SerializeObject(setting.Get());
+                application.Properties[GetKey(setting.Member)] = JsonConvert.SerializeObject(setting.Get(), JsonSettings);
             }
             application.SavePropertiesAsync();
         }
@@ -85,6 +88,20 @@ namespace Common.Models
             foreach (var field in type.GetFields(BindingFlags.Public | kind).Where(f => !f.IsInitOnly && !f.IsLiteral))
             {
                 yield return new Setting(field, field.FieldType, () => field.GetValue(target), v => field.SetValue(target, v));
+            }
+        }
+
+        /// <summary>A position is kept in its text form; its members include itself (XY), which JSON cannot follow.</summary>
+        class Double2Converter : JsonConverter<Double2>
+        {
+            public override Double2 ReadJson(JsonReader reader, Type objectType, Double2 existingValue, bool hasExistingValue, JsonSerializer serializer)
+            {
+                return Double2.Parse((string)reader.Value);
+            }
+
+            public override void WriteJson(JsonWriter writer, Double2 value, JsonSerializer serializer)
+            {
+                writer.WriteValue(value.ToString());
             }
         }
 
