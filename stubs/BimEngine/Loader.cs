@@ -1,9 +1,12 @@
 // Stands in for Common.BimEngine.Loader, the engine's model loader: the model data of a building (LoadedModelData), the
 // check whether a building's model is stored on the device, and the element names of its Lucene index
-// (LuceneElementBase). No model is ever stored on this machine, so IsReady answers false and the app offers the download;
-// there is no index to read, so element names are unknown (null) and the app asks the server instead.
+// (LuceneElementBase). No model is ever stored on this machine, so IsReady answers false and the app offers the download.
+// The element index stands in as the text file the app's model download writes into the elements folder (elements.txt:
+// an element's id, unique id and name a line, tab-separated); without it an element's name is unknown (null).
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using BimServer.Rendering;
 using RalsaRo.Geometry3D;
 using RalsaRo.RPC;
@@ -32,6 +35,19 @@ namespace Common.BimEngine.Loader
 
 	public static class LuceneElementBase
 	{
-		public static (string Name, string UniqueID) GetBimElementName(string elementsDirName, int elementID, Action<Exception> reportError) => (null, null);
+		public static (string Name, string UniqueID) GetBimElementName(string elementsDirName, int elementID, Action<Exception> reportError)
+		{
+			try
+			{
+				var index = Path.Combine(elementsDirName, "elements.txt");
+				var element = File.Exists(index) ? File.ReadLines(index).Select(l => l.Split('\t')).FirstOrDefault(x => x[0] == elementID.ToString()) : null;
+				return element == null ? (null, null) : (element[2], element[1]);
+			}
+			catch (Exception e)
+			{
+				reportError?.Invoke(e);
+				return (null, null);
+			}
+		}
 	}
 }

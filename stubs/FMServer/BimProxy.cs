@@ -42,6 +42,13 @@ namespace FMServer
 				.Select(f => new ViewLevel { ID = f.MasterID, ExternalID = "L" + f.FloorNumber, Elevation = f.BIMLevelHeight }).ToList();
 		}
 
+		// The model's elements, for the element index a model download keeps.
+		public List<BIMElement> ElementGetForBuilding(int buildingID)
+		{
+			var building = Building(buildingID);
+			return c.BimElements.Where(e => e.BuildingMasterID == building.MasterID).Cast<BIMElement>().ToList();
+		}
+
 		// "" filters nothing.
 		public ResponseRoom RoomGetForBuilding(int buildingID, string levelExternalID, string roomNumber)
 		{

@@ -230,10 +230,11 @@ namespace FMServer
 			};
 		}
 
+		// A drawing as such is uploaded; as its floor's default drawing it is the floor's active one.
 		public DrawingInfo GetDrawingInfo(int drawingMasterID)
 		{
 			var d = c.Drawing(drawingMasterID);
-			return new DrawingInfo { DrawingMasterID = d.MasterID, Status = DrawingStatusEnum.Ready, URL = FileUrl("drawing", d.MasterID, d.Number + ".svg"), Mapping = DrawingToSite(c.Floor(d.FloorMasterID)) };
+			return new DrawingInfo { DrawingMasterID = d.MasterID, Status = DrawingStatusEnum.Uploaded, URL = FileUrl("drawing", d.MasterID, d.Number + ".svg"), Mapping = DrawingToSite(c.Floor(d.FloorMasterID)) };
 		}
 
 		// The outlines of the rooms of the drawing's floor, triangulated, in drawing units (z 0).
@@ -258,7 +259,9 @@ namespace FMServer
 			var drawing = DefaultDrawing(c.Floor(floorMasterID).MasterID);
 			if (drawing == 0)
 				return new DrawingInfo { Status = DrawingStatusEnum.NoDrawing, URL = "" };
-			return GetDrawingInfo(drawing);
+			var info = GetDrawingInfo(drawing);
+			info.Status = DrawingStatusEnum.Active;
+			return info;
 		}
 
 		// The room labels of the drawing's floor.

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Common.DependencyServices;
 using Common.Utilities;
 using Common.ViewModels;
@@ -23,7 +24,8 @@ namespace FMApp.ViewModels.Popups
             ShowProgress = true;
         }
 
-        /// <summary>Where a building's downloaded model keeps its element index.</summary>
+        /// <summary>Where a building's downloaded model keeps its element index (elements.txt: an element's id, unique id
+        /// and name a line).</summary>
         public static string ElementsFolder(int bimBuildingBaseID)
         {
             return Path.Combine(DependencyServiceFactory.FileSystem.CacheFolderPath, "Models", bimBuildingBaseID.ToString(), "Elements");
@@ -35,8 +37,11 @@ namespace FMApp.ViewModels.Popups
             Label = L.T("Downloading model...");
             try
             {
-                await WS.Bim.BuildingGetByBaseIDAsync(bimBuildingBaseID, true);
-                Directory.CreateDirectory(ElementsFolder(bimBuildingBaseID));
+                var building = await WS.Bim.BuildingGetByBaseIDAsync(bimBuildingBaseID, true);
+                var elements = await WS.Bim.ElementGetForBuildingAsync(building.ID);
+                var folder = ElementsFolder(bimBuildingBaseID);
+                Directory.CreateDirectory(folder);
+                File.WriteAllLines(Path.Combine(folder, "elements.txt"), elements.Select(x => x.ExternalID + "\t" + x.UniqueID + "\t" + x.Name));
                 if (stopped)
                 {
                     return;

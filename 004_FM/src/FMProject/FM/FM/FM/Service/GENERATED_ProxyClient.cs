@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using FM.Service;
 
 namespace BIMProxy
 {
@@ -31,6 +32,12 @@ namespace BIMProxy
 		{
 			var data = await SendCommandXmlAsync(NewCommand("BuildingGetByBaseID").AddArgumentSimple("baseID", baseID).AddArgumentSimple("includeModels", includeModels));
 			return (ViewBuilding)serializer.GetValue(typeof(ViewBuilding), "Value", RalsaRo.Xml.Serializer.GetDBNull(), data, "Response");
+		}
+
+        async public Task<List<BIMElement>> ElementGetForBuildingAsync(int buildingID)
+		{
+			var data = await SendCommandXmlAsync(NewCommand("ElementGetForBuilding").AddArgumentSimple("buildingID", buildingID));
+			return (List<BIMElement>)serializer.GetValue(typeof(List<BIMElement>), "Value", RalsaRo.Xml.Serializer.GetDBNull(), data, "Response");
 		}
 
         async public Task<List<ViewLevel>> LevelGetForBuildingAsync(int buildingID, bool includeHidden)
