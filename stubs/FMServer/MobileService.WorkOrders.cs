@@ -146,7 +146,9 @@ namespace FMServer
 		#region Report
 		static bool IsWorkOrder(CalbedexFmObjectTypeEnum type) => type == CalbedexFmObjectTypeEnum.OAM_WorkOrder || type == CalbedexFmObjectTypeEnum.WorkOrderMobile || type == CalbedexFmObjectTypeEnum.WorkOrder;
 
-		static bool IsTicket(CalbedexFmObjectTypeEnum type) => type == CalbedexFmObjectTypeEnum.OAM_HelpDeskEntry || type == CalbedexFmObjectTypeEnum.TicketMobile || type == CalbedexFmObjectTypeEnum.Ticket;
+		// The floor plan names its tickets PeriodicalInspection.
+		static bool IsTicket(CalbedexFmObjectTypeEnum type) => type == CalbedexFmObjectTypeEnum.OAM_HelpDeskEntry || type == CalbedexFmObjectTypeEnum.TicketMobile || type == CalbedexFmObjectTypeEnum.Ticket
+			|| type == CalbedexFmObjectTypeEnum.PeriodicalInspection;
 
 		public ResponsePMReport GetPMReport(int masterID, CalbedexFmObjectTypeEnum objectType)
 		{
