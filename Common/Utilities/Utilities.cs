@@ -35,6 +35,23 @@ namespace Common.Utilities
             return "https://" + url.Substring("http://".Length);
         }
 
+        /// <summary>
+        /// A hash of the text that is the same in every run (string.GetHashCode differs from run to run), for names of
+        /// files and settings made from the text.
+        /// </summary>
+        public static int GetStableHashCode(this string text)
+        {
+            unchecked
+            {
+                int hash = (int)2166136261;
+                foreach (char c in text)
+                {
+                    hash = (hash ^ c) * 16777619;
+                }
+                return hash;
+            }
+        }
+
         static bool IsLocalHost(string host)
         {
             if (host == "localhost" || host.StartsWith("127.") || host.StartsWith("10.") || host.StartsWith("192.168."))

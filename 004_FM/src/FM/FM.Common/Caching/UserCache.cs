@@ -38,7 +38,7 @@ namespace FM.Common.Caching {
         private UserCache(string email, string customerID) {
             this.Email = email;
             this.CustomerID = customerID;
-            int id = (Email + CustomerID).GetHashCode();
+            int id = (Email + CustomerID).GetStableHashCode();
             Settings = new UserSettings(id.ToString());
             Settings.Load();
 
