@@ -141,13 +141,13 @@ namespace FMApp.Assets.ViewModels
             // If the pending asset isn't saved, the new cached data overwrites
             if(!HasOutboxItem && e.Data.MasterID == masterID)
             {
-                Cache.Update();
+                Cache.Update(false, true);
             }
         }
 
         private void Refresh(bool loadFromCache=false)
         {
-            Cache.Update(loadFromCache);
+            Cache.Update(loadFromCache, true);
             IsPullingToRefresh = true;
             UpdateBusy();
         }
