@@ -42,16 +42,17 @@ namespace FMServer
 					&& InScope(folder.Scope, t.AssignedUserMasterID, t.AssignedSectionMasterID, t.RegisteredBy)
 					&& (!folder.OverdueOnly || Deadline(t) < DateTime.UtcNow)).OrderBy(t => t.Created);
 			return c.WorkOrders.Where(w => (!folder.Statuses.Any() || folder.Statuses.Contains(w.Status))
-				&& InScope(folder.Scope, w.AssignedUserMasterID, w.AssignedSectionMasterID, null)
+				&& InScope(folder.Scope, w.AssignedUserMasterID, w.AssignedSectionMasterID, null, w.AssignedCompanyMasterID)
 				&& (!folder.OverdueOnly || w.EndDate < DateTime.UtcNow && !Closed.Contains(w.Status))).OrderBy(w => w.EndDate);
 		}
 
-		bool InScope(string scope, int userID, int sectionID, string reporter)
+		bool InScope(string scope, int userID, int sectionID, string reporter, int companyID = 0)
 		{
 			switch (scope)
 			{
 				case "Me": return userID == me.MasterID;
 				case "MySection": return sectionID == me.SectionID && me.SectionID > 0;
+				case "MyCompany": return companyID == me.CompanyMasterID && me.CompanyMasterID > 0;
 				case "Reported": return string.Equals(reporter, me.Email, StringComparison.OrdinalIgnoreCase) || reporter == me.Name;
 				default: return true;
 			}

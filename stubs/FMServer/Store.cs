@@ -193,7 +193,8 @@ namespace FMServer
 	{
 		public List<WorkOrderStatusEnum> Statuses { get; set; } = new List<WorkOrderStatusEnum>();
 		public List<HelpDeskStatusEnum> TicketStatuses { get; set; } = new List<HelpDeskStatusEnum>();
-		// "Me": assigned to the user, "MySection": to the user's section, "Reported": registered by the user, "All".
+		// "Me": assigned to the user, "MySection": to the user's section, "MyCompany": ordered from the (external) user's company,
+		// "Reported": registered by the user, "All".
 		public string Scope { get; set; } = "All";
 		public bool OverdueOnly { get; set; }
 	}
