@@ -380,14 +380,9 @@ namespace Common.ViewModels
 
                 var filterItemCache = UserCache.Instance.FilterItemCache;
                 filterItemCache.IdAndType = new IdAndType { MasterIDs = signPositions.Select(x => x.MasterID).ToList(), ObjectType = type, FilterType = FilterType.DrawingPageFilter };
-                if (signPositions.Any())
-                {
-                    filterItemCache.Update(false, true);
-                }
-                else
-                {
-                    Device.BeginInvokeOnMainThread(() => filterItemCache.Update(fireChanged: true));
-                }
+                // after the caller has the positions: the cache tells it has changed once their filter data is there
+                var none = !signPositions.Any();
+                Device.BeginInvokeOnMainThread(() => filterItemCache.Update(ignoreTimelimit: true, fireChanged: none));
             }
             catch (Exception e)
             {

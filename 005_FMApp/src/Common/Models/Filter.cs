@@ -52,7 +52,7 @@ namespace FMApp.Common.Models
         {
             get;
             set;
-        } = default(WorkOrderDueFilterEnum);
+        } = WorkOrderDueFilterEnum.All;
 
         public List<Section> Sections
         {
