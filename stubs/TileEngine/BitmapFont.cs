@@ -4,6 +4,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.Loader;
 
 namespace BimServer.Rendering.BitmapFont
 {
@@ -15,7 +16,7 @@ namespace BimServer.Rendering.BitmapFont
 	{
 		public static Stream GetEmbeddedResource(string name)
 		{
-			var assembly = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => !a.IsDynamic && a.GetManifestResourceNames().Contains(name));
+			var assembly = AssemblyLoadContext.GetLoadContext(typeof(BitmapFontLoader).Assembly).Assemblies.FirstOrDefault(a => !a.IsDynamic && a.GetManifestResourceNames().Contains(name));
 			return assembly?.GetManifestResourceStream(name);
 		}
 	}

@@ -2,6 +2,7 @@
 using System;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Loader;
 using Android.Content;
 using Android.Runtime;
 using Xamarin.Forms.Internals;
@@ -73,9 +74,9 @@ namespace Xamarin.Forms.Platform.Android
 		{
 			if (DrawableClass != null)
 				return;
-			ResourceDesignerAttribute designer = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
+			ResourceDesignerAttribute designer = AssemblyLoadContext.GetLoadContext(typeof(Platform).Assembly).Assemblies.Where(a => !a.IsDynamic)
 				.Select(a => a.GetCustomAttribute<ResourceDesignerAttribute>()).FirstOrDefault(d => d != null && d.IsApplication);
-			Type resource = designer == null ? null : AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(designer.FullName)).FirstOrDefault(t => t != null);
+			Type resource = designer == null ? null : AssemblyLoadContext.GetLoadContext(typeof(Platform).Assembly).Assemblies.Select(a => a.GetType(designer.FullName)).FirstOrDefault(t => t != null);
 			DrawableClass = resource?.GetNestedType("Drawable");
 		}
 

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Loader;
 
 namespace Xamarin.Forms
 {
@@ -46,7 +47,7 @@ namespace Xamarin.Forms
 				if (!s_initialized)
 					Initialize(Device.PlatformServices.GetAssemblies());
 				DependencyData data = Find(typeof(T));
-				if (data == null && Scan(AppDomain.CurrentDomain.GetAssemblies()))
+				if (data == null && Scan(AssemblyLoadContext.GetLoadContext(typeof(DependencyService).Assembly).Assemblies.ToArray()))
 					data = Find(typeof(T));
 				if (data == null)
 					return null;

@@ -8,6 +8,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Reflection;
+using System.Runtime.Loader;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
@@ -147,7 +148,7 @@ namespace Xamarin.Forms.Internals
 
 		public virtual void BeginInvokeOnMainThread(Action action) => Context.Value.Post(_ => action(), null);
 
-		public virtual Assembly[] GetAssemblies() => AppDomain.CurrentDomain.GetAssemblies();
+		public virtual Assembly[] GetAssemblies() => AssemblyLoadContext.GetLoadContext(typeof(Device).Assembly).Assemblies.ToArray();
 
 		public string GetHash(string input) => GetMD5Hash(input);
 

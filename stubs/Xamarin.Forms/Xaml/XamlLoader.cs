@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Loader;
 using System.Text;
 using System.Xml;
 using System.Xml.Linq;
@@ -489,9 +490,9 @@ namespace Xamarin.Forms.Xaml
 				var parts = ns.Substring("clr-namespace:".Length).Split(';');
 				var fullName = parts[0] + "." + localName;
 				var assemblyName = parts.Select(p => p.Trim()).Where(p => p.StartsWith("assembly=", StringComparison.Ordinal)).Select(p => p.Substring("assembly=".Length)).FirstOrDefault();
-				var assembly = assemblyName == null ? root.GetType().Assembly : AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == assemblyName) ?? TryLoad(assemblyName);
+				var assembly = assemblyName == null ? root.GetType().Assembly : AssemblyLoadContext.GetLoadContext(typeof(Element).Assembly).Assemblies.FirstOrDefault(a => a.GetName().Name == assemblyName) ?? TryLoad(assemblyName);
 				type = assembly?.GetType(fullName)
-					?? new[] { root.GetType().Assembly }.Concat(AppDomain.CurrentDomain.GetAssemblies()).Select(a => a.GetType(fullName)).FirstOrDefault(t => t != null);
+					?? new[] { root.GetType().Assembly }.Concat(AssemblyLoadContext.GetLoadContext(typeof(Element).Assembly).Assemblies).Select(a => a.GetType(fullName)).FirstOrDefault(t => t != null);
 			}
 			if (type == null)
 				throw Error(source, $"Type {name.LocalName} not found in xmlns {ns}");

@@ -1,6 +1,7 @@
 // Stand-in for the rest of Android.Views of Mono.Android: motion events, gesture detectors, surfaces, the display and window manager, layout inflation and view animators.
 using System;
 using System.Linq;
+using System.Runtime.Loader;
 using System.Xml.Linq;
 using Android.Content;
 using Android.Graphics;
@@ -277,7 +278,7 @@ namespace Android.Views
         {
             var name = e.Name.LocalName == "view" ? (string)e.Attribute("class") : e.Name.LocalName;
             var type = name.Contains('.')
-                ? AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetTypes().FirstOrDefault(t => string.Equals(t.FullName, name, StringComparison.OrdinalIgnoreCase))).FirstOrDefault(t => t != null)
+                ? AssemblyLoadContext.GetLoadContext(typeof(View).Assembly).Assemblies.Select(a => a.GetTypes().FirstOrDefault(t => string.Equals(t.FullName, name, StringComparison.OrdinalIgnoreCase))).FirstOrDefault(t => t != null)
                 : new[] { "Android.Widget.", "Android.Views." }.Select(ns => typeof(View).Assembly.GetType(ns + name)).FirstOrDefault(t => t != null);
             if (type == null)
                 throw new InflateException($"Binary XML file: Error inflating class {name}");
