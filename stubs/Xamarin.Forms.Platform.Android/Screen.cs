@@ -71,7 +71,7 @@ namespace Xamarin.Forms.Platform.Android
 		public IReadOnlyList<string> ToolbarItems => _host.Invoke(() => Chain().SelectMany(p => p.ToolbarItems).Select(t => t.Text).ToList());
 
 		/// <summary>The texts of the visible elements of the page on top, in tree order (an input shows its text, else its placeholder).</summary>
-		public IReadOnlyList<string> Texts => _host.Invoke(() => Shown().Select(s => s.text).Where(t => !string.IsNullOrEmpty(t)).ToList());
+		public IReadOnlyList<string> Texts => _host.Invoke(() => Shown().Select(s => s.text).Where(t => !string.IsNullOrWhiteSpace(t)).ToList());
 
 		/// <summary>The open dialogs, the last one on top.</summary>
 		public IReadOnlyList<Dialog> Dialogs
@@ -98,7 +98,7 @@ namespace Xamarin.Forms.Platform.Android
 				lines.Add("tabs: " + string.Join(" | ", tabs.Children.Select(p => p == tabs.CurrentPage ? p.Title + "*" : p.Title)));
 			if (ToolbarItems.Count > 0)
 				lines.Add("toolbar: " + string.Join(" ", ToolbarItems.Select(t => $"[{t}]")));
-			lines.AddRange(Shown().Where(s => !string.IsNullOrEmpty(s.text))
+			lines.AddRange(Shown().Where(s => !string.IsNullOrWhiteSpace(s.text))
 				.Select(s => s.element is Button || s.element is MenuItem ? $"  [{s.text}]" : s.element is InputView ? $"  <{s.text}>" : "  " + s.text));
 			lines.AddRange(Dialogs.Select(d => "dialog " + d));
 			return string.Join(Environment.NewLine, lines);
@@ -182,20 +182,21 @@ namespace Xamarin.Forms.Platform.Android
 		}
 
 		/// <summary>The visible element whose AutomationId or text (an input's placeholder, a picker's title, a tab's or toolbar item's title)
-		/// is the key: toolbar items and tabs first, then the page on top in tree order.</summary>
+		/// is the key: toolbar items and tabs first, then the page on top in tree order; null if none.</summary>
 		public Element Find(string key) => _host.Invoke(() =>
 			Chain().SelectMany(p => p.ToolbarItems).FirstOrDefault(t => t.Text == key || t.AutomationId == key)
 			?? (Element)Chain().OfType<TabbedPage>().SelectMany(t => t.Children).FirstOrDefault(p => p.Title == key || p.AutomationId == key)
 			?? Shown().Select(s => s.element).FirstOrDefault(e => e.AutomationId == key || TextsOf(e).Contains(key)
-				|| (e as InputView)?.Placeholder == key || (e as Picker)?.Title == key || (e as EntryCell)?.Placeholder == key)
-			?? throw new InvalidOperationException($"The screen shows no \"{key}\"."));
+				|| (e as InputView)?.Placeholder == key || (e as Picker)?.Title == key || (e as EntryCell)?.Placeholder == key));
+
+		Element Get(string key) => Find(key) ?? throw new InvalidOperationException($"The screen shows no \"{key}\".");
 
 		#endregion
 
 		#region What the user does
 
 		/// <summary>Taps the element found by the key, or the nearest element around it on its page that takes a tap.</summary>
-		public void Tap(string key) => _host.Invoke(() => Tap(Find(key)));
+		public void Tap(string key) => _host.Invoke(() => Tap(Get(key)));
 
 		public void Tap(Element element) => _host.Invoke(() =>
 		{
@@ -244,7 +245,7 @@ namespace Xamarin.Forms.Platform.Android
 		/// <summary>Types the text into the input found by the key (or the first input inside it), replacing what it held.</summary>
 		public void Type(string key, string text) => _host.Invoke(() =>
 		{
-			Element element = Find(key);
+			Element element = Get(key);
 			if (element is EntryCell cell)
 				cell.Text = text;
 			else if ((element as InputView ?? element.Descendants().OfType<InputView>().FirstOrDefault()) is InputView input && input.IsEnabled && !input.IsReadOnly)
@@ -255,7 +256,7 @@ namespace Xamarin.Forms.Platform.Android
 
 		public void Pick(string key, string item) => _host.Invoke(() =>
 		{
-			var picker = Find(key) as Picker ?? throw new InvalidOperationException($"\"{key}\" is no picker.");
+			var picker = Get(key) as Picker ?? throw new InvalidOperationException($"\"{key}\" is no picker.");
 			int index = picker.Items.IndexOf(item);
 			picker.SelectedIndex = index >= 0 ? index : throw new InvalidOperationException($"The picker \"{key}\" has no \"{item}\".");
 		});

@@ -1,0 +1,125 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Runtime.ExceptionServices;
+using System.Runtime.Loader;
+using Android.Content;
+using Android.Host;
+using Common.Droid.Controls;
+using FMServer;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+// A phone sets environment variables of the process (FM_SERVER, the folders the Android host maps), so these tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace CalbedexFM.Tests
+{
+    /// <summary>
+    /// The program as a user has it: the FM server replacement on a free loopback port with fresh seed data (FM_SERVER points at it),
+    /// the app launched from MainActivity on the Android host with a fresh data folder, and the screen to act on (Screen: Tap, Type,
+    /// Pick, Answer, Back; Page, Pages, Title, Tabs, Texts, Dialogs). Server.Store is what the server holds.
+    /// A test runs as <c>Phone.Run(phone => ...)</c>: its body runs with fresh copies of the app's assemblies, as in a process of its
+    /// own (the app's statics, such as its open databases, start empty); the body may use values captured from the test, not objects.
+    /// </summary>
+    public sealed class Phone : IDisposable
+    {
+        public Server Server { get; }
+        public string DataDir { get; } = Directory.CreateTempSubdirectory("calbedexfm-tests-").FullName;
+        public AndroidHost Host { get; private set; }
+        public Screen Screen { get; private set; }
+
+        Phone()
+        {
+            Server = new Server(Store.Load(Path.Combine(AppContext.BaseDirectory, "seed.json")));
+            Server.Start(0);
+            Environment.SetEnvironmentVariable("FM_SERVER", Server.BaseUrl);
+            Start();
+        }
+
+        public static void Run(Action<Phone> test)
+        {
+            var process = new Process();
+            try
+            {
+                Assembly tests = process.LoadFromAssemblyPath(typeof(Phone).Assembly.Location);
+                var body = (MethodInfo)tests.ManifestModule.ResolveMethod(test.Method.MetadataToken);
+                object target = test.Target == null ? null : RuntimeHelpers.GetUninitializedObject(body.DeclaringType);
+                foreach (FieldInfo field in test.Target?.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) ?? new FieldInfo[0])
+                    body.DeclaringType.GetField(field.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, field.GetValue(test.Target));
+                using var phone = (IDisposable)Activator.CreateInstance(tests.GetType(typeof(Phone).FullName), true);
+                body.Invoke(target, new object[] { phone });
+            }
+            catch (TargetInvocationException e)
+            {
+                ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+            }
+            finally
+            {
+                process.Unload();
+            }
+        }
+
+        /// <summary>Launches the app from MainActivity; what it stored before stays in the data folder.</summary>
+        public void Start(Intent intent = null)
+        {
+            Host = AndroidHost.Launch(typeof(MainActivity).Assembly, intent, DataDir);
+            Screen = new Screen(Host);
+        }
+
+        /// <summary>The user closes the app and starts it again.</summary>
+        public void Restart()
+        {
+            Close();
+            Start();
+        }
+
+        /// <summary>Chooses the customer and logs in (jobs 2 and 3), then waits for the module tabs.</summary>
+        public void LogIn(string customer = "demo", string email = "anna.jensen@demo.example")
+        {
+            Screen.Type("EntryCustomerNumber", customer);
+            Screen.Tap(">");
+            WaitFor(() => Screen.Page is Common.Views.LoginPage, "the login page");
+            Screen.Type("EntryEmail", email);
+            Screen.Type("EntryPassword", "any password");
+            Screen.Tap("ButtonLogin");
+            WaitFor(() => Screen.Pages.FirstOrDefault() is FMApp.Common.Views.ModulesTabbedPage, "the module tabs");
+        }
+
+        /// <summary>Waits until the screen shows the text (page title, a text, tab, toolbar item or dialog); fails with what it shows.</summary>
+        public void WaitFor(string text) => WaitFor(() => Screen.Shows(text), $"\"{text}\"");
+
+        public void WaitFor(Func<bool> condition, string what) =>
+            Assert.True(Screen.WaitFor(condition), $"The screen does not show {what}:\n{Screen.Describe()}\n{string.Join("\n", Host.Errors)}");
+
+        void Close()
+        {
+            Screen.Dispose();
+            Host.Dispose();
+        }
+
+        public void Dispose()
+        {
+            Close();
+            Server.Stop();
+            Environment.SetEnvironmentVariable("FM_SERVER", null);
+            Directory.Delete(DataDir, true);
+        }
+
+        /// <summary>The assemblies of the test folder loaded afresh, but for the test framework's.</summary>
+        sealed class Process : AssemblyLoadContext
+        {
+            public Process() : base("phone", isCollectible: true)
+            {
+            }
+
+            protected override Assembly Load(AssemblyName name)
+            {
+                string path = Path.Combine(AppContext.BaseDirectory, name.Name + ".dll");
+                return name.Name.StartsWith("xunit") || name.Name.StartsWith("Microsoft.") || !File.Exists(path) ? null : LoadFromAssemblyPath(path);
+            }
+        }
+    }
+}
