@@ -105,7 +105,14 @@ namespace CalbedexFM.Tests
             Close();
             Server.Stop();
             Environment.SetEnvironmentVariable("FM_SERVER", null);
-            Directory.Delete(DataDir, true);
+            try
+            {
+                Directory.Delete(DataDir, true);
+            }
+            catch (IOException)
+            {
+                // The app's background work still writes there; the folder stays among the temporary files.
+            }
         }
 
         /// <summary>The assemblies of the test folder loaded afresh, but for the test framework's.</summary>
