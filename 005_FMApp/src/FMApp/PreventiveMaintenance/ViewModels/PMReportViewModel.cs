@@ -382,7 +382,9 @@ namespace FMApp.PreventiveMaintenance.ViewModels {
         }
         
         private void QrPageOnOnScanResult(Object sender, Object qrResult) {
+            if (qrResult == null) return;
             if (sender is ScanQRPage) (sender as ScanQRPage).QRScanned -= QrPageOnOnScanResult;
+            PopPage();
             var qr = qrResult as QRObject;
             if (WorkOrder.RelatedBuildingMasterID == qr.BuildingMasterId && UserConfig.Instance.CurrentWorkOrderMasterID != WorkOrder.MasterID) {
                 UserConfig.Instance.CurrentWorkOrderMasterID = WorkOrder.MasterID;
