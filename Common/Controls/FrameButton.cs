@@ -4,7 +4,7 @@ using Xamarin.Forms;
 
 namespace Common.Controls
 {
-    /// <summary>A framed image button: tapping it raises <see cref="ButtonClicked"/> and runs <see cref="ButtonCommand"/>.</summary>
+    /// <summary>A framed image button: tapping it (the frame or its image) raises <see cref="ButtonClicked"/> and runs <see cref="ButtonCommand"/>.</summary>
     public class FrameButton : Frame
     {
         public static readonly BindableProperty ImageProperty = BindableProperty.Create(nameof(Image), typeof(ImageSource), typeof(FrameButton), null);
@@ -19,6 +19,7 @@ namespace Common.Controls
             button.SetBinding(ImageButton.SourceProperty, new Binding(nameof(Image), source: this));
             button.Clicked += Button_Clicked;
             Content = button;
+            GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => Button_Clicked(this, EventArgs.Empty)) });
         }
 
         public event EventHandler ButtonClicked;
