@@ -12,7 +12,7 @@ namespace Common.Controls.Form
     public class FormView : TableView
     {
         public static readonly BindableProperty ItemsProperty = BindableProperty.Create(nameof(Items), typeof(List<FormSection>), typeof(FormView), null,
-            propertyChanged: (bindable, oldValue, newValue) => ((FormView)bindable).UpdateItems((List<FormSection>)newValue));
+            propertyChanged: (bindable, oldValue, newValue) => ((FormView)bindable).UpdateItems((List<FormSection>)newValue), defaultValueCreator: bindable => new List<FormSection>());
         public static readonly BindableProperty HasFabProperty = BindableProperty.Create(nameof(HasFab), typeof(bool), typeof(FormView), false);
         public static readonly BindableProperty HasMarginProperty = BindableProperty.Create(nameof(HasMargin), typeof(bool), typeof(FormView), true);
         public static readonly BindableProperty HeaderProperty = BindableProperty.Create(nameof(Header), typeof(object), typeof(FormView), null,
