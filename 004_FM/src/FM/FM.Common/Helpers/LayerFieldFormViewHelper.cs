@@ -256,7 +256,7 @@ namespace FM.Common.Helpers
 			if (value > 0 || valueString != null)
 			{
 				// The Layer contains a value. Try to find it
-				SetValueForLayerFieldEnum(layerField, value, valueString);
+				valueString = SetValueForLayerFieldEnum(layerField, value, valueString);
 			}
 			else if (!string.IsNullOrEmpty(layerField.DefaultValue))
 			{
@@ -276,7 +276,7 @@ namespace FM.Common.Helpers
 
 		private string SetValueForLayerFieldEnum(LayerFieldMobile layerField, int value, string valueString)
 		{
-			var enumValue = layerField.LayerFieldValues.FirstOrDefault(l => l.LayerFieldMasterID == value);
+			var enumValue = layerField.LayerFieldValues.FirstOrDefault(l => l.MasterID == value);
 			if (enumValue == null)
 				enumValue = layerField.LayerFieldValues.FirstOrDefault(l => l.Value == valueString);
 			LayerFieldUtil.SetLayerFieldEnumValue(ref LayerData, layerField, enumValue);
