@@ -49,7 +49,7 @@ namespace Common.ViewModels
             {
                 ungroupedItems = value;
                 OnPropertyChanged();
-                UpdateSearchedItems();
+                PerformSearch(searchString);
             }
         }
 
