@@ -62,7 +62,7 @@ namespace FMApp.Common.ViewModels
 		{
 			get
 			{
-				return LayerFieldCache.Instance.GetLayerFields(CalbedexFmObjectTypeEnum.BUILDING);
+				return LayerFieldCache.Instance.GetLayerFields(CalbedexFmObjectTypeEnum.Building);
 			}
 		}
 

@@ -48,7 +48,7 @@ namespace FMApp.Common.ViewModels
 		{
 			get
 			{
-				return LayerFieldCache.Instance.GetLayerFields(CalbedexFmObjectTypeEnum.ROOM);
+				return LayerFieldCache.Instance.GetLayerFields(CalbedexFmObjectTypeEnum.Room);
 			}
 		}
 
