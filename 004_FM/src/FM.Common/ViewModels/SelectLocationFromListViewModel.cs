@@ -53,8 +53,8 @@ namespace FM.Common.ViewModels
             BuildingCache.Instance.CacheChanged += CacheChanged;
             LotCache.Instance.CacheChanged += CacheChanged;
             UpdateList();
-            BuildingCache.Instance.Update(true);
-            LotCache.Instance.Update(true);
+            BuildingCache.Instance.Update();
+            LotCache.Instance.Update();
         }
 
         bool ShowsLots => SelectLocationType == SelectLocationType.Lot || SelectLocationType == SelectLocationType.LotAndGPS;

@@ -185,9 +185,9 @@ namespace FM.Common.ViewModels
             UpdateMapEntries();
 
             if (ShowsBuildings)
-                BuildingPolygonCache.Instance.Update(true);
+                BuildingPolygonCache.Instance.Update();
             if (ShowsLots)
-                LotCache.Instance.Update(true);
+                LotCache.Instance.Update();
 
             LocationAllowed = await PermissionUtil.CheckPermission(Permission.Location);
         }
