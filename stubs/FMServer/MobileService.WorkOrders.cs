@@ -172,6 +172,7 @@ namespace FMServer
 				Line("Duration", w.Duration + (w.Duration == 1 ? " day" : " days")),
 				Line("Responsible", w.AssignedUserMasterID > 0 ? UserName(w.AssignedUserMasterID) : SectionName(w.AssignedSectionMasterID)),
 				w.AssignedCompanyMasterID > 0 ? Line("Company", CompanyName(w.AssignedCompanyMasterID)) : null,
+				c.ServiceAgreements.FirstOrDefault(a => a.MasterID == w.AssignedServiceAgreementMasterID) is RPC_ServiceAgreement agreement ? Line("Service agreement", agreement.Name, ReportLineTypeEnum.ServiceAgreement, agreement.MasterID) : null,
 				w.AssignedAccountMasterID > 0 ? Line("Account", c.Accounts.FirstOrDefault(a => a.MasterID == w.AssignedAccountMasterID)?.Name) : null,
 				w.AssignedProjectMasterID > 0 ? Line("Project", c.Projects.FirstOrDefault(p => p.MasterID == w.AssignedProjectMasterID)?.Name) : null,
 				Line("Description", w.Description),

@@ -35,10 +35,9 @@ namespace FM.Common.Views
             var search = new SearchBar { Placeholder = L.T("Search") };
             search.TextChanged += (sender, e) => ViewModel.PerformSearch(e.NewTextValue);
 
-            var list = new ListView { ItemTemplate = new DataTemplate(typeof(ListItemCell)), IsPullToRefreshEnabled = true, GroupDisplayBinding = new Binding(nameof(ItemGroup.Name)) };
-            list.ItemTemplate.SetBinding(ListItemCell.LabelProperty, new Binding(nameof(OrganisationItem.Name)));
-            list.ItemTemplate.SetBinding(ListItemCell.VerticalDetailProperty, new Binding(nameof(OrganisationItem.Detail)));
-            list.ItemTemplate.SetBinding(ListItemCell.AccessoryProperty, new Binding(nameof(OrganisationItem.Accessory)));
+            var list = new ListView { ItemTemplate = new DataTemplate(typeof(TextCell)), IsPullToRefreshEnabled = true, GroupDisplayBinding = new Binding(nameof(ItemGroup.Name)) };
+            list.ItemTemplate.SetBinding(TextCell.TextProperty, new Binding(nameof(OrganisationItem.Name)));
+            list.ItemTemplate.SetBinding(TextCell.DetailProperty, new Binding(nameof(OrganisationItem.Detail)));
             list.SetBinding(ListView.ItemsSourceProperty, nameof(ViewModel.SearchedItems));
             list.SetBinding(ListView.IsGroupingEnabledProperty, nameof(ViewModel.GroupItems));
             list.SetBinding(ListView.RefreshCommandProperty, nameof(ViewModel.UpdateCommand));

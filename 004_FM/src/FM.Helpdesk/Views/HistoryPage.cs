@@ -1,5 +1,4 @@
 using System;
-using Common.Controls;
 using Common.Extensions;
 using Common.Utilities;
 using FM.Common.Models;
@@ -19,10 +18,9 @@ namespace FM.PreventiveMaintenance.Views
         public HistoryPage(QRObject qrObject)
         {
             Title = L.T("History");
-            list = new ListView { ItemTemplate = new DataTemplate(typeof(ListItemCell)) };
-            list.ItemTemplate.SetBinding(ListItemCell.LabelProperty, new Binding(nameof(WorkOrderListItem.Title)));
-            list.ItemTemplate.SetBinding(ListItemCell.HorizontalDetailProperty, new Binding(nameof(WorkOrderListItem.DisplayDate)));
-            list.ItemTemplate.SetBinding(ListItemCell.VerticalDetailProperty, new Binding(nameof(WorkOrderListItem.Status)));
+            list = new ListView { ItemTemplate = new DataTemplate(typeof(TextCell)) };
+            list.ItemTemplate.SetBinding(TextCell.TextProperty, new Binding(nameof(WorkOrderListItem.Title)));
+            list.ItemTemplate.SetBinding(TextCell.DetailProperty, new Binding(nameof(WorkOrderListItem.Status)));
             list.ItemTapped += (sender, e) => Navigation.PushAsyncFixed(new PMReportPage(new PMReportViewModel((WorkOrderListItem)e.Item)));
             status = new Label { Text = L.T("Loading") + " ...", HorizontalTextAlignment = TextAlignment.Center };
             Content = new StackLayout { Children = { status, list } };

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Common.Controls;
 using Common.Utilities;
 using FM.Service;
 using Xamarin.Forms;
@@ -14,10 +13,9 @@ namespace FMApp.PreventiveMaintenance.Views
         public ContactPage(List<MobileContactPerson> contactPersons)
         {
             Title = L.T("Contacts");
-            var list = new ListView { ItemTemplate = new DataTemplate(typeof(ListItemCell)), ItemsSource = contactPersons };
-            list.ItemTemplate.SetBinding(ListItemCell.LabelProperty, new Binding(nameof(MobileContactPerson.Name)));
-            list.ItemTemplate.SetBinding(ListItemCell.HorizontalDetailProperty, new Binding(nameof(MobileContactPerson.Title)));
-            list.ItemTemplate.SetBinding(ListItemCell.VerticalDetailProperty, new Binding(nameof(MobileContactPerson.Company)));
+            var list = new ListView { ItemTemplate = new DataTemplate(typeof(TextCell)), ItemsSource = contactPersons };
+            list.ItemTemplate.SetBinding(TextCell.TextProperty, new Binding(nameof(MobileContactPerson.Name)));
+            list.ItemTemplate.SetBinding(TextCell.DetailProperty, new Binding(nameof(MobileContactPerson.Title)));
             list.ItemTapped += ContactTapped;
             Content = list;
         }
