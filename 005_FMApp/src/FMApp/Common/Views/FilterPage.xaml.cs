@@ -54,6 +54,7 @@ namespace FMApp.Common.Views
 					Text = ObjectTypeHelper.GetStringForType(CalbedexFmObjectTypeEnum.Asset)
 				},
 			};
+			objectType = objectType == CalbedexFmObjectTypeEnum.OAM_WorkOrder ? CalbedexFmObjectTypeEnum.WorkOrder : objectType == CalbedexFmObjectTypeEnum.OAM_HelpDeskEntry ? CalbedexFmObjectTypeEnum.HelpDeskEntry : objectType;
 			RegistrationTypeSegmentedControl.SelectedOptionID = objectType.ToString();
 			ViewModel.ObjectType = objectType;
 			RegistrationTypeSegmentedControl.ValueChanged += RegistrationTypeSegmentedControl_ValueChanged;
