@@ -1,4 +1,5 @@
 using System;
+using Common.AR;
 using Xamarin.Forms;
 
 namespace Common.DependencyServices
@@ -10,6 +11,12 @@ namespace Common.DependencyServices
     {
         /// <summary>Tells whether the device supports AR, and why not.</summary>
         void IsSupported(Action<bool, string> callback);
+
+        /// <summary>Asks for the camera and, where needed, the AR platform's install; then calls ready, or failed with why not.</summary>
+        void IsARAvailable(Action ready, Action<ARStatus> failed);
+
+        /// <summary>Makes the session that moves the controller and feeds the mapping; false (after message) if it can't.</summary>
+        bool Init(Controller controller, MappingUpdater mapping, Action<ARStatus> message);
 
         Texture OnDisplay(Rectangle rect);
 

@@ -20,7 +20,6 @@ namespace Common.Controls
 	{
 		public readonly Engine engine = new Engine();
 
-		readonly Camera camera = new Camera();
 		readonly ContentView rendererView = new ContentView();
 
 		public ThreeDView(Action engineReady)
@@ -58,17 +57,17 @@ namespace Common.Controls
 
 		public Double3 CameraDirection
 		{
-			get => camera.ViewDirection;
-			set => camera.ViewDirection = value.Normalize();
+			get => Camera.ViewDirection;
+			set => Camera.ViewDirection = value.Normalize();
 		}
 
-		public double FieldOfViewY => camera.FieldOfViewY;
+		public double FieldOfViewY => Camera.FieldOfViewY;
 
-		public Camera Camera => camera;
+		public Camera Camera { get; set; } = new Camera();
 
 		Double3 RenderOffset => Scene?.RenderOffset ?? Double3.Zero;
 
-		public Double3 Position => camera.EyePos + RenderOffset;
+		public Double3 Position => Camera.EyePos + RenderOffset;
 
 		public void SetScene(int buildingID, LoadedModelData data)
 		{
@@ -92,7 +91,7 @@ namespace Common.Controls
 
 		public void SetPosition(Double3 position)
 		{
-			camera.EyePos = position - RenderOffset;
+			Camera.EyePos = position - RenderOffset;
 		}
 
 		public void CutAtSelection(bool cut)

@@ -66,6 +66,9 @@ namespace Android.Host
         public IReadOnlyList<Intent> Broadcasts { get { lock (broadcasts) return broadcasts.ToList(); } }
         public IReadOnlyList<StartedActivity> StartedActivities { get { lock (started) return started.ToList(); } }
 
+        /// <summary>Whether an app holds the camera (a device shows it in the status bar).</summary>
+        public bool CameraInUse { get; internal set; }
+
         /// <summary>Exceptions that escaped work on the main thread (on a device: the app's crash).</summary>
         public IReadOnlyList<Exception> Errors { get { lock (errors) return errors.ToList(); } }
 

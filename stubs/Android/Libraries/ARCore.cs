@@ -1,8 +1,11 @@
-// Stand-in for Google ARCore's Xamarin binding (Google.AR.Core, Google.AR.Core.Exceptions): the stand-in device is not AR capable, so availability says unsupported and sessions can't be made.
+// Stand-in for Google ARCore's Xamarin binding (Google.AR.Core, Google.AR.Core.Exceptions): the stand-in device supports ARCore and has it
+// installed. A session runs without real tracking: while resumed it holds the device's camera (AndroidHost.CameraInUse) and each Update gives
+// a frame whose camera is tracking and stays at the session's origin (Pose.Identity), with no feature points and no planes.
+using System;
 using System.Collections.Generic;
 using Android.App;
 using Android.Content;
-using Google.AR.Core.Exceptions;
+using Android.Host;
 
 namespace Google.AR.Core
 {
@@ -10,9 +13,9 @@ namespace Google.AR.Core
     {
         public static ArCoreApk Instance { get; } = new ArCoreApk();
 
-        public Availability CheckAvailability(Context context) => Availability.UnsupportedDeviceNotCapable;
+        public Availability CheckAvailability(Context context) => Availability.SupportedInstalled;
 
-        public InstallStatus RequestInstall(Activity activity, bool userRequestedInstall) => throw new UnavailableDeviceNotCompatibleException();
+        public InstallStatus RequestInstall(Activity activity, bool userRequestedInstall) => InstallStatus.Installed;
 
         public sealed class Availability : Java.Lang.Object
         {
@@ -26,8 +29,6 @@ namespace Google.AR.Core
             public bool IsSupported { get; }
             public bool IsUnsupported => !IsTransient && !IsSupported;
 
-            public static Availability UnknownChecking { get; } = new Availability(true, false);
-            public static Availability UnsupportedDeviceNotCapable { get; } = new Availability(false, false);
             public static Availability SupportedInstalled { get; } = new Availability(false, true);
         }
 
@@ -42,14 +43,36 @@ namespace Google.AR.Core
 
     public class Session : Java.Lang.Object
     {
-        public Session(Context context) => throw new UnavailableDeviceNotCompatibleException();
+        bool resumed;
+
+        public Session(Context context) { }
 
         public void Configure(Config config) { }
-        public void Resume() { }
-        public void Pause() { }
+
+        public void Resume()
+        {
+            resumed = true;
+            AndroidHost.Current.CameraInUse = true;
+        }
+
+        public void Pause()
+        {
+            if (resumed)
+                AndroidHost.Current.CameraInUse = false;
+            resumed = false;
+        }
+
         public void SetCameraTextureName(int textureId) { }
-        public Frame Update() => throw new Java.Lang.IllegalStateException("Session is not resumed");
+
+        public Frame Update() => resumed ? new Frame() : throw new Exceptions.SessionPausedException();
+
         public ICollection<ITrackable> GetAllTrackables(Java.Lang.Class filterType) => new List<ITrackable>();
+
+        protected override void Dispose(bool disposing)
+        {
+            Pause();
+            base.Dispose(disposing);
+        }
     }
 
     public class Config : Java.Lang.Object
@@ -105,37 +128,85 @@ namespace Google.AR.Core
         TrackingState TrackingState { get; }
     }
 
-    public abstract class Frame : Java.Lang.Object
+    public sealed class Frame : Java.Lang.Object
     {
-        public abstract Camera Camera { get; }
-        public abstract PointCloud AcquirePointCloud();
+        internal Frame() { }
+
+        public Camera Camera { get; } = new Camera();
+
+        public PointCloud AcquirePointCloud() => new PointCloud();
     }
 
-    public abstract class Camera : Java.Lang.Object
+    public sealed class Camera : Java.Lang.Object
     {
-        public abstract Pose Pose { get; }
-        public abstract TrackingState TrackingState { get; }
-        public abstract void GetProjectionMatrix(float[] dest, int offset, float near, float far);
+        const double FieldOfViewY = Math.PI / 3;
+
+        internal Camera() { }
+
+        public Pose Pose => Pose.Identity;
+
+        public TrackingState TrackingState => TrackingState.Tracking;
+
+        /// <summary>A perspective projection (column-major, as OpenGL has it) over the display's aspect.</summary>
+        public void GetProjectionMatrix(float[] dest, int offset, float near, float far)
+        {
+            var display = Application.Context.Resources.DisplayMetrics;
+            float f = (float)(1 / Math.Tan(FieldOfViewY / 2));
+            Array.Clear(dest, offset, 16);
+            dest[offset] = f * display.HeightPixels / display.WidthPixels;
+            dest[offset + 5] = f;
+            dest[offset + 10] = (far + near) / (near - far);
+            dest[offset + 11] = -1;
+            dest[offset + 14] = 2 * far * near / (near - far);
+        }
     }
 
-    public abstract class PointCloud : Java.Lang.Object
+    public sealed class PointCloud : Java.Lang.Object
     {
-        public abstract Java.Nio.FloatBuffer Points { get; }
-        public abstract long Timestamp { get; }
-        public abstract void Release();
+        internal PointCloud() { }
+
+        public Java.Nio.FloatBuffer Points { get; } = Java.Nio.FloatBuffer.Wrap(new float[0]);
+
+        public long Timestamp { get; } = DateTime.UtcNow.Ticks * 100;
+
+        public void Release() { }
     }
 
-    public abstract class Pose : Java.Lang.Object
+    /// <summary>A position and a rotation (unit quaternion x, y, z, w).</summary>
+    public sealed class Pose : Java.Lang.Object
     {
-        public abstract float Tx();
-        public abstract float Ty();
-        public abstract float Tz();
-        public abstract float Qx();
-        public abstract float Qy();
-        public abstract float Qz();
-        public abstract float Qw();
-        public abstract float[] GetYAxis();
-        public abstract float[] TransformPoint(float[] point);
+        readonly float[] translation, rotation;
+
+        public Pose(float[] translation, float[] rotation)
+        {
+            this.translation = translation;
+            this.rotation = rotation;
+        }
+
+        public static Pose Identity { get; } = new Pose(new float[3], new float[] { 0, 0, 0, 1 });
+
+        public float Tx() => translation[0];
+        public float Ty() => translation[1];
+        public float Tz() => translation[2];
+        public float Qx() => rotation[0];
+        public float Qy() => rotation[1];
+        public float Qz() => rotation[2];
+        public float Qw() => rotation[3];
+
+        public float[] GetYAxis() => Rotate(new float[] { 0, 1, 0 });
+
+        public float[] TransformPoint(float[] point)
+        {
+            var p = Rotate(point);
+            return new[] { p[0] + translation[0], p[1] + translation[1], p[2] + translation[2] };
+        }
+
+        float[] Rotate(float[] v)
+        {
+            float x = rotation[0], y = rotation[1], z = rotation[2], w = rotation[3];
+            float tx = 2 * (y * v[2] - z * v[1]), ty = 2 * (z * v[0] - x * v[2]), tz = 2 * (x * v[1] - y * v[0]);
+            return new[] { v[0] + w * tx + y * tz - z * ty, v[1] + w * ty + z * tx - x * tz, v[2] + w * tz + x * ty - y * tx };
+        }
     }
 
     public abstract class Plane : Java.Lang.Object, ITrackable
@@ -167,9 +238,12 @@ namespace Google.AR.Core.Exceptions
 
     public class UnavailableArcoreNotInstalledException : UnavailableException { }
 
-    public class UnavailableDeviceNotCompatibleException : UnavailableException { }
-
     public class UnavailableSdkTooOldException : UnavailableException { }
 
     public class UnavailableUserDeclinedInstallationException : UnavailableException { }
+
+    public class SessionPausedException : Java.Lang.IllegalStateException
+    {
+        public SessionPausedException() : base("The session is paused") { }
+    }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using BIMProxy;
+using Common.AR;
 using Common.BimEngine;
 using Common.BimEngine.Loader;
 using Common.Controls;
@@ -17,8 +18,9 @@ namespace Common.Views
 {
     /// <summary>
     /// The building's model over the camera image (augmented reality): the camera stands where the selection's 3D view
-    /// stood, on the floor of the level it is on; tapping an element opens the drawer (<see cref="Callout3D"/>) with its
-    /// name, tapping nothing closes it. A building without rooms cannot be placed, which the page tells.
+    /// stood, on the floor of the level it is on, and from there the AR session moves it with the phone; tapping an element
+    /// opens the drawer (<see cref="Callout3D"/>) with its name, tapping nothing closes it. A building without rooms cannot
+    /// be placed, which the page tells.
     /// </summary>
     public abstract class ARPageBase : ExtendedContentPage
     {
@@ -26,6 +28,7 @@ namespace Common.Views
 
         protected readonly Grid MainGrid = new Grid();
         protected readonly IAugmentedRealityService AR = DependencyService.Get<IAugmentedRealityService>();
+        protected readonly Controller arCam = new Controller();
         protected readonly ThreeDView SceneView;
         protected Drawer Callout3D;
         protected PickInfo pickInfo;
@@ -39,7 +42,7 @@ namespace Common.Views
             Title = L.T("TwinBIM");
             ToolbarItems.Add(new ToolbarItem(L.T("Close"), null, Close));
 
-            SceneView = new ThreeDView(SceneReady);
+            SceneView = new ThreeDView(SceneReady) { Camera = arCam };
             SceneView.Tapped += SceneView_Tapped;
             SceneView.ElementSelected += SceneView_ElementSelected;
             MainGrid.Children.Add(SceneView);
@@ -49,8 +52,6 @@ namespace Common.Views
         }
 
         public ARViewModel ViewModel { get; }
-
-        protected Camera arCam => SceneView.Camera;
 
         protected abstract void CreateCallout3D();
 
@@ -110,6 +111,20 @@ namespace Common.Views
             {
                 SceneView.SetPosition(new Double3(position.X, floor.Value + EyeHeight, position.Z));
             }
+            AR?.IsARAvailable(StartAR, ARFailed);
+        }
+
+        void StartAR()
+        {
+            if (AR.Init(arCam, new MappingUpdater(arCam, arCam.EyePos.Y - EyeHeight), ARFailed))
+            {
+                AR.OnResume();
+            }
+        }
+
+        void ARFailed(ARStatus status)
+        {
+            DisplayAlert(L.T("AR not supported"), L.T("AR needs access to the camera and an up-to-date ARCore."), L.T("OK"));
         }
 
         protected override void OnDisappearing()

@@ -1,0 +1,91 @@
+// Stands in for the layout pass of Xamarin.Forms on Android, without measuring: the pages shown (the main page, modal pages, popups) take
+// the display's size in device-independent units, and each element gives its children their bounds by the plainest rule. A Grid gives a
+// child the cells it spans (absolute rows and columns keep their size, the others share the rest by their star value, auto counting as one
+// star); a StackLayout gives each child the full width and an equal share of the height (horizontal: the full height and an equal share of
+// the width); any other element, a page among them, gives each child its whole area less its padding. The pass runs on the main thread
+// after the tree changes (an element added, a page shown).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Android.Util;
+
+namespace Xamarin.Forms.Platform.Android
+{
+	sealed class LayoutPass
+	{
+		readonly Application _application;
+		readonly Rectangle _display;
+		bool _pending;
+
+		public LayoutPass(Application application, DisplayMetrics metrics)
+		{
+			_application = application;
+			_display = new Rectangle(0, 0, metrics.WidthPixels / metrics.Density, metrics.HeightPixels / metrics.Density);
+			application.DescendantAdded += (sender, e) => Schedule();
+			application.PageAppearing += (sender, e) => Schedule();
+			Schedule();
+		}
+
+		void Schedule()
+		{
+			if (_pending)
+				return;
+			_pending = true;
+			Device.BeginInvokeOnMainThread(() =>
+			{
+				_pending = false;
+				foreach (Element page in _application.LogicalChildren.Concat(Screen.Overlays?.Invoke() ?? new Page[0]))
+					Arrange(page, _display);
+			});
+		}
+
+		static void Arrange(Element element, Rectangle bounds)
+		{
+			(element as VisualElement)?.Layout(bounds);
+			Thickness padding = element is Layout layout ? layout.Padding : element is Page page ? page.Padding : default;
+			var area = new Rectangle(padding.Left, padding.Top, Math.Max(0, bounds.Width - padding.HorizontalThickness), Math.Max(0, bounds.Height - padding.VerticalThickness));
+			List<VisualElement> children = element.LogicalChildren.OfType<VisualElement>().ToList();
+			switch (element)
+			{
+				case Grid grid:
+					double[] columns = Share(area.Width, grid.ColumnSpacing, grid.ColumnDefinitions.Select(c => c.Width).ToList(), children.Select(c => Grid.GetColumn(c) + Grid.GetColumnSpan(c)));
+					double[] rows = Share(area.Height, grid.RowSpacing, grid.RowDefinitions.Select(r => r.Height).ToList(), children.Select(c => Grid.GetRow(c) + Grid.GetRowSpan(c)));
+					foreach (VisualElement child in children)
+					{
+						(double x, double width) = Cells(columns, Grid.GetColumn(child), Grid.GetColumnSpan(child), grid.ColumnSpacing);
+						(double y, double height) = Cells(rows, Grid.GetRow(child), Grid.GetRowSpan(child), grid.RowSpacing);
+						Arrange(child, new Rectangle(area.X + x, area.Y + y, width, height));
+					}
+					break;
+				case StackLayout stack:
+					bool vertical = stack.Orientation == StackOrientation.Vertical;
+					double share = (vertical ? area.Height : area.Width) / Math.Max(1, children.Count);
+					for (int i = 0; i < children.Count; i++)
+						Arrange(children[i], vertical
+							? new Rectangle(area.X, area.Y + i * share, area.Width, share)
+							: new Rectangle(area.X + i * share, area.Y, share, area.Height));
+					break;
+				default:
+					foreach (VisualElement child in children)
+						Arrange(child, area);
+					break;
+			}
+		}
+
+		/// <summary>The sizes of the rows or columns: as many as defined or used, undefined ones one star each.</summary>
+		static double[] Share(double total, double spacing, IList<GridLength> definitions, IEnumerable<int> used)
+		{
+			var lengths = Enumerable.Range(0, Math.Max(definitions.Count, used.DefaultIfEmpty(1).Max()))
+				.Select(i => i < definitions.Count ? definitions[i] : GridLength.Star).ToList();
+			double free = Math.Max(0, total - spacing * (lengths.Count - 1) - lengths.Where(l => l.IsAbsolute).Sum(l => l.Value));
+			double stars = lengths.Where(l => !l.IsAbsolute).Sum(l => l.IsStar ? l.Value : 1);
+			return lengths.Select(l => l.IsAbsolute ? l.Value : stars > 0 ? free * (l.IsStar ? l.Value : 1) / stars : 0).ToArray();
+		}
+
+		static (double start, double size) Cells(double[] sizes, int index, int span, double spacing)
+		{
+			double start = sizes.Take(index).Sum() + spacing * Math.Min(index, sizes.Length);
+			return (start, Math.Max(0, sizes.Skip(index).Take(span).Sum() + spacing * (Math.Min(span, sizes.Length - index) - 1)));
+		}
+	}
+}
