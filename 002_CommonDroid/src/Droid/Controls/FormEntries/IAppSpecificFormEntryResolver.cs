@@ -1,10 +1,7 @@
 using Android.Content;
 using Android.Graphics;
 using Android.Views;
-using Common.Droid.Navigation;
 using Common.Droid.Utilities;
-using Common.Drawing;
-using RalsaRo.FileHandling;
 using FFImageLoading;
 using FFImageLoading.Views;
 using Java.IO;

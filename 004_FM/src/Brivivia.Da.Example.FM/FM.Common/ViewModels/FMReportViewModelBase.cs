@@ -16,7 +16,6 @@ using Common.Views;
 using RalsaRo.Geometry2D;
 using RalsaRo.Util;
 using DaluxID.ClientLib;
-using DaluxID.ClientLib.Requests;
 using FM.Common.Caching;
 using FM.Common.Models;
 using FM.Common.Views;

@@ -5,11 +5,9 @@ using Common.Utilities;
 using Common.ViewModels;
 using System;
 using System.Threading.Tasks;
-using DaluxID.ClientLib.Requests;
 using FM.Common.Caching;
 using FM.Service;
 using Xamarin.Forms;
-using SimpleHttpClient = DaluxID.ClientLib.SimpleHttpClient;
 
 namespace FM.Common.ViewModels
 {

@@ -3,7 +3,6 @@ using System.Windows.Input;
 using Common.Models;
 using Common.Utilities;
 using Common.ViewModels;
-using DaluxID.ClientLib.Requests;
 using FM.Service;
 using Xamarin.Forms;
 using Common.DependencyServices;

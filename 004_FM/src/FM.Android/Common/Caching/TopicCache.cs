@@ -4,7 +4,6 @@ using Common.Caching;
 using SQLite;
 using FM.Service;
 using FFImageLoading;
-using CalbedexIDShared;
 using System;
 
 namespace FM.Common.Caching

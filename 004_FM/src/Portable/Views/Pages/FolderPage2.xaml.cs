@@ -1,7 +1,6 @@
 using System;
 using Common.Controls;
 using Common.Utilities;
-using CalbedexID.ClientLib.Types;
 using FM.ModuleFileStore.Utilities;
 using FM.ModuleFileStore.ViewModels;
 using Xamarin.Forms;

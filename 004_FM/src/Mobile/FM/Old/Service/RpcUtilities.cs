@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CalbedexIDLib;
 using RalsaRo.Geometry2D;
 using Common.Models;
 using FM.Common.Caching;

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using CalbedexIDLib;
 using Common.Models;
 using Xamarin.Forms;
 using Common.Utilities;
