@@ -289,6 +289,7 @@ namespace FMApp
             // Location may not necessarily be updated when the user logs in to the app.
             // It could just be an update of the access token on logging back in.
             Task.Run(() => LocationHelper.Instance.GetLocation());
+            SetNotification();
 
             return new ModulesTabbedPage(null, CurrentAppLink);
         }
