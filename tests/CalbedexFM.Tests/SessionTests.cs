@@ -1,0 +1,180 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Android.Content;
+using Common.Droid.DependencyServices;
+using Common.Models;
+using Common.Views;
+using FM.Common.Views;
+using FMApp.Common.Views;
+using FMApp.PreventiveMaintenance.Views;
+using Firebase.Messaging;
+using MR.Gestures;
+using Plugin.Connectivity;
+using WindowsAzure.Messaging;
+using Xamarin.Forms;
+using Xunit;
+
+namespace CalbedexFM.Tests
+{
+    /// <summary>Jobs 4-7: realm login and forgot password, external login, the More tab, app links and push; job 1's connectivity.</summary>
+    public class SessionTests
+    {
+        static void OpenRealmLogin(Phone phone)
+        {
+            phone.Screen.Type("EntryCustomerNumber", "harbour");
+            phone.Screen.Tap(">");
+            phone.WaitFor(() => phone.Screen.Page is SSOLoginPage, "the realm login page");
+        }
+
+        static void LogInOnRealm(Phone phone, string email)
+        {
+            OpenRealmLogin(phone);
+            phone.Screen.Type("EntryEmail", email);
+            phone.Screen.Type("EntryPassword", "any password");
+            phone.Screen.Tap("ButtonLogin");
+        }
+
+        static void OpenLink(Phone phone, string link) =>
+            phone.Host.NewIntent(new Intent(Intent.ActionView, Android.Net.Uri.Parse(link)));
+
+        static string DescriptionOnServer(Phone phone, int workOrder) =>
+            phone.Server.Store.Customers.First(c => c.Id == "4711").WorkOrders.First(w => w.MasterID == workOrder).Description;
+
+        [Fact]
+        public void LoggingInOnTheCustomersRealmOpensTheModuleTabs() => Phone.Run(phone =>
+        {
+            LogInOnRealm(phone, "erik.berg@harbour.example");
+            phone.WaitFor(() => phone.Screen.Pages.FirstOrDefault() is ModulesTabbedPage, "the module tabs");
+            Assert.Equal(new[] { "Work orders", "More" }, phone.Screen.Tabs);
+            Assert.Equal("5150", UserData.CustomerID);
+        });
+
+        [Fact]
+        public void AUserOfAnotherCustomerIsRefusedOnTheRealm() => Phone.Run(phone =>
+        {
+            LogInOnRealm(phone, "anna.jensen@demo.example");
+            phone.WaitFor("Unknown user: Wrong password");
+            Assert.IsType<SSOLoginPage>(phone.Screen.Page);
+            Assert.False(UserData.IsLoggedIn);
+        });
+
+        [Fact]
+        public void ForgotPasswordSendsTheResetMail() => Phone.Run(phone =>
+        {
+            OpenRealmLogin(phone);
+            Assert.False(((VisualElement)phone.Screen.Find("Forgot password")).IsEnabled);
+            phone.Screen.Type("EntryEmail", "erik.berg@harbour.example");
+            phone.Screen.Tap("Forgot password");
+            phone.WaitFor("You will receive an e-mail shortly with a link to reset your password.");
+        });
+
+        [Fact]
+        public void TheExternalWebLoginLogsInWithTheTokenItsPageGives() => Phone.Run(phone =>
+        {
+            OpenRealmLogin(phone);
+            phone.WaitFor("Staff of Harbour Housing log in here");
+            phone.Screen.Tap("Harbour staff login");
+            phone.WaitFor(() => phone.Screen.Page is ExternalLoginPage, "the external login page");
+            phone.Host.Invoke(() =>
+            {
+                var web = phone.Screen.Page.Descendants().OfType<WebView>().Single();
+                Assert.Equal("https://login.harbour.example/sso", ((UrlWebViewSource)web.Source).Url);
+                web.EvaluateJavaScriptRequested += script => Task.FromResult(script == "getAuth()" ? "\"erik.berg@harbour.example\"" : null);
+                web.SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, web.Source, "https://sso.auth-host.example/done?code=1", WebNavigationResult.Success));
+            });
+            phone.WaitFor(() => phone.Screen.Pages.FirstOrDefault() is ModulesTabbedPage, "the module tabs");
+            Assert.Equal("erik.berg@harbour.example", UserData.Email);
+        });
+
+        [Fact]
+        public void TheMoreTabShowsWhoIsLoggedInAndBacksUpTheOutbox() => Phone.Run(phone =>
+        {
+            phone.LogIn();
+            phone.Screen.Tap("More");
+            phone.WaitFor("You are logged in as Anna Jensen on Demo Facilities (anna.jensen@demo.example)");
+            phone.Host.Invoke(() =>
+            {
+                var page = (TablePage)phone.Screen.Page;
+                page.MainStackLayout.SendLongPress(new Point(10, page.MainStackLayout.Bounds.Height - 10));
+            });
+            phone.Screen.Answer("OK");
+            phone.WaitFor("Outbox files successfully sent to Calbedex server!");
+            Assert.Contains(phone.Server.Store.Customers.First(c => c.Id == "4711").Files, f => f.Kind == "backup" && f.Name == "Outbox.db3" && f.UserMasterID == 1);
+        });
+
+        [Fact]
+        public void LoggingOutShowsTheCustomerPageAlsoAfterARestart() => Phone.Run(phone =>
+        {
+            phone.LogIn();
+            phone.Screen.Tap("More");
+            phone.Screen.Tap("Log out");
+            phone.WaitFor(() => phone.Screen.Page is SelectCustomerPage, "the customer page");
+            phone.Restart();
+            Assert.IsType<SelectCustomerPage>(phone.Screen.Page);
+            Assert.False(UserData.IsLoggedIn);
+        });
+
+        [Fact]
+        public void AnAppLinkOpensTheWorkOrdersReport() => Phone.Run(phone =>
+        {
+            phone.LogIn();
+            OpenLink(phone, "calbedex:opentask/201/701");
+            phone.WaitFor("Work order WO-701");
+            phone.WaitFor("Replace filters in AHU-01");
+            Assert.IsType<PMReportPage>(phone.Screen.Page);
+        });
+
+        [Fact]
+        public void APressedPushNotificationOpensItsReport() => Phone.Run(phone =>
+        {
+            phone.LogIn();
+            phone.WaitFor(() => NotificationHub.Registrations.Values.Any(r => r.Tags.Contains("user:anna.jensen@demo.example")), "the push registration");
+            new FCMService().OnMessageReceived(new RemoteMessage(new Dictionary<string, string> { ["action"] = "open_task", ["task_id"] = "201", ["project_id"] = "701", ["title"] = "WO-701" }));
+            phone.Host.NewIntent(phone.Host.Notifications.Values.Single().ContentIntent.Intent);
+            phone.WaitFor("Replace filters in AHU-01");
+            Assert.IsType<PMReportPage>(phone.Screen.Page);
+        });
+
+        [Fact]
+        public void AnAppLinkToAnUnknownWorkOrderCannotBeOpened() => Phone.Run(phone =>
+        {
+            phone.LogIn();
+            OpenLink(phone, "calbedex:opentask/201/799");
+            phone.WaitFor("The report could not be opened!");
+        });
+
+        [Fact]
+        public void AnAppLinkBeforeLoginOpensItsReportOnceLoggedIn() => Phone.Run(phone =>
+        {
+            OpenLink(phone, "calbedex:opentask/201/701");
+            phone.WaitFor("You must log in before you can continue.");
+            phone.Screen.Answer("OK");
+            phone.LogIn();
+            phone.WaitFor("Replace filters in AHU-01");
+        });
+
+        [Fact]
+        public void AChangeSavedOfflineIsSentWhenTheConnectionReturns() => Phone.Run(phone =>
+        {
+            phone.LogIn();
+            OpenLink(phone, "calbedex:opentask/201/701");
+            phone.WaitFor("Replace filters in AHU-01");
+            CrossConnectivity.SetConnected(false);
+            try
+            {
+                phone.Screen.Tap(phone.Screen.Page.ToolbarItems[0]);
+                phone.Screen.Type("Replace bag filters F7 and check the belt.", "Filters are on back order.");
+                phone.Screen.Tap("Save");
+                phone.Screen.Answer("OK");
+                phone.WaitFor(() => phone.Screen.Page is PMReportPage, "the report");
+                Assert.Equal("Replace bag filters F7 and check the belt.", DescriptionOnServer(phone, 701));
+            }
+            finally
+            {
+                CrossConnectivity.SetConnected(true);
+            }
+            phone.WaitFor(() => DescriptionOnServer(phone, 701) == "Filters are on back order.", "the change on the server");
+        });
+    }
+}
