@@ -88,11 +88,17 @@ namespace CalbedexFM.Tests
         });
 
         [Fact]
-        public void TheMoreTabShowsWhoIsLoggedInAndBacksUpTheOutbox() => Phone.Run(phone =>
+        public void TheMoreTabShowsWhoIsLoggedInHelpAboutAndBacksUpTheOutbox() => Phone.Run(phone =>
         {
             phone.LogIn();
             phone.Screen.Tap("More");
             phone.WaitFor("You are logged in as Anna Jensen on Demo Facilities (anna.jensen@demo.example)");
+            phone.Screen.Tap("Help");
+            Assert.Equal("https://www.calbedex.com/support", phone.Host.StartedActivities.Last().Intent.DataString);
+            phone.Screen.Back();
+            phone.Screen.Tap("About");
+            Assert.StartsWith("App version: ", phone.Screen.Dialogs.Single().Message);
+            phone.Screen.Answer("OK");
             phone.Host.Invoke(() =>
             {
                 var page = (TablePage)phone.Screen.Page;
@@ -152,6 +158,18 @@ namespace CalbedexFM.Tests
             phone.Screen.Answer("OK");
             phone.LogIn();
             phone.WaitFor("Replace filters in AHU-01");
+        });
+
+        [Fact]
+        public void AVersionThatLostItsSupportWhileAsleepLogsOutOnWaking() => Phone.Run(phone =>
+        {
+            phone.LogIn();
+            phone.Host.Sleep();
+            phone.Server.Store.AppVersions.ForEach(v => v.Support = FM.Service.SupportLevelEnum.Unsupported);
+            phone.Host.Wake();
+            phone.WaitFor("This version of the app is no longer supported. Please update the app.");
+            phone.WaitFor(() => phone.Screen.Page is SelectCustomerPage, "the customer page");
+            Assert.False(UserData.IsLoggedIn);
         });
 
         [Fact]
