@@ -1,0 +1,108 @@
+using System;
+using System.IO;
+using System.Linq;
+using Android.App;
+using Android.Content;
+using Common.Controls;
+using Common.Views;
+using FMApp.Common.Views;
+using RalsaRo.Geometry3D;
+using Xamarin.Forms;
+using Xunit;
+
+namespace CalbedexFM.Tests
+{
+    /// <summary>Jobs 38, 39 and 42: the 3D viewer and its model filter, AR and BIM element info, the Android platform's services.</summary>
+    public class PlatformTests
+    {
+        const string DeniedPermissions = "ANDROID_DENIED_PERMISSIONS";
+
+        /// <summary>Opens the Main Building's ground-floor plan and its 3D view, downloading the model.</summary>
+        static void Open3D(Phone phone)
+        {
+            phone.LogIn();
+            phone.Screen.Tap("Locations");
+            phone.Screen.Tap("View as list");
+            phone.WaitFor("Main Building");
+            phone.Screen.Tap("Main Building");
+            phone.WaitFor("Ground floor");
+            phone.Screen.Tap("Ground floor");
+            phone.WaitFor(() => phone.Screen.Find("Button3D") != null, "the 3D button");
+            phone.Screen.Answer("Download");
+            phone.Screen.Tap("Button3D");
+            phone.WaitFor(() => (phone.Screen.Find("ARButton") as VisualElement)?.IsEnabled == true, "the AR button, enabled by the downloaded model");
+        }
+
+        /// <summary>The user taps the Air handling unit (element 50001 of the seed's model) in the page's 3D view.</summary>
+        static void TapTheAirHandlingUnit(Phone phone) => phone.Host.Invoke(() =>
+            phone.Screen.Page.Descendants().OfType<ThreeDView>().Single(v => v.IsVisible).SendTap(100, 100, 50001, new Double3(23, 1, 4)));
+
+        [Fact]
+        public void The3DViewerNamesATappedElementAndOffersItsModes() => Phone.Run(phone =>
+        {
+            Open3D(phone);
+            TapTheAirHandlingUnit(phone);
+            phone.WaitFor("Air handling unit AHU-01");
+            phone.Screen.Tap("Filter3DButton");
+            phone.WaitFor("3D modes");
+            phone.Screen.Tap("Full viewer");
+            phone.WaitFor(() => phone.Screen.Page is DrawingPage, "the floor plan");
+            Assert.Empty(phone.Host.Errors);
+        });
+
+        [Fact]
+        public void ARShowsTheModelOverTheCameraAndATappedElementsBIMInfo() => Phone.Run(phone =>
+        {
+            Open3D(phone);
+            phone.Screen.Tap("ARButton");
+            phone.Screen.Tap("Continue");
+            phone.WaitFor(() => phone.Screen.Page is ARPage && phone.Host.CameraInUse, "the AR page with the camera on");
+            TapTheAirHandlingUnit(phone);
+            phone.WaitFor(() => phone.Screen.Page.Descendants().OfType<ImageButton>().Any(b => b.IsVisible), "the button of the element's asset");
+            Assert.Contains("Air handling unit AHU-01", phone.Screen.Texts);
+            phone.Screen.Tap("Info");
+            phone.WaitFor(() => phone.Screen.Page is BIMElementPage, "the BIM element page");
+            Assert.Contains("Nordic Air", phone.Screen.Texts);
+            Assert.Empty(phone.Screen.Dialogs);
+        });
+
+        [Fact]
+        public void ARIsRefusedWithoutTheCameraPermission() => Phone.Run(phone =>
+        {
+            Open3D(phone);
+            Environment.SetEnvironmentVariable(DeniedPermissions, "android.permission.CAMERA");
+            try
+            {
+                phone.Screen.Tap("ARButton");
+                phone.Screen.Tap("Continue");
+                phone.WaitFor("AR needs access to the camera and an up-to-date ARCore.");
+                Assert.False(phone.Host.CameraInUse);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable(DeniedPermissions, null);
+            }
+        });
+
+        [Fact]
+        public void ABuildingPhotoChosenFromTheGalleryIsSavedOnTheServer() => Phone.Run(phone =>
+        {
+            string picture = Path.Combine(phone.DataDir, "gallery.gif");
+            File.WriteAllBytes(picture, new byte[] { (byte)'G', (byte)'I', (byte)'F', (byte)'8', (byte)'9', (byte)'a', 64, 0, 48, 0, 0, 0, 0 });
+            phone.LogIn();
+            phone.Screen.Tap("Locations");
+            phone.Screen.Tap("View as list");
+            phone.WaitFor("Workshop");
+            phone.Screen.Tap("Workshop");
+            phone.WaitFor("Take photo");
+            phone.Host.Invoke(() => MR.Gestures.GestureHost.SendTap((MR.Gestures.IGestureAwareControl)phone.Screen.Find("Take photo").Parent, new Point()));
+            phone.WaitFor("Choose photo");
+            phone.Screen.Tap("Choose photo");
+            phone.WaitFor(() => phone.Host.StartedActivities.Any(a => a.Intent.Action == Intent.ActionGetContent), "the gallery");
+            phone.Host.ReturnFromStartedActivity(Result.Ok, new Intent().SetData(Android.Net.Uri.FromFile(new Java.IO.File(picture))));
+            phone.WaitFor("Save");
+            phone.Screen.Tap("Save");
+            phone.WaitFor(() => phone.Server.Store.Customers[0].Buildings.Single(b => b.Name == "Workshop").FavoritePhotoMasterID > 0, "the building's photo on the server");
+        });
+    }
+}
