@@ -181,8 +181,11 @@ namespace Xamarin.Forms
 			if (shown)
 				previous?.SendDisappearing();
 			InternalChildren.Add(page);
-			if (InternalChildren.Count == 1)
+			if (InternalChildren[0] == page)
 				RootPage = page;
+			// A page that pushed another while it had no navigation gets it pushed as it is added: that one stays on top.
+			if (InternalChildren.Last() != page)
+				return;
 			CurrentPage = page;
 			if (shown)
 				page.SendAppearing();
