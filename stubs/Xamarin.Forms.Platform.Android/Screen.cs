@@ -242,10 +242,11 @@ namespace Xamarin.Forms.Platform.Android
 			throw new InvalidOperationException($"Nothing takes a tap at \"{TextsOf(element).FirstOrDefault() ?? element.AutomationId}\".");
 		});
 
-		/// <summary>Types the text into the input found by the key (or the first input inside it), replacing what it held.</summary>
+		/// <summary>Types the text into the input found by the key (an input with that placeholder first, else the first input inside
+		/// the element found), replacing what it held.</summary>
 		public void Type(string key, string text) => _host.Invoke(() =>
 		{
-			Element element = Get(key);
+			Element element = Shown().Select(s => s.element).OfType<InputView>().FirstOrDefault(i => i.Placeholder == key) ?? Get(key);
 			if (element is EntryCell cell)
 				cell.Text = text;
 			else if ((element as InputView ?? element.Descendants().OfType<InputView>().FirstOrDefault()) is InputView input && input.IsEnabled && !input.IsReadOnly)
