@@ -69,8 +69,8 @@ namespace CalbedexFM.Tests
             phone.WaitFor("You will receive an e-mail shortly with a link to reset your password.");
         });
 
-        [Fact]
-        public void TheExternalWebLoginLogsInWithTheTokenItsPageGives() => Phone.Run(phone =>
+        // The external login page's browser comes back to the sign-in service, whose page answers getAuth() with the SSO token.
+        static void SignInOnTheWebPage(Phone phone, string token)
         {
             OpenRealmLogin(phone);
             phone.WaitFor("Staff of Harbour Housing log in here");
@@ -80,11 +80,26 @@ namespace CalbedexFM.Tests
             {
                 var web = phone.Screen.Page.Descendants().OfType<WebView>().Single();
                 Assert.Equal("https://login.harbour.example/sso", ((UrlWebViewSource)web.Source).Url);
-                web.EvaluateJavaScriptRequested += script => Task.FromResult(script == "getAuth()" ? "\"erik.berg@harbour.example\"" : null);
+                web.EvaluateJavaScriptRequested += script => Task.FromResult(script == "getAuth()" ? token : null);
                 web.SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, web.Source, "https://sso.auth-host.example/done?code=1", WebNavigationResult.Success));
             });
+        }
+
+        [Fact]
+        public void TheExternalWebLoginLogsInWithTheTokenItsPageGives() => Phone.Run(phone =>
+        {
+            SignInOnTheWebPage(phone, "\"erik.berg@harbour.example\"");
             phone.WaitFor(() => phone.Screen.Pages.FirstOrDefault() is ModulesTabbedPage, "the module tabs");
             Assert.Equal("erik.berg@harbour.example", UserData.Email);
+        });
+
+        [Fact]
+        public void AnExternalLoginPageWithoutATokenFails() => Phone.Run(phone =>
+        {
+            SignInOnTheWebPage(phone, "");
+            phone.WaitFor("User could not be logged in");
+            Assert.IsType<ExternalLoginPage>(phone.Screen.Page);
+            Assert.False(UserData.IsLoggedIn);
         });
 
         [Fact]
