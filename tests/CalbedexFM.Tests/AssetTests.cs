@@ -1,0 +1,208 @@
+using System;
+using System.Linq;
+using Common.Controls.Form;
+using Common.Views;
+using FM.Service;
+using FMApp.Assets.Views;
+using FMApp.Common.Views;
+using MR.Gestures;
+using Plugin.Connectivity;
+using Xamarin.Forms;
+using Xunit;
+
+namespace CalbedexFM.Tests
+{
+    /// <summary>Jobs 21-28: the assets tab.</summary>
+    public class AssetTests
+    {
+        const string Code = "v2||4711||";
+
+        static void OpenBuilding(Phone phone)
+        {
+            phone.LogIn();
+            phone.Screen.Tap("Assets");
+            phone.WaitFor("Select building");
+            phone.Screen.Tap("View as list");
+            phone.WaitFor("Main Building");
+            phone.Screen.Tap("Main Building");
+            phone.WaitFor("32 - Ventilation");
+        }
+
+        static void OpenAsset(Phone phone, string folder, string asset)
+        {
+            OpenBuilding(phone);
+            phone.Screen.Tap(folder);
+            phone.WaitFor(asset);
+            phone.Screen.Tap(asset);
+            phone.WaitFor("Placement");
+        }
+
+        static void TapGesture(Phone phone, string text) => phone.Host.Invoke(() =>
+        {
+            Element e = phone.Screen.Find(text);
+            while (!(e is IGestureAwareControl))
+                e = e.Parent;
+            ((IGestureAwareControl)e).SendTap(default);
+        });
+
+        static void Scan(Phone phone, string code)
+        {
+            phone.Screen.Tap("QR");
+            phone.WaitFor(() => phone.Screen.Page is ScanQRPage, "the scan page");
+            phone.Host.Invoke(() => ((ScanQRPage)phone.Screen.Page).Scanner.OnQrScanResult(null, code));
+        }
+
+        static void Act(Phone phone, string action)
+        {
+            phone.Screen.Tap(phone.Host.Invoke(() => phone.Screen.Page.FindByName<Element>("ReplyButton")));
+            phone.WaitFor(action);
+            phone.Screen.Tap(action);
+        }
+
+        static void EditDescription(Phone phone, string text)
+        {
+            OpenAsset(phone, "32 - Ventilation", "AHU-01 Air handling unit");
+            phone.Screen.Tap("Edit");
+            phone.WaitFor("Air handling unit for the ground floor");
+            phone.Screen.Type("Air handling unit for the ground floor", text);
+            phone.Screen.Tap("Save");
+        }
+
+        static AssetMobile Asset(Phone phone, int id) => phone.Server.Store.FindCustomer("4711").Assets.FirstOrDefault(a => a.MasterID == id);
+
+        [Fact]
+        public void BrowsingABuildingsAssetsByDiscipline() => Phone.Run(phone =>
+        {
+            OpenBuilding(phone);
+            Assert.True(phone.Screen.Shows("31 - Heating") && phone.Screen.Shows("43 - Electricity meters"));
+            TapGesture(phone, "Disciplines");
+            phone.WaitFor("Electrical [ ]");
+            phone.Screen.Tap("Electrical [ ]");
+            phone.Screen.Tap("Save");
+            phone.WaitFor(() => !phone.Screen.Shows("32 - Ventilation") && !phone.Screen.Shows("31 - Heating"), "the discipline's folders");
+            phone.Screen.Tap("43 - Electricity meters");
+            phone.WaitFor("Main electricity meter");
+        });
+
+        [Fact]
+        public void AnAssetsReportShowsItsDataAndPlacement() => Phone.Run(phone =>
+        {
+            OpenAsset(phone, "32 - Ventilation", "AHU-01 Air handling unit");
+            Assert.Equal("AHU-01 Air handling unit", phone.Screen.Title);
+            Assert.True(phone.Screen.Shows("Ventilation") && phone.Screen.Shows("0.03 Technical room") && phone.Screen.Shows("3200"), phone.Screen.Describe());
+        });
+
+        [Fact]
+        public void EditingAnAssetSendsItToTheServer() => Phone.Run(phone =>
+        {
+            EditDescription(phone, "Serviced in May");
+            phone.WaitFor(() => Asset(phone, 601).Description == "Serviced in May", "the edit on the server");
+            phone.WaitFor("Serviced in May");
+        });
+
+        [Fact]
+        public void DeletingAnAssetRemovesItFromTheServer() => Phone.Run(phone =>
+        {
+            OpenAsset(phone, "31 - Heating", "Radiator valve R-12");
+            phone.Screen.Tap("Edit");
+            phone.WaitFor("Edit asset");
+            phone.Screen.Tap("Delete");
+            phone.Screen.Answer(phone.Screen.Dialogs.Last().Buttons[0]);
+            phone.WaitFor(() => Asset(phone, 602) == null, "the asset gone from the server");
+        });
+
+        [Fact]
+        public void AMeterReadingIsSentToTheServer() => Phone.Run(phone =>
+        {
+            OpenAsset(phone, "43 - Electricity meters", "Main electricity meter");
+            Act(phone, "Add reading");
+            phone.WaitFor("Reading value");
+            phone.Screen.Type("Reading value", "13500");
+            phone.Screen.Tap("Save");
+            phone.WaitFor(() => phone.Server.Store.FindCustomer("4711").Readings.Any(r => r.MeasurementValue == 13500), "the reading on the server");
+            phone.WaitFor("13500");
+        });
+
+        [Fact]
+        public void AReadingBelowTheLatestIsSentOnlyWhenConfirmed() => Phone.Run(phone =>
+        {
+            OpenAsset(phone, "43 - Electricity meters", "Main electricity meter");
+            Act(phone, "Add reading");
+            phone.WaitFor("Reading value");
+            phone.Screen.Type("Reading value", "15");
+            phone.Screen.Tap("Save");
+            phone.WaitFor("Value is high");
+            Assert.DoesNotContain(phone.Server.Store.FindCustomer("4711").Readings, r => r.MeasurementValue == 15);
+            phone.Screen.Answer("Yes");
+            phone.WaitFor(() => phone.Server.Store.FindCustomer("4711").Readings.Any(r => r.MeasurementValue == 15), "the reading on the server");
+        });
+
+        [Fact]
+        public void AnAssetsRelatedWorkIsListed() => Phone.Run(phone =>
+        {
+            OpenAsset(phone, "32 - Ventilation", "AHU-01 Air handling unit");
+            Act(phone, "Show upcoming work orders");
+            phone.WaitFor("Replace filters in AHU-01");
+            Assert.Equal("Show upcoming work orders", phone.Screen.Title);
+        });
+
+        [Fact]
+        public void AnAssetSavedOfflineWaitsInTheOutboxUntilOnline() => Phone.Run(phone =>
+        {
+            OpenAsset(phone, "32 - Ventilation", "AHU-01 Air handling unit");
+            CrossConnectivity.SetConnected(false);
+            try
+            {
+                phone.Screen.Tap("Edit");
+                phone.WaitFor("Air handling unit for the ground floor");
+                phone.Screen.Type("Air handling unit for the ground floor", "Filter changed");
+                phone.Screen.Tap("Save");
+                phone.Screen.Back();
+                phone.Screen.Back();
+                phone.WaitFor(() => phone.Screen.Page is AssetMainPage, "the assets page");
+                phone.Screen.Tap("Outbox");
+                phone.WaitFor("AHU-01 Air handling unit (Ventilation)");
+                Assert.NotEqual("Filter changed", Asset(phone, 601).Description);
+            }
+            finally
+            {
+                phone.Host.Invoke(() => CrossConnectivity.SetConnected(true));
+            }
+            phone.WaitFor(() => Asset(phone, 601).Description == "Filter changed", "the edit on the server");
+            phone.WaitFor(() => !phone.Screen.Shows("AHU-01 Air handling unit (Ventilation)"), "an empty outbox");
+        });
+
+        [Fact]
+        public void ScanningARoomsCodeShowsWhatCanBeDoneThere() => Phone.Run(phone =>
+        {
+            OpenBuilding(phone);
+            Scan(phone, Code + "9||503||201||Technical room||0.03 Technical room");
+            phone.WaitFor(() => phone.Screen.Page is QrResultPage, "the QR result");
+            phone.WaitFor("Create workorder");
+            Assert.False(phone.Screen.Shows("Open asset"));
+            string header = phone.Host.Invoke(() => phone.Screen.Page.FindByName<FormView>("EditView").HeaderElement.LogicalChildren.OfType<Label>().Single().FormattedText.ToString());
+            Assert.StartsWith("Technical room, 0.03 Technical room", header);
+        });
+
+        [Fact]
+        public void ScanningAnAssetsCodeOpensItsReport() => Phone.Run(phone =>
+        {
+            OpenBuilding(phone);
+            Scan(phone, Code + "23||603||201||805||Electricity meters||Main electricity meter");
+            phone.WaitFor(() => phone.Screen.Page is AssetReportPage, "the asset report");
+            phone.WaitFor("571313");
+        });
+
+        [Fact]
+        public void AnUnreadableOrUnknownQrCodeIsRefused() => Phone.Run(phone =>
+        {
+            OpenBuilding(phone);
+            Scan(phone, "hello");
+            phone.WaitFor("Invalid QR-code");
+            phone.Screen.Answer("OK");
+            phone.Screen.Back();
+            Scan(phone, Code + "9||999||201||Lost||0.99 Lost");
+            phone.WaitFor("Error loading QR code data");
+        });
+    }
+}
