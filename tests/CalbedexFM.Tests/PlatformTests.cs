@@ -17,16 +17,27 @@ namespace CalbedexFM.Tests
     {
         const string DeniedPermissions = "ANDROID_DENIED_PERMISSIONS";
 
-        /// <summary>Opens the Main Building's ground-floor plan and its 3D view, downloading the model.</summary>
-        static void Open3D(Phone phone)
+        static void OpenBuilding(Phone phone, string building)
         {
             phone.LogIn();
             phone.Screen.Tap("Locations");
             phone.Screen.Tap("View as list");
-            phone.WaitFor("Main Building");
-            phone.Screen.Tap("Main Building");
+            phone.WaitFor(building);
+            phone.Screen.Tap(building);
+        }
+
+        static void OpenGroundFloorPlan(Phone phone, string building)
+        {
+            OpenBuilding(phone, building);
             phone.WaitFor("Ground floor");
             phone.Screen.Tap("Ground floor");
+            phone.WaitFor(() => phone.Screen.Page is DrawingPage, "the floor plan");
+        }
+
+        /// <summary>Opens the Main Building's ground-floor plan and its 3D view, downloading the model.</summary>
+        static void Open3D(Phone phone)
+        {
+            OpenGroundFloorPlan(phone, "Main Building");
             phone.WaitFor(() => phone.Screen.Find("Button3D") != null, "the 3D button");
             phone.Screen.Answer("Download");
             phone.Screen.Tap("Button3D");
@@ -48,6 +59,25 @@ namespace CalbedexFM.Tests
             phone.Screen.Tap("Full viewer");
             phone.WaitFor(() => phone.Screen.Page is DrawingPage, "the floor plan");
             Assert.Empty(phone.Host.Errors);
+        });
+
+        [Fact]
+        public void DecliningTheModelDownloadClosesThe3DView() => Phone.Run(phone =>
+        {
+            OpenGroundFloorPlan(phone, "Main Building");
+            phone.WaitFor(() => phone.Screen.Find("Button3D") != null, "the 3D button");
+            phone.Screen.Tap("Button3D");
+            phone.WaitFor("Download model");
+            phone.Screen.Answer("Cancel");
+            phone.WaitFor(() => phone.Screen.Find("Button3D") != null, "the 3D button again");
+            Assert.Null(phone.Screen.Find("Filter3DButton"));
+        });
+
+        [Fact]
+        public void AFloorPlanOfABuildingWithoutAModelOffersNo3D() => Phone.Run(phone =>
+        {
+            OpenGroundFloorPlan(phone, "Workshop");
+            Assert.False(phone.Screen.WaitFor(() => phone.Screen.Find("Button3D") != null, TimeSpan.FromSeconds(3)));
         });
 
         [Fact]
@@ -89,11 +119,7 @@ namespace CalbedexFM.Tests
         {
             string picture = Path.Combine(phone.DataDir, "gallery.gif");
             File.WriteAllBytes(picture, new byte[] { (byte)'G', (byte)'I', (byte)'F', (byte)'8', (byte)'9', (byte)'a', 64, 0, 48, 0, 0, 0, 0 });
-            phone.LogIn();
-            phone.Screen.Tap("Locations");
-            phone.Screen.Tap("View as list");
-            phone.WaitFor("Workshop");
-            phone.Screen.Tap("Workshop");
+            OpenBuilding(phone, "Workshop");
             phone.WaitFor("Take photo");
             phone.Host.Invoke(() => MR.Gestures.GestureHost.SendTap((MR.Gestures.IGestureAwareControl)phone.Screen.Find("Take photo").Parent, new Point()));
             phone.WaitFor("Choose photo");
