@@ -135,7 +135,7 @@ namespace FMApp.PreventiveMaintenance.ViewModels
                 case CalbedexFmObjectTypeEnum.Building:
                     HelpDesk.RelatedBuildingMasterID = objectInfo.MasterID;
                     break;
-                case CalbedexFmObjectTypeEnum.BuildingPart:
+                case CalbedexFmObjectTypeEnum.BP_BuildingPart:
                     HelpDesk.RelatedBuildingPartMasterID = objectInfo.MasterID;
                     break;
                 case CalbedexFmObjectTypeEnum.Room:

@@ -154,7 +154,7 @@ namespace FMApp.PreventiveMaintenance.ViewModels
 
             await this.Navigation.PopAsync();
 
-            if (qrObject.ObjectType == CalbedexFmObjectTypeEnum.Asset)
+            if (qrObject.ObjectType == CalbedexFmObjectTypeEnum.BP_BuildingPart)
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
