@@ -243,13 +243,13 @@ namespace Xamarin.Forms.Platform.Android
 		});
 
 		/// <summary>Types the text into the input found by the key (an input with that placeholder first, else the first input inside
-		/// the element found), replacing what it held.</summary>
+		/// the element found, or beside the label found), replacing what it held.</summary>
 		public void Type(string key, string text) => _host.Invoke(() =>
 		{
 			Element element = Shown().Select(s => s.element).OfType<InputView>().FirstOrDefault(i => i.Placeholder == key) ?? Get(key);
 			if (element is EntryCell cell)
 				cell.Text = text;
-			else if ((element as InputView ?? element.Descendants().OfType<InputView>().FirstOrDefault()) is InputView input && input.IsEnabled && !input.IsReadOnly)
+			else if ((element as InputView ?? (element is Label ? element.Parent : element).Descendants().OfType<InputView>().FirstOrDefault()) is InputView input && input.IsEnabled && !input.IsReadOnly)
 				input.Text = text;
 			else
 				throw new InvalidOperationException($"\"{key}\" takes no typing.");
