@@ -167,7 +167,7 @@ namespace FMServer
 			return asset;
 		}
 
-		static bool Recurring(WorkOrderMobile w) => w.PreventivePlanMobile != null && w.PreventivePlanMobile.IntervalType != PlanIntervalMobileTypeEnum.NoPlan && w.PreventivePlanMobile.IntervalType != PlanIntervalMobileTypeEnum.Never;
+		static bool Recurring(WorkOrderMobile w) => w.PreventivePlanMobile != null && w.PreventivePlanMobile.IntervalType != PlanIntervalMobileTypeEnum.NoPlan;
 
 		public AssetRelatedObjectsFolder GetRelatedObjectsForAsset(int assetMasterID)
 		{

@@ -437,7 +437,6 @@ namespace FMServer
 					text = every("day");
 					break;
 				case PlanIntervalMobileTypeEnum.Week:
-				case PlanIntervalMobileTypeEnum.Minutes:
 					var days = (plan.Weekdays ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries).Select(d => ((DayOfWeek)int.Parse(d)).ToString()).ToList();
 					text = every("week") + (days.Any() ? " on " + string.Join(", ", days) : "");
 					break;

@@ -450,12 +450,7 @@ namespace FM.Service {
         Year,
         FixedInterval,
         Day,
-        Minutes,
-        Months,
-        Never,
-        NoInterval,
         NoPlan,
-        Years,
     }
 
     [Obfuscation(Feature = "renaming", Exclude = true, ApplyToMembers = true)]

@@ -662,7 +662,7 @@ namespace FMApp.PreventiveMaintenance.Views
         {
             (sender as SelectRepetitionPage).RepetitionSelected -= RepetitionSelected;
 
-            if (preventivePlanMobile.IntervalType == PlanIntervalMobileTypeEnum.Never)
+            if (preventivePlanMobile.IntervalType == PlanIntervalMobileTypeEnum.NoPlan)
             {
                 deadline.Visible = true;
                 ViewModel.PreventivePlanMobile = null;

@@ -141,7 +141,7 @@ namespace FMApp.Common.Views
             {
                 switch (ViewModel.Plan.IntervalType)
                 {
-                    case PlanIntervalMobileTypeEnum.Minutes:
+                    case PlanIntervalMobileTypeEnum.Week:
                         {
                             section.Children.AddRange(new FormEntry[]
                             {
@@ -151,7 +151,7 @@ namespace FMApp.Common.Views
                             });
                             break;
                         }
-                    case PlanIntervalMobileTypeEnum.Months:
+                    case PlanIntervalMobileTypeEnum.Month:
                         {
                             section.Children.AddRange(new FormEntry[]
                             {
@@ -159,7 +159,7 @@ namespace FMApp.Common.Views
                             });
                             break;
                         }
-                    case PlanIntervalMobileTypeEnum.Years:
+                    case PlanIntervalMobileTypeEnum.Year:
                         {
                             section.Children.AddRange(new FormEntry[]
                             {
@@ -169,7 +169,7 @@ namespace FMApp.Common.Views
                         }
                 }
 
-                if (ViewModel.Plan.IntervalType != PlanIntervalMobileTypeEnum.NoInterval)
+                if (ViewModel.Plan.IntervalType != PlanIntervalMobileTypeEnum.NoPlan)
                 {
                     section.Children.AddRange(new FormEntry[]
                     {
@@ -230,7 +230,7 @@ namespace FMApp.Common.Views
 
         private void UpdateStartDate()
         {
-            if (ViewModel.plan.IntervalType == PlanIntervalMobileTypeEnum.Minutes)
+            if (ViewModel.plan.IntervalType == PlanIntervalMobileTypeEnum.Week)
             {
                 if (string.IsNullOrEmpty(ViewModel.Plan.Weekdays))
                 {
