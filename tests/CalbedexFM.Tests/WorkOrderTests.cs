@@ -1,0 +1,130 @@
+using System.Linq;
+using Common.Controls;
+using FMServer;
+using Plugin.Connectivity;
+using Xamarin.Forms;
+using Xunit;
+
+namespace CalbedexFM.Tests
+{
+    /// <summary>Jobs 8-14: the work-orders tab, its folders and lists, the report, editing, repetition and actions.</summary>
+    public class WorkOrderTests
+    {
+        static void OpenFolder(Phone phone, string folder, string item)
+        {
+            phone.WaitFor(folder);
+            phone.Screen.Tap(folder);
+            phone.WaitFor(item);
+        }
+
+        static void OpenReport(Phone phone, string folder, string item)
+        {
+            OpenFolder(phone, folder, item);
+            phone.Screen.Tap(item);
+            phone.WaitFor("History");
+        }
+
+        static void ChooseAction(Phone phone, string action)
+        {
+            phone.Screen.Tap(phone.Screen.Page.FindByName<Button>("ReplyButton"));
+            phone.WaitFor(() => phone.Screen.Find(action) != null, action);
+            phone.Screen.Tap(action);
+        }
+
+        static WorkOrder Stored(Phone phone, int id) => phone.Server.Store.Customers[0].WorkOrders.FirstOrDefault(w => w.MasterID == id);
+
+        static WorkOrder StoredNamed(Phone phone, string name) => phone.Server.Store.Customers[0].WorkOrders.FirstOrDefault(w => w.Name == name);
+
+        [Fact]
+        public void TheWorkOrdersTabShowsItsFoldersWithCountsAndBadge() => Phone.Run(phone =>
+        {
+            phone.LogIn();
+            phone.WaitFor("My new work orders");
+            var texts = phone.Screen.Texts.ToList();
+            Assert.Equal("3", texts[texts.IndexOf("My new work orders") + 1]);
+            Assert.Equal("2", texts[texts.IndexOf("New tickets") + 1]);
+            Assert.Equal("5", phone.Screen.Pages.OfType<TabbedPage>().First().Children[0].GetValue(ExtendedTabbedPage.BadgeProperty));
+        });
+
+        [Fact]
+        public void AFolderListsItsItemsAndTheSearchNarrowsThem() => Phone.Run(phone =>
+        {
+            phone.LogIn();
+            OpenFolder(phone, "My new work orders", "Replace filters in AHU-01");
+            Assert.True(phone.Screen.Shows("Replace the broken window in 1.01"));
+            phone.Screen.Type("Search", "window");
+            phone.WaitFor(() => !phone.Screen.Shows("Replace filters in AHU-01"), "the search's result");
+            Assert.True(phone.Screen.Shows("Replace the broken window in 1.01"));
+        });
+
+        [Fact]
+        public void AWorkOrderReportShowsItsDetailsAndHistory() => Phone.Run(phone =>
+        {
+            phone.LogIn();
+            OpenReport(phone, "My new work orders", "Replace filters in AHU-01");
+            Assert.Equal("Work order WO-701", phone.Screen.Title);
+            foreach (string text in new[] { "Preventive", "AHU-01 Air handling unit", "Every 3 months on day 5, starting 05-01-2026, 1 day to complete", "Created by Anna Jensen" })
+                Assert.True(phone.Screen.Shows(text), text);
+        });
+
+        [Fact]
+        public void ANewWorkOrderIsSavedOnTheServer() => Phone.Run(phone =>
+        {
+            phone.LogIn();
+            phone.WaitFor("My new work orders");
+            phone.Screen.Tap("AddFAB");
+            phone.WaitFor("New work order");
+            phone.Screen.Type("Work order title", "Oil the entrance door");
+            phone.Screen.Type("Description", "It squeaks.");
+            phone.Screen.Tap("Save");
+            phone.WaitFor(() => StoredNamed(phone, "Oil the entrance door")?.Description == "It squeaks.", "the new work order on the server");
+        });
+
+        [Fact]
+        public void AWeeklyRepetitionIsDescribedAndSaved() => Phone.Run(phone =>
+        {
+            phone.LogIn();
+            phone.WaitFor("My new work orders");
+            phone.Screen.Tap("AddFAB");
+            phone.WaitFor("Repetition");
+            phone.Screen.Type("Work order title", "Sweep the yard");
+            phone.Screen.Tap("Repetition");
+            phone.WaitFor("Interval type");
+            phone.Screen.Tap("Interval type");
+            phone.Screen.Answer("Weekly");
+            phone.WaitFor("On day(s)");
+            phone.Screen.Tap("Save");
+            phone.Screen.Answer("OK");
+            phone.WaitFor(() => phone.Screen.Texts.Any(t => t.StartsWith("Every week on Monday, starting ")), "the plan's description");
+            phone.Screen.Tap("Save");
+            phone.Screen.Answer("OK");
+            phone.WaitFor(() => StoredNamed(phone, "Sweep the yard")?.PreventivePlanMobile != null, "the new work order with its plan on the server");
+            Assert.Equal(FM.Service.PlanIntervalMobileTypeEnum.Week, StoredNamed(phone, "Sweep the yard").PreventivePlanMobile.IntervalType);
+        });
+
+        [Fact]
+        public void StartingARequestedWorkOrderFromItsReport() => Phone.Run(phone =>
+        {
+            phone.LogIn();
+            OpenReport(phone, "My new work orders", "Replace the broken window in 1.01");
+            ChooseAction(phone, "Start");
+            phone.WaitFor("The work order has been started.");
+            phone.Screen.Answer("OK");
+            phone.WaitFor("In progress");
+            Assert.Equal(FM.Service.WorkOrderStatusEnum.InProgress, Stored(phone, 707).Status);
+        });
+
+        [Fact]
+        public void RejectingAWorkOrderTakesANote() => Phone.Run(phone =>
+        {
+            phone.LogIn();
+            OpenReport(phone, "My started work orders", "Clear the gutters of the school");
+            ChooseAction(phone, "Reject");
+            phone.WaitFor("Note");
+            phone.Screen.Type("Note", "The school has its own caretaker.");
+            phone.Screen.Tap("Save");
+            phone.WaitFor(() => Stored(phone, 709).Status == FM.Service.WorkOrderStatusEnum.Rejected, "the rejection on the server");
+            Assert.Equal("The school has its own caretaker.", Stored(phone, 709).Log.Last().Text);
+        });
+    }
+}
