@@ -60,6 +60,17 @@ namespace CalbedexFM.Tests
         });
 
         [Fact]
+        public void ACustomerWithoutExternalLoginChosenAfterARealmOnesHasTheEmailLogin() => Phone.Run(phone =>
+        {
+            OpenRealmLogin(phone);
+            phone.Screen.Tap("Change customer");
+            phone.WaitFor(() => phone.Screen.Page is SelectCustomerPage, "the customer page");
+            phone.Screen.Type("EntryCustomerNumber", "demo");
+            phone.Screen.Tap(">");
+            phone.WaitFor(() => phone.Screen.Page is LoginPage, "the e-mail login page");
+        });
+
+        [Fact]
         public void ForgotPasswordSendsTheResetMail() => Phone.Run(phone =>
         {
             OpenRealmLogin(phone);
