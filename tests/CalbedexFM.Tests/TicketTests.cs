@@ -16,10 +16,9 @@ namespace CalbedexFM.Tests
 
         static string RoomCode(int room, int building) => $"v2||4711||{(int)CalbedexFmObjectTypeEnum.Room}||{room}||{building}||Office||1.01";
 
-        /// <summary>Logs in, opens the work-orders folder and the item in it whose text is given.</summary>
+        /// <summary>Opens the work-orders folder and the item in it whose text is given.</summary>
         static void Open(Phone phone, string folder, string item)
         {
-            phone.LogIn();
             phone.WaitFor(folder);
             phone.Screen.Tap(folder);
             phone.WaitFor(item);
@@ -35,6 +34,28 @@ namespace CalbedexFM.Tests
             phone.Screen.Tap(action);
         }
 
+        static FMServer.WorkOrder WorkOrder(Phone phone, int id) => Demo(phone).WorkOrders.Single(w => w.MasterID == id);
+
+        /// <summary>Starts the requested work order WO-707 from its report and goes back to the work-orders page.</summary>
+        static void StartWorkOrder707(Phone phone)
+        {
+            Reply(phone, "Start");
+            phone.WaitFor("The work order has been started.");
+            phone.Screen.Answer("OK");
+            phone.Screen.Back();
+            phone.Screen.Back();
+        }
+
+        static void OpenOutbox(Phone phone)
+        {
+            phone.WaitFor("Outbox");
+            phone.Screen.Tap("Outbox");
+            phone.WaitFor(() => phone.Screen.Page is FMApp.PreventiveMaintenance.Views.PMOutboxPage, "the outbox");
+            phone.WaitFor("Replace the broken window in 1.01");
+        }
+
+        static void PullToResend(Phone phone) => phone.Host.Invoke(() => phone.Screen.Page.Descendants().OfType<ListView>().Single().BeginRefresh());
+
         static void Scan(Phone phone, string code)
         {
             phone.WaitFor(() => phone.Screen.Page is ScanQRPage, "the QR scanner");
@@ -42,9 +63,28 @@ namespace CalbedexFM.Tests
             phone.Screen.Answer(code);
         }
 
+        /// <summary>Scans office 1.01 from the work-orders page and sends a helpdesk request on the topic.</summary>
+        static void RegisterHelpdeskOnOffice(Phone phone, string topic, string description)
+        {
+            phone.LogIn();
+            // The topic list is filled once, from the topics the app fetches after the login.
+            phone.WaitFor(() => FM.Common.Caching.TopicCache.Instance.GetTopic(774) != null, "the topics fetched");
+            phone.Screen.Tap("QR");
+            Scan(phone, RoomCode(504, 201));
+            phone.WaitFor("Register helpdesk");
+            phone.Screen.Tap("Register helpdesk");
+            phone.WaitFor("Select topic");
+            phone.WaitFor(topic);
+            phone.Screen.Tap(topic);
+            phone.WaitFor("Description");
+            phone.Screen.Type("Description", description);
+            phone.Screen.Tap("Send");
+        }
+
         [Fact]
         public void CheckingInAndOutByQrAddsTheTimeToTheWorkOrder() => Phone.Run(phone =>
         {
+            phone.LogIn();
             Open(phone, "My new work orders", "Replace filters in AHU-01");
             Reply(phone, "Check in or out with QR code");
             Scan(phone, RoomCode(503, 201));
@@ -54,12 +94,13 @@ namespace CalbedexFM.Tests
             Scan(phone, RoomCode(503, 201));
             phone.WaitFor("Checked out");
             phone.Screen.Tap("Add the time to the work order");
-            phone.WaitFor(() => Demo(phone).WorkOrders.Single(w => w.MasterID == 701).Log.Any(l => l.Title == "Time registered by"), "the time on the server");
+            phone.WaitFor(() => WorkOrder(phone, 701).Log.Any(l => l.Title == "Time registered by"), "the time on the server");
         });
 
         [Fact]
         public void DownloadingTheReportShowsThePdf() => Phone.Run(phone =>
         {
+            phone.LogIn();
             Open(phone, "My new work orders", "Replace filters in AHU-01");
             Reply(phone, "Download PDF report");
             phone.WaitFor("Download report");
@@ -71,6 +112,7 @@ namespace CalbedexFM.Tests
         [Fact]
         public void EditingATicketSendsTheChange() => Phone.Run(phone =>
         {
+            phone.LogIn();
             Open(phone, "New tickets", "Bo Larsen - The classroom smells stuffy after lunch.");
             phone.Screen.Tap("Edit");
             phone.WaitFor("The classroom smells stuffy after lunch.");
@@ -82,6 +124,7 @@ namespace CalbedexFM.Tests
         [Fact]
         public void DeletingATicketRemovesItFromTheServer() => Phone.Run(phone =>
         {
+            phone.LogIn();
             Open(phone, "New tickets", "Bo Larsen - The classroom smells stuffy after lunch.");
             Reply(phone, "Delete ticket");
             phone.WaitFor("Action executed");
@@ -92,18 +135,75 @@ namespace CalbedexFM.Tests
         [Fact]
         public void RegisteringAHelpdeskRequestOnAScannedRoomMakesATicket() => Phone.Run(phone =>
         {
-            phone.LogIn();
-            phone.Screen.Tap("QR");
-            Scan(phone, RoomCode(504, 201));
-            phone.WaitFor("Register helpdesk");
-            phone.Screen.Tap("Register helpdesk");
-            phone.WaitFor("Select topic");
-            phone.WaitFor("Indoor climate");
-            phone.Screen.Tap("Indoor climate");
-            phone.WaitFor("Description");
-            phone.Screen.Type("Description", "The radiator is cold.");
-            phone.Screen.Tap("Send");
+            RegisterHelpdeskOnOffice(phone, "Indoor climate", "The radiator is cold.");
             phone.WaitFor(() => Demo(phone).Tickets.Any(t => t.Description == "The radiator is cold." && t.TopicMasterID == 771 && t.RelatedRoomMasterID == 504), "the ticket on the server");
+        });
+
+        [Fact]
+        public void ATicketOnATopicThatNeedsAPhotoIsNotSentWithoutOne() => Phone.Run(phone =>
+        {
+            RegisterHelpdeskOnOffice(phone, "Broken equipment", "The lamp flickers.");
+            phone.WaitFor("A photo is required!");
+            Assert.DoesNotContain(Demo(phone).Tickets, t => t.Description == "The lamp flickers.");
+        });
+
+        [Fact]
+        public void AnActionTakenOfflineWaitsInTheOutboxUntilTheConnectionReturns() => Phone.Run(phone =>
+        {
+            phone.LogIn();
+            Open(phone, "My new work orders", "Replace the broken window in 1.01");
+            CrossConnectivity.SetConnected(false);
+            try
+            {
+                StartWorkOrder707(phone);
+                OpenOutbox(phone);
+                Assert.Equal(WorkOrderStatusEnum.Requested, WorkOrder(phone, 707).Status);
+            }
+            finally
+            {
+                CrossConnectivity.SetConnected(true);
+            }
+            phone.WaitFor("The outbox is empty");
+            Assert.Equal(WorkOrderStatusEnum.InProgress, WorkOrder(phone, 707).Status);
+        });
+
+        [Fact]
+        public void ARefusedActionKeepsItsErrorInTheOutboxAndCanBeResent() => Phone.Run(phone =>
+        {
+            phone.LogIn();
+            Open(phone, "My new work orders", "Replace the broken window in 1.01");
+            WorkOrder(phone, 707).Status = WorkOrderStatusEnum.Completed;
+            StartWorkOrder707(phone);
+            OpenOutbox(phone);
+            phone.WaitFor("Work order WO-707 is closed");
+            WorkOrder(phone, 707).Status = WorkOrderStatusEnum.Requested;
+            PullToResend(phone);
+            phone.WaitFor("The outbox is empty");
+            Assert.Equal(WorkOrderStatusEnum.InProgress, WorkOrder(phone, 707).Status);
+        });
+
+        [Fact]
+        public void WorkOrdersPreparedForOfflineUseOpenWithoutAConnection() => Phone.Run(phone =>
+        {
+            phone.LogIn();
+            phone.Screen.Tap("More");
+            phone.Screen.Tap("Fetch PM for offline use");
+            phone.Screen.Answer("Download");
+            phone.WaitFor("Project prepared for offline use");
+            phone.Screen.Answer("OK");
+            phone.Screen.Tap("Work orders");
+            CrossConnectivity.SetConnected(false);
+            try
+            {
+                phone.Screen.Tap("My new work orders");
+                phone.WaitFor("Replace the broken window in 1.01");
+                phone.Screen.Tap("Replace the broken window in 1.01");
+                phone.WaitFor("Requested by Anna Jensen");
+            }
+            finally
+            {
+                CrossConnectivity.SetConnected(true);
+            }
         });
     }
 }
