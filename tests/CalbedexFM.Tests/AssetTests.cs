@@ -1,11 +1,16 @@
 using System;
+using System.IO;
 using System.Linq;
+using Android.App;
+using Android.Content;
+using Common.Controls;
 using Common.Controls.Form;
 using Common.Views;
 using FM.Service;
 using FMApp.Assets.Views;
 using FMApp.Common.Views;
 using MR.Gestures;
+using RalsaRo.Geometry2D;
 using Plugin.Connectivity;
 using Xamarin.Forms;
 using Xunit;
@@ -203,6 +208,40 @@ namespace CalbedexFM.Tests
             phone.Screen.Back();
             Scan(phone, Code + "9||999||201||Lost||0.99 Lost");
             phone.WaitFor("Error loading QR code data");
+        });
+
+        [Fact]
+        public void AnImageRegistrationNeedsANameAndAPhotoAndIsSavedOnTheServer() => Phone.Run(phone =>
+        {
+            string picture = Path.Combine(phone.DataDir, "photo.gif");
+            File.WriteAllBytes(picture, new byte[] { (byte)'G', (byte)'I', (byte)'F', (byte)'8', (byte)'9', (byte)'a', 64, 0, 48, 0, 0, 0, 0 });
+            phone.LogIn();
+            phone.Screen.Tap("Locations");
+            phone.Screen.Tap("View as list");
+            phone.WaitFor("Main Building");
+            phone.Screen.Tap("Main Building");
+            phone.WaitFor("Ground floor");
+            phone.Screen.Tap("Ground floor");
+            phone.WaitFor(() => phone.Screen.Page is DrawingPage && phone.Screen.Texts.Any(t => t.EndsWith(" results")), "the floor plan");
+            for (int i = 0; i < 8 && !phone.Screen.Shows("0.03 (Technical room)"); i++)
+            {
+                phone.Host.Invoke(() => phone.Screen.Page.Descendants().OfType<TileMapView>().First().SendTapAt(new Double2(23, 5)));
+                phone.Screen.WaitFor("0.03 (Technical room)", TimeSpan.FromSeconds(1));
+            }
+            phone.Screen.Tap("Create");
+            phone.Screen.Answer("Image registration");
+            phone.WaitFor(() => phone.Screen.Page is AddImageRegistrationPage, "the image registration");
+            phone.Screen.Type("Name", "Crack in wall");
+            phone.Screen.Tap("Save");
+            phone.WaitFor("Image registration not complete!");
+            phone.Screen.Answer("OK");
+            TapGesture(phone, "Take photo");
+            phone.Screen.Tap("Choose photo");
+            phone.WaitFor(() => phone.Host.StartedActivities.Any(a => a.Intent.Action == Intent.ActionGetContent), "the gallery");
+            phone.Host.ReturnFromStartedActivity(Result.Ok, new Intent().SetData(Android.Net.Uri.FromFile(new Java.IO.File(picture))));
+            phone.WaitFor(() => phone.Screen.Page is AddImageRegistrationPage && !phone.Screen.Shows("Take photo"), "the photo");
+            phone.Screen.Tap("Save");
+            phone.WaitFor(() => phone.Server.Store.FindCustomer("4711").ImageRegistrations.Any(r => r.Name == "Crack in wall" && r.RelatedRoomMasterID == 503 && r.Photo.Length == 13), "the registration on the server");
         });
     }
 }
