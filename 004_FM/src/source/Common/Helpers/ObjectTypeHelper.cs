@@ -10,10 +10,13 @@ namespace FM.Common.Helpers
 			switch (type)
 			{
 				case CalbedexFmObjectTypeEnum.OAM_HelpDeskEntry :
+				case CalbedexFmObjectTypeEnum.HelpDeskEntry :
 					return L.T("Tickets");
 				case CalbedexFmObjectTypeEnum.OAM_WorkOrder :
+				case CalbedexFmObjectTypeEnum.WorkOrder :
 					return L.T("Work orders");
 				case CalbedexFmObjectTypeEnum.BP_BuildingPart :
+				case CalbedexFmObjectTypeEnum.Asset :
 					return L.T("Assets");
 				case CalbedexFmObjectTypeEnum.Building :
 					return L.T("Buildings");
