@@ -50,7 +50,7 @@ namespace FMServer
 
 		int AssetFloor(AssetMobile a) => a.RelatedFloorMasterID > 0 ? a.RelatedFloorMasterID : RoomOrNull(a.RelatedRoomMasterID)?.FloorMasterId ?? 0;
 
-		static IEnumerable<int> Disciplines(AssetMobile a) => (a.DisciplineMasterIDs ?? new List<int>()).Append(a.DisciplineMasterID).Where(d => d > 0);
+		static IEnumerable<int> Disciplines(AssetMobile a) => (a.DisciplineMasterIDs ?? new List<int>()).Append(a.DisciplineMasterID).Where(d => d > 0).Distinct();
 
 		string ClassificationName(AssetMobile a) => c.Classifications.FirstOrDefault(x => x.MasterID == a.ClassificationMasterID)?.Name ?? "";
 
