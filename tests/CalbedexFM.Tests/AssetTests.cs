@@ -98,6 +98,33 @@ namespace CalbedexFM.Tests
         });
 
         [Fact]
+        public void ANewAssetNeedsItsDisciplinesAndIsAddedToItsFolder() => Phone.Run(phone =>
+        {
+            OpenBuilding(phone);
+            phone.Screen.Tap("AddFAB");
+            phone.WaitFor("Asset name");
+            phone.Screen.Type("Asset name", "Pump P-3");
+            phone.Screen.Tap("Classification");
+            phone.WaitFor("3 Technical installations");
+            phone.Screen.Tap("3 Technical installations");
+            phone.WaitFor("31 Heating");
+            phone.Screen.Tap("31 Heating");
+            phone.WaitFor(() => phone.Screen.Page is AddAssetPage, "the new asset");
+            phone.Screen.Tap("Save");
+            phone.WaitFor("Missing fields");
+            phone.Screen.Answer("OK");
+            phone.Screen.Tap("Disciplines");
+            phone.WaitFor("Heating and plumbing [ ]");
+            phone.Screen.Tap("Heating and plumbing [ ]");
+            phone.Screen.Tap("Save");
+            phone.WaitFor(() => phone.Screen.Page is AddAssetPage, "the new asset");
+            phone.Screen.Tap("Save");
+            phone.WaitFor(() => phone.Server.Store.FindCustomer("4711").Assets.Any(a => a.Name == "Pump P-3" && a.ClassificationMasterID == 803 && a.RelatedBuildingMasterID == 201), "the asset on the server");
+            phone.Screen.Tap("31 - Heating");
+            phone.WaitFor("Pump P-3");
+        });
+
+        [Fact]
         public void EditingAnAssetSendsItToTheServer() => Phone.Run(phone =>
         {
             EditDescription(phone, "Serviced in May");
@@ -196,6 +223,7 @@ namespace CalbedexFM.Tests
             Scan(phone, Code + "23||603||201||805||Electricity meters||Main electricity meter");
             phone.WaitFor(() => phone.Screen.Page is AssetReportPage, "the asset report");
             phone.WaitFor("571313");
+            Assert.Contains("Electrical", phone.Screen.Texts);
         });
 
         [Fact]
@@ -243,5 +271,6 @@ namespace CalbedexFM.Tests
             phone.Screen.Tap("Save");
             phone.WaitFor(() => phone.Server.Store.FindCustomer("4711").ImageRegistrations.Any(r => r.Name == "Crack in wall" && r.RelatedRoomMasterID == 503 && r.Photo.Length == 13), "the registration on the server");
         });
+
     }
 }
