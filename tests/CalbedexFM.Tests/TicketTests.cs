@@ -98,6 +98,17 @@ namespace CalbedexFM.Tests
         });
 
         [Fact]
+        public void CheckingInWithACodeFromAnotherBuildingIsRefused() => Phone.Run(phone =>
+        {
+            phone.LogIn();
+            Open(phone, "My new work orders", "Replace filters in AHU-01");
+            Reply(phone, "Check in or out with QR code");
+            Scan(phone, RoomCode(507, 203));
+            phone.WaitFor("Invalid QR code");
+            Assert.False(phone.Screen.Shows("Scan to stop time"));
+        });
+
+        [Fact]
         public void DownloadingTheReportShowsThePdf() => Phone.Run(phone =>
         {
             phone.LogIn();
