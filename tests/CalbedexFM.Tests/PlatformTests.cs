@@ -67,7 +67,7 @@ namespace CalbedexFM.Tests
             OpenGroundFloorPlan(phone, "Main Building");
             phone.WaitFor(() => phone.Screen.Find("Button3D") != null, "the 3D button");
             phone.Screen.Tap("Button3D");
-            phone.WaitFor("Download model");
+            phone.WaitFor("Large amounts of data will be downloaded, and it is recommended to use Wi-Fi during the data transfer.");
             phone.Screen.Answer("Cancel");
             phone.WaitFor(() => phone.Screen.Find("Button3D") != null, "the 3D button again");
             Assert.Null(phone.Screen.Find("Filter3DButton"));
