@@ -55,7 +55,8 @@ namespace Common.Caching
         /// <summary>
         /// Loads the saved data first when <paramref name="loadFromCache"/> is set, then loads from the server when the data
         /// is older than the time limit or when <paramref name="ignoreTimelimit"/> (also named <paramref name="force"/> and
-        /// <paramref name="updateData"/> by some callers) is set. <paramref name="fireChanged"/> tells the listeners at once.
+        /// <paramref name="updateData"/> by some callers) is set. <paramref name="fireChanged"/> tells the listeners at once, unless
+        /// <paramref name="updateData"/> asks for the new data: then they hear of it once it is there.
         /// </summary>
         public void Update(bool loadFromCache = false, bool ignoreTimelimit = false, bool force = false, bool fireChanged = false, bool updateData = false)
         {
@@ -71,7 +72,7 @@ namespace Common.Caching
                     DispatchCacheChanged();
                 }
             }
-            else if (fireChanged)
+            else if (fireChanged && !updateData)
             {
                 DispatchCacheChanged();
             }
