@@ -7,7 +7,6 @@ namespace Common.ViewModels
     {
         /// <summary>By the order-by text, in the order direction.</summary>
         SortDefault,
-        Desc,
         /// <summary>By the order-by text, natural order (numbers inside texts by value).</summary>
         SortAlphabetical,
         Alphabetical,
@@ -24,6 +23,8 @@ namespace Common.ViewModels
         SortDeadline,
         /// <summary>As given.</summary>
         None,
-        OriginalOrder
+        OriginalOrder,
+        /// <summary>By date, in the order direction (the work-order lists).</summary>
+        Desc = SortDate
     }
 }
