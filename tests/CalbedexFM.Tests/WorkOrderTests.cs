@@ -126,5 +126,67 @@ namespace CalbedexFM.Tests
             phone.WaitFor(() => Stored(phone, 709).Status == FM.Service.WorkOrderStatusEnum.Rejected, "the rejection on the server");
             Assert.Equal("The school has its own caretaker.", Stored(phone, 709).Log.Last().Text);
         });
+
+        [Fact]
+        public void AnEditSavedOfflineWaitsInTheOutboxAndIsSentWhenOnline() => Phone.Run(phone =>
+        {
+            phone.LogIn();
+            OpenReport(phone, "My new work orders", "Replace filters in AHU-01");
+            phone.Screen.Tap("Edit");
+            phone.WaitFor(() => phone.Screen.Texts.Any(t => t.StartsWith("AHU-01 Air handling unit")), "the work order's asset");
+            CrossConnectivity.SetConnected(false);
+            try
+            {
+                phone.Screen.Type("Description", "Bag filters F9 now.");
+                phone.Screen.Tap("Save");
+                phone.Screen.Answer("OK");
+                phone.WaitFor(() => phone.Screen.Page is FMApp.PreventiveMaintenance.Views.PMReportPage, "the report");
+                phone.Screen.Back();
+                phone.Screen.Back();
+                phone.WaitFor("Outbox");
+                var texts = phone.Screen.Texts.ToList();
+                Assert.Equal("1", texts[texts.IndexOf("Outbox") + 1]);
+                Assert.Equal("Replace bag filters F7 and check the belt.", Stored(phone, 701).Description);
+            }
+            finally
+            {
+                CrossConnectivity.SetConnected(true);
+            }
+            phone.WaitFor(() => Stored(phone, 701).Description == "Bag filters F9 now.", "the edit on the server");
+            phone.WaitFor(() => !phone.Screen.Shows("Outbox"), "the outbox emptied");
+        });
+
+        [Fact]
+        public void ANewWorkOrderWithoutATitleIsNotSaved() => Phone.Run(phone =>
+        {
+            phone.LogIn();
+            phone.WaitFor("My new work orders");
+            phone.Screen.Tap("AddFAB");
+            phone.WaitFor("New work order");
+            phone.Screen.Tap("Save");
+            phone.WaitFor("Missing fields");
+            Assert.EndsWith("Work order title", phone.Screen.Dialogs.Single().Message);
+            Assert.Equal(9, phone.Server.Store.Customers[0].WorkOrders.Count);
+        });
+
+        [Fact]
+        public void TheSortButtonReversesTheListAndTheDeadlineFilterKeepsTheOverdue() => Phone.Run(phone =>
+        {
+            phone.LogIn();
+            OpenFolder(phone, "My section's work orders", "Repaint classroom A");
+            int first() => phone.Screen.Texts.ToList().IndexOf("Check radiator valve in office 1.01");
+            int last() => phone.Screen.Texts.ToList().IndexOf("Repaint classroom A");
+            bool ascending = first() < last();
+            phone.Screen.Tap(phone.Screen.Page.ToolbarItems[0]);
+            phone.WaitFor(() => first() < last() != ascending, "the list in reverse order");
+            phone.Screen.Tap(phone.Screen.Page.ToolbarItems[1]);
+            phone.WaitFor("Deadline filter");
+            phone.Screen.Tap("Deadline filter");
+            phone.Screen.Answer("Overdue");
+            phone.Screen.Tap("Apply");
+            phone.WaitFor(() => !phone.Screen.Shows("Repaint classroom A"), "the filtered list");
+            Assert.True(phone.Screen.Shows("Check radiator valve in office 1.01"));
+            Assert.True(phone.Screen.Shows("1 results"));
+        });
     }
 }
