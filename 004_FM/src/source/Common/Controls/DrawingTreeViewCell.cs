@@ -13,6 +13,12 @@ namespace FM.Common.Controls
 
 		public object NativeCell;
 
+		public DrawingTreeViewCell()
+		{
+			View = new Label();
+			View.SetBinding(Label.TextProperty, "Title");
+		}
+
 		public string Detail
 		{
 			get { return (string)GetValue(DetailProperty); }
