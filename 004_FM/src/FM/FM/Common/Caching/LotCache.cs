@@ -54,33 +54,36 @@ namespace FM.Common.Caching
 
         private void MakeLotDictionary(List<Lot> lots)
         {
-            Clear();
-
-            if (lots == null || !lots.Any())
+            lock (Database)
             {
-                return;
-            }
+                Clear();
 
-            AllLots = lots.OrderBy(x => x.MasterID).ToList();
-
-            HelpDeskLots = lots.Where(x => x.ShowInHelpDesk).ToList();
-
-            foreach (var lot in lots)
-            {
-                if (!LotDictionary.ContainsKey(lot.MasterID))
+                if (lots == null || !lots.Any())
                 {
-                    LotDictionary[lot.MasterID] = lot;
+                    return;
                 }
 
-                if (lot.Coordinates != null && lot.Coordinates.Any())
-                {
-                    var entry = ToMapLot(lot);
+                AllLots = lots.OrderBy(x => x.MasterID).ToList();
 
-                    if (lot.ShowInHelpDesk)
+                HelpDeskLots = lots.Where(x => x.ShowInHelpDesk).ToList();
+
+                foreach (var lot in lots)
+                {
+                    if (!LotDictionary.ContainsKey(lot.MasterID))
                     {
-                        HelpDeskMapEntries.Add(entry);
+                        LotDictionary[lot.MasterID] = lot;
                     }
-                    AllMapEntries.Add(entry);
+
+                    if (lot.Coordinates != null && lot.Coordinates.Any())
+                    {
+                        var entry = ToMapLot(lot);
+
+                        if (lot.ShowInHelpDesk)
+                        {
+                            HelpDeskMapEntries.Add(entry);
+                        }
+                        AllMapEntries.Add(entry);
+                    }
                 }
             }
         }
