@@ -164,6 +164,8 @@ namespace FMApp
                 Outbox<TicketAction>.Instance.Fire();
                 Outbox<AssetAction>.Instance.Fire();
                 Outbox<MeasurementAction>.Instance.Fire();
+                Outbox<BuildingAction>.Instance.Fire();
+                Outbox<RoomAction>.Instance.Fire();
 
                 // Image uploading should not run in background task since not finishing on IOS causes app to crash.
                 Outbox<ImageRegistrationAction>.Instance.Fire(true);
