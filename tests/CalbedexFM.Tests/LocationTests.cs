@@ -1,0 +1,268 @@
+using System;
+using System.Linq;
+using Common.Controls;
+using FM.Common.Views;
+using FM.Controls;
+using FMApp.Common.Views;
+using MR.Gestures;
+using Plugin.Connectivity;
+using RalsaRo.Geometry2D;
+using Xamarin.Forms;
+using Xunit;
+
+namespace CalbedexFM.Tests
+{
+    /// <summary>Jobs 29-37: the locations tab, buildings, floor plans, rooms, pickers, filters, offline rooms and documents.</summary>
+    public class LocationTests
+    {
+        static void OpenBuilding(Phone phone, string name = "Main Building")
+        {
+            phone.LogIn();
+            phone.Screen.Tap("Locations");
+            phone.Screen.Tap("View as list");
+            phone.WaitFor(name);
+            phone.Screen.Tap(name);
+            phone.WaitFor("Ground floor");
+        }
+
+        static void OpenFloor(Phone phone, string floor = "Ground floor")
+        {
+            OpenBuilding(phone);
+            phone.Screen.Tap(floor);
+            phone.WaitFor(() => phone.Screen.Page is DrawingPage && phone.Screen.Title == floor && phone.Screen.Texts.Any(t => t.EndsWith(" results")), "the floor plan");
+        }
+
+        /// <summary>Taps the element found by the key (or by its name on the page), or the gesture control around it.</summary>
+        static void Touch(Phone phone, string key) => phone.Host.Invoke(() =>
+        {
+            Element found = phone.Screen.Find(key) ?? phone.Screen.Page.FindByName<Element>(key);
+            for (Element e = found; e != null && !(e is Page); e = e.Parent)
+                if (e is IGestureAwareControl control)
+                {
+                    control.SendTap(default);
+                    return;
+                }
+            phone.Screen.Tap(found);
+        });
+
+        /// <summary>Taps the map (or floor plan) of the page where the map position shows.</summary>
+        static void TapMap(Phone phone, double x, double y) => phone.Host.Invoke(() =>
+            phone.Screen.Page.Descendants().OfType<TileMapView>().First().SendTapAt(new Double2(x, y)));
+
+        /// <summary>Taps the room on the floor plan until its callout shows (a tap while a callout is open closes it).</summary>
+        static void TapRoom(Phone phone, double x, double y, string callout)
+        {
+            for (int i = 0; i < 8 && !phone.Screen.Shows(callout); i++)
+            {
+                TapMap(phone, x, y);
+                phone.Screen.WaitFor(callout, TimeSpan.FromSeconds(1));
+            }
+            phone.WaitFor(callout);
+        }
+
+        /// <summary>Opens the locations tab with the device at the main building and taps the building on the map.</summary>
+        static void SelectOnMap(Phone phone)
+        {
+            Environment.SetEnvironmentVariable("FM_GEO_POSITION", "55.6761,12.5900");
+            phone.LogIn();
+            phone.Screen.Tap("Locations");
+            phone.WaitFor(() => phone.Host.Invoke(() => phone.Screen.Page.Descendants().OfType<BuildingMap>().Any(m => m.Buildings.Count > 3)), "the map");
+            for (int i = 0; i < 5 && !phone.Screen.Shows("Select building"); i++)
+            {
+                TapMap(phone, 55.6761, 12.5900);
+                phone.Screen.WaitFor("Select building", TimeSpan.FromSeconds(1));
+            }
+            phone.WaitFor("Select building");
+        }
+
+        static FMServer.Customer Demo(Phone phone) => phone.Server.Store.FindCustomer("4711");
+
+        [Fact]
+        public void TheMapShowsBuildingsAndLotsAndOpensTheTappedBuilding() => Phone.Run(phone =>
+        {
+            try
+            {
+                SelectOnMap(phone);
+                var shown = phone.Host.Invoke(() => phone.Screen.Page.Descendants().OfType<BuildingMap>().First().Buildings.Select(b => b.Name).OrderBy(n => n).ToList());
+                Assert.Equal(new[] { "Harbour Campus grounds", "Main Building", "North Park School", "Workshop" }, shown);
+                phone.Screen.Tap("Select building");
+                phone.WaitFor(() => phone.Screen.Page is BuildingPage && phone.Screen.Title == "Main Building", "the building");
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("FM_GEO_POSITION", null);
+            }
+        });
+
+        [Fact]
+        public void TheBuildingListOpensTheBuildingsDashboard() => Phone.Run(phone =>
+        {
+            OpenBuilding(phone, "Workshop");
+            Assert.Equal("Workshop", phone.Screen.Title);
+            phone.WaitFor("Safety");
+            Assert.DoesNotContain("Manuals", phone.Screen.Texts);
+        });
+
+        [Fact]
+        public void TheDashboardShowsCountsFloorsDocumentsPhotosAndContacts() => Phone.Run(phone =>
+        {
+            OpenBuilding(phone);
+            phone.WaitFor("Manuals");
+            var texts = phone.Screen.Texts;
+            Assert.Equal("1", texts[texts.ToList().IndexOf("Overdue") - 1]);
+            Assert.Contains("1st floor", texts);
+            Touch(phone, "ImageContainer");
+            phone.Screen.Answer("Show images and set favorite");
+            phone.WaitFor(() => phone.Screen.Page is Common.Views.GalleryPage, "the photos");
+            phone.Screen.Back();
+            phone.Screen.Tap("View as list");
+            phone.WaitFor("Karen Holm");
+            phone.Screen.Tap("Karen Holm");
+            phone.WaitFor(() => phone.Screen.Dialogs.Any(d => d.Buttons.Contains("Send email")), "the ways to contact");
+        });
+
+        [Fact]
+        public void EditingABuildingSavesItsInformation() => Phone.Run(phone =>
+        {
+            OpenBuilding(phone);
+            Touch(phone, "Havnegade 1, 1058 Copenhagen");
+            phone.WaitFor("Year built");
+            Assert.Contains("Harbour Campus", phone.Screen.Texts);
+            phone.Screen.Tap("Edit");
+            phone.WaitFor(() => phone.Screen.Page is EditBuildingPage && phone.Screen.Shows("Year built"), "the edit form");
+            phone.Screen.Type("Year built", "1975");
+            phone.Screen.Tap("Save");
+            phone.WaitFor(() => Demo(phone).Buildings.First(b => b.MasterID == 201).LayerData.First().TextValue == "1975", "the year on the server");
+        });
+
+        [Fact]
+        public void TheFloorPlanShowsRoomsSwitchesFloorsAndCreatesFromThePlan() => Phone.Run(phone =>
+        {
+            OpenFloor(phone);
+            TapRoom(phone, 7, 5, "0.01 (Reception)");
+            phone.Screen.Tap("Create");
+            phone.WaitFor("Select object type");
+            phone.Screen.Answer("Work order");
+            phone.WaitFor(() => phone.Screen.Pages.Any(p => p is FMApp.PreventiveMaintenance.Views.EditWorkOrderPage), "the new work order");
+            Assert.Contains("0.01 Reception (60 m²) - Ground floor", phone.Screen.Texts);
+        });
+
+        [Fact]
+        public void TheFloorIsSwitchedInTheDrawingTreeAndThe3DButtonOpensTheModel() => Phone.Run(phone =>
+        {
+            OpenFloor(phone);
+            Touch(phone, "Building Main Building (Havnegade 1, 1058 Copenhagen) ► Ground floor");
+            phone.WaitFor("A-100");
+            phone.Screen.Tap("1st floor");
+            phone.WaitFor("A-101");
+            phone.Screen.Tap("A-101");
+            phone.WaitFor(() => phone.Screen.Page is DrawingPage && phone.Screen.Title == "1st floor", "the 1st floor");
+            phone.Screen.Tap("Button3D");
+            phone.WaitFor("Download model");
+        });
+
+        [Fact]
+        public void EditingARoomSavesItsInformation() => Phone.Run(phone =>
+        {
+            OpenFloor(phone);
+            TapRoom(phone, 7, 5, "0.01 (Reception)");
+            phone.Screen.Tap("0.01 (Reception)");
+            phone.WaitFor(() => phone.Screen.Page is RoomReportPage && phone.Screen.Shows("Daily"), "the room");
+            phone.Screen.Tap("Edit");
+            phone.WaitFor("Cleaning");
+            phone.Screen.Tap("Daily");
+            phone.WaitFor("Weekly");
+            phone.Screen.Tap("Weekly");
+            phone.WaitFor(() => phone.Screen.Page is EditRoomPage, "the edit form");
+            phone.Screen.Tap("Save");
+            phone.WaitFor(() => Demo(phone).Rooms.First(r => r.MasterID == 501).LayerData.First().SelectedValueMasterID == 952, "the cleaning on the server");
+        });
+
+        [Fact]
+        public void ThePickersSetTheBuildingAndRoomOfANewTicket() => Phone.Run(phone =>
+        {
+            try
+            {
+                SelectOnMap(phone);
+                phone.Screen.Tap("Create");
+                phone.Screen.Answer("Ticket");
+                phone.WaitFor("Room");
+                Touch(phone, "Room");
+                phone.WaitFor("0.03 Technical room");
+                phone.Screen.Tap("0.03 Technical room");
+                phone.WaitFor("0.03 Technical room (Technical room)");
+                Touch(phone, "Main Building");
+                phone.WaitFor(() => phone.Screen.Page is SelectLocationPage, "the location picker");
+                phone.Screen.Tap("View as list");
+                phone.WaitFor("Workshop");
+                phone.Screen.Tap("Workshop");
+                phone.WaitFor("Workshop and stores");
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("FM_GEO_POSITION", null);
+            }
+        });
+
+        [Fact]
+        public void AFilterHidesTheRegistrationsItLeavesOut() => Phone.Run(phone =>
+        {
+            OpenFloor(phone);
+            phone.WaitFor("1 results");
+            phone.Screen.Tap("1 results");
+            phone.WaitFor("Apply");
+            phone.Screen.Type("Enter search", "no such thing");
+            phone.Screen.Tap("Apply");
+            phone.WaitFor("0 results");
+            Assert.Contains(" containing 'no such thing'", phone.Screen.Texts);
+        });
+
+        [Fact]
+        public void RoomsOfTheChosenEstatesAreFetchedForOfflineUse() => Phone.Run(phone =>
+        {
+            phone.LogIn();
+            phone.Screen.Tap("More");
+            phone.Screen.Tap("Fetch rooms for offline use");
+            phone.WaitFor("Harbour Campus [ ]");
+            phone.Screen.Tap("Harbour Campus [ ]");
+            phone.Screen.Tap("Download");
+            phone.WaitFor("Rooms for the selected estates are now available offline.");
+        });
+
+        [Fact]
+        public void ABuildingsDocumentShowsItsInformationAndIsShared() => Phone.Run(phone =>
+        {
+            OpenBuilding(phone);
+            phone.Screen.Tap("Manuals");
+            phone.WaitFor("AHU-01 operation manual.txt");
+            Assert.DoesNotContain("Fire safety plan.txt", phone.Screen.Texts);
+            phone.Screen.Tap("AHU-01 operation manual.txt");
+            phone.WaitFor(() => phone.Screen.Page is FM.ModuleFileStore.Views.FileInfoPage && phone.Screen.Shows("162 B") && phone.Screen.Shows("Share"), "the file information");
+            phone.Host.Invoke(() => phone.Screen.Tap(phone.Screen.Find("Share").Parent.LogicalChildren.OfType<FrameButton>().First()));
+            phone.WaitFor(() => phone.Host.StartedActivities.Any(a => a.Intent.Action == "android.intent.action.CHOOSER"), "the share sheet");
+        });
+
+        [Fact]
+        public void ABuildingEditSavedOfflineIsSentWhenOnline() => Phone.Run(phone =>
+        {
+            OpenBuilding(phone);
+            Touch(phone, "Havnegade 1, 1058 Copenhagen");
+            phone.WaitFor("Year built");
+            phone.Screen.Tap("Edit");
+            phone.WaitFor(() => phone.Screen.Page is EditBuildingPage && phone.Screen.Shows("Year built"), "the edit form");
+            CrossConnectivity.SetConnected(false);
+            try
+            {
+                phone.Screen.Type("Year built", "1980");
+                phone.Screen.Tap("Save");
+                phone.WaitFor("The task has an update in the outbox.");
+                Assert.Equal("1962", Demo(phone).Buildings.First(b => b.MasterID == 201).LayerData.First().TextValue);
+            }
+            finally
+            {
+                phone.Host.Invoke(() => CrossConnectivity.SetConnected(true));
+            }
+            phone.WaitFor(() => Demo(phone).Buildings.First(b => b.MasterID == 201).LayerData.First().TextValue == "1980", "the year on the server");
+        });
+    }
+}
