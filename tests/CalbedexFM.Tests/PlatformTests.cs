@@ -44,6 +44,18 @@ namespace CalbedexFM.Tests
             phone.WaitFor(() => (phone.Screen.Find("ARButton") as VisualElement)?.IsEnabled == true, "the AR button, enabled by the downloaded model");
         }
 
+        static void OpenAR(Phone phone)
+        {
+            Open3D(phone);
+            phone.Screen.Tap("ARButton");
+            phone.Screen.Tap("Continue");
+            phone.WaitFor(() => phone.Screen.Page is ARPage && phone.Host.CameraInUse, "the AR page with the camera on");
+        }
+
+        /// <summary>Waits for the server's answer on the tapped element, which shows the button of the element's asset.</summary>
+        static void WaitForTheAssetButton(Phone phone) =>
+            phone.WaitFor(() => phone.Screen.Page.Descendants().OfType<ImageButton>().Any(b => b.IsVisible), "the button of the element's asset");
+
         /// <summary>The user taps the Air handling unit (element 50001 of the seed's model) in the page's 3D view.</summary>
         static void TapTheAirHandlingUnit(Phone phone) => phone.Host.Invoke(() =>
             phone.Screen.Page.Descendants().OfType<ThreeDView>().Single(v => v.IsVisible).SendTap(100, 100, 50001, new Double3(23, 1, 4)));
@@ -83,17 +95,29 @@ namespace CalbedexFM.Tests
         [Fact]
         public void ARShowsTheModelOverTheCameraAndATappedElementsBIMInfo() => Phone.Run(phone =>
         {
-            Open3D(phone);
-            phone.Screen.Tap("ARButton");
-            phone.Screen.Tap("Continue");
-            phone.WaitFor(() => phone.Screen.Page is ARPage && phone.Host.CameraInUse, "the AR page with the camera on");
+            OpenAR(phone);
             TapTheAirHandlingUnit(phone);
-            phone.WaitFor(() => phone.Screen.Page.Descendants().OfType<ImageButton>().Any(b => b.IsVisible), "the button of the element's asset");
+            WaitForTheAssetButton(phone);
             Assert.Contains("Air handling unit AHU-01", phone.Screen.Texts);
             phone.Screen.Tap("Info");
             phone.WaitFor(() => phone.Screen.Page is BIMElementPage, "the BIM element page");
             Assert.Contains("Nordic Air", phone.Screen.Texts);
             Assert.Empty(phone.Screen.Dialogs);
+        });
+
+        [Fact]
+        public void AWorkOrderCreatedInARIsPlacedOnTheTappedElementsAsset() => Phone.Run(phone =>
+        {
+            OpenAR(phone);
+            TapTheAirHandlingUnit(phone);
+            WaitForTheAssetButton(phone);
+            phone.Screen.Tap("Create");
+            phone.Screen.Answer("Work order");
+            phone.WaitFor("New work order");
+            phone.Screen.Type("Work order title", "Clean the filters");
+            phone.Screen.Tap("Save");
+            phone.WaitFor(() => phone.Server.Store.Customers[0].WorkOrders.Any(w => w.Name == "Clean the filters" && w.RelatedBuildingPartMasterID == 601 && w.RelatedRoomMasterID == 503),
+                "the work order on the air handling unit on the server");
         });
 
         [Fact]
