@@ -86,6 +86,19 @@ namespace CalbedexFM.Tests
         });
 
         [Fact]
+        public void AModelDownloadThatFailsSaysSoAndCloses3D() => Phone.Run(phone =>
+        {
+            OpenGroundFloorPlan(phone, "Main Building");
+            phone.WaitFor(() => phone.Screen.Find("Button3D") != null, "the 3D button");
+            phone.Server.Stop();
+            phone.Screen.Answer("Download");
+            phone.Screen.Tap("Button3D");
+            phone.WaitFor("An error occured while downloading drawing models. Please try again.");
+            phone.Screen.Tap("OK");
+            phone.WaitFor(() => phone.Screen.Find("Button3D") != null, "the 3D button again");
+        });
+
+        [Fact]
         public void AFloorPlanOfABuildingWithoutAModelOffersNo3D() => Phone.Run(phone =>
         {
             OpenGroundFloorPlan(phone, "Workshop");
