@@ -106,7 +106,7 @@ namespace CalbedexFM.Tests
         });
 
         [Fact]
-        public void ARShowsTheModelOverTheCameraAndATappedElementsBIMInfo() => Phone.Run(phone =>
+        public void ARShowsTheModelOverTheCameraAndATappedElementsBIMInfoToCopy() => Phone.Run(phone =>
         {
             OpenAR(phone);
             TapTheAirHandlingUnit(phone);
@@ -114,8 +114,11 @@ namespace CalbedexFM.Tests
             Assert.Contains("Air handling unit AHU-01", phone.Screen.Texts);
             phone.Screen.Tap("Info");
             phone.WaitFor(() => phone.Screen.Page is BIMElementPage, "the BIM element page");
-            Assert.Contains("Nordic Air", phone.Screen.Texts);
             Assert.Empty(phone.Screen.Dialogs);
+            phone.Screen.Tap("Nordic Air");
+            phone.Screen.Answer("Copy text");
+            var clipboard = (ClipboardManager)phone.Host.Activity.GetSystemService(Context.ClipboardService);
+            phone.WaitFor(() => clipboard.PrimaryClip?.GetItemAt(0).Text == "Manufacturer\tNordic Air", "the property copied to the clipboard");
         });
 
         [Fact]
