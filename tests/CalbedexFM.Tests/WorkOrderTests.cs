@@ -92,10 +92,10 @@ namespace CalbedexFM.Tests
             phone.WaitFor("Interval type");
             phone.Screen.Tap("Interval type");
             phone.Screen.Answer("Weekly");
-            phone.WaitFor("On day(s)");
+            phone.WaitFor(() => phone.Screen.Page.FindByName<Label>("FooterLabel").Text?.StartsWith("Every week on Monday, starting ") == true, "the plan's description");
             phone.Screen.Tap("Save");
             phone.Screen.Answer("OK");
-            phone.WaitFor(() => phone.Screen.Texts.Any(t => t.StartsWith("Every week on Monday, starting ")), "the plan's description");
+            phone.WaitFor(() => phone.Screen.Title == "New work order" && phone.Screen.Texts.Any(t => t.StartsWith("Every week on Monday, starting ")), "the plan's description on the form");
             phone.Screen.Tap("Save");
             phone.Screen.Answer("OK");
             phone.WaitFor(() => StoredNamed(phone, "Sweep the yard")?.PreventivePlanMobile != null, "the new work order with its plan on the server");
@@ -187,6 +187,17 @@ namespace CalbedexFM.Tests
             phone.WaitFor(() => !phone.Screen.Shows("Repaint classroom A"), "the filtered list");
             Assert.True(phone.Screen.Shows("Check radiator valve in office 1.01"));
             Assert.True(phone.Screen.Shows("1 results"));
+        });
+
+        [Fact]
+        public void AReportOfAWorkOrderGoneFromTheServerCannotBeLoaded() => Phone.Run(phone =>
+        {
+            phone.LogIn();
+            OpenFolder(phone, "My new work orders", "Replace filters in AHU-01");
+            phone.Server.Store.Customers[0].WorkOrders.Remove(Stored(phone, 701));
+            phone.Screen.Tap("Replace filters in AHU-01");
+            phone.WaitFor("The data could not be loaded");
+            Assert.False(phone.Screen.Shows("History"));
         });
     }
 }
