@@ -151,6 +151,7 @@ namespace CalbedexFM.Tests
         public void AnAppLinkOpensTheWorkOrdersReport() => Phone.Run(phone =>
         {
             phone.LogIn();
+            phone.WaitFor("All work orders");
             OpenLink(phone, "calbedex:opentask/201/701");
             phone.WaitFor("Work order WO-701");
             phone.WaitFor("Replace filters in AHU-01");
@@ -161,6 +162,7 @@ namespace CalbedexFM.Tests
         public void APressedPushNotificationOpensItsReport() => Phone.Run(phone =>
         {
             phone.LogIn();
+            phone.WaitFor("All work orders");
             phone.WaitFor(() => NotificationHub.Registrations.Values.Any(r => r.Tags.Contains("user:anna.jensen@demo.example")), "the push registration");
             new FCMService().OnMessageReceived(new RemoteMessage(new Dictionary<string, string> { ["action"] = "open_task", ["task_id"] = "201", ["project_id"] = "701", ["title"] = "WO-701" }));
             phone.Host.NewIntent(phone.Host.Notifications.Values.Single().ContentIntent.Intent);
@@ -172,6 +174,7 @@ namespace CalbedexFM.Tests
         public void AnAppLinkToAnUnknownWorkOrderCannotBeOpened() => Phone.Run(phone =>
         {
             phone.LogIn();
+            phone.WaitFor("All work orders");
             OpenLink(phone, "calbedex:opentask/201/799");
             phone.WaitFor("The report could not be opened!");
         });
