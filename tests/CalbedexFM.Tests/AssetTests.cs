@@ -227,12 +227,16 @@ namespace CalbedexFM.Tests
         });
 
         [Fact]
-        public void AnUnreadableOrUnknownQrCodeIsRefused() => Phone.Run(phone =>
+        public void AnUnreadableAnotherCustomersOrUnknownQrCodeIsRefused() => Phone.Run(phone =>
         {
             OpenBuilding(phone);
             Scan(phone, "hello");
             phone.WaitFor("Invalid QR-code");
             phone.Screen.Answer("OK");
+            phone.Host.Invoke(() => ((ScanQRPage)phone.Screen.Page).Scanner.OnQrScanResult(null, "v2||5150||9||503||201||Technical room||0.03"));
+            phone.WaitFor("Your customer ID does not match the customer ID of the QR code.");
+            phone.Screen.Answer("OK");
+            Assert.IsType<ScanQRPage>(phone.Screen.Page);
             phone.Screen.Back();
             Scan(phone, Code + "9||999||201||Lost||0.99 Lost");
             phone.WaitFor("Error loading QR code data");
