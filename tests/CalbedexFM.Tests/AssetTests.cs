@@ -76,10 +76,18 @@ namespace CalbedexFM.Tests
         static AssetMobile Asset(Phone phone, int id) => phone.Server.Store.FindCustomer("4711").Assets.FirstOrDefault(a => a.MasterID == id);
 
         [Fact]
-        public void BrowsingABuildingsAssetsByDiscipline() => Phone.Run(phone =>
+        public void BrowsingABuildingsAssetsByRoomAndDiscipline() => Phone.Run(phone =>
         {
             OpenBuilding(phone);
             Assert.True(phone.Screen.Shows("31 - Heating") && phone.Screen.Shows("43 - Electricity meters"));
+            TapGesture(phone, "All rooms");
+            phone.WaitFor(() => phone.Screen.Page is FM.Common.Views.DrawingSelectionTreePage, "the drawing tree");
+            foreach (string item in new[] { "Main Building", "Ground floor", "A-100", "0.03 Technical room" })
+            {
+                phone.WaitFor(item);
+                phone.Screen.Tap(item);
+            }
+            phone.WaitFor(() => phone.Screen.Page is AssetMainPage && phone.Screen.Shows("32 - Ventilation") && !phone.Screen.Shows("31 - Heating"), "the room's folders");
             TapGesture(phone, "Disciplines");
             phone.WaitFor("Electrical [ ]");
             phone.Screen.Tap("Electrical [ ]");
@@ -275,6 +283,5 @@ namespace CalbedexFM.Tests
             phone.Screen.Tap("Save");
             phone.WaitFor(() => phone.Server.Store.FindCustomer("4711").ImageRegistrations.Any(r => r.Name == "Crack in wall" && r.RelatedRoomMasterID == 503 && r.Photo.Length == 13), "the registration on the server");
         });
-
     }
 }
