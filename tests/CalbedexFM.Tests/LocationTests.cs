@@ -264,5 +264,45 @@ namespace CalbedexFM.Tests
             }
             phone.WaitFor(() => Demo(phone).Buildings.First(b => b.MasterID == 201).LayerData.First().TextValue == "1980", "the year on the server");
         });
+
+        [Fact]
+        public void ARoomEditSavedOfflineIsSentWhenOnline() => Phone.Run(phone =>
+        {
+            OpenFloor(phone);
+            TapRoom(phone, 7, 5, "0.01 (Reception)");
+            phone.Screen.Tap("0.01 (Reception)");
+            phone.WaitFor(() => phone.Screen.Page is RoomReportPage && phone.Screen.Shows("Daily"), "the room");
+            phone.Screen.Tap("Edit");
+            phone.WaitFor("Daily");
+            CrossConnectivity.SetConnected(false);
+            try
+            {
+                phone.Screen.Tap("Daily");
+                phone.WaitFor("Weekly");
+                phone.Screen.Tap("Weekly");
+                phone.WaitFor(() => phone.Screen.Page is EditRoomPage, "the edit form");
+                phone.Screen.Tap("Save");
+                phone.WaitFor(() => phone.Screen.Page is RoomReportPage, "the room");
+                Assert.Equal(951, Demo(phone).Rooms.First(r => r.MasterID == 501).LayerData.First().SelectedValueMasterID);
+            }
+            finally
+            {
+                phone.Host.Invoke(() => CrossConnectivity.SetConnected(true));
+            }
+            phone.WaitFor(() => Demo(phone).Rooms.First(r => r.MasterID == 501).LayerData.First().SelectedValueMasterID == 952, "the cleaning on the server");
+        });
+
+        [Fact]
+        public void TheBuildingListFindsBuildingsByTheWordsSearched() => Phone.Run(phone =>
+        {
+            phone.LogIn();
+            phone.Screen.Tap("Locations");
+            phone.Screen.Tap("View as list");
+            phone.WaitFor("Workshop");
+            phone.Screen.Type("Search", "park school");
+            phone.WaitFor(() => !phone.Screen.Shows("Workshop"), "only the school");
+            Assert.Contains("North Park School", phone.Screen.Texts);
+            Assert.DoesNotContain("Main Building", phone.Screen.Texts);
+        });
     }
 }
