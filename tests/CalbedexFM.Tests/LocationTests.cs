@@ -214,7 +214,7 @@ namespace CalbedexFM.Tests
             phone.Screen.Type("Enter search", "no such thing");
             phone.Screen.Tap("Apply");
             phone.WaitFor("0 results");
-            Assert.Contains(" containing 'no such thing'", phone.Screen.Texts);
+            Assert.Contains("Work orders containing 'no such thing'", phone.Screen.Texts);
         });
 
         [Fact]
