@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using Android.App;
+using Android.Content;
 using Common.Controls;
 using FM.Common.Views;
 using FM.Controls;
@@ -303,6 +305,23 @@ namespace CalbedexFM.Tests
             phone.WaitFor(() => !phone.Screen.Shows("Workshop"), "only the school");
             Assert.Contains("North Park School", phone.Screen.Texts);
             Assert.DoesNotContain("Main Building", phone.Screen.Texts);
+        });
+
+        [Fact]
+        public void ANewBuildingPhotoIsShownForApprovalAndSaved() => Phone.Run(phone =>
+        {
+            string picture = System.IO.Path.Combine(phone.DataDir, "photo.gif");
+            System.IO.File.WriteAllBytes(picture, new byte[] { (byte)'G', (byte)'I', (byte)'F', (byte)'8', (byte)'9', (byte)'a', 64, 0, 48, 0, 0, 0, 0 });
+            OpenBuilding(phone);
+            Touch(phone, "ImageContainer");
+            phone.Screen.Answer("Add new image");
+            phone.WaitFor("Choose photo");
+            phone.Screen.Tap("Choose photo");
+            phone.WaitFor(() => phone.Host.StartedActivities.Any(a => a.Intent.Action == Intent.ActionGetContent), "the gallery");
+            phone.Host.ReturnFromStartedActivity(Result.Ok, new Intent().SetData(Android.Net.Uri.FromFile(new Java.IO.File(picture))));
+            phone.WaitFor(() => phone.Screen.Page is DisplayImagePage, "the photo to approve");
+            phone.Screen.Tap("Save");
+            phone.WaitFor(() => Demo(phone).Photos.Count(p => p.ObjectMasterID == 201) == 3, "the photo on the server");
         });
     }
 }
