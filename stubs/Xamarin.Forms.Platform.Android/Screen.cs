@@ -255,9 +255,16 @@ namespace Xamarin.Forms.Platform.Android
 				throw new InvalidOperationException($"\"{key}\" takes no typing.");
 		});
 
+		/// <summary>Picks the item of the picker found by the key; a date picker (also one beside the label found) takes a date (yyyy-MM-dd).</summary>
 		public void Pick(string key, string item) => _host.Invoke(() =>
 		{
-			var picker = Get(key) as Picker ?? throw new InvalidOperationException($"\"{key}\" is no picker.");
+			Element element = Get(key);
+			if ((element as DatePicker ?? (element is Label ? element.Parent : element).Descendants().OfType<DatePicker>().FirstOrDefault()) is DatePicker date)
+			{
+				date.Date = DateTime.ParseExact(item, "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
+				return;
+			}
+			var picker = element as Picker ?? throw new InvalidOperationException($"\"{key}\" is no picker.");
 			int index = picker.Items.IndexOf(item);
 			picker.SelectedIndex = index >= 0 ? index : throw new InvalidOperationException($"The picker \"{key}\" has no \"{item}\".");
 		});
