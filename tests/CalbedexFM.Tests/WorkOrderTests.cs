@@ -26,8 +26,14 @@ namespace CalbedexFM.Tests
 
         static void ChooseAction(Phone phone, string action)
         {
-            phone.Screen.Tap(phone.Screen.Page.FindByName<Button>("ReplyButton"));
-            phone.WaitFor(() => phone.Screen.Find(action) != null, action);
+            // The actions button takes a tap within half a second of the last as a double tap: the user taps again.
+            var reply = phone.Screen.Page.FindByName<Button>("ReplyButton");
+            phone.WaitFor(() =>
+            {
+                if (phone.Screen.Page is FMApp.PreventiveMaintenance.Views.PMReportPage && reply.IsVisible)
+                    phone.Screen.Tap(reply);
+                return phone.Screen.Find(action) != null;
+            }, action);
             phone.Screen.Tap(action);
         }
 
@@ -125,6 +131,26 @@ namespace CalbedexFM.Tests
             phone.Screen.Tap("Save");
             phone.WaitFor(() => Stored(phone, 709).Status == FM.Service.WorkOrderStatusEnum.Rejected, "the rejection on the server");
             Assert.Equal("The school has its own caretaker.", Stored(phone, 709).Log.Last().Text);
+        });
+
+        [Fact]
+        public void AnExternalExecutorApprovesTheOrderWithADateAndRegistersTime() => Phone.Run(phone =>
+        {
+            phone.LogIn("demo", "carl.nielsen@service.example");
+            OpenReport(phone, "My company's work orders", "Service ventilation in the workshop");
+            ChooseAction(phone, "External approve order");
+            phone.WaitFor("Execution date");
+            phone.Screen.Pick("Execution date", System.DateTime.Today.AddDays(3).ToString("yyyy-MM-dd"));
+            phone.Screen.Tap("Save");
+            phone.WaitFor("Ordered approved by external");
+            ChooseAction(phone, "Add time consumption");
+            phone.WaitFor("Time spent");
+            phone.Screen.Type("Time spent", "1:30");
+            phone.Screen.Type("Description", "Filters changed.");
+            phone.Screen.Tap("Save");
+            phone.WaitFor(() => Stored(phone, 703).MinutesRegistered == 90, "the time on the server");
+            Assert.Equal("Filters changed.", Stored(phone, 703).Log.Last().Text);
+            Assert.Equal(System.DateTime.Today.AddDays(3), Stored(phone, 703).ExecutionDate.Date);
         });
 
         [Fact]
