@@ -66,11 +66,11 @@ namespace CalbedexFM.Tests
 
         static void EditDescription(Phone phone, string text)
         {
-            OpenAsset(phone, "32 - Ventilation", "AHU-01 Air handling unit");
             phone.Screen.Tap("Edit");
             phone.WaitFor("Air handling unit for the ground floor");
             phone.Screen.Type("Air handling unit for the ground floor", text);
             phone.Screen.Tap("Save");
+            phone.WaitFor(() => phone.Screen.Page is AssetReportPage, "the report");
         }
 
         static AssetMobile Asset(Phone phone, int id) => phone.Server.Store.FindCustomer("4711").Assets.FirstOrDefault(a => a.MasterID == id);
@@ -135,6 +135,7 @@ namespace CalbedexFM.Tests
         [Fact]
         public void EditingAnAssetSendsItToTheServer() => Phone.Run(phone =>
         {
+            OpenAsset(phone, "32 - Ventilation", "AHU-01 Air handling unit");
             EditDescription(phone, "Serviced in May");
             phone.WaitFor(() => Asset(phone, 601).Description == "Serviced in May", "the edit on the server");
             phone.WaitFor("Serviced in May");
@@ -147,8 +148,10 @@ namespace CalbedexFM.Tests
             phone.Screen.Tap("Edit");
             phone.WaitFor("Edit asset");
             phone.Screen.Tap("Delete");
-            phone.Screen.Answer(phone.Screen.Dialogs.Last().Buttons[0]);
+            phone.WaitFor("Delete asset?");
+            phone.Screen.Answer("Delete");
             phone.WaitFor(() => Asset(phone, 602) == null, "the asset gone from the server");
+            phone.WaitFor(() => phone.Screen.Page is AssetListPage && !phone.Screen.Shows("Radiator valve R-12"), "the folder without the asset");
         });
 
         [Fact]
@@ -193,10 +196,7 @@ namespace CalbedexFM.Tests
             CrossConnectivity.SetConnected(false);
             try
             {
-                phone.Screen.Tap("Edit");
-                phone.WaitFor("Air handling unit for the ground floor");
-                phone.Screen.Type("Air handling unit for the ground floor", "Filter changed");
-                phone.Screen.Tap("Save");
+                EditDescription(phone, "Filter changed");
                 phone.Screen.Back();
                 phone.Screen.Back();
                 phone.WaitFor(() => phone.Screen.Page is AssetMainPage, "the assets page");
