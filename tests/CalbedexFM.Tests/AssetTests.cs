@@ -92,7 +92,7 @@ namespace CalbedexFM.Tests
             phone.WaitFor("Electrical [ ]");
             phone.Screen.Tap("Electrical [ ]");
             phone.Screen.Tap("Save");
-            phone.WaitFor(() => !phone.Screen.Shows("32 - Ventilation") && !phone.Screen.Shows("31 - Heating"), "the discipline's folders");
+            phone.WaitFor(() => phone.Screen.Shows("43 - Electricity meters") && !phone.Screen.Shows("32 - Ventilation") && !phone.Screen.Shows("31 - Heating"), "the discipline's folders");
             phone.Screen.Tap("43 - Electricity meters");
             phone.WaitFor("Main electricity meter");
         });
@@ -128,6 +128,7 @@ namespace CalbedexFM.Tests
             phone.WaitFor(() => phone.Screen.Page is AddAssetPage, "the new asset");
             phone.Screen.Tap("Save");
             phone.WaitFor(() => phone.Server.Store.FindCustomer("4711").Assets.Any(a => a.Name == "Pump P-3" && a.ClassificationMasterID == 803 && a.RelatedBuildingMasterID == 201), "the asset on the server");
+            phone.WaitFor(() => phone.Screen.Page is AssetMainPage && phone.Screen.Shows("31 - Heating"), "the assets page");
             phone.Screen.Tap("31 - Heating");
             phone.WaitFor("Pump P-3");
         });
@@ -268,6 +269,7 @@ namespace CalbedexFM.Tests
                 phone.Host.Invoke(() => phone.Screen.Page.Descendants().OfType<TileMapView>().First().SendTapAt(new Double2(23, 5)));
                 phone.Screen.WaitFor("0.03 (Technical room)", TimeSpan.FromSeconds(1));
             }
+            phone.WaitFor("0.03 (Technical room)");
             phone.Screen.Tap("Create");
             phone.Screen.Answer("Image registration");
             phone.WaitFor(() => phone.Screen.Page is AddImageRegistrationPage, "the image registration");
@@ -276,6 +278,7 @@ namespace CalbedexFM.Tests
             phone.WaitFor("Image registration not complete!");
             phone.Screen.Answer("OK");
             TapGesture(phone, "Take photo");
+            phone.WaitFor("Choose photo");
             phone.Screen.Tap("Choose photo");
             phone.WaitFor(() => phone.Host.StartedActivities.Any(a => a.Intent.Action == Intent.ActionGetContent), "the gallery");
             phone.Host.ReturnFromStartedActivity(Result.Ok, new Intent().SetData(Android.Net.Uri.FromFile(new Java.IO.File(picture))));
