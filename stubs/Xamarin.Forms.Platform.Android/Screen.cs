@@ -242,11 +242,11 @@ namespace Xamarin.Forms.Platform.Android
 			throw new InvalidOperationException($"Nothing takes a tap at \"{TextsOf(element).FirstOrDefault() ?? element.AutomationId}\".");
 		});
 
-		/// <summary>Types the text into the input found by the key (an input with that placeholder first, else the first input inside
-		/// the element found, or beside the label found), replacing what it held.</summary>
+		/// <summary>Types the text into the input found by the key (the first input inside the element found, or beside the label
+		/// found), replacing what it held.</summary>
 		public void Type(string key, string text) => _host.Invoke(() =>
 		{
-			Element element = Shown().Select(s => s.element).OfType<InputView>().FirstOrDefault(i => i.Placeholder == key) ?? Get(key);
+			Element element = Get(key);
 			if (element is EntryCell cell)
 				cell.Text = text;
 			else if ((element as InputView ?? (element is Label ? element.Parent : element).Descendants().OfType<InputView>().FirstOrDefault()) is InputView input && input.IsEnabled && !input.IsReadOnly)
