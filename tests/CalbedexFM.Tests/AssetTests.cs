@@ -9,7 +9,6 @@ using Common.Views;
 using FM.Service;
 using FMApp.Assets.Views;
 using FMApp.Common.Views;
-using MR.Gestures;
 using RalsaRo.Geometry2D;
 using Plugin.Connectivity;
 using Xamarin.Forms;
@@ -42,14 +41,6 @@ namespace CalbedexFM.Tests
             phone.WaitFor("Placement");
         }
 
-        static void TapGesture(Phone phone, string text) => phone.Host.Invoke(() =>
-        {
-            Element e = phone.Screen.Find(text);
-            while (!(e is IGestureAwareControl))
-                e = e.Parent;
-            ((IGestureAwareControl)e).SendTap(default);
-        });
-
         static void Scan(Phone phone, string code)
         {
             phone.Screen.Tap("QR");
@@ -73,14 +64,14 @@ namespace CalbedexFM.Tests
             phone.WaitFor(() => phone.Screen.Page is AssetReportPage, "the report");
         }
 
-        static AssetMobile Asset(Phone phone, int id) => phone.Server.Store.FindCustomer("4711").Assets.FirstOrDefault(a => a.MasterID == id);
+        static AssetMobile Asset(Phone phone, int id) => phone.Demo.Assets.FirstOrDefault(a => a.MasterID == id);
 
         [Fact]
         public void BrowsingABuildingsAssetsByRoomAndDiscipline() => Phone.Run(phone =>
         {
             OpenBuilding(phone);
             Assert.True(phone.Screen.Shows("31 - Heating") && phone.Screen.Shows("43 - Electricity meters"));
-            TapGesture(phone, "All rooms");
+            phone.Touch("All rooms");
             phone.WaitFor(() => phone.Screen.Page is FM.Common.Views.DrawingSelectionTreePage, "the drawing tree");
             foreach (string item in new[] { "Main Building", "Ground floor", "A-100", "0.03 Technical room" })
             {
@@ -88,7 +79,7 @@ namespace CalbedexFM.Tests
                 phone.Screen.Tap(item);
             }
             phone.WaitFor(() => phone.Screen.Page is AssetMainPage && phone.Screen.Shows("32 - Ventilation") && !phone.Screen.Shows("31 - Heating"), "the room's folders");
-            TapGesture(phone, "Disciplines");
+            phone.Touch("Disciplines");
             phone.WaitFor("Electrical [ ]");
             phone.Screen.Tap("Electrical [ ]");
             phone.Screen.Tap("Save");
@@ -127,7 +118,7 @@ namespace CalbedexFM.Tests
             phone.Screen.Tap("Save");
             phone.WaitFor(() => phone.Screen.Page is AddAssetPage, "the new asset");
             phone.Screen.Tap("Save");
-            phone.WaitFor(() => phone.Server.Store.FindCustomer("4711").Assets.Any(a => a.Name == "Pump P-3" && a.ClassificationMasterID == 803 && a.RelatedBuildingMasterID == 201), "the asset on the server");
+            phone.WaitFor(() => phone.Demo.Assets.Any(a => a.Name == "Pump P-3" && a.ClassificationMasterID == 803 && a.RelatedBuildingMasterID == 201), "the asset on the server");
             phone.WaitFor(() => phone.Screen.Page is AssetMainPage && phone.Screen.Shows("31 - Heating"), "the assets page");
             phone.Screen.Tap("31 - Heating");
             phone.WaitFor("Pump P-3");
@@ -163,7 +154,7 @@ namespace CalbedexFM.Tests
             phone.WaitFor("Reading value");
             phone.Screen.Type("Reading value", "13500");
             phone.Screen.Tap("Save");
-            phone.WaitFor(() => phone.Server.Store.FindCustomer("4711").Readings.Any(r => r.MeasurementValue == 13500), "the reading on the server");
+            phone.WaitFor(() => phone.Demo.Readings.Any(r => r.MeasurementValue == 13500), "the reading on the server");
             phone.WaitFor("13500");
         });
 
@@ -176,9 +167,9 @@ namespace CalbedexFM.Tests
             phone.Screen.Type("Reading value", "15");
             phone.Screen.Tap("Save");
             phone.WaitFor("Value is high");
-            Assert.DoesNotContain(phone.Server.Store.FindCustomer("4711").Readings, r => r.MeasurementValue == 15);
+            Assert.DoesNotContain(phone.Demo.Readings, r => r.MeasurementValue == 15);
             phone.Screen.Answer("Yes");
-            phone.WaitFor(() => phone.Server.Store.FindCustomer("4711").Readings.Any(r => r.MeasurementValue == 15), "the reading on the server");
+            phone.WaitFor(() => phone.Demo.Readings.Any(r => r.MeasurementValue == 15), "the reading on the server");
         });
 
         [Fact]
@@ -277,14 +268,14 @@ namespace CalbedexFM.Tests
             phone.Screen.Tap("Save");
             phone.WaitFor("Image registration not complete!");
             phone.Screen.Answer("OK");
-            TapGesture(phone, "Take photo");
+            phone.Touch("Take photo");
             phone.WaitFor("Choose photo");
             phone.Screen.Tap("Choose photo");
             phone.WaitFor(() => phone.Host.StartedActivities.Any(a => a.Intent.Action == Intent.ActionGetContent), "the gallery");
             phone.Host.ReturnFromStartedActivity(Result.Ok, new Intent().SetData(Android.Net.Uri.FromFile(new Java.IO.File(picture))));
             phone.WaitFor(() => phone.Screen.Page is AddImageRegistrationPage && !phone.Screen.Shows("Take photo"), "the photo");
             phone.Screen.Tap("Save");
-            phone.WaitFor(() => phone.Server.Store.FindCustomer("4711").ImageRegistrations.Any(r => r.Name == "Crack in wall" && r.RelatedRoomMasterID == 503 && r.Photo.Length == 13), "the registration on the server");
+            phone.WaitFor(() => phone.Demo.ImageRegistrations.Any(r => r.Name == "Crack in wall" && r.RelatedRoomMasterID == 503 && r.Photo.Length == 13), "the registration on the server");
         });
     }
 }

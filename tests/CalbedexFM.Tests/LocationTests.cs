@@ -6,7 +6,6 @@ using Common.Controls;
 using FM.Common.Views;
 using FM.Controls;
 using FMApp.Common.Views;
-using MR.Gestures;
 using Plugin.Connectivity;
 using RalsaRo.Geometry2D;
 using Xamarin.Forms;
@@ -17,36 +16,6 @@ namespace CalbedexFM.Tests
     /// <summary>Jobs 29-37: the locations tab, buildings, floor plans, rooms, pickers, filters, offline rooms and documents.</summary>
     public class LocationTests
     {
-        static void OpenBuilding(Phone phone, string name = "Main Building")
-        {
-            phone.LogIn();
-            phone.Screen.Tap("Locations");
-            phone.Screen.Tap("View as list");
-            phone.WaitFor(name);
-            phone.Screen.Tap(name);
-            phone.WaitFor("Ground floor");
-        }
-
-        static void OpenFloor(Phone phone, string floor = "Ground floor")
-        {
-            OpenBuilding(phone);
-            phone.Screen.Tap(floor);
-            phone.WaitFor(() => phone.Screen.Page is DrawingPage && phone.Screen.Title == floor && phone.Screen.Texts.Any(t => t.EndsWith(" results")), "the floor plan");
-        }
-
-        /// <summary>Taps the element found by the key (or by its name on the page), or the gesture control around it.</summary>
-        static void Touch(Phone phone, string key) => phone.Host.Invoke(() =>
-        {
-            Element found = phone.Screen.Find(key) ?? phone.Screen.Page.FindByName<Element>(key);
-            for (Element e = found; e != null && !(e is Page); e = e.Parent)
-                if (e is IGestureAwareControl control)
-                {
-                    control.SendTap(default);
-                    return;
-                }
-            phone.Screen.Tap(found);
-        });
-
         /// <summary>Taps the map (or floor plan) of the page where the map position shows.</summary>
         static void TapMap(Phone phone, double x, double y) => phone.Host.Invoke(() =>
             phone.Screen.Page.Descendants().OfType<TileMapView>().First().SendTapAt(new Double2(x, y)));
@@ -77,8 +46,6 @@ namespace CalbedexFM.Tests
             phone.WaitFor("Select building");
         }
 
-        static FMServer.Customer Demo(Phone phone) => phone.Server.Store.FindCustomer("4711");
-
         [Fact]
         public void TheMapShowsBuildingsAndLotsAndOpensTheTappedBuilding() => Phone.Run(phone =>
         {
@@ -99,7 +66,7 @@ namespace CalbedexFM.Tests
         [Fact]
         public void TheBuildingListOpensTheBuildingsDashboard() => Phone.Run(phone =>
         {
-            OpenBuilding(phone, "Workshop");
+            phone.OpenBuilding("Workshop");
             Assert.Equal("Workshop", phone.Screen.Title);
             phone.WaitFor("Safety");
             Assert.DoesNotContain("Manuals", phone.Screen.Texts);
@@ -108,12 +75,12 @@ namespace CalbedexFM.Tests
         [Fact]
         public void TheDashboardShowsCountsFloorsDocumentsPhotosAndContacts() => Phone.Run(phone =>
         {
-            OpenBuilding(phone);
+            phone.OpenBuilding();
             phone.WaitFor("Manuals");
             var texts = phone.Screen.Texts;
             Assert.Equal("1", texts[texts.ToList().IndexOf("Overdue") - 1]);
             Assert.Contains("1st floor", texts);
-            Touch(phone, "ImageContainer");
+            phone.Touch("ImageContainer");
             phone.Screen.Answer("Show images and set favorite");
             phone.WaitFor(() => phone.Screen.Page is Common.Views.GalleryPage, "the photos");
             phone.Screen.Back();
@@ -126,21 +93,21 @@ namespace CalbedexFM.Tests
         [Fact]
         public void EditingABuildingSavesItsInformation() => Phone.Run(phone =>
         {
-            OpenBuilding(phone);
-            Touch(phone, "Havnegade 1, 1058 Copenhagen");
+            phone.OpenBuilding();
+            phone.Touch("Havnegade 1, 1058 Copenhagen");
             phone.WaitFor("Year built");
             Assert.Contains("Harbour Campus", phone.Screen.Texts);
             phone.Screen.Tap("Edit");
             phone.WaitFor(() => phone.Screen.Page is EditBuildingPage && phone.Screen.Shows("Year built"), "the edit form");
             phone.Screen.Type("Year built", "1975");
             phone.Screen.Tap("Save");
-            phone.WaitFor(() => Demo(phone).Buildings.First(b => b.MasterID == 201).LayerData.First().TextValue == "1975", "the year on the server");
+            phone.WaitFor(() => phone.Demo.Buildings.First(b => b.MasterID == 201).LayerData.First().TextValue == "1975", "the year on the server");
         });
 
         [Fact]
         public void TheFloorPlanShowsRoomsSwitchesFloorsAndCreatesFromThePlan() => Phone.Run(phone =>
         {
-            OpenFloor(phone);
+            phone.OpenFloorPlan();
             TapRoom(phone, 7, 5, "0.01 (Reception)");
             phone.Screen.Tap("Create");
             phone.WaitFor("Select object type");
@@ -152,8 +119,8 @@ namespace CalbedexFM.Tests
         [Fact]
         public void TheFloorIsSwitchedInTheDrawingTreeAndThe3DButtonOpensTheModel() => Phone.Run(phone =>
         {
-            OpenFloor(phone);
-            Touch(phone, "Building Main Building (Havnegade 1, 1058 Copenhagen) ► Ground floor");
+            phone.OpenFloorPlan();
+            phone.Touch("Building Main Building (Havnegade 1, 1058 Copenhagen) ► Ground floor");
             phone.WaitFor("A-100");
             phone.Screen.Tap("1st floor");
             phone.WaitFor("A-101");
@@ -166,7 +133,7 @@ namespace CalbedexFM.Tests
         [Fact]
         public void EditingARoomSavesItsInformation() => Phone.Run(phone =>
         {
-            OpenFloor(phone);
+            phone.OpenFloorPlan();
             TapRoom(phone, 7, 5, "0.01 (Reception)");
             phone.Screen.Tap("0.01 (Reception)");
             phone.WaitFor(() => phone.Screen.Page is RoomReportPage && phone.Screen.Shows("Daily"), "the room");
@@ -177,7 +144,7 @@ namespace CalbedexFM.Tests
             phone.Screen.Tap("Weekly");
             phone.WaitFor(() => phone.Screen.Page is EditRoomPage, "the edit form");
             phone.Screen.Tap("Save");
-            phone.WaitFor(() => Demo(phone).Rooms.First(r => r.MasterID == 501).LayerData.First().SelectedValueMasterID == 952, "the cleaning on the server");
+            phone.WaitFor(() => phone.Demo.Rooms.First(r => r.MasterID == 501).LayerData.First().SelectedValueMasterID == 952, "the cleaning on the server");
         });
 
         [Fact]
@@ -189,11 +156,11 @@ namespace CalbedexFM.Tests
                 phone.Screen.Tap("Create");
                 phone.Screen.Answer("Ticket");
                 phone.WaitFor("Room");
-                Touch(phone, "Room");
+                phone.Touch("Room");
                 phone.WaitFor("0.03 Technical room");
                 phone.Screen.Tap("0.03 Technical room");
                 phone.WaitFor("0.03 Technical room (Technical room)");
-                Touch(phone, "Main Building");
+                phone.Touch("Main Building");
                 phone.WaitFor(() => phone.Screen.Page is SelectLocationPage, "the location picker");
                 phone.Screen.Tap("View as list");
                 phone.WaitFor("Workshop");
@@ -209,7 +176,7 @@ namespace CalbedexFM.Tests
         [Fact]
         public void AFilterHidesTheRegistrationsItLeavesOut() => Phone.Run(phone =>
         {
-            OpenFloor(phone);
+            phone.OpenFloorPlan();
             phone.WaitFor("1 results");
             phone.Screen.Tap("1 results");
             phone.WaitFor("Apply");
@@ -234,7 +201,7 @@ namespace CalbedexFM.Tests
         [Fact]
         public void ABuildingsDocumentShowsItsInformationAndIsShared() => Phone.Run(phone =>
         {
-            OpenBuilding(phone);
+            phone.OpenBuilding();
             phone.Screen.Tap("Manuals");
             phone.WaitFor("AHU-01 operation manual.txt");
             Assert.DoesNotContain("Fire safety plan.txt", phone.Screen.Texts);
@@ -247,8 +214,8 @@ namespace CalbedexFM.Tests
         [Fact]
         public void ABuildingEditSavedOfflineIsSentWhenOnline() => Phone.Run(phone =>
         {
-            OpenBuilding(phone);
-            Touch(phone, "Havnegade 1, 1058 Copenhagen");
+            phone.OpenBuilding();
+            phone.Touch("Havnegade 1, 1058 Copenhagen");
             phone.WaitFor("Year built");
             phone.Screen.Tap("Edit");
             phone.WaitFor(() => phone.Screen.Page is EditBuildingPage && phone.Screen.Shows("Year built"), "the edit form");
@@ -258,19 +225,19 @@ namespace CalbedexFM.Tests
                 phone.Screen.Type("Year built", "1980");
                 phone.Screen.Tap("Save");
                 phone.WaitFor("The task has an update in the outbox.");
-                Assert.Equal("1962", Demo(phone).Buildings.First(b => b.MasterID == 201).LayerData.First().TextValue);
+                Assert.Equal("1962", phone.Demo.Buildings.First(b => b.MasterID == 201).LayerData.First().TextValue);
             }
             finally
             {
                 phone.Host.Invoke(() => CrossConnectivity.SetConnected(true));
             }
-            phone.WaitFor(() => Demo(phone).Buildings.First(b => b.MasterID == 201).LayerData.First().TextValue == "1980", "the year on the server");
+            phone.WaitFor(() => phone.Demo.Buildings.First(b => b.MasterID == 201).LayerData.First().TextValue == "1980", "the year on the server");
         });
 
         [Fact]
         public void ARoomEditSavedOfflineIsSentWhenOnline() => Phone.Run(phone =>
         {
-            OpenFloor(phone);
+            phone.OpenFloorPlan();
             TapRoom(phone, 7, 5, "0.01 (Reception)");
             phone.Screen.Tap("0.01 (Reception)");
             phone.WaitFor(() => phone.Screen.Page is RoomReportPage && phone.Screen.Shows("Daily"), "the room");
@@ -285,13 +252,13 @@ namespace CalbedexFM.Tests
                 phone.WaitFor(() => phone.Screen.Page is EditRoomPage, "the edit form");
                 phone.Screen.Tap("Save");
                 phone.WaitFor(() => phone.Screen.Page is RoomReportPage, "the room");
-                Assert.Equal(951, Demo(phone).Rooms.First(r => r.MasterID == 501).LayerData.First().SelectedValueMasterID);
+                Assert.Equal(951, phone.Demo.Rooms.First(r => r.MasterID == 501).LayerData.First().SelectedValueMasterID);
             }
             finally
             {
                 phone.Host.Invoke(() => CrossConnectivity.SetConnected(true));
             }
-            phone.WaitFor(() => Demo(phone).Rooms.First(r => r.MasterID == 501).LayerData.First().SelectedValueMasterID == 952, "the cleaning on the server");
+            phone.WaitFor(() => phone.Demo.Rooms.First(r => r.MasterID == 501).LayerData.First().SelectedValueMasterID == 952, "the cleaning on the server");
         });
 
         [Fact]
@@ -312,8 +279,8 @@ namespace CalbedexFM.Tests
         {
             string picture = System.IO.Path.Combine(phone.DataDir, "photo.gif");
             System.IO.File.WriteAllBytes(picture, new byte[] { (byte)'G', (byte)'I', (byte)'F', (byte)'8', (byte)'9', (byte)'a', 64, 0, 48, 0, 0, 0, 0 });
-            OpenBuilding(phone);
-            Touch(phone, "ImageContainer");
+            phone.OpenBuilding();
+            phone.Touch("ImageContainer");
             phone.Screen.Answer("Add new image");
             phone.WaitFor("Choose photo");
             phone.Screen.Tap("Choose photo");
@@ -321,7 +288,7 @@ namespace CalbedexFM.Tests
             phone.Host.ReturnFromStartedActivity(Result.Ok, new Intent().SetData(Android.Net.Uri.FromFile(new Java.IO.File(picture))));
             phone.WaitFor(() => phone.Screen.Page is DisplayImagePage, "the photo to approve");
             phone.Screen.Tap("Save");
-            phone.WaitFor(() => Demo(phone).Photos.Count(p => p.ObjectMasterID == 201) == 3, "the photo on the server");
+            phone.WaitFor(() => phone.Demo.Photos.Count(p => p.ObjectMasterID == 201) == 3, "the photo on the server");
         });
     }
 }

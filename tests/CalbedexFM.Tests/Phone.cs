@@ -8,7 +8,10 @@ using System.Runtime.Loader;
 using Android.Content;
 using Android.Host;
 using Common.Droid.Controls;
+using FMApp.Common.Views;
 using FMServer;
+using MR.Gestures;
+using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
 
@@ -30,6 +33,9 @@ namespace CalbedexFM.Tests
         public string DataDir { get; } = Directory.CreateTempSubdirectory("calbedexfm-tests-").FullName;
         public AndroidHost Host { get; private set; }
         public Screen Screen { get; private set; }
+
+        /// <summary>What the server holds of the demo customer (4711).</summary>
+        public Customer Demo => Server.Store.FindCustomer("4711");
 
         Phone()
         {
@@ -87,6 +93,38 @@ namespace CalbedexFM.Tests
             Screen.Tap("ButtonLogin");
             WaitFor(() => Screen.Pages.FirstOrDefault() is FMApp.Common.Views.ModulesTabbedPage, "the module tabs");
         }
+
+        /// <summary>Logs in and opens the building's page from the locations tab's list.</summary>
+        public void OpenBuilding(string name = "Main Building")
+        {
+            LogIn();
+            Screen.Tap("Locations");
+            Screen.Tap("View as list");
+            WaitFor(name);
+            Screen.Tap(name);
+            WaitFor("Ground floor");
+        }
+
+        /// <summary>Opens the building's floor plan, once it counts its registrations.</summary>
+        public void OpenFloorPlan(string building = "Main Building", string floor = "Ground floor")
+        {
+            OpenBuilding(building);
+            Screen.Tap(floor);
+            WaitFor(() => Screen.Page is DrawingPage && Screen.Title == floor && Screen.Texts.Any(t => t.EndsWith(" results")), "the floor plan");
+        }
+
+        /// <summary>Taps the element found by the key (or by its name on the page), or the gesture control around it.</summary>
+        public void Touch(string key) => Host.Invoke(() =>
+        {
+            Element found = Screen.Find(key) ?? Screen.Page.FindByName<Element>(key);
+            for (Element e = found; e != null && !(e is Page); e = e.Parent)
+                if (e is IGestureAwareControl control)
+                {
+                    control.SendTap(default);
+                    return;
+                }
+            Screen.Tap(found);
+        });
 
         /// <summary>Waits until the screen shows the text (page title, a text, tab, toolbar item or dialog); fails with what it shows.</summary>
         public void WaitFor(string text) => WaitFor(() => Screen.Shows(text), $"\"{text}\"");

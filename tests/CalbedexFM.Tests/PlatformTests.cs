@@ -17,27 +17,10 @@ namespace CalbedexFM.Tests
     {
         const string DeniedPermissions = "ANDROID_DENIED_PERMISSIONS";
 
-        static void OpenBuilding(Phone phone, string building)
-        {
-            phone.LogIn();
-            phone.Screen.Tap("Locations");
-            phone.Screen.Tap("View as list");
-            phone.WaitFor(building);
-            phone.Screen.Tap(building);
-        }
-
-        static void OpenGroundFloorPlan(Phone phone, string building)
-        {
-            OpenBuilding(phone, building);
-            phone.WaitFor("Ground floor");
-            phone.Screen.Tap("Ground floor");
-            phone.WaitFor(() => phone.Screen.Page is DrawingPage, "the floor plan");
-        }
-
         /// <summary>Opens the Main Building's ground-floor plan and its 3D view, downloading the model.</summary>
         static void Open3D(Phone phone)
         {
-            OpenGroundFloorPlan(phone, "Main Building");
+            phone.OpenFloorPlan("Main Building");
             phone.WaitFor(() => phone.Screen.Find("Button3D") != null, "the 3D button");
             phone.Screen.Answer("Download");
             phone.Screen.Tap("Button3D");
@@ -76,7 +59,7 @@ namespace CalbedexFM.Tests
         [Fact]
         public void DecliningTheModelDownloadClosesThe3DView() => Phone.Run(phone =>
         {
-            OpenGroundFloorPlan(phone, "Main Building");
+            phone.OpenFloorPlan("Main Building");
             phone.WaitFor(() => phone.Screen.Find("Button3D") != null, "the 3D button");
             phone.Screen.Tap("Button3D");
             phone.WaitFor("Large amounts of data will be downloaded, and it is recommended to use Wi-Fi during the data transfer.");
@@ -88,7 +71,7 @@ namespace CalbedexFM.Tests
         [Fact]
         public void AModelDownloadThatFailsSaysSoAndCloses3D() => Phone.Run(phone =>
         {
-            OpenGroundFloorPlan(phone, "Main Building");
+            phone.OpenFloorPlan("Main Building");
             phone.WaitFor(() => phone.Screen.Find("Button3D") != null, "the 3D button");
             phone.Server.Stop();
             phone.Screen.Answer("Download");
@@ -101,7 +84,7 @@ namespace CalbedexFM.Tests
         [Fact]
         public void AFloorPlanOfABuildingWithoutAModelOffersNo3D() => Phone.Run(phone =>
         {
-            OpenGroundFloorPlan(phone, "Workshop");
+            phone.OpenFloorPlan("Workshop");
             Assert.False(phone.Screen.WaitFor(() => phone.Screen.Find("Button3D") != null, TimeSpan.FromSeconds(3)));
         });
 
@@ -132,7 +115,7 @@ namespace CalbedexFM.Tests
             phone.WaitFor("New work order");
             phone.Screen.Type("Work order title", "Clean the filters");
             phone.Screen.Tap("Save");
-            phone.WaitFor(() => phone.Server.Store.Customers[0].WorkOrders.Any(w => w.Name == "Clean the filters" && w.RelatedBuildingPartMasterID == 601 && w.RelatedRoomMasterID == 503),
+            phone.WaitFor(() => phone.Demo.WorkOrders.Any(w => w.Name == "Clean the filters" && w.RelatedBuildingPartMasterID == 601 && w.RelatedRoomMasterID == 503),
                 "the work order on the air handling unit on the server");
         });
 
@@ -159,7 +142,7 @@ namespace CalbedexFM.Tests
         {
             string picture = Path.Combine(phone.DataDir, "gallery.gif");
             File.WriteAllBytes(picture, new byte[] { (byte)'G', (byte)'I', (byte)'F', (byte)'8', (byte)'9', (byte)'a', 64, 0, 48, 0, 0, 0, 0 });
-            OpenBuilding(phone, "Workshop");
+            phone.OpenBuilding("Workshop");
             phone.WaitFor("Take photo");
             phone.Host.Invoke(() => MR.Gestures.GestureHost.SendTap((MR.Gestures.IGestureAwareControl)phone.Screen.Find("Take photo").Parent, new Point()));
             phone.WaitFor("Choose photo");
@@ -168,7 +151,7 @@ namespace CalbedexFM.Tests
             phone.Host.ReturnFromStartedActivity(Result.Ok, new Intent().SetData(Android.Net.Uri.FromFile(new Java.IO.File(picture))));
             phone.WaitFor("Save");
             phone.Screen.Tap("Save");
-            phone.WaitFor(() => phone.Server.Store.Customers[0].Buildings.Single(b => b.Name == "Workshop").FavoritePhotoMasterID > 0, "the building's photo on the server");
+            phone.WaitFor(() => phone.Demo.Buildings.Single(b => b.Name == "Workshop").FavoritePhotoMasterID > 0, "the building's photo on the server");
         });
     }
 }

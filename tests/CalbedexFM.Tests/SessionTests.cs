@@ -39,7 +39,7 @@ namespace CalbedexFM.Tests
             phone.Host.NewIntent(new Intent(Intent.ActionView, Android.Net.Uri.Parse(link)));
 
         static string DescriptionOnServer(Phone phone, int workOrder) =>
-            phone.Server.Store.Customers.First(c => c.Id == "4711").WorkOrders.First(w => w.MasterID == workOrder).Description;
+            phone.Demo.WorkOrders.First(w => w.MasterID == workOrder).Description;
 
         [Fact]
         public void LoggingInOnTheCustomersRealmOpensTheModuleTabs() => Phone.Run(phone =>
@@ -132,7 +132,7 @@ namespace CalbedexFM.Tests
             });
             phone.Screen.Answer("OK");
             phone.WaitFor("Outbox files successfully sent to Calbedex server!");
-            Assert.Contains(phone.Server.Store.Customers.First(c => c.Id == "4711").Files, f => f.Kind == "backup" && f.Name == "Outbox.db3" && f.UserMasterID == 1);
+            Assert.Contains(phone.Demo.Files, f => f.Kind == "backup" && f.Name == "Outbox.db3" && f.UserMasterID == 1);
         });
 
         [Fact]

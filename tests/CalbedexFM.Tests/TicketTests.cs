@@ -12,8 +12,6 @@ namespace CalbedexFM.Tests
     /// <summary>Jobs 15-20: QR check-in/out, PDF report, tickets, helpdesk requests, the outbox, offline use.</summary>
     public class TicketTests
     {
-        static FMServer.Customer Demo(Phone phone) => phone.Server.Store.FindCustomer("4711");
-
         static string RoomCode(int room, int building) => $"v2||4711||{(int)CalbedexFmObjectTypeEnum.Room}||{room}||{building}||Office||1.01";
 
         /// <summary>Opens the work-orders folder and the item in it whose text is given.</summary>
@@ -34,7 +32,7 @@ namespace CalbedexFM.Tests
             phone.Screen.Tap(action);
         }
 
-        static FMServer.WorkOrder WorkOrder(Phone phone, int id) => Demo(phone).WorkOrders.Single(w => w.MasterID == id);
+        static FMServer.WorkOrder WorkOrder(Phone phone, int id) => phone.Demo.WorkOrders.Single(w => w.MasterID == id);
 
         /// <summary>Starts the requested work order WO-707 from its report and goes back to the work-orders page.</summary>
         static void StartWorkOrder707(Phone phone)
@@ -117,7 +115,7 @@ namespace CalbedexFM.Tests
             phone.WaitFor("Download report");
             phone.Screen.Answer("For internal");
             phone.WaitFor(() => phone.Screen.Page is PDFViewerPage, "the PDF viewer");
-            Assert.Contains(Demo(phone).Files, f => f.Kind == "report" && f.Name == "WO-701 Replace filters in AHU-01.pdf");
+            Assert.Contains(phone.Demo.Files, f => f.Kind == "report" && f.Name == "WO-701 Replace filters in AHU-01.pdf");
         });
 
         [Fact]
@@ -129,7 +127,7 @@ namespace CalbedexFM.Tests
             phone.WaitFor("The classroom smells stuffy after lunch.");
             phone.Screen.Type("The classroom smells stuffy after lunch.", "Stuffy all day.");
             phone.Screen.Tap("Save");
-            phone.WaitFor(() => Demo(phone).Tickets.Single(t => t.MasterID == 754).Description == "Stuffy all day.", "the change on the server");
+            phone.WaitFor(() => phone.Demo.Tickets.Single(t => t.MasterID == 754).Description == "Stuffy all day.", "the change on the server");
         });
 
         [Fact]
@@ -140,14 +138,14 @@ namespace CalbedexFM.Tests
             Reply(phone, "Delete ticket");
             phone.WaitFor("Action executed");
             phone.Screen.Answer("OK");
-            phone.WaitFor(() => Demo(phone).Tickets.All(t => t.MasterID != 754), "the ticket gone from the server");
+            phone.WaitFor(() => phone.Demo.Tickets.All(t => t.MasterID != 754), "the ticket gone from the server");
         });
 
         [Fact]
         public void RegisteringAHelpdeskRequestOnAScannedRoomMakesATicket() => Phone.Run(phone =>
         {
             RegisterHelpdeskOnOffice(phone, "Indoor climate", "The radiator is cold.");
-            phone.WaitFor(() => Demo(phone).Tickets.Any(t => t.Description == "The radiator is cold." && t.TopicMasterID == 771 && t.RelatedRoomMasterID == 504), "the ticket on the server");
+            phone.WaitFor(() => phone.Demo.Tickets.Any(t => t.Description == "The radiator is cold." && t.TopicMasterID == 771 && t.RelatedRoomMasterID == 504), "the ticket on the server");
         });
 
         [Fact]
@@ -155,7 +153,7 @@ namespace CalbedexFM.Tests
         {
             RegisterHelpdeskOnOffice(phone, "Broken equipment", "The lamp flickers.");
             phone.WaitFor("A photo is required!");
-            Assert.DoesNotContain(Demo(phone).Tickets, t => t.Description == "The lamp flickers.");
+            Assert.DoesNotContain(phone.Demo.Tickets, t => t.Description == "The lamp flickers.");
         });
 
         [Fact]

@@ -37,9 +37,9 @@ namespace CalbedexFM.Tests
             phone.Screen.Tap(action);
         }
 
-        static WorkOrder Stored(Phone phone, int id) => phone.Server.Store.Customers[0].WorkOrders.FirstOrDefault(w => w.MasterID == id);
+        static WorkOrder Stored(Phone phone, int id) => phone.Demo.WorkOrders.FirstOrDefault(w => w.MasterID == id);
 
-        static WorkOrder StoredNamed(Phone phone, string name) => phone.Server.Store.Customers[0].WorkOrders.FirstOrDefault(w => w.Name == name);
+        static WorkOrder StoredNamed(Phone phone, string name) => phone.Demo.WorkOrders.FirstOrDefault(w => w.Name == name);
 
         [Fact]
         public void TheWorkOrdersTabShowsItsFoldersWithCountsAndBadge() => Phone.Run(phone =>
@@ -192,7 +192,7 @@ namespace CalbedexFM.Tests
             phone.Screen.Tap("Save");
             phone.WaitFor("Missing fields");
             Assert.EndsWith("Work order title", phone.Screen.Dialogs.Single().Message);
-            Assert.Equal(9, phone.Server.Store.Customers[0].WorkOrders.Count);
+            Assert.Equal(9, phone.Demo.WorkOrders.Count);
         });
 
         [Fact]
@@ -220,7 +220,7 @@ namespace CalbedexFM.Tests
         {
             phone.LogIn();
             OpenFolder(phone, "My new work orders", "Replace filters in AHU-01");
-            phone.Server.Store.Customers[0].WorkOrders.Remove(Stored(phone, 701));
+            phone.Demo.WorkOrders.Remove(Stored(phone, 701));
             phone.Screen.Tap("Replace filters in AHU-01");
             phone.WaitFor("The data could not be loaded");
             Assert.False(phone.Screen.Shows("History"));
