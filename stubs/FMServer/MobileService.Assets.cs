@@ -202,15 +202,16 @@ namespace FMServer
 			}
 			CheckPlacement(asset.RelatedBuildingMasterID, asset.RelatedRoomMasterID, 0);
 			c.Classification(asset.ClassificationMasterID);
-			if (stored == null)
-			{
+			// a new one is stored once it is filled in, so that a reader never sees it half written
+			var added = stored == null;
+			if (added)
 				stored = new AssetMobile { MasterID = c.NextId() };
-				c.Assets.Add(stored);
-			}
 			Copy(asset, stored, nameof(AssetMobile.MasterID), nameof(AssetMobile.Photos), nameof(AssetMobile.BuildingName), nameof(AssetMobile.RoomName),
 				nameof(AssetMobile.HelpdeskObject), nameof(AssetMobile.Product), nameof(AssetMobile.Action));
 			if (stored.Meter != null && stored.Meter.MasterID == 0)
 				stored.Meter.MasterID = c.NextId();
+			if (added)
+				c.Assets.Add(stored);
 			foreach (var photo in asset.Photos ?? new List<MobilePhoto>())
 				AddPhoto(CalbedexFmObjectTypeEnum.BP_BuildingPart, stored.MasterID, photo.Data);
 			return true;
@@ -237,12 +238,12 @@ namespace FMServer
 				return true;
 			}
 			CheckPlacement(imageRegistration.RelatedBuildingMasterID ?? 0, imageRegistration.RelatedRoomMasterID, 0);
-			if (stored == null)
-			{
+			var added = stored == null;
+			if (added)
 				stored = new ImageRegistrationMobile { MasterID = c.NextId() };
-				c.ImageRegistrations.Add(stored);
-			}
 			Copy(imageRegistration, stored, nameof(ImageRegistrationMobile.MasterID));
+			if (added)
+				c.ImageRegistrations.Add(stored);
 			return true;
 		}
 		#endregion

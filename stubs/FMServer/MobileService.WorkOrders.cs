@@ -279,9 +279,9 @@ namespace FMServer
 			{
 				stored = new WorkOrder { MasterID = c.NextId(), Created = DateTime.UtcNow, Status = workOrder.Status != 0 ? workOrder.Status : WorkOrderStatusEnum.New };
 				stored.Number = "WO-" + stored.MasterID;
-				c.WorkOrders.Add(stored);
 				Copy(workOrder, stored, nameof(WorkOrderMobile.MasterID), nameof(WorkOrderMobile.Status), nameof(WorkOrderMobile.Photos));
 				stored.Log.Add(Entry("Created by", null, workOrder.Photos));
+				c.WorkOrders.Add(stored);
 				workOrder.Photos = null;
 			}
 			else

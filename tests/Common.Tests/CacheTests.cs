@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using Common.Caching;
 using Xunit;
 
@@ -70,7 +71,7 @@ namespace Common.Tests
             cache.Update(true);
             Assert.Equal(1, cache.ServerCalls);
             Assert.Equal(new[] { "A.101", "A.102" }, cache.Rooms);
-            Assert.Equal(1, changes);
+            Assert.True(SpinWait.SpinUntil(() => changes == 1, 5000), "the listeners are told on the main thread");
 
             cache.ServerRooms.Add("A.103");
             cache.Update();

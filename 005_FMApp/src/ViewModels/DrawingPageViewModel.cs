@@ -378,11 +378,7 @@ namespace Common.ViewModels
                     .Where(x => x.ObjectType == type && (x.DrawingMasterID == DrawingMasterID || (floor > 0 && x.FloorMasterID == floor)))
                     .ToList();
 
-                var filterItemCache = UserCache.Instance.FilterItemCache;
-                filterItemCache.IdAndType = new IdAndType { MasterIDs = signPositions.Select(x => x.MasterID).ToList(), ObjectType = type, FilterType = FilterType.DrawingPageFilter };
-                // after the caller has the positions: the cache tells it has changed once their filter data is there
-                var none = !signPositions.Any();
-                Device.BeginInvokeOnMainThread(() => filterItemCache.Update(ignoreTimelimit: true, fireChanged: none));
+                FetchFilterItems(signPositions, type, FilterType.DrawingPageFilter);
             }
             catch (Exception e)
             {
@@ -393,6 +389,25 @@ namespace Common.ViewModels
                 IsLoadingRegistrations = false;
             }
             return signPositions;
+        }
+
+        /// <summary>
+        /// Fetches the filter data of the registrations; the cache tells it has changed once the data is there, after the caller has
+        /// the positions. The cache is shared by the pages in the stack, so the data it holds stays while it is fetched again for the
+        /// same registrations, or when there are none to fetch: a page that fetches at the same time (the page appearing while a
+        /// filter is applied, the locations page under a floor plan) never finds it emptied.
+        /// </summary>
+        internal static void FetchFilterItems(List<SignPosition> positions, CalbedexFmObjectTypeEnum type, FilterType filterType)
+        {
+            var filterItemCache = UserCache.Instance.FilterItemCache;
+            var ids = positions.Select(x => x.MasterID).ToList();
+            var held = filterItemCache.IdAndType;
+            if (ids.Any() && (held?.MasterIDs == null || held.ObjectType != type || held.FilterType != filterType || !held.MasterIDs.SequenceEqual(ids)))
+            {
+                filterItemCache.IdAndType = new IdAndType { MasterIDs = ids, ObjectType = type, FilterType = filterType };
+            }
+            var none = !positions.Any();
+            Device.BeginInvokeOnMainThread(() => filterItemCache.Update(ignoreTimelimit: true, fireChanged: none));
         }
 
         /// <summary>The registrations shown near a tapped canvas point, as the page's callout lists them.</summary>

@@ -128,11 +128,7 @@ namespace FM.Common.ViewModels
                     .Where(x => x.ObjectType == type && x.DrawingMasterID <= 0 && x.FloorMasterID <= 0 && x.Latitude != 0 && x.Longitude != 0)
                     .ToList();
 
-                var filterItemCache = UserCache.Instance.FilterItemCache;
-                filterItemCache.IdAndType = new IdAndType { MasterIDs = signPositions.Select(x => x.MasterID).ToList(), ObjectType = type, FilterType = FilterType.LocationPageFilter };
-                // after the caller has the positions: the cache tells it has changed once their filter data is there
-                var none = !signPositions.Any();
-                Device.BeginInvokeOnMainThread(() => filterItemCache.Update(ignoreTimelimit: true, fireChanged: none));
+                DrawingPageViewModel.FetchFilterItems(signPositions, type, FilterType.LocationPageFilter);
             }
             catch (Exception e)
             {
