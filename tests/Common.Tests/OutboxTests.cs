@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Common.DependencyServices;
 using Common.Caching.Synchronization;
 using Plugin.Connectivity;
@@ -61,9 +62,9 @@ namespace Common.Tests
                 outbox.AddAction(new NoteAction { Data = note, ObjectID = 7 });
             }
             outbox.Fire();
+            Assert.True(SpinWait.SpinUntil(() => noInternet, 5000), "told on the main thread");
             outbox.NoInternet -= onNoInternet;
 
-            Assert.True(noInternet);
             Assert.Empty(NoteAction.Sent);
             Assert.True(outbox.ContainsAction(7));
             using (var database = new SQLiteConnection(Path.Combine(DependencyServiceFactory.FileSystem.RootFolderPath, "Outbox.db3")))
@@ -107,9 +108,9 @@ namespace Common.Tests
             outbox.AddAction(new NoteAction { Data = "waiting" });
 
             outbox.Fire();
+            Assert.True(SpinWait.SpinUntil(() => noInternet, 5000), "told on the main thread");
             outbox.NoInternet -= onNoInternet;
 
-            Assert.True(noInternet);
             Assert.Null(outbox.GetAllActions().Single().ErrorMessage);
             NoteAction.Server = note => null;
             outbox.Fire();

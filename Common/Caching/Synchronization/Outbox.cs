@@ -5,6 +5,7 @@ using Newtonsoft.Json;
 using Plugin.Connectivity;
 using RalsaRo.RPC;
 using Common.Utilities;
+using Xamarin.Forms;
 
 namespace Common.Caching.Synchronization
 {
@@ -56,7 +57,7 @@ namespace Common.Caching.Synchronization
             {
                 actions.Add(new KeyValuePair<int, T>(entry.ID, action));
             }
-            Changed?.Invoke(this, action);
+            Raise(() => Changed?.Invoke(this, action));
         }
 
         public List<T> GetAllActions()
@@ -97,19 +98,20 @@ namespace Common.Caching.Synchronization
         /// <param name="retryFailed">Also send again an action the server refused before.</param>
         public void Fire(bool retryFailed = false)
         {
+            // read before the send is claimed: a try that finds no connection never holds the claim while the connection returns
+            bool connected = CrossConnectivity.Current.IsConnected;
             lock (sync)
             {
                 if (sending || actions.Count == 0)
                 {
                     return;
                 }
-                sending = true;
+                sending = connected;
             }
 
-            if (!CrossConnectivity.Current.IsConnected)
+            if (!connected)
             {
-                StopSending();
-                NoInternet?.Invoke(this, EventArgs.Empty);
+                Raise(() => NoInternet?.Invoke(this, EventArgs.Empty));
                 return;
             }
             SendNext(retryFailed);
@@ -135,22 +137,28 @@ namespace Common.Caching.Synchronization
                 if (error == null)
                 {
                     Remove(next);
-                    Sent?.Invoke(this, action);
-                    Changed?.Invoke(this, action);
+                    Raise(() =>
+                    {
+                        Sent?.Invoke(this, action);
+                        Changed?.Invoke(this, action);
+                    });
                     SendNext(retryFailed);
                 }
                 else if (error is BaseClient.NetworkException)
                 {
                     StopSending();
-                    NoInternet?.Invoke(this, EventArgs.Empty);
+                    Raise(() => NoInternet?.Invoke(this, EventArgs.Empty));
                 }
                 else
                 {
                     action.ErrorMessage = error.Message;
                     Store(next);
                     StopSending();
-                    Failed?.Invoke(this, action);
-                    Changed?.Invoke(this, action);
+                    Raise(() =>
+                    {
+                        Failed?.Invoke(this, action);
+                        Changed?.Invoke(this, action);
+                    });
                 }
             };
 
@@ -161,6 +169,19 @@ namespace Common.Caching.Synchronization
             catch (Exception e)
             {
                 action.Completed?.Invoke(e);
+            }
+        }
+
+        /// <summary>Raises an event on the main thread, as its listeners change what the pages show; the server's answers arrive on another.</summary>
+        static void Raise(Action raise)
+        {
+            if (Device.IsInvokeRequired)
+            {
+                Device.BeginInvokeOnMainThread(raise);
+            }
+            else
+            {
+                raise();
             }
         }
 
