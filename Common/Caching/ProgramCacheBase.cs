@@ -1,7 +1,6 @@
 using System;
 using System.Xml.Linq;
 using Common.Utilities;
-using Xamarin.Forms;
 
 namespace Common.Caching
 {
@@ -141,17 +140,10 @@ namespace Common.Caching
             Failed?.Invoke(this, EventArgs.Empty);
         }
 
-        /// <summary>Tells the listeners on the main thread, as they change what the pages show; data loaded from the server arrives on another.</summary>
+        /// <summary>Tells the listeners on the main thread, as they change what the pages show.</summary>
         protected void DispatchCacheChanged()
         {
-            if (Device.IsInvokeRequired)
-            {
-                Device.BeginInvokeOnMainThread(() => CacheChanged?.Invoke(this, EventArgs.Empty));
-            }
-            else
-            {
-                CacheChanged?.Invoke(this, EventArgs.Empty);
-            }
+            CalbedexUtil.OnMainThread(() => CacheChanged?.Invoke(this, EventArgs.Empty));
         }
 
         protected void CreateTableLocked<T>()

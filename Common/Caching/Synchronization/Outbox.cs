@@ -5,7 +5,6 @@ using Newtonsoft.Json;
 using Plugin.Connectivity;
 using RalsaRo.RPC;
 using Common.Utilities;
-using Xamarin.Forms;
 
 namespace Common.Caching.Synchronization
 {
@@ -57,7 +56,7 @@ namespace Common.Caching.Synchronization
             {
                 actions.Add(new KeyValuePair<int, T>(entry.ID, action));
             }
-            Raise(() => Changed?.Invoke(this, action));
+            CalbedexUtil.OnMainThread(() => Changed?.Invoke(this, action));
         }
 
         public List<T> GetAllActions()
@@ -111,7 +110,7 @@ namespace Common.Caching.Synchronization
 
             if (!connected)
             {
-                Raise(() => NoInternet?.Invoke(this, EventArgs.Empty));
+                CalbedexUtil.OnMainThread(() => NoInternet?.Invoke(this, EventArgs.Empty));
                 return;
             }
             SendNext(retryFailed);
@@ -137,7 +136,7 @@ namespace Common.Caching.Synchronization
                 if (error == null)
                 {
                     Remove(next);
-                    Raise(() =>
+                    CalbedexUtil.OnMainThread(() =>
                     {
                         Sent?.Invoke(this, action);
                         Changed?.Invoke(this, action);
@@ -147,14 +146,14 @@ namespace Common.Caching.Synchronization
                 else if (error is BaseClient.NetworkException)
                 {
                     StopSending();
-                    Raise(() => NoInternet?.Invoke(this, EventArgs.Empty));
+                    CalbedexUtil.OnMainThread(() => NoInternet?.Invoke(this, EventArgs.Empty));
                 }
                 else
                 {
                     action.ErrorMessage = error.Message;
                     Store(next);
                     StopSending();
-                    Raise(() =>
+                    CalbedexUtil.OnMainThread(() =>
                     {
                         Failed?.Invoke(this, action);
                         Changed?.Invoke(this, action);
@@ -169,19 +168,6 @@ namespace Common.Caching.Synchronization
             catch (Exception e)
             {
                 action.Completed?.Invoke(e);
-            }
-        }
-
-        /// <summary>Raises an event on the main thread, as its listeners change what the pages show; the server's answers arrive on another.</summary>
-        static void Raise(Action raise)
-        {
-            if (Device.IsInvokeRequired)
-            {
-                Device.BeginInvokeOnMainThread(raise);
-            }
-            else
-            {
-                raise();
             }
         }
 
