@@ -1,6 +1,7 @@
 using System;
 using System.Xml.Linq;
 using Common.Utilities;
+using Xamarin.Forms;
 
 namespace Common.Caching
 {
@@ -140,10 +141,17 @@ namespace Common.Caching
             Failed?.Invoke(this, EventArgs.Empty);
         }
 
-        /// <summary>Tells the listeners on the main thread, as they change what the pages show.</summary>
+        /// <summary>Tells the listeners on the main thread, as they change what the pages show; data loaded from the server arrives on another.</summary>
         protected void DispatchCacheChanged()
         {
-            CalbedexUtil.OnMainThread(() => CacheChanged?.Invoke(this, EventArgs.Empty));
+            if (Device.IsInvokeRequired)
+            {
+                Device.BeginInvokeOnMainThread(() => CacheChanged?.Invoke(this, EventArgs.Empty));
+            }
+            else
+            {
+                CacheChanged?.Invoke(this, EventArgs.Empty);
+            }
         }
 
         protected void CreateTableLocked<T>()

@@ -83,22 +83,6 @@ namespace Common.Utilities
             }
         }
 
-        /// <summary>
-        /// Runs the action on the main thread: at once when called there, else posted to it. Events that change what the pages show
-        /// go through it, as the server's answers arrive on another thread.
-        /// </summary>
-        internal static void OnMainThread(Action action)
-        {
-            if (Device.IsInvokeRequired)
-            {
-                Device.BeginInvokeOnMainThread(action);
-            }
-            else
-            {
-                action();
-            }
-        }
-
         /// <summary>The status text for data that could not be loaded.</summary>
         public static string GetErrorText()
         {

@@ -31,26 +31,6 @@ namespace CalbedexFM.Tests
             phone.WaitFor(callout);
         }
 
-        /// <summary>Opens the reception's room page from the floor plan and taps Edit.</summary>
-        static void EditReception(Phone phone)
-        {
-            phone.OpenFloorPlan();
-            TapRoom(phone, 7, 5, "0.01 (Reception)");
-            phone.Screen.Tap("0.01 (Reception)");
-            phone.WaitFor(() => phone.Screen.Page is RoomReportPage && phone.Screen.Shows("Daily"), "the room");
-            phone.Screen.Tap("Edit");
-        }
-
-        /// <summary>Changes the room's cleaning from daily to weekly in the edit form and saves.</summary>
-        static void SaveWeeklyCleaning(Phone phone)
-        {
-            phone.Screen.Tap("Daily");
-            phone.WaitFor("Weekly");
-            phone.Screen.Tap("Weekly");
-            phone.WaitFor(() => phone.Screen.Page is EditRoomPage, "the edit form");
-            phone.Screen.Tap("Save");
-        }
-
         /// <summary>Opens the locations tab with the device at the main building and taps the building on the map.</summary>
         static void SelectOnMap(Phone phone)
         {
@@ -153,9 +133,17 @@ namespace CalbedexFM.Tests
         [Fact]
         public void EditingARoomSavesItsInformation() => Phone.Run(phone =>
         {
-            EditReception(phone);
+            phone.OpenFloorPlan();
+            TapRoom(phone, 7, 5, "0.01 (Reception)");
+            phone.Screen.Tap("0.01 (Reception)");
+            phone.WaitFor(() => phone.Screen.Page is RoomReportPage && phone.Screen.Shows("Daily"), "the room");
+            phone.Screen.Tap("Edit");
             phone.WaitFor("Cleaning");
-            SaveWeeklyCleaning(phone);
+            phone.Screen.Tap("Daily");
+            phone.WaitFor("Weekly");
+            phone.Screen.Tap("Weekly");
+            phone.WaitFor(() => phone.Screen.Page is EditRoomPage, "the edit form");
+            phone.Screen.Tap("Save");
             phone.WaitFor(() => phone.Demo.Rooms.First(r => r.MasterID == 501).LayerData.First().SelectedValueMasterID == 952, "the cleaning on the server");
         });
 
@@ -249,12 +237,20 @@ namespace CalbedexFM.Tests
         [Fact]
         public void ARoomEditSavedOfflineIsSentWhenOnline() => Phone.Run(phone =>
         {
-            EditReception(phone);
+            phone.OpenFloorPlan();
+            TapRoom(phone, 7, 5, "0.01 (Reception)");
+            phone.Screen.Tap("0.01 (Reception)");
+            phone.WaitFor(() => phone.Screen.Page is RoomReportPage && phone.Screen.Shows("Daily"), "the room");
+            phone.Screen.Tap("Edit");
             phone.WaitFor("Daily");
             CrossConnectivity.SetConnected(false);
             try
             {
-                SaveWeeklyCleaning(phone);
+                phone.Screen.Tap("Daily");
+                phone.WaitFor("Weekly");
+                phone.Screen.Tap("Weekly");
+                phone.WaitFor(() => phone.Screen.Page is EditRoomPage, "the edit form");
+                phone.Screen.Tap("Save");
                 phone.WaitFor(() => phone.Screen.Page is RoomReportPage, "the room");
                 Assert.Equal(951, phone.Demo.Rooms.First(r => r.MasterID == 501).LayerData.First().SelectedValueMasterID);
             }

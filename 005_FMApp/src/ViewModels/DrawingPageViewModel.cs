@@ -401,12 +401,12 @@ namespace Common.ViewModels
         {
             var filterItemCache = UserCache.Instance.FilterItemCache;
             var ids = positions.Select(x => x.MasterID).ToList();
-            var none = !ids.Any();
             var held = filterItemCache.IdAndType;
-            if (!none && (held?.MasterIDs == null || held.ObjectType != type || held.FilterType != filterType || !held.MasterIDs.SequenceEqual(ids)))
+            if (ids.Any() && (held?.MasterIDs == null || held.ObjectType != type || held.FilterType != filterType || !held.MasterIDs.SequenceEqual(ids)))
             {
                 filterItemCache.IdAndType = new IdAndType { MasterIDs = ids, ObjectType = type, FilterType = filterType };
             }
+            var none = !positions.Any();
             Device.BeginInvokeOnMainThread(() => filterItemCache.Update(ignoreTimelimit: true, fireChanged: none));
         }
 

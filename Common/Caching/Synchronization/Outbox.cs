@@ -5,6 +5,7 @@ using Newtonsoft.Json;
 using Plugin.Connectivity;
 using RalsaRo.RPC;
 using Common.Utilities;
+using Xamarin.Forms;
 
 namespace Common.Caching.Synchronization
 {
@@ -56,7 +57,7 @@ namespace Common.Caching.Synchronization
             {
                 actions.Add(new KeyValuePair<int, T>(entry.ID, action));
             }
-            CalbedexUtil.OnMainThread(() => Changed?.Invoke(this, action));
+            Raise(() => Changed?.Invoke(this, action));
         }
 
         public List<T> GetAllActions()
@@ -110,7 +111,7 @@ namespace Common.Caching.Synchronization
 
             if (!connected)
             {
-                CalbedexUtil.OnMainThread(() => NoInternet?.Invoke(this, EventArgs.Empty));
+                Raise(() => NoInternet?.Invoke(this, EventArgs.Empty));
                 return;
             }
             SendNext(retryFailed);
@@ -136,7 +137,7 @@ namespace Common.Caching.Synchronization
                 if (error == null)
                 {
                     Remove(next);
-                    CalbedexUtil.OnMainThread(() =>
+                    Raise(() =>
                     {
                         Sent?.Invoke(this, action);
                         Changed?.Invoke(this, action);
@@ -146,14 +147,14 @@ namespace Common.Caching.Synchronization
                 else if (error is BaseClient.NetworkException)
                 {
                     StopSending();
-                    CalbedexUtil.OnMainThread(() => NoInternet?.Invoke(this, EventArgs.Empty));
+                    Raise(() => NoInternet?.Invoke(this, EventArgs.Empty));
                 }
                 else
                 {
                     action.ErrorMessage = error.Message;
                     Store(next);
                     StopSending();
-                    CalbedexUtil.OnMainThread(() =>
+                    Raise(() =>
                     {
                         Failed?.Invoke(this, action);
                         Changed?.Invoke(this, action);
@@ -168,6 +169,19 @@ namespace Common.Caching.Synchronization
             catch (Exception e)
             {
                 action.Completed?.Invoke(e);
+            }
+        }
+
+        /// <summary>Raises an event on the main thread, as its listeners change what the pages show; the server's answers arrive on another.</summary>
+        static void Raise(Action raise)
+        {
+            if (Device.IsInvokeRequired)
+            {
+                Device.BeginInvokeOnMainThread(raise);
+            }
+            else
+            {
+                raise();
             }
         }
 
