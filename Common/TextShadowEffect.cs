@@ -2,9 +2,6 @@ using Xamarin.Forms;
 
 namespace Common
 {
-    /// <summary>
-    /// A shadow behind a label's text, drawn by the platform's effect "Calbedex.TextShadowEffect".
-    /// </summary>
     public class TextShadowEffect : RoutingEffect
     {
         public TextShadowEffect() : base("Calbedex.TextShadowEffect")

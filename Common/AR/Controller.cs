@@ -4,20 +4,13 @@ using RalsaRo.Geometry3D;
 
 namespace Common.AR
 {
-    /// <summary>
-    /// The camera of the augmented reality view, moved by the phone. The AR session hands over the phone's pose in its own
-    /// space (<see cref="APITranslation"/>, <see cref="APIQuaternion"/>: metres, y up, the phone looking along -z when not
-    /// turned; the space starts where the phone was when the session started) and the camera's field of view.
-    /// <see cref="Phone2World"/> lays that space in the model: the first pose is where this camera stood then, looking along
-    /// its heading; the <see cref="MappingUpdater"/> corrects it.
-    /// </summary>
+    // The AR session's pose is in metres, y up, the phone looking along -z when not turned, from where the session started
     public class Controller : Camera
     {
         Double4x4? phone2World;
         Double3 apiTranslation;
         Double4 apiQuaternion = new Double4(0, 0, 0, 1);
 
-        /// <summary>The camera image's field of view (radians), which the view draws with.</summary>
         public double BaseVFOV
         {
             get => FieldOfViewY;
@@ -48,7 +41,6 @@ namespace Common.AR
             }
         }
 
-        /// <summary>From the AR session's space to the model's render space.</summary>
         public Double4x4 Phone2World()
         {
             if (phone2World == null)
@@ -60,7 +52,6 @@ namespace Common.AR
             return phone2World.Value;
         }
 
-        /// <summary>The camera as it is now, for work on data of this moment that ends later.</summary>
         public Controller Clone() => (Controller)MemberwiseClone();
 
         internal void MoveWorld(Double3 offset)

@@ -1,6 +1,5 @@
 namespace Common.AR
 {
-    /// <summary>How far the screen is turned from the device's natural orientation.</summary>
     public enum UIRotation
     {
         Rotation0,

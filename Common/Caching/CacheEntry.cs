@@ -3,9 +3,6 @@ using SQLite;
 
 namespace Common.Caching
 {
-    /// <summary>
-    /// A row of a cache table: the cached object is kept as JSON in <see cref="Serialized"/>; subclasses add the columns they query on.
-    /// </summary>
     public class CacheEntry<T>
     {
         static readonly JsonSerializerSettings SerializerSettings = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto };
@@ -55,9 +52,7 @@ namespace Common.Caching
             }
         }
 
-        /// <summary>
-        /// Call after changing <see cref="Data"/> in place, so the row is written with the changes.
-        /// </summary>
+        // Call after changing Data in place, so the row is written with the changes
         public void ResetSerialized()
         {
             Data = Data;

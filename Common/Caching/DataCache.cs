@@ -9,16 +9,12 @@ using Common.Utilities;
 
 namespace Common.Caching
 {
-    /// <summary>
-    /// Files downloaded from URLs, kept among the app's caches under a name made from the URL, for use offline.
-    /// </summary>
     public class DataCache
     {
         public static DataCache Instance { get; } = new DataCache();
 
         static readonly HttpClient Client = new HttpClient();
 
-        /// <summary>Where the file of the URL is, or would be, kept.</summary>
         public string GetLocalFilePath(string url)
         {
             var folder = Path.Combine(DependencyServiceFactory.FileSystem.CacheFolderPath, "DataCache");
@@ -36,7 +32,6 @@ namespace Common.Caching
             return File.Exists(GetLocalFilePath(url));
         }
 
-        /// <summary>Downloads the URL into the cache; null when it cannot be had.</summary>
         public async Task<DataCacheEntry> DownloadAndAddAsync(string url)
         {
             try

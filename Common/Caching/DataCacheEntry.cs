@@ -2,9 +2,6 @@ using System.IO;
 
 namespace Common.Caching
 {
-    /// <summary>
-    /// A downloaded file in the <see cref="DataCache"/>.
-    /// </summary>
     public class DataCacheEntry
     {
         public DataCacheEntry(string localPath)

@@ -3,9 +3,7 @@ using SQLite;
 
 namespace Common.Caching
 {
-    /// <summary>
-    /// A SQLite connection shared by several caches: every use locks the connection.
-    /// </summary>
+    // Shared by several caches: every use locks the connection
     public class ExtendedSQLiteConnection : SQLiteConnection
     {
         public ExtendedSQLiteConnection(string databasePath) : base(databasePath)

@@ -5,10 +5,6 @@ using Xamarin.Forms;
 
 namespace Common.Caching
 {
-    /// <summary>
-    /// A cache of server data kept in a local database: shows what it holds at once, loads from the server when its data
-    /// is older than the time limit (or when asked to), saves what it loaded and tells its listeners.
-    /// </summary>
     public abstract class ProgramCacheBase
     {
         static readonly TimeSpan TimeLimit = TimeSpan.FromMinutes(5);
@@ -18,13 +14,10 @@ namespace Common.Caching
 
         public ExtendedSQLiteConnection Database { get; }
 
-        /// <summary>The data changed: loaded from the database or the server.</summary>
         public event EventHandler CacheChanged;
 
-        /// <summary>Loading started, ended or failed.</summary>
         public event EventHandler StatusChanged;
 
-        /// <summary>Loading from the server failed.</summary>
         public event EventHandler Failed;
 
         protected ProgramCacheBase(ExtendedSQLiteConnection database)
@@ -53,12 +46,7 @@ namespace Common.Caching
 
         public virtual void Clear() { }
 
-        /// <summary>
-        /// Loads the saved data first when <paramref name="loadFromCache"/> is set, then loads from the server when the data
-        /// is older than the time limit or when <paramref name="ignoreTimelimit"/> (also named <paramref name="force"/> and
-        /// <paramref name="updateData"/> by some callers) is set. <paramref name="fireChanged"/> tells the listeners at once, unless
-        /// <paramref name="updateData"/> asks for the new data: then they hear of it once it is there.
-        /// </summary>
+        // force and updateData are what some callers name ignoreTimelimit
         public void Update(bool loadFromCache = false, bool ignoreTimelimit = false, bool force = false, bool fireChanged = false, bool updateData = false)
         {
             if (loadFromCache)
@@ -94,17 +82,11 @@ namespace Common.Caching
             }
         }
 
-        /// <summary>
-        /// Wakes the cache when it is shown again: loads from the server only when its data is older than the time limit.
-        /// </summary>
         public void Poke(bool loadFromCache = false)
         {
             Update(loadFromCache);
         }
 
-        /// <summary>
-        /// Forgets when the data was loaded, after the key of what is cached changed: the next update loads from the server.
-        /// </summary>
         public void Reset()
         {
             lastUpdate = null;
@@ -141,7 +123,7 @@ namespace Common.Caching
             Failed?.Invoke(this, EventArgs.Empty);
         }
 
-        /// <summary>Tells the listeners on the main thread, as they change what the pages show; data loaded from the server arrives on another.</summary>
+        // Listeners change what the pages show; data loaded from the server arrives on another thread
         protected void DispatchCacheChanged()
         {
             if (Device.IsInvokeRequired)

@@ -6,7 +6,6 @@ using Xamarin.Forms;
 
 namespace Common.Controls
 {
-    /// <summary>A popup sheet of actions at the bottom of the screen; tapping an action closes the sheet and runs the action.</summary>
     public class BottomSheet : PopupPage
     {
         public BottomSheet(List<BottomSheetButton> buttons)

@@ -3,7 +3,6 @@ using Xamarin.Forms;
 
 namespace Common.Controls
 {
-    /// <summary>An action of a <see cref="BottomSheet"/>.</summary>
     public class BottomSheetButton
     {
         public string Text { get; set; }
@@ -12,7 +11,6 @@ namespace Common.Controls
 
         public Color TintColor { get; set; } = Color.Default;
 
-        /// <summary>Secondary actions are listed after the others.</summary>
         public bool IsSecondary { get; set; }
 
         public ICommand ButtonCommand { get; set; }

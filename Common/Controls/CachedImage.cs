@@ -3,10 +3,6 @@ using Xamarin.Forms;
 
 namespace Common.Controls
 {
-    /// <summary>
-    /// An image loaded from a URL and kept in the image cache. Images sharing a <see cref="DisposeTag"/> are released
-    /// together by <see cref="DisposeImagesWithTag"/> (their platform views listen for the tag).
-    /// </summary>
     public class CachedImage : FFImageLoading.Forms.CachedImage
     {
         public static readonly BindableProperty SourceUrlProperty = BindableProperty.Create(nameof(SourceUrl), typeof(string), typeof(CachedImage), null,

@@ -4,7 +4,6 @@ using Common.Models;
 
 namespace Common.Controls
 {
-    /// <summary>The camera's live picture: <see cref="TakePhoto"/> asks the platform view for a photo, which comes back through <see cref="OnPhotoSaved"/>.</summary>
     public class CameraPreview : View
     {
         public event EventHandler FlashOnOffHandler;

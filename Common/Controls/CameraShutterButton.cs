@@ -3,7 +3,6 @@ using Xamarin.Forms;
 
 namespace Common.Controls
 {
-    /// <summary>The camera's shutter button; the platform view runs <see cref="Command"/> when it is pressed.</summary>
     public class CameraShutterButton : View
     {
         public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(CameraShutterButton), null);

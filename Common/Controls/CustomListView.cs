@@ -3,7 +3,6 @@ using Xamarin.Forms;
 
 namespace Common.Controls
 {
-    /// <summary>A list view that can be told to scroll to a row by its index.</summary>
     public class CustomListView : ListView
     {
         public event EventHandler<int> ScrollToRowEvent;

@@ -6,11 +6,6 @@ using Xamarin.Forms;
 
 namespace Common.Controls
 {
-    /// <summary>
-    /// The callout of a spot tapped on a floor plan, map or model: a title (tapping it or its icon shows information),
-    /// a subtitle, the objects at the spot, secondary buttons and a primary button. <see cref="ComputeSize"/> places it by
-    /// the spot within the view, below it when the spot is in the view's upper half, otherwise above it.
-    /// </summary>
     public class DrawingCallout : ContentView
     {
         const int ItemHeight = 44, HeaderHeight = 60, ControlsHeight = 50, MaxWidth = 400, SpotOffset = 20;
@@ -49,7 +44,6 @@ namespace Common.Controls
 
         public event EventHandler<DrawingCalloutItem> ItemSelected;
 
-        /// <summary>The title shows a waiting text until it is set.</summary>
         public bool UsePhantomLabel { get; set; }
 
         public string TitleText
@@ -142,8 +136,6 @@ namespace Common.Controls
             buttons.Children.Add(new ImageButton { Source = button.Image, AutomationId = button.AutomationID, Command = new Command(() => button.Click?.Invoke()) });
         }
 
-        /// <summary>Sizes the callout for its items and places it by the spot (x, y) in a view of the given size; without a
-        /// spot it keeps the last one.</summary>
         public void ComputeSize(int width, int height, int? x, int? y = null, bool hasControls = false)
         {
             if (x != null && y != null)

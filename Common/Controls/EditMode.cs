@@ -1,6 +1,5 @@
 namespace Common.Controls
 {
-    /// <summary>What a touch on an <see cref="EditableImage"/> draws.</summary>
     public enum EditMode
     {
         Redact,

@@ -4,10 +4,6 @@ using Common.Models;
 
 namespace Common.Controls
 {
-    /// <summary>
-    /// A photo the user draws shapes on (the platform view does the drawing). The page asks for a save or a shape
-    /// deletion through the request events; the platform view answers with <see cref="OnPhotosSaved"/> and <see cref="OnPhotoEdited"/>.
-    /// </summary>
     public class EditableImage : View
     {
         public static readonly BindableProperty PhotoProperty = BindableProperty.Create(nameof(Photo), typeof(PhotoFile), typeof(EditableImage), null);

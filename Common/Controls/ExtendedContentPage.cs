@@ -6,15 +6,12 @@ namespace Common.Controls
 {
     public class ExtendedContentPage : ContentPage
     {
-        /// <summary>The page was popped off its <see cref="ExtendedNavigationPage"/>.</summary>
         public event EventHandler Popped;
 
-        /// <summary>Releases what the page holds (images, subscriptions) once it has left its navigation stack.</summary>
         public virtual void DisposePage()
         {
         }
 
-        /// <summary>Shows these toolbar items instead of the page's current ones.</summary>
         public void SetToolbarItems(IEnumerable<ToolbarItem> items)
         {
             ToolbarItems.Clear();

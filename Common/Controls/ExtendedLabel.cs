@@ -2,7 +2,6 @@ using Xamarin.Forms;
 
 namespace Common.Controls
 {
-    /// <summary>A label; reports show their links with it.</summary>
     public class ExtendedLabel : Label
     {
     }

@@ -2,7 +2,6 @@ using Xamarin.Forms;
 
 namespace Common.Controls
 {
-    /// <summary>A navigation page that tells the <see cref="ExtendedContentPage"/>s popped off it, which then dispose themselves.</summary>
     public class ExtendedNavigationPage : NavigationPage
     {
         public ExtendedNavigationPage(Page root) : base(root)

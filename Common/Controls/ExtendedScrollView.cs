@@ -2,7 +2,6 @@ using Xamarin.Forms;
 
 namespace Common.Controls
 {
-    /// <summary>A scroll view whose scrolling can be switched off.</summary>
     public class ExtendedScrollView : ScrollView
     {
         public static readonly BindableProperty ScrollingEnabledProperty = BindableProperty.Create(nameof(ScrollingEnabled), typeof(bool), typeof(ExtendedScrollView), true);

@@ -2,7 +2,6 @@ using Xamarin.Forms;
 
 namespace Common.Controls
 {
-    /// <summary>A tabbed page whose tabs carry badges (a tab page's <see cref="BadgeProperty"/>), chosen by index.</summary>
     public class ExtendedTabbedPage : TabbedPage
     {
         public static readonly BindableProperty BadgeProperty = BindableProperty.CreateAttached("Badge", typeof(string), typeof(ExtendedTabbedPage), null);

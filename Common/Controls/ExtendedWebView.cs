@@ -3,7 +3,6 @@ using Xamarin.Forms;
 
 namespace Common.Controls
 {
-    /// <summary>A web view that runs scripts in its page and tells their results (<see cref="JavascriptResultReceived"/>).</summary>
     public class ExtendedWebView : WebView
     {
         public event EventHandler<string> JavascriptResultReceived;

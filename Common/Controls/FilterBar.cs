@@ -3,7 +3,6 @@ using Xamarin.Forms;
 
 namespace Common.Controls
 {
-    /// <summary>A bar telling the filter in force (text and sub text); tapping it runs <see cref="TapCommand"/>, its clear button <see cref="ClearCommand"/>.</summary>
     public class FilterBar : ContentView
     {
         public static readonly BindableProperty FilterTextProperty = BindableProperty.Create(nameof(FilterText), typeof(string), typeof(FilterBar), null);

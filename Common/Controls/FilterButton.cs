@@ -3,7 +3,6 @@ using Xamarin.Forms;
 
 namespace Common.Controls
 {
-    /// <summary>A button telling the filter in force (text and sub text); tapping it runs <see cref="TapCommand"/>.</summary>
     public class FilterButton : ContentView
     {
         public static readonly BindableProperty FilterTextProperty = BindableProperty.Create(nameof(FilterText), typeof(string), typeof(FilterButton), null);

@@ -3,7 +3,6 @@ using Xamarin.Forms;
 
 namespace Common.Controls
 {
-    /// <summary>A floating label button showing formatted text; tapping it runs <see cref="TapCommand"/>.</summary>
     public class FloatingButton : ContentView
     {
         public static readonly BindableProperty FormattedTextProperty = BindableProperty.Create(nameof(FormattedText), typeof(FormattedString), typeof(FloatingButton), null);

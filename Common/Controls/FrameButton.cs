@@ -4,7 +4,6 @@ using Xamarin.Forms;
 
 namespace Common.Controls
 {
-    /// <summary>A framed image button: tapping it (the frame or its image) raises <see cref="ButtonClicked"/> and runs <see cref="ButtonCommand"/>.</summary>
     public class FrameButton : Frame
     {
         public static readonly BindableProperty ImageProperty = BindableProperty.Create(nameof(Image), typeof(ImageSource), typeof(FrameButton), null);

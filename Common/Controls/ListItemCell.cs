@@ -4,7 +4,6 @@ using Common.Extensions;
 
 namespace Common.Controls
 {
-    /// <summary>A list row: icon, label, details beside and below it, an accessory and a more button.</summary>
     public class ListItemCell : Cell
     {
         public static readonly BindableProperty IconProperty = BindableProperty.Create(nameof(Icon), typeof(string), typeof(ListItemCell), null);

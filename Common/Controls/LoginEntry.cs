@@ -3,10 +3,6 @@ using Xamarin.Forms;
 
 namespace Common.Controls
 {
-    /// <summary>
-    /// A rounded text field with a button at its end (e.g. "go" after a customer number), replaced by an activity
-    /// indicator while loading. The button raises <see cref="ButtonClicked"/>.
-    /// </summary>
     public class LoginEntry : ContentView
     {
         public const double SidePadding = 15;

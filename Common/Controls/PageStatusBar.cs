@@ -6,7 +6,6 @@ using Common.Utilities;
 
 namespace Common.Controls
 {
-    /// <summary>A bar at the top of a page telling, while enabled, that the device is offline.</summary>
     public class PageStatusBar : ContentView, IDisposable
     {
         readonly Label label = new Label { HorizontalTextAlignment = TextAlignment.Center };

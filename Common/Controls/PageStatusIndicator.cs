@@ -3,7 +3,6 @@ using Xamarin.Forms;
 
 namespace Common.Controls
 {
-    /// <summary>Covers a page while it loads or has nothing to show: an activity indicator, a title, a detail and an optional button.</summary>
     public class PageStatusIndicator : ContentView
     {
         public static readonly BindableProperty TitleProperty = BindableProperty.Create(nameof(Title), typeof(string), typeof(PageStatusIndicator), null);

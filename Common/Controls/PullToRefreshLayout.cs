@@ -3,7 +3,6 @@ using Xamarin.Forms;
 
 namespace Common.Controls
 {
-    /// <summary>Holds content the user can pull down to refresh: a pull sets <see cref="IsRefreshing"/> and runs <see cref="RefreshCommand"/>.</summary>
     public class PullToRefreshLayout : ContentView
     {
         public static readonly BindableProperty IsPullToRefreshEnabledProperty = BindableProperty.Create(nameof(IsPullToRefreshEnabled), typeof(bool), typeof(PullToRefreshLayout), true);
@@ -28,7 +27,6 @@ namespace Common.Controls
             set => SetValue(RefreshCommandProperty, value);
         }
 
-        /// <summary>The user pulls the content down.</summary>
         public void BeginRefresh()
         {
             if (!IsPullToRefreshEnabled || IsRefreshing || RefreshCommand?.CanExecute(null) == false)

@@ -3,7 +3,6 @@ using Xamarin.Forms;
 
 namespace Common.Controls
 {
-    /// <summary>The camera view reading QR codes: the platform view hands each code read to <see cref="OnQrScanResult"/>.</summary>
     public class QrScannerView : View
     {
         public event EventHandler FlashOnOffHandler;

@@ -4,7 +4,6 @@ using Xamarin.Forms;
 
 namespace Common.Controls
 {
-    /// <summary>A row of segments, at most one selected (by its option ID); the platform sets <see cref="SelectedOptionID"/> when the user taps a segment.</summary>
     public class SegmentedControl : View
     {
         public static readonly BindableProperty SelectedOptionIDProperty = BindableProperty.Create(nameof(SelectedOptionID), typeof(string), typeof(SegmentedControl), null, BindingMode.TwoWay,

@@ -1,6 +1,5 @@
 namespace Common.Controls
 {
-    /// <summary>One segment of a <see cref="SegmentedControl"/>, known by its ID.</summary>
     public class SegmentedControlOption
     {
         public SegmentedControlOption(string id)

@@ -5,7 +5,6 @@ using Xamarin.Forms;
 
 namespace Common.Controls
 {
-    /// <summary>Shows a 360° photo (a spherical texture) or a live stream; <see cref="TextureLoadedHandler"/> tells when a texture set is ready.</summary>
     public class SphericalView : View, IDisposable
     {
         public static readonly BindableProperty IsLivestreamProperty = BindableProperty.Create(nameof(IsLivestream), typeof(bool), typeof(SphericalView), false);

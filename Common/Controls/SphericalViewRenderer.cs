@@ -2,7 +2,6 @@ using System;
 
 namespace Common.Controls
 {
-    /// <summary>The drawing side of a <see cref="SphericalView"/>: shown or hidden, and asked to draw again.</summary>
     public class SphericalViewRenderer
     {
         public bool IsVisible { get; set; }

@@ -4,9 +4,7 @@ using Xamarin.Forms;
 
 namespace Common.Converters
 {
-    /// <summary>
-    /// A colour sent by the server as a number, 0xAARRGGBB; a colour without alpha (0xRRGGBB) is opaque.
-    /// </summary>
+    // The server sends a colour as 0xAARRGGBB; one without alpha (0xRRGGBB) is opaque
     public class ColorConverter : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)

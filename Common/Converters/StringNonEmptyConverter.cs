@@ -4,7 +4,6 @@ using Xamarin.Forms;
 
 namespace Common.Converters
 {
-    /// <summary>True for a text that is not empty or white space.</summary>
     public class StringNonEmptyConverter : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)

@@ -3,14 +3,8 @@ using Xamarin.Forms;
 
 namespace Common.DependencyServices
 {
-    /// <summary>
-    /// Calls for places without a page at hand.
-    /// </summary>
     public static class AppUtils
     {
-        /// <summary>
-        /// Shows an alert with an OK button on the current page; <paramref name="closed"/> runs when it is closed.
-        /// </summary>
         public static void DisplayAlert(string title, string message = null, Action closed = null)
         {
             Device.BeginInvokeOnMainThread(async () =>

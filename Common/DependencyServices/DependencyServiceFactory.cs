@@ -2,9 +2,6 @@ using Xamarin.Forms;
 
 namespace Common.DependencyServices
 {
-    /// <summary>
-    /// The platform's services, as registered with Xamarin.Forms' DependencyService.
-    /// </summary>
     public static class DependencyServiceFactory
     {
         public static IAppUtils AppUtils => DependencyService.Get<IAppUtils>();

@@ -22,7 +22,6 @@ namespace Common.DependencyServices
 
         void PerformHapticFeedback();
 
-        /// <summary>A short message that goes away by itself.</summary>
         void ShowToast(string message);
     }
 }

@@ -4,10 +4,8 @@ namespace Common.DependencyServices
 {
     public interface IFileSystem
     {
-        /// <summary>The folder of the app's own files.</summary>
         string RootFolderPath { get; }
 
-        /// <summary>The folder of files that can be loaded again, which the system may clear.</summary>
         string CacheFolderPath { get; }
 
         bool FileExists(string path);

@@ -1,9 +1,6 @@
 namespace Common.Extensions
 {
-    /// <summary>
-    /// What a cell shows at its right end; Checkmark/CheckMark and DisclosureIndicator/Chevron/Arrow are the same, as
-    /// callers name them.
-    /// </summary>
+    // Checkmark/CheckMark and DisclosureIndicator/Chevron/Arrow are the same, as callers name them
     public enum AccessoryType
     {
         None,

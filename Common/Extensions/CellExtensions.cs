@@ -2,9 +2,6 @@ using Xamarin.Forms;
 
 namespace Common.Extensions
 {
-    /// <summary>
-    /// The accessory a cell shows at its right end, drawn by the platform's cell renderer.
-    /// </summary>
     public static class CellExtensions
     {
         public static readonly BindableProperty AccessoryProperty = BindableProperty.CreateAttached("Accessory", typeof(AccessoryType), typeof(CellExtensions), AccessoryType.None);

@@ -2,9 +2,7 @@ using Xamarin.Forms;
 
 namespace Common.Extensions
 {
-    /// <summary>
-    /// Page settings that only iOS acts on: the swipe back gesture and the colour of the status bar text.
-    /// </summary>
+    // Only iOS acts on these
     public static class ContentPageExtensions
     {
         public enum StatusBarStyleiOSEnum

@@ -2,9 +2,6 @@ using Xamarin.Forms;
 
 namespace Common.Extensions
 {
-    /// <summary>
-    /// Attached properties of images that the platform's renderers draw: a tint colour, and a spinning (rotating) image.
-    /// </summary>
     public static class ImageExtensions
     {
         public static readonly BindableProperty TintColorProperty = BindableProperty.CreateAttached("TintColor", typeof(Color), typeof(ImageExtensions), Color.Default);

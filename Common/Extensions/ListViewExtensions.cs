@@ -2,9 +2,6 @@ using Xamarin.Forms;
 
 namespace Common.Extensions
 {
-    /// <summary>
-    /// Whether a list inside a scrolling parent scrolls with it (Android nested scrolling).
-    /// </summary>
     public static class ListViewExtensions
     {
         public static readonly BindableProperty NestedScrollingEnabledProperty = BindableProperty.CreateAttached("NestedScrollingEnabled", typeof(bool), typeof(ListViewExtensions), true);

@@ -6,10 +6,6 @@ using Xamarin.Forms;
 
 namespace Common.Extensions
 {
-    /// <summary>
-    /// Navigation that is safe against double taps and stray back presses: a page already shown is not pushed again,
-    /// nothing is popped from an empty stack, and all of it runs on the main thread.
-    /// </summary>
     public static class NavigationExtensions
     {
         public static Task PushAsyncFixed(this INavigation navigation, Page page, bool animated = true)
@@ -22,8 +18,7 @@ namespace Common.Extensions
             return OnMainThread(() => navigation.NavigationStack.Count > 1 ? navigation.PopAsync(animated) : Task.CompletedTask);
         }
 
-        /// <param name="pageSheet">iOS shows the page as a sheet over the one below unless this is false; Android always shows
-        /// modal pages full screen.</param>
+        // iOS shows the page as a sheet unless pageSheet is false; Android always shows modal pages full screen
         public static Task PushModalAsyncFixed(this INavigation navigation, Page page, bool animated = true, bool pageSheet = true)
         {
             return OnMainThread(() => navigation.ModalStack.Contains(page) ? Task.CompletedTask : navigation.PushModalAsync(page, animated));

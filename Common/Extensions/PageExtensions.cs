@@ -7,10 +7,8 @@ namespace Common.Extensions
 {
     public static class PageExtensions
     {
-        /// <summary>Run when the title in the navigation bar is tapped.</summary>
         public static readonly BindableProperty ToolbarTitleCommandProperty = BindableProperty.CreateAttached("ToolbarTitleCommand", typeof(ICommand), typeof(PageExtensions), null);
 
-        /// <summary>Makes the view model the page's binding context and lets it navigate from the page.</summary>
         public static void SetViewModel(this Page page, ViewModelBase viewModel)
         {
             page.BindingContext = viewModel;
@@ -32,7 +30,6 @@ namespace Common.Extensions
             return page.GetToolbarTitleCommand() != null;
         }
 
-        /// <summary>A toolbar item that closes the page with the command.</summary>
         public static ToolbarItem CreateCloseButton(this Page page, ICommand command)
         {
             return new ToolbarItem { Text = L.T("Close"), Icon = "Close.png", Command = command };

@@ -2,10 +2,6 @@ using Xamarin.Forms;
 
 namespace Common.Extensions
 {
-    /// <summary>
-    /// Where toolbar items go: a button on the left of the navigation bar (e.g. Cancel), and on iOS the layout of the
-    /// bottom toolbar.
-    /// </summary>
     public static class ToolbarExtensions
     {
         public enum BottomBarOrientation

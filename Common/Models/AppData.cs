@@ -1,8 +1,5 @@
 namespace Common.Models
 {
-    /// <summary>
-    /// What the app remembers about itself between runs.
-    /// </summary>
     public class AppData : SettingsBase
     {
         static readonly AppData Instance = new AppData();
@@ -16,7 +13,6 @@ namespace Common.Models
         {
         }
 
-        /// <summary>The version that ran last; null before the first run.</summary>
         public static string VersionNumber { get; set; }
 
         public static void SaveSettings()

@@ -2,14 +2,11 @@ using Common.Controls;
 
 namespace Common.Models
 {
-    /// <summary>
-    /// A mark drawn on a photo; its coordinates are fractions of the photo's width and height.
-    /// </summary>
+    // Coordinates are fractions of the photo's width and height
     public abstract class BaseShape
     {
         public abstract EditMode ShapeType { get; }
 
-        /// <summary>Whether there is anything to draw.</summary>
         public abstract bool IsValid { get; }
     }
 }

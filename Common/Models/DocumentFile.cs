@@ -2,9 +2,6 @@ using System.IO;
 
 namespace Common.Models
 {
-    /// <summary>
-    /// A file attached to a report, e.g. a photo, kept on the device until it is sent.
-    /// </summary>
     public class DocumentFile
     {
         public string FilePath { get; set; }
@@ -13,12 +10,10 @@ namespace Common.Models
 
         public string Caption { get; set; }
 
-        /// <summary>Shows the lock mark over the file: it can no longer be changed.</summary>
         public bool ShowOverlayImage { get; set; }
 
         public byte[] FileBytes => File.ReadAllBytes(FilePath);
 
-        /// <summary>The image shown over the file, or null.</summary>
         public string GetOverlayImage()
         {
             return ShowOverlayImage ? "Lock.png" : null;

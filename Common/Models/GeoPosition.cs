@@ -3,9 +3,6 @@ using System.Globalization;
 
 namespace Common.Models
 {
-    /// <summary>
-    /// A position in degrees; distances are in kilometres.
-    /// </summary>
     public class GeoPosition
     {
         const char Separator = ';';
@@ -16,7 +13,6 @@ namespace Common.Models
             Longitude = longitude;
         }
 
-        /// <summary>Reads "latitude;longitude"; anything else gives the unavailable position 0;0.</summary>
         public GeoPosition(string semicolonSeparatedLatLong)
         {
             var parts = (semicolonSeparatedLatLong ?? "").Split(Separator);
@@ -50,7 +46,6 @@ namespace Common.Models
             return "∼ " + Math.Round(GetDistanceTo(latitude, longitude), 2).ToString("N") + " km";
         }
 
-        /// <summary>The great-circle distance in kilometres.</summary>
         public static double Distance(double lat1, double lon1, double lat2, double lon2)
         {
             double cos = Math.Sin(Deg2Rad(lat1)) * Math.Sin(Deg2Rad(lat2)) + Math.Cos(Deg2Rad(lat1)) * Math.Cos(Deg2Rad(lat2)) * Math.Cos(Deg2Rad(lon1 - lon2));

@@ -8,11 +8,6 @@ using Xamarin.Forms;
 
 namespace Common.Models
 {
-    /// <summary>
-    /// Settings kept in the application's properties: the public auto-properties and fields of the object itself, and the
-    /// static ones of the type given, each stored as JSON under the prefix, the type name and the member name. Properties
-    /// computed from others and the settings' own instance are left out.
-    /// </summary>
     public class SettingsBase
     {
         static readonly JsonSerializerSettings JsonSettings = new JsonSerializerSettings { Converters = { new Double2Converter() } };
@@ -91,7 +86,7 @@ namespace Common.Models
             }
         }
 
-        /// <summary>A position is kept in its text form; its members include itself (XY), which JSON cannot follow.</summary>
+        // Kept in its text form: Double2's members include itself (XY), which JSON cannot follow
         class Double2Converter : JsonConverter<Double2>
         {
             public override Double2 ReadJson(JsonReader reader, Type objectType, Double2 existingValue, bool hasExistingValue, JsonSerializer serializer)

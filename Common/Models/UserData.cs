@@ -3,9 +3,6 @@ using Xamarin.Forms;
 
 namespace Common.Models
 {
-    /// <summary>
-    /// Who is signed in to which customer, kept in the application's properties between runs.
-    /// </summary>
     public static class UserData
     {
         const string KeyPrefix = "UserData.";
@@ -60,9 +57,6 @@ namespace Common.Models
             application.SavePropertiesAsync();
         }
 
-        /// <summary>
-        /// Forgets the sign-in; the customer stays chosen.
-        /// </summary>
         public static void LogOut()
         {
             Auth = null;

@@ -10,10 +10,8 @@ namespace Common.Utilities
 
         public T Data { get; }
 
-        /// <summary>The score of the use so far.</summary>
         protected abstract int ComputeScore();
 
-        /// <summary>The score from which the user is asked.</summary>
         protected abstract int MinimumScore { get; }
 
         public override void AppLaunched()

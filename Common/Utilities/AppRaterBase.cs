@@ -1,8 +1,5 @@
 namespace Common.Utilities
 {
-    /// <summary>
-    /// Decides when to ask the user to rate the app: after enough use, and not in a run that crashed.
-    /// </summary>
     public abstract class AppRaterBase
     {
         public abstract void AppLaunched();

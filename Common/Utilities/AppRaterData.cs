@@ -2,9 +2,6 @@ using Common.Models;
 
 namespace Common.Utilities
 {
-    /// <summary>
-    /// The use counted by an <see cref="AppRater{T}"/>, kept between runs.
-    /// </summary>
     public class AppRaterData : SettingsBase
     {
         public AppRaterData() : base(null)

@@ -4,14 +4,10 @@ using Xamarin.Forms;
 
 namespace Common.Utilities
 {
-    /// <summary>
-    /// The pages the user went through to the current one, sent with error reports.
-    /// </summary>
     public static class BreadcrumbUtilities
     {
         public static string BreadcrumbsString { get; private set; } = "";
 
-        /// <summary>Takes the breadcrumbs from the pages now open.</summary>
         public static void UpdateBreadcrumb()
         {
             var pages = new List<Page>();

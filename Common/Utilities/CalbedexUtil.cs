@@ -6,9 +6,6 @@ using Xamarin.Forms;
 
 namespace Common.Utilities
 {
-    /// <summary>
-    /// The house colours and text sizes, error reporting and small helpers shared by the apps.
-    /// </summary>
     public static class CalbedexUtil
     {
         #region Colours and sizes
@@ -34,17 +31,14 @@ namespace Common.Utilities
         public static double CardSubheaderSize => 14;
         public static double CardSecondarySize => 13;
 
-        /// <summary>Room left on Android above content placed over the map.</summary>
         public static double AndroidTopOffset => 8;
 
-        /// <summary>Room left at the bottom for the home indicator of iPhones without a home button.</summary>
         public static double IPhoneXVerticalOffset => Device.RuntimePlatform == Device.iOS ? 34 : 0;
 
         #endregion
 
         public static AppRaterBase AppRater { get; set; }
 
-        /// <summary>Also told of every reported error, e.g. to send it to the server.</summary>
         public static Action<string> ReportErrorFunction { get; set; }
 
         public static string NoDrawingsToBrowseMessage => L.T("There are no drawings to browse");
@@ -65,7 +59,6 @@ namespace Common.Utilities
             ReportError(text);
         }
 
-        /// <summary>For ContinueWith on a faulted task.</summary>
         public static void ReportError(Task task)
         {
             ReportError(task?.Exception?.GetBaseException());
@@ -83,7 +76,6 @@ namespace Common.Utilities
             }
         }
 
-        /// <summary>The status text for data that could not be loaded.</summary>
         public static string GetErrorText()
         {
             return DependencyServiceFactory.AppUtils?.IsInternetAvailable() == false
@@ -93,9 +85,6 @@ namespace Common.Utilities
 
         #endregion
 
-        /// <summary>
-        /// Whether every word of the search text is found in one of the texts, ignoring case.
-        /// </summary>
         public static bool ContainsWords(this string searchString, params string[] texts)
         {
             var words = (searchString ?? "").ToLowerInvariant().Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
@@ -103,9 +92,6 @@ namespace Common.Utilities
             return words.All(word => lowerTexts.Any(t => t.Contains(word)));
         }
 
-        /// <summary>
-        /// The page on top: the last modal page, or the current page of the main page's navigation and tabs.
-        /// </summary>
         public static Page GetCurrentPage()
         {
             var mainPage = Application.Current?.MainPage;

@@ -3,10 +3,7 @@ using System.Windows.Input;
 
 namespace Common.Utilities
 {
-    /// <summary>
-    /// A command for buttons and cells that ignores a second tap coming right after the first, so a double tap does not
-    /// open a page twice.
-    /// </summary>
+    // Ignores a second tap right after the first, so a double tap does not open a page twice
     public class ClickCommand : ICommand
     {
         readonly Action<object> execute;
@@ -19,7 +16,6 @@ namespace Common.Utilities
         {
         }
 
-        /// <param name="doubleTapMilliseconds">How long after a tap another is ignored.</param>
         public ClickCommand(Action<object> execute, int doubleTapMilliseconds = 500)
         {
             this.execute = execute;

@@ -4,9 +4,7 @@ using Xamarin.Forms;
 
 namespace Common.Utilities
 {
-    /// <summary>
-    /// The name <see cref="CalbedexUtil"/> had before; older code still uses it.
-    /// </summary>
+    // The name CalbedexUtil had before; older code still uses it
     public static class DaluxUtil
     {
         public static Color DaluxGreenColor => CalbedexUtil.CalbedexGreenColor;
@@ -17,7 +15,6 @@ namespace Common.Utilities
 
         public static void ReportError(Exception exception, params string[] info) => CalbedexUtil.ReportError(exception, info);
 
-        /// <summary>The form an error callback (Action&lt;Exception&gt;) takes.</summary>
         public static void ReportError(Exception exception) => CalbedexUtil.ReportError(exception);
 
         public static void ReportError(Task task) => CalbedexUtil.ReportError(task);

@@ -1,8 +1,5 @@
 namespace Common.Utilities
 {
-    /// <summary>
-    /// The general kind of a file, which decides how it is shown.
-    /// </summary>
     public enum FileClass
     {
         Other,

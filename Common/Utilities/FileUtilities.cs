@@ -53,7 +53,6 @@ namespace Common.Utilities
             return GetFileClass(GetFileType(fileName));
         }
 
-        /// <summary>The name of the icon image for files of the type.</summary>
         public static string GetFileIcon(FileType fileType)
         {
             switch (GetFileClass(fileType))

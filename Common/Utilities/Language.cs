@@ -7,11 +7,7 @@ using Common.DependencyServices;
 
 namespace Common.Utilities
 {
-    /// <summary>
-    /// The texts of the app, keyed by their English text. The translations come from the server as text, one per line:
-    /// "English"="translation", a line break inside a text written as \n (the quoting of RalsaRo's LanguageEncoding).
-    /// Keys asked for but missing from the loaded language are collected in <see cref="UntranslatedKeys"/>.
-    /// </summary>
+    // The server sends the translations one a line, "English"="translation", a line break inside a text written as \n
     public static class Language
     {
         const string Separator = "\"=\"";
@@ -40,17 +36,11 @@ namespace Common.Utilities
             return Translate(key, args);
         }
 
-        /// <summary>
-        /// Translates the singular text for 1, else the plural format filled with the number.
-        /// </summary>
         public static string TranslateNumber(int value, string singular, string pluralFormat)
         {
             return value == 1 ? Translate(singular) : Translate(pluralFormat, value);
         }
 
-        /// <summary>
-        /// Translates a text not yet expected in the language data: it is not collected as untranslated.
-        /// </summary>
         internal static string TranslateUncollected(string key, params object[] args)
         {
             return Format(Lookup(key, false), args);

@@ -4,9 +4,6 @@ using Xamarin.Forms;
 
 namespace Common.Utilities
 {
-    /// <summary>
-    /// Translates the English text given as converter parameter.
-    /// </summary>
     public class LanguageConverter : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)

@@ -8,10 +8,6 @@ using Xamarin.Forms;
 
 namespace Common.Utilities
 {
-    /// <summary>
-    /// The user's position: asked of the device when needed or, while monitoring, at intervals. The last one is kept in the
-    /// application's properties as <see cref="SavedPosition"/>.
-    /// </summary>
     public class LocationHelper
     {
         const string SavedPositionKey = "LocationHelper.SavedPosition";
@@ -26,16 +22,12 @@ namespace Common.Utilities
         double majorDistanceMeters = 50;
         bool? permissionGranted;
 
-        /// <summary>Moved at most the monitoring distance.</summary>
         public event EventHandler<GeoPosition> MinorPositionChange;
 
-        /// <summary>Moved more than the monitoring distance, or the first position.</summary>
         public event EventHandler<GeoPosition> MajorPositionChange;
 
-        /// <summary>Permission to use the location was granted or taken away.</summary>
         public event EventHandler PermissionStatusUpdated;
 
-        /// <summary>The last known position; unavailable (0;0) when none is known.</summary>
         public static GeoPosition SavedPosition
         {
             get
@@ -77,9 +69,6 @@ namespace Common.Utilities
             return position != null && IsValidLocation(position.Latitude, position.Longitude);
         }
 
-        /// <summary>
-        /// Asks the device for the position; returns it, or null when location is not allowed or not available.
-        /// </summary>
         public async Task<GeoPosition> GetLocation()
         {
             bool granted = await PermissionUtil.CheckPermission(Permission.Location);
@@ -121,9 +110,6 @@ namespace Common.Utilities
             return current;
         }
 
-        /// <summary>
-        /// Follows the position until stopped; a move of more than <paramref name="majorDistanceMeters"/> is a major change.
-        /// </summary>
         public void StartMonitoring(double majorDistanceMeters)
         {
             this.majorDistanceMeters = majorDistanceMeters;

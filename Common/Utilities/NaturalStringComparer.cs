@@ -3,9 +3,6 @@ using System.Collections.Generic;
 
 namespace Common.Utilities
 {
-    /// <summary>
-    /// Compares texts ignoring case, with runs of digits compared by value ("Room 2" before "Room 10").
-    /// </summary>
     public class NaturalStringComparer : IComparer<string>
     {
         public int Compare(string x, string y)

@@ -4,9 +4,6 @@ using Xamarin.Forms;
 
 namespace Common.Utilities
 {
-    /// <summary>
-    /// Alerts for view models, which hold a navigation but no page: shown on the top page of that navigation.
-    /// </summary>
     public static class NavigationAlertExtensions
     {
         public static Task DisplayAlert(this INavigation navigation, string title, string message, string cancel)

@@ -6,10 +6,7 @@ namespace Common.Utilities
 {
     public static class StringExtensions
     {
-        /// <summary>
-        /// The text without leading and trailing white space and without characters XML cannot carry, as the server's
-        /// protocol is XML.
-        /// </summary>
+        // The server's protocol is XML: characters XML cannot carry are dropped
         public static string Clean(this string text)
         {
             if (text == null)
@@ -27,7 +24,6 @@ namespace Common.Utilities
             return builder.ToString().Trim();
         }
 
-        /// <summary>The text with the characters a file name cannot hold replaced by '_'.</summary>
         public static string SanitizePath(this string path)
         {
             var invalid = Path.GetInvalidFileNameChars().Concat(new[] { '/', '\\', ':', '*', '?', '"', '<', '>', '|' }).ToArray();

@@ -11,7 +11,6 @@ namespace Common.Utilities
     {
         const string SupportUrl = "https://www.calbedex.com/support";
 
-        /// <summary>The header of a group in a grouped list: the group's name.</summary>
         public static DataTemplate ListGroupHeaderTemplate { get; } = new DataTemplate(() =>
         {
             var cell = new TextCell { TextColor = CalbedexUtil.CardSecondaryColor };
@@ -19,9 +18,7 @@ namespace Common.Utilities
             return cell;
         });
 
-        /// <summary>
-        /// Makes an http URL https, except for local hosts (loopback and private networks), which serve plain http.
-        /// </summary>
+        // Local hosts (loopback and private networks) serve plain http
         public static string HTTPSify(this string url)
         {
             if (url == null || !url.StartsWith("http://", StringComparison.OrdinalIgnoreCase))
@@ -35,10 +32,7 @@ namespace Common.Utilities
             return "https://" + url.Substring("http://".Length);
         }
 
-        /// <summary>
-        /// A hash of the text that is the same in every run (string.GetHashCode differs from run to run), for names of
-        /// files and settings made from the text.
-        /// </summary>
+        // string.GetHashCode differs from run to run; names of files and settings made from a text need the same hash
         public static int GetStableHashCode(this string text)
         {
             unchecked
@@ -62,9 +56,6 @@ namespace Common.Utilities
             return parts.Length == 4 && parts[0] == "172" && int.TryParse(parts[1], out int second) && second >= 16 && second <= 31;
         }
 
-        /// <summary>
-        /// Opens a database of the app: among the caches, which may be cleared, or among the app's own files.
-        /// </summary>
         public static ExtendedSQLiteConnection GetDatabase(string name, bool inCacheFolder)
         {
             var fileSystem = DependencyServiceFactory.FileSystem;
@@ -76,7 +67,6 @@ namespace Common.Utilities
             Device.OpenUri(new Uri(SupportUrl));
         }
 
-        /// <summary>The app's version and who uses it, as shown under About.</summary>
         public static string GetAppDetails()
         {
             var details = L.T("Version") + ": " + VersionCheckBase.AppVersion;
@@ -106,7 +96,6 @@ namespace Common.Utilities
             return IsFile(url) ? url.Substring("file://".Length) : url;
         }
 
-        /// <summary>Puts the child at the back of the layout, below its siblings.</summary>
         public static void LowerChild(this Layout<View> layout, View child)
         {
             layout.LowerChild(child);

@@ -6,16 +6,11 @@ using Xamarin.Forms;
 
 namespace Common.Utilities
 {
-    /// <summary>
-    /// Checks whether this version of the app may still be used. An unsupported version cannot log in: the user is logged
-    /// out and sent to the app store. By default the check reads the version list at <see cref="VersionURL"/>:
-    /// &lt;versions&gt;&lt;version platform="Android" current="3.4.0" minimum="3.0.0" /&gt;...&lt;/versions&gt;.
-    /// </summary>
+    // The version list: <versions><version platform="Android" current="3.4.0" minimum="3.0.0" />...</versions>
     public abstract class VersionCheckBase
     {
         public static VersionCheckBase Instance { get; set; }
 
-        /// <summary>The version of the app, e.g. 3.4.0.</summary>
         public static string VersionNumber
         {
             get
@@ -26,7 +21,6 @@ namespace Common.Utilities
             }
         }
 
-        /// <summary>The platform the version is for.</summary>
         public static string VersionPrefix => Device.RuntimePlatform;
 
         public static string AppVersion => VersionPrefix + " " + VersionNumber;
@@ -39,21 +33,18 @@ namespace Common.Utilities
 
         public VersionCheckResult LatestResult { get; protected set; } = VersionCheckResult.NotRun;
 
-        /// <summary>Whether to tell about an available update; it is told once a run.</summary>
         public bool ShowAvailableUpdates { get; set; } = true;
 
         public bool CanLogin => LatestResult != VersionCheckResult.VersionUnsupported;
 
         bool running;
 
-        /// <summary>Checks when the app starts or comes back.</summary>
         public void Start()
         {
             running = true;
             PerformCheck();
         }
 
-        /// <summary>While stopped (the app asleep) no results are shown.</summary>
         public void Stop()
         {
             running = false;
@@ -107,7 +98,6 @@ namespace Common.Utilities
             ShowAlert(L.T("Update available"), L.T("A new version of the app is available."), L.T("Update"), L.T("Later"));
         }
 
-        /// <summary>Logs the user out and asks for the update.</summary>
         protected void ShowUpdateRequired(string message)
         {
             if (Models.UserData.IsLoggedIn)
@@ -140,7 +130,6 @@ namespace Common.Utilities
             });
         }
 
-        /// <summary>Compares dotted version numbers part by part; a missing first version counts as lower.</summary>
         public static bool IsVersionV1LessThanV2(string v1, string v2)
         {
             if (string.IsNullOrEmpty(v2))

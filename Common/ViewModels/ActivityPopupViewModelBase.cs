@@ -4,10 +4,6 @@ using Xamarin.Forms;
 
 namespace Common.ViewModels
 {
-    /// <summary>
-    /// Work shown in a popup: a header, a text, activity and progress, a button and a cancel button; the work ends by
-    /// telling how the popup was closed.
-    /// </summary>
     public abstract class ActivityPopupViewModelBase : ViewModelBase
     {
         public enum ClosedEvent
@@ -100,7 +96,6 @@ namespace Common.ViewModels
 
         #endregion
 
-        /// <summary>Sets the progress, from 0 to 1.</summary>
         protected void SetProgress(double value)
         {
             Progress = Math.Max(0, Math.Min(1, value));

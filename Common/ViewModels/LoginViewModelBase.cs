@@ -7,11 +7,6 @@ using Xamarin.Forms;
 
 namespace Common.ViewModels
 {
-    /// <summary>
-    /// Logging in with e-mail and password: the ID service signs the user in, then the app logs in to its own server with
-    /// that sign-in (<see cref="OnLoginCompleted"/>) and ends with <see cref="InvokeLoginCompleted"/> or
-    /// <see cref="HandleLoginFailed"/>.
-    /// </summary>
     public abstract class LoginViewModelBase : ViewModelBase
     {
         public event EventHandler LoginComplete;
@@ -41,12 +36,10 @@ namespace Common.ViewModels
 
         protected abstract Page GetSignUpPage();
 
-        /// <summary>The e-mail as the ID service expects it.</summary>
         protected abstract string ParseEmail();
 
         protected abstract void PerformTryDemo();
 
-        /// <summary>Logs in to the app's server with <see cref="UserData.Auth"/>.</summary>
         protected abstract void OnLoginCompleted();
 
         #endregion

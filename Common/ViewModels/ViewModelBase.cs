@@ -42,9 +42,7 @@ namespace Common.ViewModels
             }
         }
 
-        /// <summary>
-        /// The large activity indicator is only shown while busy without a pull-to-refresh, which shows its own.
-        /// </summary>
+        // A pull-to-refresh shows its own activity indicator
         public bool ShowActivityIndicator => IsBusy && !IsPullingToRefresh;
 
         string pageTitle;
@@ -135,20 +133,11 @@ namespace Common.ViewModels
 
         #region Status
 
-        /// <summary>
-        /// Shows the no-data text when <see cref="NoData"/> is set and nothing is loading.
-        /// </summary>
         protected void SetStatusChanged()
         {
             ShowNoData = NoData && !IsBusy;
         }
 
-        /// <summary>
-        /// Sets the status texts from the state of a load: loading hides them, a failed load shows the error text when
-        /// there is no data, otherwise <paramref name="noDataMessage"/> is shown when <see cref="NoData"/> is set.
-        /// </summary>
-        /// <param name="setMessageAndIconAndShowStateInCell">The error text is also set when old data is shown, for the
-        /// page's own status cell; the no-data text still only covers the page without data.</param>
         protected void UpdateNoData(bool failed, bool loading, string noDataMessage, string noDataDetail = "", bool setMessageAndIconAndShowStateInCell = false)
         {
             if (!loading)

@@ -8,11 +8,6 @@ using Common.Utilities;
 
 namespace Common.ViewModels
 {
-    /// <summary>
-    /// A list that can be searched and sorted. The items are given as a list (<see cref="Items"/>, or
-    /// <see cref="SetCollectionFromList"/>) or as groups of <see cref="ItemGroup"/>; <see cref="SearchedItems"/> holds
-    /// what is shown: the items matching the search, sorted, or the groups with their matching items.
-    /// </summary>
     public abstract class ViewModelSearchable<T> : ViewModelBase
     {
         string searchString = "";
@@ -71,7 +66,6 @@ namespace Common.ViewModels
             set { if (groupItems == value) return; groupItems = value; OnPropertyChanged(); }
         }
 
-        /// <summary>An item shown first whatever the search, to select none.</summary>
         public T DeselectableItem { get; set; }
 
         SortType orderBy = SortType.SortDefault;
@@ -106,7 +100,6 @@ namespace Common.ViewModels
 
         #region Search and order of an item
 
-        /// <summary>Whether the item matches the search; by default its order-by text contains the words.</summary>
         protected virtual bool IncludeItem(string searchString, T item)
         {
             return CalbedexUtil.ContainsWords(searchString, GetOrderByString(item));
@@ -120,7 +113,6 @@ namespace Common.ViewModels
 
         protected virtual DateTime? GetOrderByDate(T item) => null;
 
-        /// <summary>The deadline, and for items without one the value they are ordered by, highest first.</summary>
         protected virtual Tuple<DateTime?, int> GetOrderByDeadline(T item) => Tuple.Create<DateTime?, int>(GetOrderByDate(item), 0);
 
         #endregion
@@ -192,14 +184,12 @@ namespace Common.ViewModels
 
         #region Status
 
-        /// <summary>No data when there are no items; the cache tells whether they are loading or failed to load.</summary>
         protected void UpdateNoDataWithDefaultBehaviour(ProgramCacheBase cache, string noDataText, string noDataDetail = "")
         {
             NoData = UngroupedItems == null || UngroupedItems.Count == 0;
             UpdateNoData(cache, true, noDataText, noDataDetail);
         }
 
-        /// <summary>No data when there are no items; an outbox is never loading.</summary>
         protected void UpdateNoDataWithDefaultBehaviour<TAction>(Outbox<TAction> outbox, string noDataText, string noDataDetail = "") where TAction : SyncActionBase, new()
         {
             NoData = UngroupedItems == null || UngroupedItems.Count == 0;

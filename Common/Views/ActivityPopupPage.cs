@@ -6,11 +6,6 @@ using Common.ViewModels;
 
 namespace Common.Views
 {
-    /// <summary>
-    /// A popup showing the progress of a view model's work (title, text, activity, progress, a button and a cancel
-    /// button). The work starts when the popup first appears; the popup tells when the work closes or succeeds
-    /// (<see cref="Succeeded"/> when it ends with success, else <see cref="Closed"/>); the one who opened it closes it.
-    /// </summary>
     public class ActivityPopupPage : PopupPage
     {
         readonly ActivityPopupViewModelBase ViewModel;

@@ -3,10 +3,6 @@ using Xamarin.Forms;
 
 namespace Common.Views
 {
-    /// <summary>
-    /// A panel sliding up from the bottom of a 3D or AR view for the element picked: its title (or a busy text while
-    /// it is fetched), a primary button, and buttons to peel the model, show the element's info and open its asset.
-    /// </summary>
     public class Drawer : ContentView
     {
         public static readonly BindableProperty TitleProperty = BindableProperty.Create(nameof(Title), typeof(string), typeof(Drawer), null);

@@ -1,6 +1,5 @@
 namespace Common.Views
 {
-    /// <summary>An image of a <see cref="GalleryPage"/>: its URL or path, its title and the object it shows.</summary>
     public class GalleryItem
     {
         public GalleryItem(string url, string title = null)

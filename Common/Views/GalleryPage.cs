@@ -6,11 +6,6 @@ using Common.Utilities;
 
 namespace Common.Views
 {
-    /// <summary>
-    /// Shows images one at a time, starting at the given one; a swipe moves to the next or previous image. The
-    /// close button raises <see cref="Closed"/> (the one who opened the page closes it). The extra toolbar items
-    /// get the page as their command parameter.
-    /// </summary>
     public class GalleryPage : ContentPage
     {
         readonly GalleryViewModel ViewModel;
@@ -47,7 +42,6 @@ namespace Common.Views
 
         public event EventHandler Closed;
 
-        /// <summary>The URL or path of the image shown.</summary>
         public string CurrentImage => ViewModel.CurrentItem?.Url;
     }
 }

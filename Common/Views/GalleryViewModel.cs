@@ -3,7 +3,6 @@ using Common.ViewModels;
 
 namespace Common.Views
 {
-    /// <summary>The images of a gallery and the one shown.</summary>
     public class GalleryViewModel : ViewModelBase
     {
         GalleryItem currentItem;

@@ -5,7 +5,6 @@ using Common.ViewModels;
 
 namespace Common.Views
 {
-    /// <summary>Log in with e-mail and password; the view model does the login and tells when it failed.</summary>
     public class LoginPage : ContentPage
     {
         readonly LoginViewModelBase ViewModel;

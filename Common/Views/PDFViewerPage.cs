@@ -5,7 +5,6 @@ using Common.Utilities;
 
 namespace Common.Views
 {
-    /// <summary>Shows a PDF document in a web view; shown modally it has a close button.</summary>
     public class PDFViewerPage : ContentPage
     {
         public PDFViewerPage(PDFViewerViewModel viewModel, bool modal = false, IEnumerable<ToolbarItem> toolbarItems = null)

@@ -2,7 +2,6 @@ using Common.ViewModels;
 
 namespace Common.Views
 {
-    /// <summary>A PDF document to show: where it is and its title.</summary>
     public class PDFViewerViewModel : ViewModelBase
     {
         public PDFViewerViewModel(string url, string title)

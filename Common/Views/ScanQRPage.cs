@@ -5,11 +5,6 @@ using Common.Utilities;
 
 namespace Common.Views
 {
-    /// <summary>
-    /// Reads a QR code with the camera (or as typed by the user) and tells what the parser made of it
-    /// (<see cref="QRScanned"/>, null for a code the parser does not accept). After a code is accepted the page
-    /// takes no more; the one who opened it closes it.
-    /// </summary>
     public class ScanQRPage : ContentPage
     {
         readonly Func<string, object> Parse;
@@ -41,7 +36,6 @@ namespace Common.Views
 
         public event EventHandler<object> QRScanned;
 
-        /// <summary>The camera view; the device delivers each code it reads to <see cref="QrScannerView.OnQrScanResult"/>.</summary>
         public QrScannerView Scanner { get; }
 
         async void EnterCode()

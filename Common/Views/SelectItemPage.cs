@@ -8,10 +8,6 @@ using Common.ViewModels;
 
 namespace Common.Views
 {
-    /// <summary>
-    /// Lists items to pick one from, with a search field. A tap on an item raises <see cref="ItemSelected"/>, the
-    /// cancel button <see cref="Cancelled"/>; the one who opened the page closes it.
-    /// </summary>
     public class SelectItemPage : ContentPage
     {
         readonly List<ListItem> Items;

@@ -5,10 +5,6 @@ using Common.Controls.Form;
 
 namespace Common.Views
 {
-    /// <summary>
-    /// A page holding one form table with a footer text. A subclass gives the sections (<see cref="GetListItems"/>);
-    /// they are built when the binding context is set and again on <see cref="SetListItems"/>.
-    /// </summary>
     public abstract class TablePage : ContentPage
     {
         readonly Label footer = new Label { Margin = new Thickness(15, 10), TextColor = Color.Gray };
@@ -37,7 +33,6 @@ namespace Common.Views
             Table.Items = GetListItems();
         }
 
-        /// <summary>A toolbar button that closes the page.</summary>
         public void AddCloseButton(string text)
         {
             ToolbarItems.Add(new ToolbarItem

@@ -7,10 +7,6 @@ using Common.Controls.Form;
 
 namespace Common.Views
 {
-    /// <summary>
-    /// A popup holding one form table with a footer text and a close button. A subclass gives the sections
-    /// (<see cref="GetListItems"/>); they are built when the binding context is set and again on <see cref="SetListItems"/>.
-    /// </summary>
     public abstract class TablePopupPage : PopupPage
     {
         readonly Label footer = new Label { Margin = new Thickness(15, 10), TextColor = Color.Gray };
@@ -40,7 +36,6 @@ namespace Common.Views
             Table.Items = GetListItems();
         }
 
-        /// <summary>A button that raises <see cref="Closed"/>, first closing the popup itself when <paramref name="closePopup"/> is set.</summary>
         public void AddCloseButton(string text, bool closePopup = true)
         {
             var button = new Button { Text = text };

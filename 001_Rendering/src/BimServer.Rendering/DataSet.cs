@@ -6,11 +6,8 @@ using System.Xml.Linq;
 
 namespace BimServer.Rendering
 {
-    /// <summary>
-    /// A run of elements in one of the model's binary files, as a Geometry child element of structure.xml names it:
-    /// &lt;Coordinates stream="0" offset="0" count="24" format="4in16"/&gt;. The format is components, type
-    /// (i, u, in, un, f) and bits per component; stream is the index of the binary file.
-    /// </summary>
+    // A Geometry child element of structure.xml: <Coordinates stream="0" offset="0" count="24" format="4in16"/>
+    // format is components, type (i, u, in, un, f) and bits per component; stream is the index of the binary file
     public class DataSet
     {
         public string File;
@@ -21,10 +18,6 @@ namespace BimServer.Rendering
 
         private static readonly Regex FormatPattern = new Regex("^([0-9]+)(in|un|i|u|f)(8|16|32)$");
 
-        /// <summary>
-        /// The data set of the named child element, or null when there is none. The format the caller needs
-        /// must be the element's own, when the element names one.
-        /// </summary>
         public static DataSet Get(List<string> files, XElement element, string name, string format)
         {
             var e = element.Element(name);

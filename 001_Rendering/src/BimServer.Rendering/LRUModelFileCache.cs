@@ -4,10 +4,6 @@ using System.IO;
 
 namespace BimServer.Rendering
 {
-    /// <summary>
-    /// Least-recently-used bookkeeping of the files in a cache folder, kept in the folder's list file.
-    /// A touched file is in use and is not deleted until it is removed from the exclusion.
-    /// </summary>
     public class LRUModelFileCache
     {
         private readonly string CacheDir;
@@ -41,10 +37,6 @@ namespace BimServer.Rendering
                 Excluded.Remove(file);
         }
 
-        /// <summary>
-        /// Deletes the least recently used files not in use while mustShrink(number of files, free kilobytes
-        /// on the drive) holds, then saves the order.
-        /// </summary>
         public void SaveCacheFile(Func<int, long, bool> mustShrink)
         {
             lock (Order)

@@ -7,10 +7,6 @@ using RalsaRo.Geometry3D;
 
 namespace FMApp.DependencyServices
 {
-    /// <summary>
-    /// What is shown and picked on a building's floor plan and in its model: building, floor and drawing, the position on
-    /// the drawing with the map's centre and zoom, the 3D camera and the element picked, and the screenshots of a placement.
-    /// </summary>
     public class BimSelection
     {
         public BuildingInfo BuildingFM { get; set; }
@@ -59,7 +55,6 @@ namespace FMApp.DependencyServices
             };
         }
 
-        /// <summary>Hides the picked element from the model.</summary>
         public void AddElementToPeeling()
         {
             if (ElementID <= 0)

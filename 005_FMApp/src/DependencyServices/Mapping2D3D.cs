@@ -5,9 +5,6 @@ using RalsaRo.Geometry3D;
 
 namespace FMApp.DependencyServices
 {
-    /// <summary>
-    /// The placement of a drawing (or a room's outline) in the model: a drawing point (u, v) lies at Origin + u * UVec + v * VVec.
-    /// </summary>
     public class Mapping2D3D
     {
         readonly Double3 origin, u, v;
@@ -34,7 +31,6 @@ namespace FMApp.DependencyServices
             return new Double2((du * vv - dv * uv) / det, (dv * uu - du * uv) / det);
         }
 
-        /// <summary>The direction's heading on the drawing in degrees, clockwise from the drawing's v axis.</summary>
         public double To2DHeading(Double3 direction)
         {
             var d = Solve(direction);

@@ -23,10 +23,6 @@ using Xamarin.Forms;
 
 namespace Common.ViewModels
 {
-    /// <summary>
-    /// A floor plan with its rooms and registrations, and the building's model in 3D beside it: loads the drawing, tells the
-    /// page when its tiles, rooms and registrations are there, and keeps what the plan and the model show.
-    /// </summary>
     public class DrawingPageViewModel : ViewModelBase
     {
         const double EyeHeight = 1.6;
@@ -121,7 +117,6 @@ namespace Common.ViewModels
         }
 
         Mode mode = Mode.Tasks;
-        /// <summary>A page opened without a mode shows the registrations and creates them (<see cref="Mode.Tasks"/>).</summary>
         public Mode Mode
         {
             get => mode;
@@ -133,7 +128,6 @@ namespace Common.ViewModels
         public int? SelectedRoomMasterID { get; set; }
 
         CalbedexFmObjectTypeEnum objectTypeToDisplay = CalbedexFmObjectTypeEnum.WorkOrder;
-        /// <summary>The kind of registrations shown; setting it shows them again.</summary>
         public CalbedexFmObjectTypeEnum ObjectTypeToDisplay
         {
             get => objectTypeToDisplay;
@@ -298,7 +292,6 @@ namespace Common.ViewModels
         #endregion
 
         #region Drawing
-        /// <summary>Loads the drawing and hands its tiles to the page; the page tells when its view is ready.</summary>
         public async Task SetDrawing(int drawingMasterID)
         {
             DrawingMasterID = drawingMasterID;
@@ -333,7 +326,6 @@ namespace Common.ViewModels
             }
         }
 
-        /// <summary>The page shows the drawing: now its rooms and registrations are loaded, and 3D opened when asked.</summary>
         public async void SetTileIsReady()
         {
             IsDrawingSelected = true;
@@ -366,7 +358,6 @@ namespace Common.ViewModels
         #endregion
 
         #region Registrations
-        /// <summary>The registrations of the kind shown placed on this drawing or its floor; their filter data is fetched.</summary>
         public async Task<List<SignPosition>> GetSignPositions()
         {
             IsLoadingRegistrations = true;
@@ -391,12 +382,8 @@ namespace Common.ViewModels
             return signPositions;
         }
 
-        /// <summary>
-        /// Fetches the filter data of the registrations; the cache tells it has changed once the data is there, after the caller has
-        /// the positions. The cache is shared by the pages in the stack, so the data it holds stays while it is fetched again for the
-        /// same registrations, or when there are none to fetch: a page that fetches at the same time (the page appearing while a
-        /// filter is applied, the locations page under a floor plan) never finds it emptied.
-        /// </summary>
+        // The cache is shared by the pages in the stack, so its data stays while it is fetched again: a page fetching
+        // at the same time (appearing while a filter is applied, the locations page under a plan) never finds it emptied
         internal static void FetchFilterItems(List<SignPosition> positions, CalbedexFmObjectTypeEnum type, FilterType filterType)
         {
             var filterItemCache = UserCache.Instance.FilterItemCache;
@@ -410,7 +397,6 @@ namespace Common.ViewModels
             Device.BeginInvokeOnMainThread(() => filterItemCache.Update(ignoreTimelimit: true, fireChanged: none));
         }
 
-        /// <summary>The registrations shown near a tapped canvas point, as the page's callout lists them.</summary>
         public List<DrawingCalloutItem> GetNearestRegistrations(Double2 canvasPosition, Func<Double2, Double2> mapToCanvasSpace, double zoomLevel)
         {
             return DrawingUtilities.GetNearestRegistrations(signPositions, canvasPosition, mapToCanvasSpace, zoomLevel)
@@ -418,7 +404,6 @@ namespace Common.ViewModels
                 .ToList();
         }
 
-        /// <summary>The kind of registration placed on plans that an object type shown stands for.</summary>
         internal static CalbedexFmObjectTypeEnum SignType(CalbedexFmObjectTypeEnum objectType)
         {
             switch (objectType)
@@ -488,7 +473,6 @@ namespace Common.ViewModels
             }
         }
 
-        /// <summary>3D is opened as soon as the drawing is shown.</summary>
         public bool Open3DOnReady { get; set; }
 
         public int ViewFilterID { get; set; }
@@ -556,14 +540,12 @@ namespace Common.ViewModels
             Opening3D?.Invoke(this, EventArgs.Empty);
         };
 
-        /// <summary>Called by the 3D view once its engine runs.</summary>
         public Action FreeEngineReady => () =>
         {
             engineReady = true;
             DispatchFreeViewerReady();
         };
 
-        /// <summary>Loads the building's model from the device, once it is there.</summary>
         public void LoadFreeViewer(bool downloaded = false)
         {
             var bimBuildingBaseID = Selection?.BuildingFM?.BIM_BuildingBaseID ?? 0;
@@ -588,14 +570,11 @@ namespace Common.ViewModels
             FreeViewerReady?.Invoke(this, EventArgs.Empty);
         }
 
-        /// <summary>Where the camera stands at a position on the drawing: at eye height above the floor.</summary>
         public Double3 Get3DPosition(Double2 mapPosition)
         {
             return Selection.Mapping.To3D(mapPosition) + new Double3(0, EyeHeight, 0);
         }
 
-        /// <summary>Names the model element picked, from the model's element index, and asks the server for its BIM element
-        /// and asset.</summary>
         public void GetElementName(int elementID, Action<string, AssetReport, BIMElement> callback)
         {
             Selection.ElementID = elementID;

@@ -10,11 +10,6 @@ using Xamarin.Forms;
 
 namespace FMApp.Views
 {
-    /// <summary>
-    /// Takes one photo with the camera, or picks one from the device's gallery, and hands it on through
-    /// <see cref="Finished"/>; the one who opened the page closes it. Closing without a photo runs the close command,
-    /// or pops the page when there is none.
-    /// </summary>
     public class AddSinglePhotoPage : ContentPage
     {
         public event EventHandler<PhotoFile> Finished;

@@ -7,9 +7,6 @@ using Xamarin.Forms;
 
 namespace FMApp.Views
 {
-    /// <summary>
-    /// Gets 360° photos for a page: the photo is picked from the device's gallery, where the 360° camera's app saves it.
-    /// </summary>
     public class Photo360Manager
     {
         readonly Page page;
@@ -19,7 +16,6 @@ namespace FMApp.Views
             this.page = page;
         }
 
-        /// <summary>The photo picked, or null when none was.</summary>
         public async Task<PhotoFile> TakePicture()
         {
             var picked = new TaskCompletionSource<Photo360>();

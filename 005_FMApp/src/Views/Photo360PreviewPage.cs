@@ -9,10 +9,6 @@ using Xamarin.Forms;
 
 namespace FMApp.Views
 {
-    /// <summary>
-    /// Shows a 360° photo before it is used: the user confirms it (<see cref="ConfirmClicked"/>), takes another, or
-    /// cancels. <see cref="Popped"/> tells when the page is gone.
-    /// </summary>
     public class Photo360PreviewPage : ContentPage
     {
         public event EventHandler<Photo360PreviewPageResult> ConfirmClicked;

@@ -7,7 +7,6 @@ namespace FMApp.Views
     {
         public PhotoFile Photo { get; set; }
 
-        /// <summary>The callout the photo is registered at.</summary>
         public DrawingCalloutItem Item { get; set; }
     }
 }

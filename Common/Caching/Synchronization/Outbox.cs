@@ -9,11 +9,6 @@ using Xamarin.Forms;
 
 namespace Common.Caching.Synchronization
 {
-    /// <summary>
-    /// The changes of one kind made on the device, kept in Outbox.db3 and sent to the server in the order they were made.
-    /// Sending stops at the first action that fails: without a connection the action waits for the next try; an action the
-    /// server refuses keeps its error message and is only tried again when the caller asks to retry failed actions.
-    /// </summary>
     public class Outbox<T> where T : SyncActionBase, new()
     {
         static readonly JsonSerializerSettings SerializerSettings = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto };
@@ -25,14 +20,12 @@ namespace Common.Caching.Synchronization
         readonly object sync = new object();
         bool sending;
 
-        /// <summary>An action was added, sent or refused.</summary>
         public event EventHandler<T> Changed;
 
         public event EventHandler<T> Sent;
 
         public event EventHandler<T> Failed;
 
-        /// <summary>Sending stopped for want of a connection.</summary>
         public event EventHandler NoInternet;
 
         Outbox()
@@ -92,10 +85,6 @@ namespace Common.Caching.Synchronization
             }
         }
 
-        /// <summary>
-        /// Sends the waiting actions in order, unless a send is already under way.
-        /// </summary>
-        /// <param name="retryFailed">Also send again an action the server refused before.</param>
         public void Fire(bool retryFailed = false)
         {
             // read before the send is claimed: a try that finds no connection never holds the claim while the connection returns
@@ -172,7 +161,7 @@ namespace Common.Caching.Synchronization
             }
         }
 
-        /// <summary>Raises an event on the main thread, as its listeners change what the pages show; the server's answers arrive on another.</summary>
+        // Listeners change what the pages show; the server's answers arrive on another thread
         static void Raise(Action raise)
         {
             if (Device.IsInvokeRequired)

@@ -1,8 +1,6 @@
 namespace Common.Caching.Synchronization
 {
-    /// <summary>
-    /// The database of all outboxes, Outbox.db3 beside the app's other files (not among the caches, which may be cleared).
-    /// </summary>
+    // Outbox.db3 is kept beside the app's other files, not among the caches, which may be cleared
     static class OutboxDatabase
     {
         static readonly System.Lazy<ExtendedSQLiteConnection> connection = new System.Lazy<ExtendedSQLiteConnection>(() =>

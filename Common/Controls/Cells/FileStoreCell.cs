@@ -3,7 +3,6 @@ using Xamarin.Forms;
 
 namespace Common.Controls.Cells
 {
-    /// <summary>The row of a file or folder of the file store: name, description, detail, icons and a more button.</summary>
     public class FileStoreCell : TextCell
     {
         public static readonly BindableProperty DescriptionProperty = BindableProperty.Create(nameof(Description), typeof(string), typeof(FileStoreCell), null);
@@ -72,7 +71,6 @@ namespace Common.Controls.Cells
             set => SetValue(OfflineIsBusyProperty, value);
         }
 
-        /// <summary>The more (drop-down) button of the row showing <paramref name="item"/> was tapped.</summary>
         public void InvokeMoreButtonClicked(object item)
         {
             MoreButtonClicked?.Invoke(item, EventArgs.Empty);

@@ -2,7 +2,6 @@ using Xamarin.Forms;
 
 namespace Common.Controls.FAB
 {
-    /// <summary>The round floating action button of a page (its image, size and colours); a tap raises Clicked and runs Command.</summary>
     public class FloatingActionButton : Button
     {
         public static readonly BindableProperty SourceProperty = BindableProperty.Create(nameof(Source), typeof(ImageSource), typeof(FloatingActionButton), null);

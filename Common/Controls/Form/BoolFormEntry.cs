@@ -2,7 +2,6 @@ using Xamarin.Forms;
 
 namespace Common.Controls.Form
 {
-    /// <summary>A switch; tapping the row toggles it.</summary>
     public class BoolFormEntry : FormEntry<bool>
     {
         public BoolFormEntry()

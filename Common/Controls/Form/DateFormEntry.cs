@@ -3,7 +3,6 @@ using Xamarin.Forms;
 
 namespace Common.Controls.Form
 {
-    /// <summary>A date under its label; no date until one is picked.</summary>
     public class DateFormEntry : FormEntry<DateTime?>
     {
         DatePicker picker;

@@ -5,7 +5,6 @@ using Common.Utilities;
 
 namespace Common.Controls.Form
 {
-    /// <summary>A choice among the members of an enum; the value is the chosen member's number.</summary>
     public class EnumFormEntry : FormEntry<int>
     {
         readonly Array values;

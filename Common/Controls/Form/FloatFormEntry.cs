@@ -3,10 +3,6 @@ using Xamarin.Forms;
 
 namespace Common.Controls.Form
 {
-    /// <summary>
-    /// A decimal number typed as text (<see cref="TypedValue"/>, with either decimal separator); the value is empty
-    /// while the text is not a number. A number above <see cref="MaxValue"/> is not taken.
-    /// </summary>
     public class FloatFormEntry : FormEntry<double?>
     {
         public static readonly BindableProperty TypedValueProperty = BindableProperty.Create(nameof(TypedValue), typeof(string), typeof(FloatFormEntry), null, BindingMode.TwoWay,

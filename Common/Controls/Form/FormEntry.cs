@@ -4,10 +4,6 @@ using Common.Utilities;
 
 namespace Common.Controls.Form
 {
-    /// <summary>
-    /// One row of a <see cref="FormView"/>. An entry made with a view model binds its value (and optionally its
-    /// visibility and enabled state) to properties of that view model; the row's cell shows and edits it.
-    /// </summary>
     public abstract class FormEntry : BindableObject
     {
         public static readonly BindableProperty LabelProperty = BindableProperty.Create(nameof(Label), typeof(string), typeof(FormEntry), null);
@@ -87,7 +83,6 @@ namespace Common.Controls.Form
 
         public string RequiredText => IsRequired ? L.T("Required") : ShowOptionalText ? L.T("Optional") : null;
 
-        /// <summary>The cell that shows this entry in its form (its binding context is the entry).</summary>
         public Cell Cell
         {
             get

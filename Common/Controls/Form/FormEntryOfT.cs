@@ -3,7 +3,6 @@ using Xamarin.Forms;
 
 namespace Common.Controls.Form
 {
-    /// <summary>A form entry holding a value of type <typeparamref name="T"/> and telling when it changes.</summary>
     public abstract class FormEntry<T> : FormEntry
     {
         public static readonly BindableProperty ValueProperty = BindableProperty.Create(nameof(Value), typeof(T), typeof(FormEntry<T>), default(T), BindingMode.TwoWay,

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 namespace Common.Controls.Form
 {
-    /// <summary>A titled group of entries in a <see cref="FormView"/>.</summary>
     public class FormSection
     {
         public string UID { get; set; }

@@ -5,10 +5,6 @@ using Xamarin.Forms;
 
 namespace Common.Controls.Form
 {
-    /// <summary>
-    /// A table of <see cref="FormSection"/>s: each section becomes a table section holding the cells of its visible
-    /// entries; the table is rebuilt when the items are replaced or an entry is shown or hidden.
-    /// </summary>
     public class FormView : TableView
     {
         public static readonly BindableProperty ItemsProperty = BindableProperty.Create(nameof(Items), typeof(List<FormSection>), typeof(FormView), null,

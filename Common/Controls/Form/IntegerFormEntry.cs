@@ -3,7 +3,6 @@ using Xamarin.Forms;
 
 namespace Common.Controls.Form
 {
-    /// <summary>A whole number typed as text (<see cref="TypedValue"/>); the value is empty while the text is not a number.</summary>
     public class IntegerFormEntry : FormEntry<int?>
     {
         public static readonly BindableProperty TypedValueProperty = BindableProperty.Create(nameof(TypedValue), typeof(string), typeof(IntegerFormEntry), null, BindingMode.TwoWay,

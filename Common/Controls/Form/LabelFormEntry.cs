@@ -2,7 +2,6 @@ using Xamarin.Forms;
 
 namespace Common.Controls.Form
 {
-    /// <summary>A read-only row: a label and its value.</summary>
     public class LabelFormEntry : FormEntry<string>
     {
         public LabelFormEntry()

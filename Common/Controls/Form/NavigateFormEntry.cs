@@ -3,7 +3,6 @@ using Common.Extensions;
 
 namespace Common.Controls.Form
 {
-    /// <summary>A row showing a label and a value that leads somewhere when tapped (<see cref="FormEntry.Clicked"/>).</summary>
     public class NavigateFormEntry : FormEntry<string>
     {
         public enum CellOrientation

@@ -2,7 +2,6 @@ using Xamarin.Forms;
 
 namespace Common.Controls.Form
 {
-    /// <summary>A one-line text field.</summary>
     public class TextFormEntry : FormEntry<string>
     {
         public TextFormEntry()
@@ -14,7 +13,6 @@ namespace Common.Controls.Form
         {
         }
 
-        /// <summary>The field is the title of what the form edits (shown larger, without a label).</summary>
         public bool IsTitle { get; set; }
 
         public Keyboard Keyboard { get; set; } = Keyboard.Default;

@@ -3,7 +3,6 @@ using Xamarin.Forms;
 
 namespace Common.Controls.Form
 {
-    /// <summary>A time of day under its label.</summary>
     public class TimeFormEntry : FormEntry<TimeSpan>
     {
         public TimeFormEntry(object viewModel, string valuePropertyName, string visiblePropertyName = null)

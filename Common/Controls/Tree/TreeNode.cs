@@ -6,11 +6,6 @@ using System.Runtime.CompilerServices;
 
 namespace Common.Controls.Tree
 {
-    /// <summary>
-    /// A node of a tree shown by a <see cref="TreeView"/>. The root itself is not shown; its children are at depth 0.
-    /// Clicks on selectable nodes and expansions by the user are told to every ancestor; a search keeps the nodes whose
-    /// title holds every searched word, with their ancestors expanded.
-    /// </summary>
     public class TreeNode : INotifyPropertyChanged
     {
         bool isExpanded;
@@ -18,13 +13,10 @@ namespace Common.Controls.Tree
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        /// <summary>A selectable node below this one was clicked.</summary>
         public event EventHandler<TreeNode> DescendantClicked;
 
-        /// <summary>The user expanded or collapsed a node below this one.</summary>
         public event EventHandler UserExpansionChanged;
 
-        /// <summary>A search was cleared: the expansion the user had chosen should be restored.</summary>
         public event EventHandler ResetExpandedStatus;
 
         internal event EventHandler VisibleNodesChanged;
@@ -35,7 +27,6 @@ namespace Common.Controls.Tree
 
         public bool IsSelectable { get; set; } = true;
 
-        /// <summary>Expanding a node with a single child expands that child too.</summary>
         public bool AutoExpandSingleChild { get; set; }
 
         public TreeNode Parent { get; private set; }
@@ -61,7 +52,6 @@ namespace Common.Controls.Tree
             }
         }
 
-        /// <summary>Some child is shown under the current search, so the node can be expanded.</summary>
         public bool DescendantIncluded => Children.Any(x => x.isIncluded);
 
         public bool IsExpandable => DescendantIncluded;
@@ -125,7 +115,6 @@ namespace Common.Controls.Tree
             return isIncluded;
         }
 
-        /// <summary>The nodes shown below this one: included nodes whose ancestors are all expanded.</summary>
         public List<TreeNode> GetVisibleDescendants()
         {
             var result = new List<TreeNode>();

@@ -3,7 +3,6 @@ using Xamarin.Forms;
 
 namespace Common.Controls.Tree
 {
-    /// <summary>A list of the visible nodes of a tree (<see cref="Root"/> itself is not shown), updated as nodes expand, collapse or are searched.</summary>
     public class TreeView : ListView
     {
         TreeNode root;

@@ -2,7 +2,6 @@ using Xamarin.Forms;
 
 namespace Common.Controls.Tree
 {
-    /// <summary>The row of a <see cref="TreeNode"/>: its title, indented by depth; tapping it clicks the node.</summary>
     public class TreeViewCell : TextCell
     {
         public TreeViewCell()

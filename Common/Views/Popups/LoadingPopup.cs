@@ -3,7 +3,6 @@ using Xamarin.Forms;
 
 namespace Common.Views.Popups
 {
-    /// <summary>A popup with an activity indicator and a text, shown while something loads.</summary>
     public class LoadingPopup : PopupPage
     {
         public LoadingPopup(string text)

@@ -6,7 +6,6 @@ using Xamarin.Forms;
 
 namespace Common.Views.Popups
 {
-    /// <summary>Tells what TwinBIM (the model over the camera image) needs before it starts: continue or cancel.</summary>
     public class TwinBIMInfoPopup : PopupPage
     {
         TwinBIMInfoPopup(Action onContinue, Action onCancel)

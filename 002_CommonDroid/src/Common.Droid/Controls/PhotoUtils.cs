@@ -16,7 +16,6 @@ namespace Common.Droid.Controls
     {
         private const int ThumbnailSideLength = 256;
 
-        /// <summary>Writes the bitmap as a new photo among the temporary documents, with its thumbnail; a taken or picked photo is <paramref name="resize"/>d to the configured side length and JPEG quality.</summary>
         public static PhotoFile CreatePhotoFile(Bitmap bitmap, FileType fileType, bool resize = false)
         {
             var extension = fileType == FileType.Png ? ".png" : ".jpg";
@@ -53,7 +52,6 @@ namespace Common.Droid.Controls
             }
         }
 
-        /// <summary>Writes the bitmap scaled down to the configured side length and returns the bytes written.</summary>
         public static byte[] SaveResizedImage(this Bitmap bitmap, string path)
         {
             using (var resized = ScaleDown(bitmap, PhotoFileConfiguration.QuadraticPhotoSideLength))
@@ -64,7 +62,6 @@ namespace Common.Droid.Controls
             return File.ReadAllBytes(path);
         }
 
-        /// <summary>The rotation that turns the picture at the address upright, from its EXIF orientation.</summary>
         public static Matrix GetMatrix(Android.Net.Uri uri)
         {
             var matrix = new Matrix();
@@ -87,7 +84,6 @@ namespace Common.Droid.Controls
             return matrix;
         }
 
-        /// <summary>Copies the photo into the device's pictures and lets the media scanner know of it.</summary>
         public static void SaveToAlbum(PhotoFile photo, Action saved, Action<Exception> failed)
         {
             try

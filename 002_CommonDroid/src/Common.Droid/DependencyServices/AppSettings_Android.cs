@@ -6,7 +6,6 @@ using Application = Android.App.Application;
 [assembly: Dependency(typeof(Common.Droid.DependencyServices.AppSettings_Android))]
 namespace Common.Droid.DependencyServices
 {
-    /// <summary>The app's default shared preferences.</summary>
     public class AppSettings_Android : IAppSettings
     {
         private static ISharedPreferences Preferences => Application.Context.GetSharedPreferences(Application.Context.PackageName + "_preferences", FileCreationMode.Private);

@@ -66,7 +66,6 @@ namespace Common.Droid.DependencyServices
             clipboard.PrimaryClip = ClipData.NewPlainText(text, text);
         }
 
-        /// <summary>Offers the file to other apps under the given name (a copy in the cache folder); the copy, and the file if asked, are deleted when the share sheet closes.</summary>
         public void OpenShareSheet(string fileName, string localFilePath, bool deleteAfterSharing)
         {
             var activity = (ExtentedFormsAppCompatActivity)CrossCurrentActivity.Current.Activity;

@@ -8,7 +8,6 @@ using Plugin.CurrentActivity;
 
 namespace Common.Droid.DependencyServices
 {
-    /// <summary>Shows push messages as notifications; tapping one opens the app with the message's data as intent extras, marked DLXNOTIFICATION.</summary>
     public static class NotificationService_Android
     {
         public const string ChannelId = "calbedex_notifications";

@@ -2,7 +2,6 @@ using Common.DependencyServices;
 
 namespace Common.Droid.GLRenderer
 {
-    /// <summary>A flat 2D mesh drawn in one color (ARGB), optionally textured, as points, lines or triangles.</summary>
     public abstract class Colored2DMeshBase
     {
         public enum PrimitiveTopology

@@ -3,7 +3,7 @@ using System.IO;
 
 namespace Common.Droid.GLRenderer
 {
-    /// <summary>Reads DirectDraw Surface files with a DX10 header (2D or volume textures).</summary>
+    // DirectDraw Surface files with a DX10 header (2D or volume textures)
     public static class DDSLoader
     {
         private const int Magic = 0x20534444; // "DDS "
@@ -25,7 +25,6 @@ namespace Common.Droid.GLRenderer
             public byte[] Data;
         }
 
-        /// <summary>The reason the last file could not be read, or null.</summary>
         public static string error;
 
         public static DDSInfo LoadDDS(string filename)

@@ -3,7 +3,7 @@ using OpenTK.Graphics.ES20;
 
 namespace Common.Droid.GLRenderer
 {
-    /// <summary>GL objects can only be deleted on the GL thread: released elsewhere, they wait here for the next frame.</summary>
+    // GL objects can only be deleted on the GL thread: released elsewhere, they wait here for the next frame
     public static class GLDisposeQueue
     {
         private static readonly object sync = new object();

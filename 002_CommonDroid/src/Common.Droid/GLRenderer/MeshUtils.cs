@@ -5,7 +5,6 @@ namespace Common.Droid.GLRenderer
 {
     public static class MeshUtils
     {
-        /// <summary>The cube of side 1 around the origin, 12 triangles facing out.</summary>
         public static Mesh3D CreateUnitBox()
         {
             var vertices = new List<Vector3>();

@@ -3,7 +3,6 @@ using ES30 = OpenTK.Graphics.ES30;
 
 namespace Common.Droid.GLRenderer
 {
-    /// <summary>A GL ES 3 occlusion query around the drawing of a node, or of its bounding box.</summary>
     public class OcclusionQuery
     {
         private int handle;
@@ -28,7 +27,6 @@ namespace Common.Droid.GLRenderer
             return available != 0;
         }
 
-        /// <summary>Waits for the result and releases the query.</summary>
         public bool DrewPixels()
         {
             ES30.GL.GetQueryObject(handle, ES30.GetQueryObjectParam.QueryResult, out int result);

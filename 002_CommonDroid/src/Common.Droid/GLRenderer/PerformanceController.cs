@@ -3,7 +3,6 @@ using Android.Util;
 
 namespace Common.Droid.GLRenderer
 {
-    /// <summary>Counts the frames drawn and logs the frame rate once a second.</summary>
     public class PerformanceController
     {
         private readonly Stopwatch watch = Stopwatch.StartNew();

@@ -2,7 +2,6 @@ using RalsaRo.Geometry3D;
 
 namespace Common.Droid.GLRenderer
 {
-    /// <summary>What a pick ray hit: the mesh ID, and the point and surface normal in world space.</summary>
     public class PickInfo
     {
         public int ID;

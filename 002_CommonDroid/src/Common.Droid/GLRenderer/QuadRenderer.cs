@@ -3,10 +3,6 @@ using OpenTK.Graphics.ES20;
 
 namespace Common.Droid.GLRenderer
 {
-    /// <summary>
-    /// Draws textured quads with a program that reads attribute vec2 inpos (the unit square's corners) and the
-    /// uniforms positions (x1, y1, x2, y2) and uvs (u1, v1, u2, v2); the texture is bound to unit 0.
-    /// </summary>
     public static class QuadRenderer
     {
         private static readonly float[] UnitSquare = { 0, 0, 1, 0, 0, 1, 1, 1 };

@@ -9,10 +9,6 @@ using OpenTK.Graphics.ES20;
 
 namespace Common.Droid.GLRenderer
 {
-    /// <summary>
-    /// The renderer of a GL surface: it knows the context (ES 3, extensions), runs work queued for the GL thread before each
-    /// frame, deletes the GL objects released since, and draws textured quads and plain 3D meshes for the scene renderers.
-    /// </summary>
     public class Renderer : Java.Lang.Object, GLSurfaceView.IRenderer
     {
         [ThreadStatic]
@@ -75,14 +71,12 @@ namespace Common.Droid.GLRenderer
             GLDisposeQueue.Flush();
         }
 
-        /// <summary>Draws each quad's texture over its rectangle in normalized device coordinates.</summary>
         public void RenderQuads(TexturedQuad[] quads)
         {
             QuadRenderer.RenderNoShader(quads, quadProgram);
             GL.BindTexture(TextureTarget.Texture2D, 0);
         }
 
-        /// <summary>Draws the meshes' triangles in their colors.</summary>
         public void Render3DMeshes(Mesh3D[] meshes, Matrix4 viewProjection)
         {
             GL.UseProgram(meshProgram);

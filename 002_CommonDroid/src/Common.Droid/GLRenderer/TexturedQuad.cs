@@ -2,7 +2,6 @@ using Common.DependencyServices;
 
 namespace Common.Droid.GLRenderer
 {
-    /// <summary>A texture's (u, v) rectangle drawn over an (x, y) rectangle in normalized device coordinates.</summary>
     public class TexturedQuad
     {
         public Texture texture;

@@ -11,7 +11,6 @@ namespace Common.Droid.Utilities
 {
     public static class ImageViewUtilities
     {
-        /// <summary>Tints the drawable with the color; the default color leaves it as it is.</summary>
         public static void SetTintColor(this Drawable drawable, Xamarin.Forms.Color color)
         {
             if (color == Xamarin.Forms.Color.Default)
@@ -41,7 +40,6 @@ namespace Common.Droid.Utilities
             imageView.Visibility = ViewStates.Visible;
         }
 
-        /// <summary>Decodes the cached picture at the path, scaled down to about the height given, off the main thread, and shows it in the view.</summary>
         public static void SetImageBitmapFromDataCache(ImageView imageView, string path, int height, Action completed, Action<Exception> failed)
         {
             Task.Run(() =>

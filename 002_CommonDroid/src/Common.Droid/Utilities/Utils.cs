@@ -41,7 +41,6 @@ namespace Common.Droid.Utilities
             inputMethodManager.ShowSoftInput(view, ShowFlags.Implicit);
         }
 
-        /// <summary>Hides the keyboard of the view, or of the focused view of the current activity.</summary>
         public static void HideKeyboard(View view)
         {
             view = view ?? CrossCurrentActivity.Current.Activity?.CurrentFocus;
@@ -51,7 +50,6 @@ namespace Common.Droid.Utilities
             inputMethodManager.HideSoftInputFromWindow(view.WindowToken, HideSoftInputFlags.None);
         }
 
-        /// <summary>Copies the content of a picked document into the app's cache folder and returns the copy's path, or null if it can't be read.</summary>
         public static string CopyFileFromUri(Android.Net.Uri uri)
         {
             try

@@ -3,7 +3,7 @@ using OpenTK.Graphics.ES20;
 
 namespace SharpPNG
 {
-    /// <summary>Collects a PNG's scanlines as 8-bit pixels for a GL texture: gray, gray with alpha, RGB or RGBA (palette images become RGBA; 16-bit samples keep their high byte).</summary>
+    // Palette images become RGBA; 16-bit samples keep their high byte
     public class GLImageDecoder : IPngImageOutput
     {
         private Png png;

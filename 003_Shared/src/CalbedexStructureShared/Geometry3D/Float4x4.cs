@@ -1,8 +1,6 @@
 namespace RalsaRo.Geometry3D
 {
-    /// <summary>
-    /// Row-major 4x4 matrix acting on row vectors (v * M), as Double4x4.
-    /// </summary>
+    // Row-major, acting on row vectors (v * M), as Double4x4
     public struct Float4x4
     {
         public float M11, M12, M13, M14;
@@ -37,9 +35,6 @@ namespace RalsaRo.Geometry3D
             return new Float4x4 { M11 = s.X, M22 = s.Y, M33 = s.Z, M44 = 1 };
         }
 
-        /// <summary>
-        /// Rotation by angle (radians) about axis, counter-clockwise looking down the axis.
-        /// </summary>
         public static Float4x4 CreateAxisRotation(float angle, Float3 axis)
         {
             var a = Float3.Normalize(axis);

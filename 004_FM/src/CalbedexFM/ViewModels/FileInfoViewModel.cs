@@ -11,9 +11,6 @@ namespace FM.ModuleFileStore.ViewModels
 	using global::Common.ViewModels;
 	using Xamarin.Forms;
 
-	/// <summary>
-	/// The information page of a file: its properties, a preview of images, and the file downloaded for sharing.
-	/// </summary>
 	public class FileInfoViewModel : ViewModelBase
 	{
 		public class Property

@@ -4,9 +4,6 @@ namespace FM.ModuleFileStore.ViewModels
 	using global::Common.Caching;
 	using Xamarin.Forms;
 
-	/// <summary>
-	/// A row of a file store folder: the file it stands for (<see cref="Data"/>) and what its cell shows.
-	/// </summary>
 	public class FileStoreListItem
 	{
 		public FileStoreListItem(APP_FileStoreFile file)

@@ -7,9 +7,6 @@ namespace FM.ModuleFileStore.ViewModels
 	using global::Common.ViewModels;
 	using Xamarin.Forms;
 
-	/// <summary>
-	/// The files of one folder of the file store (for building documents: one document type), from the <see cref="FileCache"/>.
-	/// </summary>
 	public class FolderViewModel : FolderViewModelBase
 	{
 		readonly FileCache Cache;

@@ -2,9 +2,6 @@ namespace FM.ModuleFileStore.ViewModels
 {
 	using global::Common.ViewModels;
 
-	/// <summary>
-	/// A searchable list of a file store folder's files, with the status and footer texts its page shows.
-	/// </summary>
 	public abstract class FolderViewModelBase : ViewModelSearchable<FileStoreListItem>
 	{
 		public string Description { get; protected set; }

@@ -4,9 +4,6 @@ using FM.ModuleFileStore.ViewModels;
 
 namespace Common.Extensions
 {
-    /// <summary>
-    /// What a file store file is and where it is fetched from, for the pages that show it.
-    /// </summary>
     public static class FileExtensions
     {
         public static FileType GetFileType(this APP_FileStoreFile file)
@@ -24,7 +21,6 @@ namespace Common.Extensions
             return FileStoreUtilities.GetURL(file);
         }
 
-        /// <summary>The image the gallery shows for the file: the file itself.</summary>
         public static string GetGalleryItemFilePath(this APP_FileStoreFile file)
         {
             return FileStoreUtilities.GetURL(file);

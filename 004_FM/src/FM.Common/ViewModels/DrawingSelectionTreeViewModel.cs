@@ -8,10 +8,6 @@ using FM.Service;
 
 namespace FM.Common.ViewModels
 {
-    /// <summary>
-    /// A building's drawing hierarchy as a tree: levels and groups expand, drawings (and level cuts) are chosen; the
-    /// current drawing is checked and its branch open.
-    /// </summary>
     public class DrawingSelectionTreeViewModel : global::Common.ViewModels.ViewModelBase
     {
         public DrawingSelectionTreeViewModel(List<HierarchicalDrawingItem> items, int drawingMasterID, BuildingInfo building, Func<HierarchicalDrawingItem, int> itemToCount)

@@ -4,9 +4,6 @@ using FM.Common.Caching;
 
 namespace FM.Common.ViewModels
 {
-    /// <summary>
-    /// A building or a lot in the list of locations to choose from.
-    /// </summary>
     public class LocationListItem : ListItem
     {
         public Building Building { get; set; }

@@ -15,10 +15,6 @@ using DrawingPageViewModel = Common.ViewModels.DrawingPageViewModel;
 
 namespace FM.Common.ViewModels
 {
-    /// <summary>
-    /// The locations tab: the buildings and lots on the world map with the registrations placed by GPS, the selected
-    /// building's actions, refreshing, and the registration filter.
-    /// </summary>
     public class LocationViewModel : SelectLocationViewModel
     {
         List<SignPosition> signPositions = new List<SignPosition>();
@@ -63,7 +59,6 @@ namespace FM.Common.ViewModels
 
         #region Registrations and filter
         CalbedexFmObjectTypeEnum objectTypeToDisplay = CalbedexFmObjectTypeEnum.WorkOrder;
-        /// <summary>The kind of registrations shown; setting it shows them again.</summary>
         public CalbedexFmObjectTypeEnum ObjectTypeToDisplay
         {
             get => objectTypeToDisplay;
@@ -118,7 +113,6 @@ namespace FM.Common.ViewModels
             }
         }
 
-        /// <summary>The registrations of the kind shown that are placed by GPS rather than on a drawing; their filter data is fetched.</summary>
         public async Task<List<SignPosition>> GetRegistrationItems()
         {
             try
@@ -137,7 +131,6 @@ namespace FM.Common.ViewModels
             return signPositions;
         }
 
-        /// <summary>The registrations near a tapped canvas point, as the page's callout lists them.</summary>
         public List<DrawingCalloutItem> GetNearestRegistrations(Double2 canvasPosition, Func<Double2, Double2> mapToCanvasSpace, double zoomLevel)
         {
             return DrawingUtilities.GetNearestRegistrations(signPositions, canvasPosition, mapToCanvasSpace, zoomLevel)

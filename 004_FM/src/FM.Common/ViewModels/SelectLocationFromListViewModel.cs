@@ -8,9 +8,6 @@ using FM.Common.Caching;
 
 namespace FM.Common.ViewModels
 {
-    /// <summary>
-    /// The buildings or lots to choose a location from as a list, nearest first when the position is known.
-    /// </summary>
     public class SelectLocationFromListViewModel : ViewModelSearchable<LocationListItem>
     {
         readonly LocationContext Context;

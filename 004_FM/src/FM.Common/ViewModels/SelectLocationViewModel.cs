@@ -13,10 +13,6 @@ using Xamarin.Forms;
 
 namespace FM.Common.ViewModels
 {
-    /// <summary>
-    /// Choosing a building, a lot or a GPS position on the map: the buildings and lots shown, what is selected, and the
-    /// buttons of the page.
-    /// </summary>
     public class SelectLocationViewModel : ViewModelBase
     {
         public event EventHandler MyLocationClicked;
@@ -51,9 +47,6 @@ namespace FM.Common.ViewModels
             SelectLocationCommand = new Command(() => SelectLocationClicked?.Invoke(this, EventArgs.Empty));
         }
 
-        /// <summary>
-        /// What the page offers for a type its callers name: a building, a lot (or a position), any of them, or only a position.
-        /// </summary>
         static SelectLocationType KindOf(SelectLocationType type)
         {
             switch (type)
@@ -166,9 +159,6 @@ namespace FM.Common.ViewModels
 
         bool ShowsLots => SelectLocationType == SelectLocationType.LotAndGPS || SelectLocationType == SelectLocationType.BuildingLotAndGps || SelectLocationType == SelectLocationType.AutoNearest;
 
-        /// <summary>
-        /// Shows the buildings and lots the caches hold and loads them again when they are old.
-        /// </summary>
         public async void Initialize()
         {
             if (ShowsBuildings)

@@ -9,11 +9,6 @@ using Xamarin.Forms;
 
 namespace FM.Common.Views
 {
-    /// <summary>
-    /// Lists the sections, users, external executors, service agreements, accounts, projects or priorities to pick one
-    /// from. A tap raises <see cref="ItemSelected"/> with the object picked, or <see cref="ItemRemoved"/> for the "No …" row;
-    /// the one who opened the page closes it.
-    /// </summary>
     public class SelectOrganizationPage : ExtendedContentPage
     {
         readonly OrganisationObjectType type;

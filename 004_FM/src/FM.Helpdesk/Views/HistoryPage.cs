@@ -9,7 +9,6 @@ using Xamarin.Forms;
 
 namespace FM.PreventiveMaintenance.Views
 {
-    /// <summary>The work orders done and planned on a scanned object, newest first; a tap opens the work order.</summary>
     public class HistoryPage : ContentPage
     {
         readonly ListView list;

@@ -4,10 +4,6 @@ using Xamarin.Forms;
 
 namespace FM.Controls
 {
-    /// <summary>
-    /// A row of a work-order folder: the priority colour, title, deadline and status, who is responsible and where; a
-    /// ticket shows its description and reporter instead of the responsible company.
-    /// </summary>
     public class PMWorkOrderCell : ViewCell
     {
         public static readonly BindableProperty WorkOrderColorProperty = BindableProperty.Create(nameof(WorkOrderColor), typeof(Color), typeof(PMWorkOrderCell), Color.Transparent);

@@ -2,7 +2,6 @@ using Xamarin.Forms;
 
 namespace FM.Controls
 {
-    /// <summary>The grid of a report card on a narrow screen: one key and value pair a row (two columns).</summary>
     public class SingleColumnGrid : Grid
     {
         public SingleColumnGrid()

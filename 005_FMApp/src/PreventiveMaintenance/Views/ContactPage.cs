@@ -7,7 +7,6 @@ using Xamarin.Forms;
 
 namespace FMApp.PreventiveMaintenance.Views
 {
-    /// <summary>The contact persons of a work order or ticket; a tap offers to call or write to one.</summary>
     public class ContactPage : ContentPage
     {
         public ContactPage(List<MobileContactPerson> contactPersons)

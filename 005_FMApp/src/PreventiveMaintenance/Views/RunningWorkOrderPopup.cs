@@ -7,11 +7,6 @@ using Xamarin.Forms;
 
 namespace FMApp.PreventiveMaintenance.Views
 {
-    /// <summary>
-    /// Shown when a QR check-in starts the time registration of a work order, and at the check-out: the time registered
-    /// since the check-in, to add to the work order (<see cref="ApproveClicked"/>) or to throw away (<see cref="SkipClicked"/>,
-    /// the one who opened the popup closes it).
-    /// </summary>
     public class RunningWorkOrderPopup : PopupPage
     {
         public event EventHandler ApproveClicked;

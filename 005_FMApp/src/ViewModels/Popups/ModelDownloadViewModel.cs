@@ -8,10 +8,6 @@ using FM.Service;
 
 namespace FMApp.ViewModels.Popups
 {
-    /// <summary>
-    /// Downloads a building's model for the full 3D viewer, shown in a popup: it ends with success, or tells the error and
-    /// is closed by its button.
-    /// </summary>
     public class ModelDownloadViewModel : ActivityPopupViewModelBase
     {
         readonly int bimBuildingBaseID;
@@ -24,8 +20,7 @@ namespace FMApp.ViewModels.Popups
             ShowProgress = true;
         }
 
-        /// <summary>Where a building's downloaded model keeps its element index (elements.txt: an element's id, unique id
-        /// and name a line).</summary>
+        // elements.txt: an element's id, unique id and name a line
         public static string ElementsFolder(int bimBuildingBaseID)
         {
             return Path.Combine(DependencyServiceFactory.FileSystem.CacheFolderPath, "Models", bimBuildingBaseID.ToString(), "Elements");

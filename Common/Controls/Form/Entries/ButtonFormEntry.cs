@@ -2,7 +2,6 @@ using Xamarin.Forms;
 
 namespace Common.Controls.Form.Entries
 {
-    /// <summary>A row acting as a button: its text is the value; tapping it runs <see cref="FormEntry.Clicked"/>.</summary>
     public class ButtonFormEntry : FormEntry<string>
     {
         public static readonly BindableProperty TextColorProperty = BindableProperty.Create(nameof(TextColor), typeof(Color), typeof(ButtonFormEntry), Color.Default);

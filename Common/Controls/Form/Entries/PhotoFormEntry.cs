@@ -10,10 +10,6 @@ using Common.Utilities;
 
 namespace Common.Controls.Form.Entries
 {
-    /// <summary>
-    /// The photos of what the form edits: a thumbnail per photo and a button adding photos from the device's
-    /// library. A long press on a photo offers to remove it.
-    /// </summary>
     public class PhotoFormEntry : FormEntry<ObservableCollection<DocumentFile>>
     {
         readonly Page Page;

@@ -2,7 +2,6 @@ using Xamarin.Forms;
 
 namespace Common.Controls.Form.Entries
 {
-    /// <summary>A text field of several lines under its label.</summary>
     public class TextMultiLineFormEntry : FormEntry<string>
     {
         public TextMultiLineFormEntry()

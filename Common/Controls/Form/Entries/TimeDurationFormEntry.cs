@@ -3,7 +3,6 @@ using Xamarin.Forms;
 
 namespace Common.Controls.Form.Entries
 {
-    /// <summary>A duration in minutes, shown and typed as hours and minutes ("1:30").</summary>
     public class TimeDurationFormEntry : FormEntry<int>
     {
         public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(TimeDurationFormEntry), "0:00", BindingMode.TwoWay,

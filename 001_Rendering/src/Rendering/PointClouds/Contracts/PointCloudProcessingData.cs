@@ -1,9 +1,6 @@
 namespace BimServer.Rendering.PointClouds.Contracts
 {
-  /// <summary>
-  /// How a point cloud was cut into nodes: the edge length of a level 0 node (halved per level), the number of
-  /// levels, and the colour channels per point (0, 1 or 3).
-  /// </summary>
+  // A level 0 node's edge length is halved per level; a point has 0, 1 or 3 colour channels
   public class PointCloudProcessingData
   {
 	public double Step { get; set; }

@@ -2,9 +2,7 @@ using System.Collections.Generic;
 
 namespace BimServer.Rendering.PointClouds.Contracts
 {
-  /// <summary>
-  /// A node of the point cloud's tree: "root" or "x_y_z" grid cell at its layer.
-  /// </summary>
+  // Key is "root" or "x_y_z", the grid cell at its layer
   public class PointCloudProcessingNode
   {
 	public string Key { get; set; }

@@ -2,9 +2,7 @@ namespace BimServer.Rendering.PointClouds.Contracts
 {
   public class ViewCaptureElement
   {
-	/// <summary>
-	/// Where the element's point cloud packets are served: the prefix of "level/key.gzip".
-	/// </summary>
+	// The prefix of the packets' "level/key.gzip"
 	public string CachePath { get; set; }
   }
 }

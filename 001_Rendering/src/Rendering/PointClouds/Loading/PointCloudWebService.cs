@@ -5,10 +5,6 @@ using BimServer.Rendering.PointClouds.Contracts;
 
 namespace BimServer.Rendering.PointClouds.Loading
 {
-  /// <summary>
-  /// Gets a point cloud from where it is served: its processing data and node tree as JSON beside the packets,
-  /// and the gzip packet of each node, which is kept in the cache folder once fetched.
-  /// </summary>
   public class PointCloudWebService
   {
 	private readonly IJsonDeserializer JsonDeserializer;
@@ -24,9 +20,6 @@ namespace BimServer.Rendering.PointClouds.Loading
 		return client.DownloadData(url);
 	}
 
-	/// <summary>
-	/// Reads the node's compressed packet into buffer, growing it when needed; returns the packet's length.
-	/// </summary>
 	public int GetCompressedPointsBuffer(PointRenderNode node, string cacheDir, ref byte[] buffer)
 	{
 	  var localPath = PointCloudPacketUtilities.LocalCacheFilePath(node, cacheDir);

@@ -9,7 +9,6 @@ using ZXing.QrCode;
 
 namespace Common.Droid.Controls.QrScanner
 {
-    /// <summary>The camera preview of the QR scanner: each preview frame (NV21, luminance first) is searched for a QR code, and a code read is raised once until another one is read.</summary>
     public class QrScannerView_Android : FrameLayout
     {
         private readonly CameraPreviewSurface Preview;

@@ -7,7 +7,6 @@ namespace Common.Droid.Controls
 {
     public partial class SegmentedControl_Android
     {
-        /// <summary>A checked segment is filled with the tint color and its label takes the background color; an unchecked one the other way round.</summary>
         private void ConfigureRadioButton(int index, SegmentButton radioButton)
         {
             var foreground = radioButton.Checked ? BackgroundColor : TintColor;

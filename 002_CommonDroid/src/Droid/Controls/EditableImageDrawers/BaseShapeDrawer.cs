@@ -7,10 +7,6 @@ using Point = Xamarin.Forms.Point;
 
 namespace Common.Droid.Controls.EditableImageDrawers
 {
-    /// <summary>
-    /// Draws one mark on a photo and shapes it from touches. Shapes keep points relative to the photo (0..1);
-    /// touches come in view coordinates and go through <see cref="GlobalToLocal"/>.
-    /// </summary>
     public abstract class BaseShapeDrawer
     {
         protected readonly Paint Paint;
@@ -53,7 +49,6 @@ namespace Common.Droid.Controls.EditableImageDrawers
 
         public abstract void OnDraw(Canvas canvas);
 
-        /// <summary>Whether the point (view coordinates) lies on the mark's bounds, give or take the distance threshold.</summary>
         public virtual bool Contains(Point absolutePoint)
         {
             double left, top, right, bottom;
@@ -85,7 +80,6 @@ namespace Common.Droid.Controls.EditableImageDrawers
                 && absolutePoint.Y >= topLeft.Y - DistanceThreshold && absolutePoint.Y <= bottomRight.Y + DistanceThreshold;
         }
 
-        /// <summary>A free form starts its line, an ellipse or rectangle its first corner, a text goes to the point.</summary>
         public virtual void TouchStart(Point globalPoint)
         {
             var point = GlobalToLocal(globalPoint);
@@ -108,7 +102,6 @@ namespace Common.Droid.Controls.EditableImageDrawers
             }
         }
 
-        /// <summary>A free form gets a point once the finger has moved the distance threshold, an ellipse or rectangle its second corner; a text moves with the finger.</summary>
         public virtual void TouchMove(Point globalPoint, Point previousGlobalPoint)
         {
             var point = GlobalToLocal(globalPoint);
@@ -134,7 +127,6 @@ namespace Common.Droid.Controls.EditableImageDrawers
             }
         }
 
-        /// <summary>An ellipse or rectangle is ordered so that its left and top are the smaller sides.</summary>
         public virtual void TouchUp()
         {
             switch (Shape)

@@ -3,7 +3,6 @@ using Common.Models;
 
 namespace Common.Droid.Controls.EditableImageDrawers
 {
-    /// <summary>A rectangle on a photo, outlined (EditMode.Rectangle) or filled to hide what is under it (EditMode.Redact).</summary>
     public class RectangleShape : BaseShape
     {
         private readonly EditMode shapeType;

@@ -3,11 +3,6 @@ using System.Globalization;
 using RalsaRo.Geometry2D;
 
 namespace RalsaRo.Util {
-    /// <summary>
-    /// WGS84 to and from a projected coordinate system. The projection is the given proj4 reprojection
-    /// (points, from code, to code) or, without one, the UTM zones EPSG:326zz, EPSG:327zz and EPSG:258zz.
-    /// A grid adds its bilinearly interpolated offsets, sampled at the input point, to the result.
-    /// </summary>
     public class ProjUtilities {
         public const string WSG84Code = "EPSG:4326";
 
@@ -17,7 +12,6 @@ namespace RalsaRo.Util {
         const double E2 = F * (2 - F);
         const double EP2 = E2 / (1 - E2);
 
-        /// <summary>Projects (lon, lat) in degrees to (x, y) of the coordinate system code.</summary>
         public static Double2 FromWSG84(string code, EPSGGrid grid, double lon, double lat, Func<double[], string, string, double[]> proj4Reproject) {
             Double2 res;
             if (proj4Reproject != null) {
@@ -33,7 +27,6 @@ namespace RalsaRo.Util {
             return res;
         }
 
-        /// <summary>Unprojects (x, y) of the coordinate system code to (lat, lon) in degrees.</summary>
         public static Double2 ToWSG84(string code, EPSGGrid grid, double x, double y, Func<double[], string, string, double[]> proj4Reproject) {
             Double2 lonLat;
             if (proj4Reproject != null) {
@@ -108,9 +101,6 @@ namespace RalsaRo.Util {
             return new Double2((zone - 1) * 6 - 177 + lam * 180 / Math.PI, phi * 180 / Math.PI);
         }
 
-        /// <summary>
-        /// Offset at (x, y) from a regular grid of width x height points stored row by row.
-        /// </summary>
         static Double2 GridOffset(System.Collections.Generic.List<EPSGGridPoint> points, int width, int height, double x, double y) {
             if (points.Count == 0 || width < 2 || height < 2)
                 return Double2.Zero;

@@ -4,10 +4,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 
 namespace RalsaRo.Util {
-    /// <summary>
-    /// Downloads a URL and hands the body on as a stream: Stream.Null when the server answers with an error status,
-    /// the error callback when the server can not be reached.
-    /// </summary>
     public class SimpleHttpClient {
         static readonly HttpClient Http = new HttpClient();
 

@@ -5,9 +5,6 @@ using System.Collections.Generic;
 
 public class Tools2D
 {
-	/// <summary>
-	/// Intersection of the line through p0 and p1 with the line through pa and pb; p1 when they are parallel.
-	/// </summary>
 	public static Double2 LineLineIntersect(Double2 p0, Double2 p1, Double2 pa, Double2 pb)
 	{
 		Double2 d0 = p1 - p0;
@@ -20,9 +17,6 @@ public class Tools2D
 		return p0 + d0 * (Double2.Cross(pa - p0, d1) / den);
 	}
 
-	/// <summary>
-	/// Even-odd test of a point against a polygon.
-	/// </summary>
 	public static bool PointPolygonIntersection(Double2 p, List<Double2> polygon)
 	{
 		bool inside = false;
@@ -38,9 +32,6 @@ public class Tools2D
 		return inside;
 	}
 
-	/// <summary>
-	/// Signed area of a polygon, positive when counter-clockwise.
-	/// </summary>
 	public static double Area2D(List<Double2> polygon)
 	{
 		double sum = 0;

@@ -1,8 +1,5 @@
 namespace RalsaRo.Geometry3D;
 
-/// <summary>
-/// The plane of the points p with Normal.Dot(p) == D.
-/// </summary>
 public struct PlaneD
 {
 	public Double3 Normal;

@@ -5,10 +5,6 @@ using Xamarin.Forms;
 
 namespace FM.Common.Views
 {
-    /// <summary>
-    /// The values of a list property; the current one is selected. Tapping another value picks it, tapping the current
-    /// one clears it. The one who opened the page closes it.
-    /// </summary>
     public class EditLayerFieldEnumPage : ContentPage
     {
         public event EventHandler<LayerFieldValueMobile> ItemSelected;

@@ -4,10 +4,7 @@ using TileEngine.TileProvider;
 
 namespace FM.Controls
 {
-    /// <summary>
-    /// The tiles of a drawing: drawing units (x right, y down) laid on the tile pyramid so that the drawing's longer side
-    /// spans the tile of zoom level 0.
-    /// </summary>
+    // Drawing units (x right, y down) are laid so that the drawing's longer side spans the tile of zoom level 0
     public class DrawingTileProvider : TileProviderBase
     {
         readonly double size;

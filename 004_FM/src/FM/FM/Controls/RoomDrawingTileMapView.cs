@@ -18,11 +18,6 @@ using Xamarin.Forms;
 
 namespace FM.Controls
 {
-    /// <summary>
-    /// A floor plan: the drawing's tiles with its rooms (the selected one highlighted), text signs (room labels, and the
-    /// registrations) and spots (the selected position, the 3D camera). Given a drawing (<see cref="SetDrawing"/>) it loads
-    /// it itself and tells its status; otherwise the page sets the provider and rooms.
-    /// </summary>
     public class RoomDrawingTileMapView : TileMapView
     {
         const uint RoomColor = 0x00000000, SelectedRoomColor = 0x6600A0E0;
@@ -39,7 +34,6 @@ namespace FM.Controls
 
         public BimSelection Selection { get; set; }
 
-        /// <summary>A tap also selects the position tapped.</summary>
         public bool SelectablePosition { get; set; }
 
         public string StatusTitle { get; private set; }
@@ -64,7 +58,6 @@ namespace FM.Controls
             }
         }
 
-        /// <summary>The tiles of the drawing's file, kept for use offline; its size is the SVG's view box.</summary>
         public static async Task<TileProviderBase> CreateProvider(DrawingInfo drawingInfo)
         {
             var path = DataCache.Instance.Contains(drawingInfo.URL)
@@ -147,7 +140,6 @@ namespace FM.Controls
             }
         }
 
-        /// <summary>Selects the room at the map position; null when there is none.</summary>
         public int? SelectedRoomFromMapPosition(Double2 mapPosition)
         {
             var room = rooms.Where(r => Enumerable.Range(0, r.Value.Points.Count / 3)
@@ -157,7 +149,6 @@ namespace FM.Controls
             return room;
         }
 
-        /// <summary>Selects the room at the tapped view point, and the position when it can be selected.</summary>
         public int? SelectedRoom(Point tapPoint)
         {
             var mapPosition = PixelToMapSpace(tapPoint);
@@ -206,7 +197,6 @@ namespace FM.Controls
             }
         }
 
-        /// <summary>Shows the signs, replacing the earlier ones of their kind: room labels (text only) or registrations.</summary>
         public void SetTextSigns(List<(string, Double2, uint)> items, bool textOnly = false)
         {
             if (signs.TryGetValue(textOnly, out var old))

@@ -16,10 +16,6 @@ using Xamarin.Forms;
 
 namespace FMApp.Assets.ViewModels
 {
-    /// <summary>
-    /// A new or changed asset: its name, classification, disciplines, photos, placement, product, warranty, meter and
-    /// properties. Saving puts the asset in the asset outbox; so does deleting it.
-    /// </summary>
     public class AddAssetViewModel : ViewModelBase
     {
         public event EventHandler SendHandler;

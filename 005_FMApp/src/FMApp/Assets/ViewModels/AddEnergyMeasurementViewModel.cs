@@ -9,10 +9,6 @@ using Xamarin.Forms;
 
 namespace FMApp.Assets.ViewModels
 {
-    /// <summary>
-    /// A reading of a meter. A missing or negative value is refused; a value below the latest reading means the meter
-    /// ran past its overflow value, which the user confirms before the reading goes to the outbox.
-    /// </summary>
     public class AddEnergyMeasurementViewModel : ViewModelBase
     {
         public event EventHandler SendHandler;

@@ -9,9 +9,6 @@ using Xamarin.Forms;
 
 namespace FMApp.Assets.ViewModels
 {
-    /// <summary>
-    /// A photo, plain or 360°, registered with a name and description at a place on a floor plan.
-    /// </summary>
     public class AddImageRegistrationViewModel : ViewModelBase
     {
         public event EventHandler TakePictureHandler;

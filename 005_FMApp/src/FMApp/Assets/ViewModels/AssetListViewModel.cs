@@ -10,9 +10,6 @@ using Xamarin.Forms;
 
 namespace FMApp.Assets.ViewModels
 {
-    /// <summary>
-    /// The assets of a folder: those of one classification, or all of them, in the building, floor and room of the filter.
-    /// </summary>
     public class AssetListViewModel : ViewModelSearchable<AssetListItem>
     {
         public event EventHandler NewAsset;

@@ -4,9 +4,6 @@ using Xamarin.Forms;
 
 namespace FMApp.Common.Controls
 {
-    /// <summary>
-    /// The building dashboard's four tiles with their counts: work orders, tickets, overdue work orders and assets.
-    /// </summary>
     public class BuildingGridButtons : Grid
     {
         public event EventHandler WorkOrderCommand;

@@ -2,7 +2,6 @@ using Xamarin.Forms;
 
 namespace FMApp.Common.Controls
 {
-    /// <summary>An image as high as it is wide.</summary>
     public class SquareImageView : Image
     {
         protected override void OnSizeAllocated(double width, double height)

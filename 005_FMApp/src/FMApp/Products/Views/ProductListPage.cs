@@ -10,10 +10,6 @@ using Xamarin.Forms;
 
 namespace FMApp.Products.Views
 {
-    /// <summary>
-    /// The products of a classification to pick one for an asset; the first row picks none (master id -1). The page
-    /// closes itself when a product is picked.
-    /// </summary>
     public class ProductListPage : ContentPage
     {
         public event EventHandler<ProductListItem> ProductEventHandler;

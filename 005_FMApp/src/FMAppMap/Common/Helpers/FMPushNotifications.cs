@@ -7,9 +7,6 @@ using Xamarin.Forms;
 
 namespace FMApp.Common.Helpers
 {
-    /// <summary>
-    /// Registers the device for the push notifications of the logged in user and customer.
-    /// </summary>
     public static class FMPushNotifications
     {
         const string HubName = "<FM_NOTIFICATION_HUB_NAME>";

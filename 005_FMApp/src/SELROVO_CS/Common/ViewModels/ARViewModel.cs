@@ -3,7 +3,6 @@ using FMApp.DependencyServices;
 
 namespace Common.ViewModels
 {
-    /// <summary>What the augmented reality page shows: the selection it was opened with and the building's model.</summary>
     public class ARViewModel : ViewModelBase
     {
         public BimSelection Selection { get; set; }

@@ -16,12 +16,6 @@ using Xamarin.Forms;
 
 namespace Common.Views
 {
-    /// <summary>
-    /// The building's model over the camera image (augmented reality): the camera stands where the selection's 3D view
-    /// stood, on the floor of the level it is on, and from there the AR session moves it with the phone; tapping an element
-    /// opens the drawer (<see cref="Callout3D"/>) with its name, tapping nothing closes it. A building without rooms cannot
-    /// be placed, which the page tells.
-    /// </summary>
     public abstract class ARPageBase : ExtendedContentPage
     {
         const double EyeHeight = 1.6;
@@ -177,7 +171,6 @@ namespace Common.Views
             }
         }
 
-        /// <summary>Hides the picked element.</summary>
         protected void Peel()
         {
             ViewModel.Selection.AddElementToPeeling();

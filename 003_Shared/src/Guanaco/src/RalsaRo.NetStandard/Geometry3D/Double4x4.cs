@@ -3,9 +3,7 @@ using System;
 
 namespace RalsaRo.Geometry3D
 {
-	/// <summary>
-	/// Row-major 4x4 matrix acting on row vectors (v * M); the translation sits in M41, M42, M43.
-	/// </summary>
+	// Row-major, acting on row vectors (v * M); the translation sits in M41, M42, M43
 	public struct Double4x4
 	{
 		public double M11, M12, M13, M14;
@@ -73,9 +71,6 @@ namespace RalsaRo.Geometry3D
 				v.X * M13 + v.Y * M23 + v.Z * M33);
 		}
 
-		/// <summary>
-		/// The inverse by cofactors; throws when the matrix is singular.
-		/// </summary>
 		public static Double4x4 Invert(Double4x4 m)
 		{
 			var a = m.ToArray();

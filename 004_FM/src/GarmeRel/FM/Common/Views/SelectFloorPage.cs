@@ -7,7 +7,6 @@ using Xamarin.Forms;
 
 namespace FM.Common.Views
 {
-    /// <summary>The floors of a building to choose one from (helpdesk room selection; over the floor plan the drawing tree, DrawingSelectionTreePage, took its place).</summary>
     public class SelectFloorPage : PopupPage
     {
         public event EventHandler<FloorInfo> FloorSelected;
