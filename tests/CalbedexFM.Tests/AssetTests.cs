@@ -245,8 +245,7 @@ namespace CalbedexFM.Tests
         [Fact]
         public void AnImageRegistrationNeedsANameAndAPhotoAndIsSavedOnTheServer() => Phone.Run(phone =>
         {
-            string picture = Path.Combine(phone.DataDir, "photo.gif");
-            File.WriteAllBytes(picture, new byte[] { (byte)'G', (byte)'I', (byte)'F', (byte)'8', (byte)'9', (byte)'a', 64, 0, 48, 0, 0, 0, 0 });
+            string picture = phone.Gif("photo.gif");
             phone.LogIn();
             phone.Screen.Tap("Locations");
             phone.Screen.Tap("View as list");
@@ -275,7 +274,7 @@ namespace CalbedexFM.Tests
             phone.Host.ReturnFromStartedActivity(Result.Ok, new Intent().SetData(Android.Net.Uri.FromFile(new Java.IO.File(picture))));
             phone.WaitFor(() => phone.Screen.Page is AddImageRegistrationPage && !phone.Screen.Shows("Take photo"), "the photo");
             phone.Screen.Tap("Save");
-            phone.WaitFor(() => phone.Demo.ImageRegistrations.Any(r => r.Name == "Crack in wall" && r.RelatedRoomMasterID == 503 && r.Photo.Length == 13), "the registration on the server");
+            phone.WaitFor(() => phone.Demo.ImageRegistrations.Any(r => r.Name == "Crack in wall" && r.RelatedRoomMasterID == 503 && r.Photo[0] == 0xff && r.Photo[1] == 0xd8), "the registration on the server");
         });
     }
 }

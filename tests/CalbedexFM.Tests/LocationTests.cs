@@ -277,8 +277,7 @@ namespace CalbedexFM.Tests
         [Fact]
         public void ANewBuildingPhotoIsShownForApprovalAndSaved() => Phone.Run(phone =>
         {
-            string picture = System.IO.Path.Combine(phone.DataDir, "photo.gif");
-            System.IO.File.WriteAllBytes(picture, new byte[] { (byte)'G', (byte)'I', (byte)'F', (byte)'8', (byte)'9', (byte)'a', 64, 0, 48, 0, 0, 0, 0 });
+            string picture = phone.Gif("photo.gif");
             phone.OpenBuilding();
             phone.Touch("ImageContainer");
             phone.Screen.Answer("Add new image");

@@ -126,6 +126,14 @@ namespace CalbedexFM.Tests
             Screen.Tap(found);
         });
 
+        // A 64x48 GIF in the data folder: a red pixel at the top-left corner, the rest transparent.
+        public string Gif(string name)
+        {
+            string path = Path.Combine(DataDir, name);
+            File.WriteAllBytes(path, new byte[] { (byte)'G', (byte)'I', (byte)'F', (byte)'8', (byte)'9', (byte)'a', 64, 0, 48, 0, 0x80, 0, 0, 255, 0, 0, 0, 0, 255, 0x2c, 0, 0, 0, 0, 1, 0, 1, 0, 0, 2, 2, 0x44, 1, 0, 0x3b });
+            return path;
+        }
+
         /// <summary>Waits until the screen shows the text (page title, a text, tab, toolbar item or dialog); fails with what it shows.</summary>
         public void WaitFor(string text) => WaitFor(() => Screen.Shows(text), $"\"{text}\"");
 

@@ -140,8 +140,7 @@ namespace CalbedexFM.Tests
         [Fact]
         public void ABuildingPhotoChosenFromTheGalleryIsSavedOnTheServer() => Phone.Run(phone =>
         {
-            string picture = Path.Combine(phone.DataDir, "gallery.gif");
-            File.WriteAllBytes(picture, new byte[] { (byte)'G', (byte)'I', (byte)'F', (byte)'8', (byte)'9', (byte)'a', 64, 0, 48, 0, 0, 0, 0 });
+            string picture = phone.Gif("gallery.gif");
             phone.OpenBuilding("Workshop");
             phone.WaitFor("Take photo");
             phone.Host.Invoke(() => MR.Gestures.GestureHost.SendTap((MR.Gestures.IGestureAwareControl)phone.Screen.Find("Take photo").Parent, new Point()));

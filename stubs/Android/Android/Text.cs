@@ -1,4 +1,4 @@
-// Stand-in for Android.Text and Android.Text.Style of Mono.Android: input types, text paint and a static layout that wraps text by the stand-in font's widths.
+// Stand-in for Android.Text and Android.Text.Style of Mono.Android: input types, text paint and a static layout that wraps text by the paint's measured widths and draws its lines on a canvas.
 using System;
 using System.Collections.Generic;
 using Android.Graphics;
@@ -42,40 +42,54 @@ namespace Android.Text
         public abstract int Height { get; }
         public abstract int LineCount { get; }
 
-        public void Draw(Canvas canvas) { }
+        public abstract void Draw(Canvas canvas);
     }
 
     public class StaticLayout : Layout
     {
-        readonly int width, height, lines;
+        readonly int width, height;
+        readonly float lineHeight;
+        readonly List<string> lines = new List<string>();
+        readonly TextPaint paint;
+        readonly Alignment align;
 
         public StaticLayout(string source, TextPaint paint, int width, Alignment align, float spacingmult, float spacingadd, bool includepad)
         {
             this.width = width;
-            var count = 0;
+            this.paint = paint;
+            this.align = align;
             foreach (var paragraph in source.Split('\n'))
             {
                 var line = "";
-                count++;
                 foreach (var word in paragraph.Split(' '))
                 {
                     var candidate = line.Length == 0 ? word : line + " " + word;
                     if (line.Length > 0 && paint.MeasureText(candidate) > width)
                     {
-                        count++;
+                        lines.Add(line);
                         line = word;
                     }
                     else
                         line = candidate;
                 }
+                lines.Add(line);
             }
-            lines = count;
-            height = (int)Math.Ceiling(count * (paint.TextSize * spacingmult + spacingadd));
+            lineHeight = paint.TextSize * spacingmult + spacingadd;
+            height = (int)Math.Ceiling(lines.Count * lineHeight);
         }
 
         public override int Width => width;
         public override int Height => height;
-        public override int LineCount => lines;
+        public override int LineCount => lines.Count;
+
+        public override void Draw(Canvas canvas)
+        {
+            for (int i = 0; i < lines.Count; i++)
+            {
+                var free = width - paint.MeasureText(lines[i]);
+                canvas.DrawText(lines[i], align == Alignment.AlignCenter ? free / 2 : align == Alignment.AlignOpposite ? free : 0, i * lineHeight - paint.Font.Metrics.Ascent, paint);
+            }
+        }
     }
 }
 
