@@ -13,12 +13,12 @@ namespace Common.Controls
         public static readonly BindableProperty IsButtonEnabledProperty = BindableProperty.Create(nameof(IsButtonEnabled), typeof(bool), typeof(LoginEntry), true);
         public static readonly BindableProperty IsButtonVisibleProperty = BindableProperty.Create(nameof(IsButtonVisible), typeof(bool), typeof(LoginEntry), true);
 
-        readonly Entry entry;
+        readonly TextField entry;
         readonly Button button;
 
         public LoginEntry()
         {
-            entry = new Entry { HorizontalOptions = LayoutOptions.FillAndExpand };
+            entry = new TextField { HorizontalOptions = LayoutOptions.FillAndExpand };
             entry.SetBinding(Entry.TextProperty, new Binding(nameof(Text), BindingMode.TwoWay, source: this));
             entry.SetBinding(Entry.PlaceholderProperty, new Binding(nameof(Placeholder), source: this));
             entry.Completed += (sender, e) => OnButtonClicked();
@@ -84,6 +84,11 @@ namespace Common.Controls
         {
             if (IsEnabled && IsButtonEnabled && IsButtonVisible && !IsLoading)
                 ButtonClicked?.Invoke(this, EventArgs.Empty);
+        }
+
+        // The rounded text field; the platform's login entry renderer leaves room at its end for the button.
+        public class TextField : Entry
+        {
         }
     }
 }

@@ -31,7 +31,7 @@ namespace Xamarin.Forms.Platform.Android
 		{
 			_application = application ?? throw new ArgumentNullException(nameof(application));
 			Xamarin.Forms.Application.SetCurrentApplication(application);
-			new LayoutPass(application, Resources.DisplayMetrics);
+			new LayoutPass(application, this);
 			CheckForAppLink(Intent);
 		}
 

@@ -3,25 +3,35 @@
 // child the cells it spans (absolute rows and columns keep their size, the others share the rest by their star value, auto counting as one
 // star); a StackLayout gives each child the full width and an equal share of the height (horizontal: the full height and an equal share of
 // the width); any other element, a page among them, gives each child its whole area less its padding. The pass runs on the main thread
-// after the tree changes (an element added, a page shown).
+// after the tree changes (an element added or removed, a page shown, a list's items changed). Before it arranges, the pass makes the
+// renderers, as the platform does for what it shows: each element of the pages shown gets the renderer registered for its type once, kept
+// while the element stays in the tree and disposed of when it leaves; the cells of lists and tables count as elements shown.
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Android.Util;
+using System.Runtime.ExceptionServices;
+using Android.Content;
 
 namespace Xamarin.Forms.Platform.Android
 {
 	sealed class LayoutPass
 	{
 		readonly Application _application;
+		readonly Context _context;
 		readonly Rectangle _display;
+		readonly Dictionary<Element, IVisualElementRenderer> _renderers = new Dictionary<Element, IVisualElementRenderer>();
+		readonly EventHandler _itemsChanged;
 		bool _pending;
 
-		public LayoutPass(Application application, DisplayMetrics metrics)
+		public LayoutPass(Application application, Context context)
 		{
 			_application = application;
+			_context = context;
+			_itemsChanged = (sender, e) => Schedule();
+			var metrics = context.Resources.DisplayMetrics;
 			_display = new Rectangle(0, 0, metrics.WidthPixels / metrics.Density, metrics.HeightPixels / metrics.Density);
 			application.DescendantAdded += (sender, e) => Schedule();
+			application.DescendantRemoved += (sender, e) => Schedule();
 			application.PageAppearing += (sender, e) => Schedule();
 			Schedule();
 		}
@@ -34,10 +44,77 @@ namespace Xamarin.Forms.Platform.Android
 			Device.BeginInvokeOnMainThread(() =>
 			{
 				_pending = false;
-				foreach (Element page in _application.LogicalChildren.Concat(Screen.Overlays?.Invoke() ?? new Page[0]))
+				var pages = _application.LogicalChildren.Concat(Screen.Overlays?.Invoke() ?? new Page[0]).ToList();
+				var shown = new HashSet<Element>();
+				foreach (Element page in pages)
+					Render(page, shown);
+				foreach (Element gone in _renderers.Keys.Where(e => !shown.Contains(e)).ToList())
+				{
+					IVisualElementRenderer renderer = _renderers[gone];
+					_renderers.Remove(gone);
+					Hook(gone, false);
+					Try(() => renderer?.Dispose());
+				}
+				foreach (Element page in pages)
 					Arrange(page, _display);
 			});
 		}
+
+		void Render(Element element, HashSet<Element> shown)
+		{
+			shown.Add(element);
+			if (element is VisualElement visual && !_renderers.ContainsKey(visual))
+			{
+				_renderers[visual] = null;
+				Hook(visual, true);
+				if (Platform.GetRenderer(visual) == null)
+					Try(() => _renderers[visual] = Platform.CreateRendererWithContext(visual, _context));
+			}
+			foreach (Element child in Children(element))
+				Render(child, shown);
+		}
+
+		// The cells of lists and tables are no logical children: a change of a list's items or a table's sections calls for a pass.
+		void Hook(Element element, bool on)
+		{
+			switch (element)
+			{
+				case ListView list when on:
+					list.TemplatedItems.Invalidated += _itemsChanged;
+					break;
+				case ListView list:
+					list.TemplatedItems.Invalidated -= _itemsChanged;
+					break;
+				case TableView table when on:
+					table.ModelChanged += _itemsChanged;
+					break;
+				case TableView table:
+					table.ModelChanged -= _itemsChanged;
+					break;
+			}
+		}
+
+		// A renderer that throws crashes the app on a device; here its exception goes to the main thread's uncaught exceptions (the host's
+		// errors) and the pass goes on.
+		static void Try(Action action)
+		{
+			try
+			{
+				action();
+			}
+			catch (Exception e)
+			{
+				Device.BeginInvokeOnMainThread(() => ExceptionDispatchInfo.Throw(e));
+			}
+		}
+
+		// The elements an element shows: a list's header, cells and footer, a table's cells, else its logical children.
+		internal static IEnumerable<Element> Children(Element element) => element switch
+		{
+			ListView list => list.TemplatedItems.Prepend(list.HeaderElement).Append(list.FooterElement).Where(c => c != null),
+			TableView table => table.Root?.SelectMany(section => section) ?? Enumerable.Empty<Element>(),
+			_ => element.LogicalChildren,
+		};
 
 		static void Arrange(Element element, Rectangle bounds)
 		{

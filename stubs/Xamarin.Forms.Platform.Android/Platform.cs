@@ -1,4 +1,5 @@
-// Stands in for Xamarin.Forms.Platform.Android: Platform (renderers made on demand), the export attributes, ColorExtensions and ResourceManager.
+// Stands in for Xamarin.Forms.Platform.Android: Platform (the renderer of an element, made by the layout pass for what the pages show), the export
+// attributes, ColorExtensions and ResourceManager.
 using System;
 using System.Linq;
 using System.Reflection;
@@ -34,8 +35,8 @@ namespace Xamarin.Forms
 
 namespace Xamarin.Forms.Platform.Android
 {
-	/// <summary>The stand-in draws nothing, so it makes a renderer only when asked: CreateRendererWithContext makes the one registered
-	/// for the element's type (ExportRenderer), hands it the element and keeps it for GetRenderer.</summary>
+	// CreateRendererWithContext makes the renderer registered for the element's type (ExportRenderer) and hands it the element, which keeps it
+	// for GetRenderer; the layout pass calls it for each element the pages show.
 	public static class Platform
 	{
 		internal static readonly BindableProperty RendererProperty = BindableProperty.CreateAttached("Renderer", typeof(IVisualElementRenderer), typeof(Platform), default(IVisualElementRenderer));

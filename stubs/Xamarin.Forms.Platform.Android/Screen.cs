@@ -121,13 +121,7 @@ namespace Xamarin.Forms.Platform.Android
 				yield break;
 			foreach (string text in TextsOf(element).DefaultIfEmpty())
 				yield return (element, text);
-			IEnumerable<Element> children = element switch
-			{
-				ListView list => list.TemplatedItems.Prepend(list.HeaderElement).Append(list.FooterElement),
-				TableView table => Enumerable.Empty<Element>(),
-				_ => element.LogicalChildren,
-			};
-			foreach (Element child in children.Where(c => c != null))
+			foreach (Element child in element is TableView ? Enumerable.Empty<Element>() : LayoutPass.Children(element))
 				foreach (var shown in Shown(child))
 					yield return shown;
 			if (element is TableView tableView && tableView.Root != null)

@@ -9,7 +9,7 @@ using Xamarin.Forms;
 [assembly: ExportRenderer(typeof(Button), typeof(ButtonFixRenderer))]
 [assembly: ExportRenderer(typeof(CachedImage), typeof(CachedImageFixRenderer))]
 [assembly: ExportRenderer(typeof(ImageButton), typeof(CustomImageButtonRenderer))]
-[assembly: ExportRenderer(typeof(LoginEntry), typeof(CustomLoginEntryRenderer))]
+[assembly: ExportRenderer(typeof(LoginEntry.TextField), typeof(CustomLoginEntryRenderer))]
 [assembly: ExportRenderer(typeof(NavigationPage), typeof(CustomNavigationRenderer))]
 [assembly: ExportRenderer(typeof(SearchBar), typeof(CustomSearchBarRenderer))]
 [assembly: ExportRenderer(typeof(ExtendedEditor), typeof(ExtendedEditorRenderer))]
