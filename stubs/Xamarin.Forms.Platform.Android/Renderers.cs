@@ -1,8 +1,10 @@
-// Stands in for Xamarin.Forms.Platform.Android: the renderer bases and the renderers 002 derives from. No layout or drawing: a renderer keeps
-// its element, creates its native stand-in control, follows the element's property changes and attaches the element's platform effects.
+// Stands in for Xamarin.Forms.Platform.Android: the renderer bases and the renderers 002 derives from. No drawing: a renderer keeps its
+// element, creates its native stand-in control, follows the element's property changes, takes the element's size and lays out its native
+// control to it, and attaches the element's platform effects.
 using System;
 using System.ComponentModel;
 using Android.Content;
+using Android.Views;
 using Android.Widget;
 using AndroidX.AppCompat.Widget;
 using AView = Android.Views.View;
@@ -104,7 +106,23 @@ namespace Xamarin.Forms.Platform.Android
 
 		protected VisualElementRenderer(Context context) : base(context)
 		{
-			_tracker = new RendererTracker<TElement>(this, () => ControlView, (sender, e) => OnElementPropertyChanged(sender, e));
+			_tracker = new RendererTracker<TElement>(this, () => ControlView, (sender, e) =>
+			{
+				if (e.PropertyName == VisualElement.WidthProperty.PropertyName || e.PropertyName == VisualElement.HeightProperty.PropertyName)
+					LayoutToElement();
+				OnElementPropertyChanged(sender, e);
+			});
+		}
+
+		// The element's size in pixels; the native views get it once the element has one.
+		void LayoutToElement()
+		{
+			float density = Context.Resources.DisplayMetrics.Density;
+			int width = (int)(Element.Width * density), height = (int)(Element.Height * density);
+			if (width <= 0 || height <= 0)
+				return;
+			Measure(MeasureSpec.MakeMeasureSpec(width, MeasureSpecMode.Exactly), MeasureSpec.MakeMeasureSpec(height, MeasureSpecMode.Exactly));
+			Layout(0, 0, width, height);
 		}
 
 		[Obsolete("This constructor is obsolete as of version 2.5. Please use VisualElementRenderer(Context) instead.")]
@@ -122,8 +140,12 @@ namespace Xamarin.Forms.Platform.Android
 
 		void IVisualElementRenderer.SetElement(VisualElement element) => SetElement((TElement)element);
 
-		public void SetElement(TElement element) =>
+		public void SetElement(TElement element)
+		{
 			_tracker.SetElement(element, this, (oldElement, newElement) => OnElementChanged(new ElementChangedEventArgs<TElement>(oldElement, newElement)));
+			if (element != null)
+				LayoutToElement();
+		}
 
 		protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e)
 		{
@@ -172,6 +194,12 @@ namespace Xamarin.Forms.Platform.Android
 				RemoveView(Control);
 			Control = control;
 			AddView(control);
+		}
+
+		protected override void OnLayout(bool changed, int l, int t, int r, int b)
+		{
+			Control?.Measure(MeasureSpec.MakeMeasureSpec(r - l, MeasureSpecMode.Exactly), MeasureSpec.MakeMeasureSpec(b - t, MeasureSpecMode.Exactly));
+			Control?.Layout(0, 0, r - l, b - t);
 		}
 
 		protected override void Dispose(bool disposing)

@@ -231,6 +231,10 @@ namespace Xamarin.Forms.Platform.Android
 						foreach (TapGestureRecognizer tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
 							tap.SendTapped(view);
 						return;
+					case VisualElement rendered when Platform.GetRenderer(rendered)?.View is global::Android.Views.ViewGroup native
+						&& Enumerable.Range(0, native.ChildCount).Select(native.GetChildAt).FirstOrDefault(v => v.Clickable) is global::Android.Views.View control:
+						control.PerformClick();
+						return;
 				}
 			}
 			throw new InvalidOperationException($"Nothing takes a tap at \"{TextsOf(element).FirstOrDefault() ?? element.AutomationId}\".");

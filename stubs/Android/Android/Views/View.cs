@@ -1,4 +1,4 @@
-// Stand-in for Android.Views.View and ViewGroup of Mono.Android: the view tree with the state the code sets and reads, its events and touch dispatch; no drawing.
+// Stand-in for Android.Views.View and ViewGroup of Mono.Android: the view tree with the state the code sets and reads, its events and touch dispatch, and the children of a group that match it laid out to its area; no drawing.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -410,6 +410,16 @@ namespace Android.Views
 
         public virtual void OnViewAdded(View child) { }
         public virtual void OnViewRemoved(View child) { }
+
+        // A child that matches its parent in both directions gets the parent's whole area, as in a frame or relative layout.
+        protected override void OnLayout(bool changed, int l, int t, int r, int b)
+        {
+            foreach (var child in children.Where(c => c.LayoutParameters?.Width == LayoutParams.MatchParent && c.LayoutParameters.Height == LayoutParams.MatchParent).ToList())
+            {
+                child.Measure(MeasureSpec.MakeMeasureSpec(r - l, MeasureSpecMode.Exactly), MeasureSpec.MakeMeasureSpec(b - t, MeasureSpecMode.Exactly));
+                child.Layout(0, 0, r - l, b - t);
+            }
+        }
 
         internal LayoutParams NewLayoutParams() => GenerateDefaultLayoutParams();
 

@@ -172,19 +172,37 @@ namespace Android.Views
 
         public SurfaceView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
 
-        public ISurfaceHolder Holder { get; } = new SurfaceHolder();
+        readonly SurfaceHolder holder = new SurfaceHolder();
+
+        public ISurfaceHolder Holder => holder;
 
         public void SetZOrderMediaOverlay(bool isMediaOverlay) { }
 
         public void SetZOrderOnTop(bool onTop) { }
 
+        // The surface is made when the view is first laid out with a size; the holder's callbacks hear of it and of each new size.
+        protected override void OnSizeChanged(int w, int h, int oldw, int oldh)
+        {
+            base.OnSizeChanged(w, h, oldw, oldh);
+            if (w == 0 || h == 0)
+                return;
+            bool created = holder.Surface == null;
+            holder.Surface ??= new Surface();
+            foreach (var callback in holder.Callbacks.ToArray())
+            {
+                if (created)
+                    callback.SurfaceCreated(holder);
+                callback.SurfaceChanged(holder, Format.Rgb565, w, h);
+            }
+        }
+
         sealed class SurfaceHolder : Java.Lang.Object, ISurfaceHolder
         {
-            readonly System.Collections.Generic.List<ISurfaceHolderCallback> callbacks = new System.Collections.Generic.List<ISurfaceHolderCallback>();
+            internal readonly System.Collections.Generic.List<ISurfaceHolderCallback> Callbacks = new System.Collections.Generic.List<ISurfaceHolderCallback>();
 
-            public Surface Surface => null;
-            public void AddCallback(ISurfaceHolderCallback callback) => callbacks.Add(callback);
-            public void RemoveCallback(ISurfaceHolderCallback callback) => callbacks.Remove(callback);
+            public Surface Surface { get; internal set; }
+            public void AddCallback(ISurfaceHolderCallback callback) => Callbacks.Add(callback);
+            public void RemoveCallback(ISurfaceHolderCallback callback) => Callbacks.Remove(callback);
         }
     }
 
