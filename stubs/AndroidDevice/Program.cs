@@ -1,6 +1,7 @@
 // Stands in for the Android phone: starts the FM server replacement on a free port (unless FM_SERVER names a server), launches the
 // app from its MainActivity on the Android host and prints what the screen shows, again whenever it changes. Commands on stdin:
-//   tap <text or id> | type <placeholder or id> = <text> | pick <picker> = <item> | answer <button> | back | quit
+//   tap <text or id> | type <placeholder or id> = <text> | pick <picker> = <item> | answer <button> | camera qr <text> |
+//   camera picture <file> | back | quit
 // The app's data stays in ANDROID_DATA_DIR (default: android-device in the temp folder), so the next start finds the user logged in.
 using System;
 using System.IO;
@@ -29,7 +30,7 @@ namespace AndroidDevice
 			var screen = new Screen(host);
 			var quit = new ManualResetEventSlim();
 			Console.CancelKeyPress += (s, e) => { e.Cancel = true; quit.Set(); };
-			new Thread(() => Commands(screen, quit)) { IsBackground = true }.Start();
+			new Thread(() => Commands(host, screen, quit)) { IsBackground = true }.Start();
 
 			string shown = null;
 			int toasts = 0;
@@ -51,7 +52,7 @@ namespace AndroidDevice
 			server?.Stop();
 		}
 
-		static void Commands(Screen screen, ManualResetEventSlim quit)
+		static void Commands(AndroidHost host, Screen screen, ManualResetEventSlim quit)
 		{
 			string line;
 			while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
@@ -60,7 +61,7 @@ namespace AndroidDevice
 				string[] assignment = words.Length > 1 ? words[1].Split(" = ", 2) : new string[0];
 				try
 				{
-					if (words.Length > 1 && words[0] != "answer")
+					if (words.Length > 1 && words[0] is "tap" or "type" or "pick")
 						screen.WaitFor(() => screen.Find(assignment[0]) != null);
 					switch (words[0])
 					{
@@ -68,9 +69,11 @@ namespace AndroidDevice
 						case "type": screen.Type(assignment[0], assignment[1]); break;
 						case "pick": screen.Pick(assignment[0], assignment[1]); break;
 						case "answer": screen.Answer(words[1]); break;
+						case "camera" when words.Length > 1 && words[1].StartsWith("qr "): host.PointCameraAtQrCode(words[1].Substring(3)); break;
+						case "camera" when words.Length > 1 && words[1].StartsWith("picture "): host.PointCamera(words[1].Substring(8)); break;
 						case "back": screen.Back(); break;
 						case "": break;
-						default: Console.WriteLine("commands: tap <text or id> | type <placeholder or id> = <text> | pick <picker> = <item> | answer <button> | back | quit"); break;
+						default: Console.WriteLine("commands: tap <text or id> | type <placeholder or id> = <text> | pick <picker> = <item> | answer <button> | camera qr <text> | camera picture <file> | back | quit"); break;
 					}
 				}
 				catch (Exception e)

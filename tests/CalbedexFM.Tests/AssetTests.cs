@@ -11,6 +11,7 @@ using FMApp.Assets.Views;
 using FMApp.Common.Views;
 using RalsaRo.Geometry2D;
 using Plugin.Connectivity;
+using SkiaSharp;
 using Xamarin.Forms;
 using Xunit;
 
@@ -43,9 +44,8 @@ namespace CalbedexFM.Tests
 
         static void Scan(Phone phone, string code)
         {
+            phone.Host.PointCameraAtQrCode(code);
             phone.Screen.Tap("QR");
-            phone.WaitFor(() => phone.Screen.Page is ScanQRPage, "the scan page");
-            phone.Host.Invoke(() => ((ScanQRPage)phone.Screen.Page).Scanner.OnQrScanResult(null, code));
         }
 
         static void Act(Phone phone, string action)
@@ -233,7 +233,7 @@ namespace CalbedexFM.Tests
             Scan(phone, "hello");
             phone.WaitFor("Invalid QR-code");
             phone.Screen.Answer("OK");
-            phone.Host.Invoke(() => ((ScanQRPage)phone.Screen.Page).Scanner.OnQrScanResult(null, "v2||5150||9||503||201||Technical room||0.03"));
+            phone.Host.PointCameraAtQrCode("v2||5150||9||503||201||Technical room||0.03");
             phone.WaitFor("Your customer ID does not match the customer ID of the QR code.");
             phone.Screen.Answer("OK");
             Assert.IsType<ScanQRPage>(phone.Screen.Page);
@@ -245,7 +245,6 @@ namespace CalbedexFM.Tests
         [Fact]
         public void AnImageRegistrationNeedsANameAndAPhotoAndIsSavedOnTheServer() => Phone.Run(phone =>
         {
-            string picture = phone.Gif("photo.gif");
             phone.LogIn();
             phone.Screen.Tap("Locations");
             phone.Screen.Tap("View as list");
@@ -269,12 +268,13 @@ namespace CalbedexFM.Tests
             phone.Screen.Answer("OK");
             phone.Touch("Take photo");
             phone.WaitFor("Choose photo");
-            phone.Screen.Tap("Choose photo");
-            phone.WaitFor(() => phone.Host.StartedActivities.Any(a => a.Intent.Action == Intent.ActionGetContent), "the gallery");
-            phone.Host.ReturnFromStartedActivity(Result.Ok, new Intent().SetData(Android.Net.Uri.FromFile(new Java.IO.File(picture))));
+            phone.Host.PointCamera(phone.Gif("wall.gif"));
+            phone.Screen.Tap(phone.Host.Invoke(() => phone.Screen.Page.Descendants().OfType<CameraShutterButton>().Single()));
             phone.WaitFor(() => phone.Screen.Page is AddImageRegistrationPage && !phone.Screen.Shows("Take photo"), "the photo");
             phone.Screen.Tap("Save");
-            phone.WaitFor(() => phone.Demo.ImageRegistrations.Any(r => r.Name == "Crack in wall" && r.RelatedRoomMasterID == 503 && r.Photo[0] == 0xff && r.Photo[1] == 0xd8), "the registration on the server");
+            phone.WaitFor(() => phone.Demo.ImageRegistrations.Any(r => r.Name == "Crack in wall" && r.RelatedRoomMasterID == 503), "the registration on the server");
+            using var photo = SKCodec.Create(new MemoryStream(phone.Demo.ImageRegistrations.Single(r => r.Name == "Crack in wall").Photo));
+            Assert.Equal((SKEncodedImageFormat.Jpeg, 2048, 2048), (photo.EncodedFormat, photo.Info.Width, photo.Info.Height));
         });
     }
 }

@@ -57,8 +57,7 @@ namespace CalbedexFM.Tests
         static void Scan(Phone phone, string code)
         {
             phone.WaitFor(() => phone.Screen.Page is ScanQRPage, "the QR scanner");
-            phone.Screen.Tap("Enter code");
-            phone.Screen.Answer(code);
+            phone.Host.PointCameraAtQrCode(code);
         }
 
         /// <summary>Scans office 1.01 from the work-orders page and sends a helpdesk request on the topic.</summary>

@@ -69,6 +69,8 @@ namespace Android.Host
         /// <summary>Whether an app holds the camera (a device shows it in the status bar).</summary>
         public bool CameraInUse { get; internal set; }
 
+        internal Graphics.Bitmap CameraScene { get; private set; }
+
         /// <summary>Exceptions that escaped work on the main thread (on a device: the app's crash).</summary>
         public IReadOnlyList<Exception> Errors { get { lock (errors) return errors.ToList(); } }
 
@@ -251,6 +253,19 @@ namespace Android.Host
                 Activity.PerformActivityResult(top.RequestCode, resultCode, data);
             Resume();
         });
+
+        // The user points the camera at a picture (a file) or at a QR code with the text given.
+        public void PointCamera(string pictureFile) => CameraScene = Graphics.BitmapFactory.DecodeFile(pictureFile) ?? throw new ArgumentException("No picture at " + pictureFile);
+
+        public void PointCameraAtQrCode(string text)
+        {
+            var code = new ZXing.QrCode.QRCodeWriter().encode(text, ZXing.BarcodeFormat.QR_CODE, 400, 400);
+            var scene = Graphics.Bitmap.CreateBitmap(code.Width, code.Height, Graphics.Bitmap.Config.Argb8888);
+            for (int y = 0; y < code.Height; y++)
+                for (int x = 0; x < code.Width; x++)
+                    scene.Native.SetPixel(x, y, code[x, y] ? SkiaSharp.SKColors.Black : SkiaSharp.SKColors.White);
+            CameraScene = scene;
+        }
 
         public void ClickDialogButton(AlertDialog dialog, DialogButtonType which) => Invoke(() => dialog.Click(which));
 

@@ -1,5 +1,6 @@
 // Stand-in for the ApxLabs.FastAndroidCamera and Plugin.CurrentActivity libraries 002 uses.
 using System;
+using System.Runtime.InteropServices;
 using Android.App;
 using Android.Content;
 using Android.Host;
@@ -12,7 +13,7 @@ namespace ApxLabs.FastAndroidCamera
         void OnPreviewFrame(IntPtr data, Android.Hardware.Camera camera);
     }
 
-    /// <summary>A camera frame buffer.</summary>
+    // A camera frame buffer; the camera hands a frame over as the handle of the buffer it filled.
     public sealed class FastJavaByteArray : Java.Lang.Object
     {
         public FastJavaByteArray(int length)
@@ -22,7 +23,7 @@ namespace ApxLabs.FastAndroidCamera
 
         public FastJavaByteArray(IntPtr handle, bool transfer) : base(handle, Android.Runtime.JniHandleOwnership.DoNotTransfer)
         {
-            Bytes = new byte[0];
+            Bytes = (byte[])GCHandle.FromIntPtr(handle).Target;
         }
 
         internal byte[] Bytes { get; }
@@ -34,7 +35,7 @@ namespace ApxLabs.FastAndroidCamera
     {
         public static void AddCallbackBuffer(this Android.Hardware.Camera camera, FastJavaByteArray callbackBuffer) => camera.AddCallbackBuffer(callbackBuffer.Bytes);
 
-        public static void SetNonMarshalingPreviewCallback(this Android.Hardware.Camera camera, INonMarshalingPreviewCallback callback) { }
+        public static void SetNonMarshalingPreviewCallback(this Android.Hardware.Camera camera, INonMarshalingPreviewCallback callback) => camera.PreviewCallback = callback;
     }
 }
 
