@@ -107,7 +107,7 @@ namespace FMServer
 			{
 				Header("Asset", Line("Name", a.Name), Line("Classification", ClassificationName(a)), Line("Description", a.Description),
 					Line("Disciplines", string.Join(", ", Disciplines(a).Select(d => c.Disciplines.FirstOrDefault(x => x.MasterID == d)?.Name))),
-					asset.Product == null ? null : Line("Product", (asset.Product.Producer + " " + asset.Product.Name).Trim()),
+					asset.Product == null ? null : Line("Product", asset.Product.Name),
 					a.InstallationDate is DateTime installed ? Line("Installed", Date(installed)) : null,
 					a.WarrantyEndDate is DateTime warranty ? Line("Warranty until", Date(warranty)) : null,
 					string.IsNullOrEmpty(asset.RemainingWarranty) ? null : Line("Remaining warranty", asset.RemainingWarranty))

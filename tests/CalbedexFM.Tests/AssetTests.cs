@@ -93,7 +93,7 @@ namespace CalbedexFM.Tests
         {
             OpenAsset(phone, "32 - Ventilation", "AHU-01 Air handling unit");
             Assert.Equal("AHU-01 Air handling unit", phone.Screen.Title);
-            Assert.True(phone.Screen.Shows("Ventilation") && phone.Screen.Shows("0.03 Technical room") && phone.Screen.Shows("3200"), phone.Screen.Describe());
+            Assert.True(phone.Screen.Shows("Ventilation") && phone.Screen.Shows("0.03 Technical room") && phone.Screen.Shows("3200") && phone.Screen.Shows("Nordic Air 3000"), phone.Screen.Describe());
         });
 
         [Fact]
