@@ -128,8 +128,17 @@ namespace CalbedexFM.Tests
         public void EditingAnAssetSendsItToTheServer() => Phone.Run(phone =>
         {
             OpenAsset(phone, "32 - Ventilation", "AHU-01 Air handling unit");
-            EditDescription(phone, "Serviced in May");
-            phone.WaitFor(() => Asset(phone, 601).Description == "Serviced in May", "the edit on the server");
+            phone.Screen.Tap("Edit");
+            phone.WaitFor(() => phone.Screen.Page is AddAssetPage, "the edit form");
+            foreach (string item in new[] { "0.03 Technical room", "Main Building", "Ground floor", "A-100", "0.02 Meeting room" })
+            {
+                phone.WaitFor(item);
+                phone.Screen.Tap(item);
+            }
+            phone.WaitFor(() => phone.Screen.Page is AddAssetPage && phone.Screen.Shows("0.02 Meeting room"), "the room picked");
+            phone.Screen.Type("Air handling unit for the ground floor", "Serviced in May");
+            phone.Screen.Tap("Save");
+            phone.WaitFor(() => Asset(phone, 601).Description == "Serviced in May" && Asset(phone, 601).RelatedRoomMasterID == 502, "the edit on the server");
             phone.WaitFor("Serviced in May");
         });
 

@@ -139,7 +139,7 @@ namespace FMApp.Assets.ViewModels
             set
             {
                 Asset.RelatedRoomMasterID = value?.MasterID ?? 0;
-                Asset.RoomName = value == null ? "" : (value.RoomNumber + " " + value.Name).Trim();
+                Asset.RoomName = value?.Name ?? "";
                 Asset.PlacementChanged = true;
                 OnPropertyChanged(nameof(RoomName));
             }
