@@ -196,6 +196,7 @@ namespace CalbedexFM.Tests
             phone.LogIn();
             phone.Screen.Tap("More");
             phone.Screen.Tap("Fetch PM for offline use");
+            phone.WaitFor(() => phone.Screen.Dialogs.Any(d => d.Message.StartsWith("The work orders and tickets of the folders marked for offline use")), "the explanation");
             phone.Screen.Answer("Download");
             phone.WaitFor("Project prepared for offline use");
             phone.Screen.Answer("OK");
