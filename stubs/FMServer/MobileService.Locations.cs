@@ -81,7 +81,7 @@ namespace FMServer
 				MasterID = b.MasterID,
 				RelatedAssets = c.Assets.Count(a => a.RelatedBuildingMasterID == b.MasterID),
 				RelatedWorkOrders = open.Count,
-				RelatedOverdueWorkOrders = open.Count(w => w.EndDate < DateTime.UtcNow),
+				RelatedOverdueWorkOrders = open.Count(w => w.EndDate.Date < DateTime.UtcNow.Date),
 				RelatedNewTickets = c.Tickets.Count(t => t.RelatedBuildingMasterID == b.MasterID && t.HDStatus == HelpDeskStatusEnum.New),
 				PhotoUrl = favorite,
 				FavoritePhotoUrl = favorite,

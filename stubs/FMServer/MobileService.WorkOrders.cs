@@ -43,7 +43,7 @@ namespace FMServer
 					&& (!folder.OverdueOnly || Deadline(t) < DateTime.UtcNow)).OrderBy(t => t.Created);
 			return c.WorkOrders.Where(w => (!folder.Statuses.Any() || folder.Statuses.Contains(w.Status))
 				&& InScope(folder.Scope, w.AssignedUserMasterID, w.AssignedSectionMasterID, null, w.AssignedCompanyMasterID)
-				&& (!folder.OverdueOnly || w.EndDate < DateTime.UtcNow && !Closed.Contains(w.Status))).OrderBy(w => w.EndDate);
+				&& (!folder.OverdueOnly || w.EndDate.Date < DateTime.UtcNow.Date && !Closed.Contains(w.Status))).OrderBy(w => w.EndDate);
 		}
 
 		bool InScope(string scope, int userID, int sectionID, string reporter, int companyID = 0)
@@ -280,6 +280,9 @@ namespace FMServer
 				stored = new WorkOrder { MasterID = c.NextId(), Created = DateTime.UtcNow, Status = workOrder.Status != 0 ? workOrder.Status : WorkOrderStatusEnum.New };
 				stored.Number = "WO-" + stored.MasterID;
 				Copy(workOrder, stored, nameof(WorkOrderMobile.MasterID), nameof(WorkOrderMobile.Status), nameof(WorkOrderMobile.Photos));
+				// The form hides the deadline of a work order with a plan: its deadline is the plan's first task date.
+				if (Recurring(stored))
+					stored.EndDate = stored.PreventivePlanMobile.StartDateUTC;
 				stored.Log.Add(Entry("Created by", null, workOrder.Photos));
 				c.WorkOrders.Add(stored);
 				workOrder.Photos = null;

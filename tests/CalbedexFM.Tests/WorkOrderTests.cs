@@ -37,6 +37,12 @@ namespace CalbedexFM.Tests
             phone.Screen.Tap(action);
         }
 
+        static string Count(Phone phone, string folder)
+        {
+            var texts = phone.Screen.Texts.ToList();
+            return texts[texts.IndexOf(folder) + 1];
+        }
+
         static WorkOrder Stored(Phone phone, int id) => phone.Demo.WorkOrders.FirstOrDefault(w => w.MasterID == id);
 
         static WorkOrder StoredNamed(Phone phone, string name) => phone.Demo.WorkOrders.FirstOrDefault(w => w.Name == name);
@@ -46,9 +52,8 @@ namespace CalbedexFM.Tests
         {
             phone.LogIn();
             phone.WaitFor("My new work orders");
-            var texts = phone.Screen.Texts.ToList();
-            Assert.Equal("3", texts[texts.IndexOf("My new work orders") + 1]);
-            Assert.Equal("2", texts[texts.IndexOf("New tickets") + 1]);
+            Assert.Equal("3", Count(phone, "My new work orders"));
+            Assert.Equal("2", Count(phone, "New tickets"));
             Assert.Equal("5", phone.Screen.Pages.OfType<TabbedPage>().First().Children[0].GetValue(ExtendedTabbedPage.BadgeProperty));
         });
 
@@ -105,7 +110,11 @@ namespace CalbedexFM.Tests
             phone.Screen.Tap("Save");
             phone.Screen.Answer("OK");
             phone.WaitFor(() => StoredNamed(phone, "Sweep the yard")?.PreventivePlanMobile != null, "the new work order with its plan on the server");
-            Assert.Equal(FM.Service.PlanIntervalMobileTypeEnum.Week, StoredNamed(phone, "Sweep the yard").PreventivePlanMobile.IntervalType);
+            var stored = StoredNamed(phone, "Sweep the yard");
+            Assert.Equal(FM.Service.PlanIntervalMobileTypeEnum.Week, stored.PreventivePlanMobile.IntervalType);
+            Assert.Equal(stored.PreventivePlanMobile.StartDateUTC, stored.EndDate);
+            phone.WaitFor(() => Count(phone, "Open work orders") == "9", "the new work order counted");
+            Assert.Equal("1", Count(phone, "Overdue work orders"));
         });
 
         [Fact]
