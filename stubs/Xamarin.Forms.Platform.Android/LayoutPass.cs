@@ -5,12 +5,14 @@
 // the width); any other element, a page among them, gives each child its whole area less its padding. The pass runs on the main thread
 // after the tree changes (an element added or removed, a page shown, a list's items changed). Before it arranges, the pass makes the
 // renderers, as the platform does for what it shows: each element of the pages shown gets the renderer registered for its type once, kept
-// while the element stays in the tree and disposed of when it leaves; the cells of lists and tables count as elements shown.
+// while the element stays in the tree and disposed of when it leaves; each cell of a list or table gets its row through the cell renderer
+// registered for its type.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.ExceptionServices;
 using Android.Content;
+using AViewGroup = Android.Views.ViewGroup;
 
 namespace Xamarin.Forms.Platform.Android
 {
@@ -19,8 +21,8 @@ namespace Xamarin.Forms.Platform.Android
 		readonly Application _application;
 		readonly Context _context;
 		readonly Rectangle _display;
-		readonly Dictionary<Element, IVisualElementRenderer> _renderers = new Dictionary<Element, IVisualElementRenderer>();
 		readonly EventHandler _itemsChanged;
+		HashSet<Element> _shown = new HashSet<Element>();
 		bool _pending;
 
 		public LayoutPass(Application application, Context context)
@@ -47,31 +49,44 @@ namespace Xamarin.Forms.Platform.Android
 				var pages = _application.LogicalChildren.Concat(Screen.Overlays?.Invoke() ?? new Page[0]).ToList();
 				var shown = new HashSet<Element>();
 				foreach (Element page in pages)
-					Render(page, shown);
-				foreach (Element gone in _renderers.Keys.Where(e => !shown.Contains(e)).ToList())
-				{
-					IVisualElementRenderer renderer = _renderers[gone];
-					_renderers.Remove(gone);
-					Hook(gone, false);
-					Try(() => renderer?.Dispose());
-				}
+					Render(page, null, shown);
+				foreach (Element gone in _shown.Where(e => !shown.Contains(e)))
+					Release(gone);
+				_shown = shown;
 				foreach (Element page in pages)
 					Arrange(page, _display);
 			});
 		}
 
-		void Render(Element element, HashSet<Element> shown)
+		// An element new to the pages shown gets its renderer (a cell: its row in the list's native list view), unless it has one.
+		void Render(Element element, AViewGroup list, HashSet<Element> shown)
 		{
 			shown.Add(element);
-			if (element is VisualElement visual && !_renderers.ContainsKey(visual))
+			if (!_shown.Contains(element))
 			{
-				_renderers[visual] = null;
-				Hook(visual, true);
-				if (Platform.GetRenderer(visual) == null)
-					Try(() => _renderers[visual] = Platform.CreateRendererWithContext(visual, _context));
+				Hook(element, true);
+				if (element is VisualElement visual && Platform.GetRenderer(visual) == null)
+					Try(() => Platform.CreateRendererWithContext(visual, _context));
+				if (element is Cell cell && list != null)
+					Try(() => CellRenderer.GetRow(cell, list, _context));
 			}
+			list = element switch
+			{
+				ListView listView => (Platform.GetRenderer(listView) as ListViewRenderer)?.Control,
+				TableView table => (Platform.GetRenderer(table) as TableViewRenderer)?.Control,
+				_ => list,
+			};
 			foreach (Element child in Children(element))
-				Render(child, shown);
+				Render(child, list, shown);
+		}
+
+		void Release(Element gone)
+		{
+			Hook(gone, false);
+			if (gone is Cell cell)
+				CellRenderer.Release(cell);
+			if (gone is VisualElement visual && Platform.GetRenderer(visual) is IVisualElementRenderer renderer)
+				Try(renderer.Dispose);
 		}
 
 		// The cells of lists and tables are no logical children: a change of a list's items or a table's sections calls for a pass.

@@ -7,7 +7,12 @@ using System.Runtime.Loader;
 using Android.Content;
 using Android.Runtime;
 using Xamarin.Forms.Internals;
+using Xamarin.Forms.Platform.Android;
 using AColor = Android.Graphics.Color;
+
+// Forms' own renderers that 002's derive from, where the platform's layout needs them: lists and tables hold their rows.
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.ListView), typeof(ListViewRenderer))]
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.TableView), typeof(TableViewRenderer))]
 
 namespace Xamarin.Forms
 {

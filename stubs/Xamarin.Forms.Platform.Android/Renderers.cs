@@ -2,11 +2,14 @@
 // element, creates its native stand-in control, follows the element's property changes, takes the element's size and lays out its native
 // control to it, and attaches the element's platform effects.
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using Android.Content;
 using Android.Views;
 using Android.Widget;
 using AndroidX.AppCompat.Widget;
+using Xamarin.Forms.Internals;
 using AView = Android.Views.View;
 using AViewGroup = Android.Views.ViewGroup;
 using AListView = Android.Widget.ListView;
@@ -281,7 +284,38 @@ namespace Xamarin.Forms.Platform.Android
 		{
 		}
 
-		protected override AListView CreateNativeControl() => new AListView(Context);
+		protected override AListView CreateNativeControl() => new AListView(Context) { Adapter = new CellAdapter(Context, () => Element.TemplatedItems) };
+	}
+
+	public class TableViewRenderer : ViewRenderer<TableView, AListView>
+	{
+		public TableViewRenderer(Context context) : base(context)
+		{
+		}
+
+		protected override AListView CreateNativeControl() =>
+			new AListView(Context) { Adapter = new CellAdapter(Context, () => Element.Root.SelectMany(section => section).ToList()) };
+	}
+
+	// The rows of a list's or table's native list view: a row a cell, made by the cell's renderer (none for a cell without one).
+	sealed class CellAdapter : BaseAdapter
+	{
+		readonly Context _context;
+		readonly Func<IReadOnlyList<Cell>> _cells;
+
+		public CellAdapter(Context context, Func<IReadOnlyList<Cell>> cells)
+		{
+			_context = context;
+			_cells = cells;
+		}
+
+		public override int Count => _cells().Count;
+
+		public override Java.Lang.Object GetItem(int position) => null;
+
+		public override long GetItemId(int position) => position;
+
+		public override AView GetView(int position, AView convertView, AViewGroup parent) => CellRenderer.GetRow(_cells()[position], parent, _context);
 	}
 
 	public class ImageRenderer : ViewRenderer<Image, ImageView>
@@ -359,18 +393,21 @@ namespace Xamarin.Forms.Platform.Android
 
 	public class CellRenderer
 	{
+		static readonly BindableProperty RendererProperty = BindableProperty.CreateAttached("Renderer", typeof(CellRenderer), typeof(Cell), null);
+
 		readonly PropertyChangedEventHandler _propertyChanged;
+		AView _row;
 
 		public CellRenderer() => _propertyChanged = (sender, e) => OnCellPropertyChanged(sender, e);
 
 		protected Cell Cell { get; set; }
 
-		/// <summary>The native view of the cell in a list; its property changes go to OnCellPropertyChanged.</summary>
 		public AView GetCell(Cell item, AView convertView, AViewGroup parent, Context context)
 		{
 			if (Cell != null)
 				Cell.PropertyChanged -= _propertyChanged;
 			Cell = item;
+			item.SetValue(RendererProperty, this);
 			AView view = GetCellCore(item, convertView, parent, context);
 			if (Cell != null)
 				Cell.PropertyChanged += _propertyChanged;
@@ -381,6 +418,32 @@ namespace Xamarin.Forms.Platform.Android
 
 		protected virtual void OnCellPropertyChanged(object sender, PropertyChangedEventArgs e)
 		{
+		}
+
+		// A cell's row in its list's native list view: made once by the cell renderer registered for the cell's type (ExportCell) and kept
+		// there until the cell leaves; a cell without one has none.
+		internal static AView GetRow(Cell cell, AViewGroup list, Context context)
+		{
+			if (cell.GetValue(RendererProperty) is CellRenderer made)
+				return made._row;
+			Type handler = Registrar.GetHandlerType(cell.GetType());
+			if (handler == null)
+				return null;
+			var renderer = (CellRenderer)Activator.CreateInstance(handler);
+			renderer._row = renderer.GetCell(cell, null, list, context);
+			list.AddView(renderer._row);
+			return renderer._row;
+		}
+
+		internal static AView RowOf(Cell cell) => (cell.GetValue(RendererProperty) as CellRenderer)?._row;
+
+		internal static void Release(Cell cell)
+		{
+			if (!(cell.GetValue(RendererProperty) is CellRenderer renderer))
+				return;
+			cell.PropertyChanged -= renderer._propertyChanged;
+			cell.ClearValue(RendererProperty);
+			(renderer._row?.Parent as AViewGroup)?.RemoveView(renderer._row);
 		}
 	}
 }

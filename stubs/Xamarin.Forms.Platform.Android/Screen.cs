@@ -1,12 +1,16 @@
 // Stands in for the device's screen and touch: nothing is drawn, so a host reads what the Forms app shows (the current page, its
 // title, tabs, toolbar items, texts in tree order and the open dialogs) from the element tree, and acts as a user on it: tap,
-// type, pick, answer a dialog, the back button. Every call runs on the host's main thread. MR.Gestures controls: the host
-// calls GestureHost.SendTap on the element Find returns.
+// type, pick, answer a dialog, the back button. A cell whose row a cell renderer made shows that row's texts and takes a tap on it.
+// Every call runs on the host's main thread. MR.Gestures controls: the host calls GestureHost.SendTap on the element Find returns.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Android.Host;
+using Android.Views;
+using Android.Widget;
 using Xamarin.Forms.Internals;
+using AView = Android.Views.View;
+using AViewGroup = Android.Views.ViewGroup;
 
 namespace Xamarin.Forms.Platform.Android
 {
@@ -137,6 +141,10 @@ namespace Xamarin.Forms.Platform.Android
 		{
 			switch (element)
 			{
+				case Cell cell when CellRenderer.RowOf(cell) is AView row:
+					foreach (TextView text in Visible(row).OfType<TextView>())
+						yield return text.Text;
+					break;
 				case Label label:
 					yield return label.FormattedText?.ToString() ?? label.Text;
 					break;
@@ -174,6 +182,10 @@ namespace Xamarin.Forms.Platform.Android
 					break;
 			}
 		}
+
+		// A native view and its descendants that show (their own and every ancestor's visibility is Visible), in tree order.
+		static IEnumerable<AView> Visible(AView view) => view.Visibility != ViewStates.Visible ? Enumerable.Empty<AView>()
+			: Enumerable.Range(0, (view as AViewGroup)?.ChildCount ?? 0).SelectMany(i => Visible(((AViewGroup)view).GetChildAt(i))).Prepend(view);
 
 		/// <summary>The visible element whose AutomationId or text (an input's placeholder, a picker's title, a tab's or toolbar item's title)
 		/// is the key: toolbar items and tabs first, then the page on top in tree order; null if none.</summary>
@@ -217,6 +229,8 @@ namespace Xamarin.Forms.Platform.Android
 						return;
 					case SwitchCell cell:
 						cell.On = !cell.On;
+						return;
+					case Cell cell when CellRenderer.RowOf(cell)?.PerformClick() == true:
 						return;
 					case Cell cell when cell.Parent is ListView list:
 						list.NotifyItemTapped(cell.BindingContext);

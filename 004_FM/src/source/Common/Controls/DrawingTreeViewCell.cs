@@ -2,7 +2,7 @@ using Xamarin.Forms;
 
 namespace FM.Common.Controls
 {
-	public class DrawingTreeViewCell : ViewCell
+	public class DrawingTreeViewCell : global::Common.Controls.Tree.TreeViewCell
 	{
 		public static readonly BindableProperty DetailProperty =
 			BindableProperty.Create("Detail", typeof(string), typeof(DrawingTreeViewCell), null, BindingMode.TwoWay);
@@ -12,12 +12,6 @@ namespace FM.Common.Controls
 				typeof(DrawingTreeViewCell), null, BindingMode.TwoWay);
 
 		public object NativeCell;
-
-		public DrawingTreeViewCell()
-		{
-			View = new Label();
-			View.SetBinding(Label.TextProperty, "Title");
-		}
 
 		public string Detail
 		{
