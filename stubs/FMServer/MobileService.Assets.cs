@@ -153,7 +153,7 @@ namespace FMServer
 			asset.HasCompletedTasks = work.Any(w => Closed.Contains(w.Status));
 			asset.HasUpcomingTasks = work.Any(w => !Closed.Contains(w.Status));
 			asset.HasRecurringWorkOrders = work.Any(Recurring);
-			asset.HasServiceAgreements = false;
+			asset.HasServiceAgreements = ServiceAgreements(work).Any();
 			asset.IsEditable = me.AllowEditBuildingParts;
 			asset.HelpdeskObject = HelpdeskInfo(CalbedexFmObjectTypeEnum.BP_BuildingPart, a.MasterID);
 			asset.WarrantyEndDateDisplay = a.WarrantyEndDate;
@@ -182,9 +182,15 @@ namespace FMServer
 				HistoryWorkOrders = work.Where(w => Closed.Contains(w.Status)).OrderByDescending(w => w.EndDate).Select(Item).ToList(),
 				UpcomingWorkOrders = work.Where(w => !Closed.Contains(w.Status)).OrderBy(w => w.EndDate).Select(Item).ToList(),
 				RecurringWorkOrders = work.Where(Recurring).Select(Item).ToList(),
-				ServiceAgreements = new List<WorkOrderListItem>()
+				ServiceAgreements = ServiceAgreements(work).Select(a => new WorkOrderListItem
+				{
+					MasterID = a.MasterID, Title = a.Name, Description = a.CompanyName ?? "", Related = "", Status = "", DisplayDate = "", WorkOrderNumber = ""
+				}).ToList()
 			};
 		}
+
+		// An asset's service agreements: those its work orders are done under.
+		IEnumerable<RPC_ServiceAgreement> ServiceAgreements(List<WorkOrder> work) => c.ServiceAgreements.Where(a => work.Any(w => w.AssignedServiceAgreementMasterID == a.MasterID));
 		#endregion
 
 		#region Changes

@@ -50,8 +50,12 @@ namespace CalbedexFM.Tests
 
         static void Act(Phone phone, string action)
         {
-            phone.Screen.Tap(phone.Host.Invoke(() => phone.Screen.Page.FindByName<Element>("ReplyButton")));
-            phone.WaitFor(action);
+            // The actions button takes a tap within half a second of the last as a double tap: the user taps again.
+            phone.WaitFor(() =>
+            {
+                phone.Screen.Tap(phone.Host.Invoke(() => phone.Screen.Page.FindByName<Element>("ReplyButton")));
+                return phone.Screen.WaitFor(action, TimeSpan.FromSeconds(1));
+            }, action);
             phone.Screen.Tap(action);
         }
 
@@ -188,6 +192,11 @@ namespace CalbedexFM.Tests
             Act(phone, "Show upcoming work orders");
             phone.WaitFor("Replace filters in AHU-01");
             Assert.Equal("Show upcoming work orders", phone.Screen.Title);
+            phone.Screen.Back();
+            Act(phone, "Show service agreements");
+            phone.WaitFor("Ventilation service 2026");
+            phone.Screen.Tap("Ventilation service 2026");
+            phone.WaitFor("Nordic Service");
         });
 
         [Fact]
