@@ -29,9 +29,13 @@ namespace FMServer
 			return c.Buildings.FirstOrDefault(b => b.BIM_BuildingBaseID == baseID && baseID > 0) ?? throw new Fault("UnknownObject", "Unknown BIM building: " + baseID);
 		}
 
+		// The building's model, when asked for: its drawings are cut from it, a fragment each.
 		public ViewBuilding BuildingGetByBaseID(int baseID, bool includeModels)
 		{
-			return new ViewBuilding { ID = Building(baseID).BIM_BuildingBaseID };
+			var building = Building(baseID);
+			var floors = c.Floors.Where(f => f.BuildingMasterId == building.MasterID).Select(f => f.MasterID).ToList();
+			var model = new ViewBuildingModel { Fragments = c.Drawings.Where(d => floors.Contains(d.FloorMasterID)).Select(d => new ViewFragment { ID = d.MasterID }).ToList() };
+			return new ViewBuilding { ID = building.BIM_BuildingBaseID, Models = includeModels ? new List<ViewBuildingModel> { model } : new List<ViewBuildingModel>() };
 		}
 
 		// A level's id is its floor's master id, its external id "L{floor number}".
