@@ -51,12 +51,7 @@ namespace Common.Caching
         {
             if (loadFromCache)
             {
-                bool loaded;
-                lock (Database)
-                {
-                    loaded = LoadFromCache();
-                }
-                if (loaded)
+                if (LoadFromCache())
                 {
                     DispatchCacheChanged();
                 }
