@@ -175,7 +175,7 @@ namespace CalbedexFM.Tests
         public void AReadingBelowTheLatestIsSentOnlyWhenConfirmed() => Phone.Run(phone =>
         {
             OpenAsset(phone, "43 - Electricity meters", "Main electricity meter");
-            Act(phone, "Add reading");
+            phone.Screen.Tap("Add reading");
             phone.WaitFor("Reading value");
             phone.Screen.Type("Reading value", "15");
             phone.Screen.Tap("Save");

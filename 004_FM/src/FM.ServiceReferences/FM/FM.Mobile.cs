@@ -479,7 +479,7 @@ namespace FM.Service {
         Header,
         Email,
         Link,
-        MeterReading,
+        MeterReading = Measurement,
     }
 
     [Obfuscation(Feature = "renaming", Exclude = true, ApplyToMembers = true)]
