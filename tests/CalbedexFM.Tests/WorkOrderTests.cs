@@ -89,6 +89,7 @@ namespace CalbedexFM.Tests
             phone.Screen.Type("Description", "It squeaks.");
             phone.Screen.Tap("Save");
             phone.WaitFor(() => StoredNamed(phone, "Oil the entrance door")?.Description == "It squeaks.", "the new work order on the server");
+            Assert.Equal(FM.Service.WorkOrderTypeEnum.Preventive, StoredNamed(phone, "Oil the entrance door").Type);
         });
 
         [Fact]

@@ -11,7 +11,7 @@ namespace Common.Controls.Form
 
         public EnumFormEntry(object viewModel, string valuePropertyName, Type enumType)
         {
-            values = Enum.GetValues(enumType);
+            values = Enum.GetValues(enumType).Cast<object>().Distinct().ToArray();
             BindingContext = viewModel;
             SetBinding(ValueProperty, new Binding(valuePropertyName, BindingMode.TwoWay));
         }

@@ -732,7 +732,7 @@ namespace FM.Service {
         Replacement,
         Urgent,
         ServiceOrder,
-        None,
-        PreventiveMaintenance,
+        None = 0,
+        PreventiveMaintenance = Preventive,
     }
 }
