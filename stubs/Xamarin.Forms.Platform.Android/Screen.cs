@@ -1,6 +1,8 @@
 // Stands in for the device's screen and touch: nothing is drawn, so a host reads what the Forms app shows (the current page, its
 // title, tabs, toolbar items, texts in tree order and the open dialogs) from the element tree, and acts as a user on it: tap,
-// type, pick, answer a dialog, the back button. A cell whose row a cell renderer made shows that row's texts and takes a tap on it.
+// type, pick, answer a dialog, the back button. A cell whose row a cell renderer made shows that row's texts and takes a tap on it;
+// a view whose renderer shows radio buttons (a segmented control) shows their texts, "(x)" before the checked one, and a tap on a
+// text checks its button; another rendered view takes a tap with the click of its first clickable native view (a photo view).
 // Every call runs on the host's main thread. MR.Gestures controls: the host calls GestureHost.SendTap on the element Find returns.
 using System;
 using System.Collections.Generic;
@@ -103,7 +105,8 @@ namespace Xamarin.Forms.Platform.Android
 			if (ToolbarItems.Count > 0)
 				lines.Add("toolbar: " + string.Join(" ", ToolbarItems.Select(t => $"[{t}]")));
 			lines.AddRange(Shown().Where(s => !string.IsNullOrWhiteSpace(s.text))
-				.Select(s => s.element is Button || s.element is MenuItem ? $"  [{s.text}]" : s.element is InputView ? $"  <{s.text}>" : "  " + s.text));
+				.Select(s => Radios(s.element).FirstOrDefault(r => r.Text == s.text) is RadioButton radio ? $"  ({(radio.Checked ? "x" : " ")}) {s.text}"
+					: s.element is Button || s.element is MenuItem ? $"  [{s.text}]" : s.element is InputView ? $"  <{s.text}>" : "  " + s.text));
 			lines.AddRange(Dialogs.Select(d => "dialog " + d));
 			return string.Join(Environment.NewLine, lines);
 		});
@@ -145,6 +148,10 @@ namespace Xamarin.Forms.Platform.Android
 					foreach (TextView text in Visible(row).OfType<TextView>())
 						yield return text.Text;
 					break;
+				case View view when Radios(view).Any():
+					foreach (RadioButton radio in Radios(view))
+						yield return radio.Text;
+					break;
 				case Label label:
 					yield return label.FormattedText?.ToString() ?? label.Text;
 					break;
@@ -183,6 +190,10 @@ namespace Xamarin.Forms.Platform.Android
 			}
 		}
 
+		// The radio buttons a view's renderer shows (the segments of a segmented control).
+		static IEnumerable<RadioButton> Radios(Element element) => element is VisualElement visual && Platform.GetRenderer(visual) is IVisualElementRenderer renderer
+			? Visible(renderer.View).OfType<RadioButton>() : Enumerable.Empty<RadioButton>();
+
 		// A native view and its descendants that show (their own and every ancestor's visibility is Visible), in tree order.
 		static IEnumerable<AView> Visible(AView view) => view.Visibility != ViewStates.Visible ? Enumerable.Empty<AView>()
 			: Enumerable.Range(0, (view as AViewGroup)?.ChildCount ?? 0).SelectMany(i => Visible(((AViewGroup)view).GetChildAt(i))).Prepend(view);
@@ -202,7 +213,14 @@ namespace Xamarin.Forms.Platform.Android
 		#region What the user does
 
 		/// <summary>Taps the element found by the key, or the nearest element around it on its page that takes a tap.</summary>
-		public void Tap(string key) => _host.Invoke(() => Tap(Get(key)));
+		public void Tap(string key) => _host.Invoke(() =>
+		{
+			Element element = Get(key);
+			if (Radios(element).FirstOrDefault(r => r.Text == key) is RadioButton radio && ((VisualElement)element).IsEnabled)
+				radio.PerformClick();
+			else
+				Tap(element);
+		});
 
 		public void Tap(Element element) => _host.Invoke(() =>
 		{
@@ -245,8 +263,8 @@ namespace Xamarin.Forms.Platform.Android
 						foreach (TapGestureRecognizer tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
 							tap.SendTapped(view);
 						return;
-					case VisualElement rendered when Platform.GetRenderer(rendered)?.View is global::Android.Views.ViewGroup native
-						&& Enumerable.Range(0, native.ChildCount).Select(native.GetChildAt).FirstOrDefault(v => v.Clickable) is global::Android.Views.View control:
+					case VisualElement rendered when Platform.GetRenderer(rendered) is IVisualElementRenderer renderer
+						&& Visible(renderer.View).FirstOrDefault(v => v.Clickable) is AView control:
 						control.PerformClick();
 						return;
 				}

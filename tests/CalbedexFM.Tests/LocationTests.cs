@@ -73,7 +73,7 @@ namespace CalbedexFM.Tests
         });
 
         [Fact]
-        public void TheDashboardShowsCountsFloorsDocumentsPhotosAndContacts() => Phone.Run(phone =>
+        public void TheDashboardShowsCountsFloorsDocumentsPhotosContactsAndSuppliers() => Phone.Run(phone =>
         {
             phone.OpenBuilding();
             phone.WaitFor("Manuals");
@@ -88,6 +88,11 @@ namespace CalbedexFM.Tests
             phone.WaitFor("Karen Holm");
             phone.Screen.Tap("Karen Holm");
             phone.WaitFor(() => phone.Screen.Dialogs.Any(d => d.Buttons.Contains("Send email")), "the ways to contact");
+            phone.Screen.Answer("Cancel");
+            phone.Screen.Tap("Supplier");
+            phone.WaitFor("Nordic Service hotline");
+            Assert.DoesNotContain("Karen Holm", phone.Screen.Texts);
+            Assert.Empty(phone.Host.Errors);
         });
 
         [Fact]

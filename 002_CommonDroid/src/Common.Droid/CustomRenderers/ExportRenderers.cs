@@ -1,5 +1,6 @@
 using Common.Controls;
 using Common.Controls.Cells;
+using Common.Controls.Form.Entries;
 using Common.Controls.Tree;
 using Common.Droid.CustomRenderers;
 using Common.Droid.CustomRenderers.Cells;
@@ -22,6 +23,8 @@ using Xamarin.Forms;
 [assembly: ExportRenderer(typeof(QrScannerView), typeof(QrScannerViewRenderer))]
 [assembly: ExportRenderer(typeof(CameraPreview), typeof(CameraPreviewRenderer))]
 [assembly: ExportRenderer(typeof(EditableImage), typeof(EditableImageRenderer))]
+[assembly: ExportRenderer(typeof(SegmentedControl), typeof(SegmentedControlRenderer))]
+[assembly: ExportRenderer(typeof(PhotoFormEntry.Thumbnail), typeof(PhotoViewRenderer))]
 [assembly: ExportCell(typeof(FileStoreCell), typeof(FileStoreCellRenderer))]
 [assembly: ExportCell(typeof(ListItemCell), typeof(ListItemCellRenderer))]
 [assembly: ExportCell(typeof(TreeViewCell), typeof(TreeViewCellRenderer))]

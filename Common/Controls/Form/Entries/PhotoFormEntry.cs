@@ -58,13 +58,7 @@ namespace Common.Controls.Form.Entries
                 return;
             thumbnails.Children.Clear();
             foreach (var photo in Value ?? Enumerable.Empty<DocumentFile>())
-            {
-                var image = new Image { Source = photo.ThumbnailPath, HeightRequest = 80, WidthRequest = 80 };
-                var tap = new TapGestureRecognizer();
-                tap.Tapped += (sender, e) => PhotoClicked?.Invoke(photo);
-                image.GestureRecognizers.Add(tap);
-                thumbnails.Children.Add(image);
-            }
+                thumbnails.Children.Add(new Thumbnail(this, photo));
         }
 
         protected override Cell CreateCell()
@@ -74,6 +68,20 @@ namespace Common.Controls.Form.Entries
             var add = new Button { Text = L.T("Add photo") };
             add.Clicked += (sender, e) => AddPhotos();
             return new ViewCell { View = new StackLayout { Children = { thumbnails, add } } };
+        }
+
+        // A photo of the entry, drawn by the platform's photo view: a tap shows the photo, a long press offers to remove it.
+        public class Thumbnail : View
+        {
+            public Thumbnail(PhotoFormEntry entry, DocumentFile photo)
+            {
+                Entry = entry;
+                Photo = photo;
+            }
+
+            public PhotoFormEntry Entry { get; }
+
+            public DocumentFile Photo { get; }
         }
     }
 }
