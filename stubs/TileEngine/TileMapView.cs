@@ -7,6 +7,8 @@
 // that map position shows; SendMove(center, zoomLevel) pans and zooms (OtherThanTappedDetected, then MapChanged of the
 // render). TakeScreenshot raises ScreenshotTaken with a blank image on the next turn of the main thread, as a frame would.
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Common.BimEngine;
 using Common.Overlay;
 using RalsaRo.Geometry2D;
@@ -82,6 +84,11 @@ namespace Common.Controls
 		}
 
 		public void AddOverlayElement(OverlayElementBase element) => tileRender.AddOverlayElement(element);
+
+		public IReadOnlyList<OverlayElementBase> OverlayElements
+		{
+			get { lock (tileRender.OverlayElements) return tileRender.OverlayElements.ToList(); }
+		}
 
 		public void AnimateTo(MapPosition position, bool animated = true, double duration = 0.5) => Position = position;
 

@@ -1,8 +1,8 @@
 // Stands in for the layout pass of Xamarin.Forms on Android, without measuring: the pages shown (the main page, modal pages, popups) take
 // the display's size in device-independent units, and each element gives its children their bounds by the plainest rule. A Grid gives a
 // child the cells it spans (absolute rows and columns keep their size, the others share the rest by their star value, auto counting as one
-// star); a StackLayout gives each child the full width and an equal share of the height (horizontal: the full height and an equal share of
-// the width); any other element, a page among them, gives each child its whole area less its padding. The pass runs on the main thread
+// star); a StackLayout gives each child the full width and an equal share of the height, a label one line of its font and its margin
+// (horizontal: the full height and an equal share of the width); any other element, a page among them, gives each child its whole area less its padding. The pass runs on the main thread
 // after the tree changes (an element added or removed, a page shown, a list's items changed). Before it arranges, the pass makes the
 // renderers, as the platform does for what it shows: each element of the pages shown gets the renderer registered for its type once, kept
 // while the element stays in the tree and disposed of when it leaves; each cell of a list or table gets its row through the cell renderer
@@ -151,11 +151,17 @@ namespace Xamarin.Forms.Platform.Android
 					break;
 				case StackLayout stack:
 					bool vertical = stack.Orientation == StackOrientation.Vertical;
-					double share = (vertical ? area.Height : area.Width) / Math.Max(1, children.Count);
+					double[] lines = children.Select(c => vertical && c is Label label ? (label.FontSize > 0 ? label.FontSize : 14) * 1.5 + label.Margin.VerticalThickness : -1).ToArray();
+					double share = Math.Max(0, (vertical ? area.Height : area.Width) - lines.Where(l => l >= 0).Sum()) / Math.Max(1, lines.Count(l => l < 0));
+					double at = 0;
 					for (int i = 0; i < children.Count; i++)
+					{
+						double size = lines[i] >= 0 ? lines[i] : share;
 						Arrange(children[i], vertical
-							? new Rectangle(area.X, area.Y + i * share, area.Width, share)
-							: new Rectangle(area.X + i * share, area.Y, share, area.Height));
+							? new Rectangle(area.X, area.Y + at, area.Width, size)
+							: new Rectangle(area.X + at, area.Y, size, area.Height));
+						at += size;
+					}
 					break;
 				default:
 					foreach (VisualElement child in children)

@@ -3,13 +3,19 @@
 // type, pick, answer a dialog, the back button. A cell whose row a cell renderer made shows that row's texts and takes a tap on it;
 // a view whose renderer shows radio buttons (a segmented control) shows their texts, "(x)" before the checked one, and a tap on a
 // text checks its button; another rendered view takes a tap with the click of its first clickable native view (a photo view).
-// Every call runs on the host's main thread. MR.Gestures controls: the host calls GestureHost.SendTap on the element Find returns.
+// Every call runs on the host's main thread. An element without text shows the name of its icon, else its AutomationId or x:Name.
+// MR.Gestures areas take taps and long presses at the middle of the element touched. The device's web view shows its page's address
+// and opens the URLs the user gives; a script the app runs in the page is a dialog the user answers with the page's result.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
+using Android.Content;
 using Android.Host;
 using Android.Views;
 using Android.Widget;
+using MR.Gestures;
 using Xamarin.Forms.Internals;
 using AView = Android.Views.View;
 using AViewGroup = Android.Views.ViewGroup;
@@ -74,7 +80,7 @@ namespace Xamarin.Forms.Platform.Android
 
 		public IReadOnlyList<string> Tabs => _host.Invoke(() => Chain().OfType<TabbedPage>().SelectMany(t => t.Children).Select(p => p.Title).ToList());
 
-		public IReadOnlyList<string> ToolbarItems => _host.Invoke(() => Chain().SelectMany(p => p.ToolbarItems).Select(t => t.Text).ToList());
+		public IReadOnlyList<string> ToolbarItems => _host.Invoke(() => Chain().SelectMany(p => p.ToolbarItems).Select(NameOf).ToList());
 
 		/// <summary>The texts of the visible elements of the page on top, in tree order (an input shows its text, else its placeholder).</summary>
 		public IReadOnlyList<string> Texts => _host.Invoke(() => Shown().Select(s => s.text).Where(t => !string.IsNullOrWhiteSpace(t)).ToList());
@@ -106,7 +112,8 @@ namespace Xamarin.Forms.Platform.Android
 				lines.Add("toolbar: " + string.Join(" ", ToolbarItems.Select(t => $"[{t}]")));
 			lines.AddRange(Shown().Where(s => !string.IsNullOrWhiteSpace(s.text))
 				.Select(s => Radios(s.element).FirstOrDefault(r => r.Text == s.text) is RadioButton radio ? $"  ({(radio.Checked ? "x" : " ")}) {s.text}"
-					: s.element is Button || s.element is MenuItem ? $"  [{s.text}]" : s.element is InputView ? $"  <{s.text}>" : "  " + s.text));
+					: s.element is Button || s.element is ImageButton || s.element is MenuItem || s.text == NameOf(s.element) && TakesTouch(s.element)
+					? $"  [{s.text}]" : s.element is InputView ? $"  <{s.text}>" : "  " + s.text));
 			lines.AddRange(Dialogs.Select(d => "dialog " + d));
 			return string.Join(Environment.NewLine, lines);
 		});
@@ -156,7 +163,16 @@ namespace Xamarin.Forms.Platform.Android
 					yield return label.FormattedText?.ToString() ?? label.Text;
 					break;
 				case Button button:
-					yield return button.Text;
+					yield return NameOf(button);
+					break;
+				case ImageButton button:
+					yield return NameOf(button);
+					break;
+				case WebView web:
+					yield return (web.Source as UrlWebViewSource)?.Url;
+					break;
+				case View view when TakesTouch(view) && !view.LogicalChildren.SelectMany(Shown).Any(s => !string.IsNullOrWhiteSpace(s.text)):
+					yield return NameOf(view);
 					break;
 				case Entry entry when entry.IsPassword && !string.IsNullOrEmpty(entry.Text):
 					yield return new string('•', entry.Text.Length);
@@ -201,12 +217,28 @@ namespace Xamarin.Forms.Platform.Android
 		/// <summary>The visible element whose AutomationId or text (an input's placeholder, a picker's title, a tab's or toolbar item's title)
 		/// is the key: toolbar items and tabs first, then the page on top in tree order; null if none.</summary>
 		public Element Find(string key) => _host.Invoke(() =>
-			Chain().SelectMany(p => p.ToolbarItems).FirstOrDefault(t => t.Text == key || t.AutomationId == key)
+			Chain().SelectMany(p => p.ToolbarItems).FirstOrDefault(t => NameOf(t) == key || t.AutomationId == key || t.StyleId == key)
 			?? (Element)Chain().OfType<TabbedPage>().SelectMany(t => t.Children).FirstOrDefault(p => p.Title == key || p.AutomationId == key)
-			?? Shown().Select(s => s.element).FirstOrDefault(e => e.AutomationId == key || TextsOf(e).Contains(key)
+			?? Shown().Select(s => s.element).FirstOrDefault(e => e.AutomationId == key || e.StyleId == key || TextsOf(e).Contains(key)
 				|| (e as InputView)?.Placeholder == key || (e as Picker)?.Title == key || (e as EntryCell)?.Placeholder == key));
 
 		Element Get(string key) => Find(key) ?? throw new InvalidOperationException($"The screen shows no \"{key}\".");
+
+		static string NameOf(Element element)
+		{
+			string name = element switch
+			{
+				MenuItem item => string.IsNullOrEmpty(item.Text) ? Icon(item.IconImageSource) : item.Text,
+				Button button => string.IsNullOrEmpty(button.Text) ? Icon(button.ImageSource) : button.Text,
+				ImageButton button => Icon(button.Source),
+				_ => null,
+			};
+			return name ?? (string.IsNullOrEmpty(element.AutomationId) ? element.StyleId : element.AutomationId);
+		}
+
+		static string Icon(ImageSource source) => source is FileImageSource file && !file.IsEmpty ? Path.GetFileNameWithoutExtension(file.File) : null;
+
+		static bool TakesTouch(Element element) => element is IGestureAwareControl || element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
 
 		#endregion
 
@@ -267,10 +299,38 @@ namespace Xamarin.Forms.Platform.Android
 						&& Visible(renderer.View).FirstOrDefault(v => v.Clickable) is AView control:
 						control.PerformClick();
 						return;
+					case IGestureAwareControl control:
+						control.SendTap(Middle(element, e));
+						return;
 				}
 			}
 			throw new InvalidOperationException($"Nothing takes a tap at \"{TextsOf(element).FirstOrDefault() ?? element.AutomationId}\".");
 		});
+
+		// Pulls down the list shown that refreshes when pulled.
+		public void Pull() => _host.Invoke(() =>
+			(Shown().Select(s => s.element).OfType<ListView>().FirstOrDefault(l => l.IsPullToRefreshEnabled) ?? throw new InvalidOperationException("The screen shows no list to pull.")).BeginRefresh());
+
+		public void LongPress(string key) => _host.Invoke(() =>
+		{
+			Element element = Get(key);
+			for (Element e = element; e != null && !(e is Page); e = e.Parent)
+				if (e is IGestureAwareControl control)
+				{
+					control.SendLongPress(Middle(element, e));
+					return;
+				}
+			throw new InvalidOperationException($"Nothing takes a long press at \"{key}\".");
+		});
+
+		// The middle of the element touched, in the coordinates of the gesture area around it.
+		static Point Middle(Element touched, Element area)
+		{
+			var middle = touched is VisualElement visual ? new Point(visual.Width / 2, visual.Height / 2) : Point.Zero;
+			for (Element e = touched; e != area && e is VisualElement v; e = e.Parent)
+				middle = middle.Offset(v.X, v.Y);
+			return middle;
+		}
 
 		/// <summary>Types the text into the input found by the key (the first input inside the element found, or beside the label
 		/// found), replacing what it held.</summary>
@@ -294,7 +354,8 @@ namespace Xamarin.Forms.Platform.Android
 				date.Date = DateTime.ParseExact(item, "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
 				return;
 			}
-			var picker = element as Picker ?? throw new InvalidOperationException($"\"{key}\" is no picker.");
+			var picker = element as Picker ?? (element is Label ? element.Parent.Descendants().OfType<Picker>().FirstOrDefault() : null)
+				?? throw new InvalidOperationException($"\"{key}\" is no picker.");
 			int index = picker.Items.IndexOf(item);
 			picker.SelectedIndex = index >= 0 ? index : throw new InvalidOperationException($"The picker \"{key}\" has no \"{item}\".");
 		});
@@ -318,6 +379,31 @@ namespace Xamarin.Forms.Platform.Android
 		}
 
 		public void Back() => _host.BackPressed();
+
+		// Opens the URL in the web view shown, else as a link that comes to the app (a VIEW intent to its activity).
+		public void Open(string url)
+		{
+			if (_host.Invoke(() => Shown().Select(s => s.element).OfType<WebView>().FirstOrDefault()) is WebView web)
+				_host.Invoke(() =>
+				{
+					web.EvaluateJavaScriptRequested -= Evaluate;
+					web.EvaluateJavaScriptRequested += Evaluate;
+					var source = new UrlWebViewSource { Url = url };
+					if (!web.SendNavigating(new WebNavigatingEventArgs(WebNavigationEvent.NewPage, source, url)))
+						return;
+					web.Source = source;
+					web.SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, source, url, WebNavigationResult.Success));
+				});
+			else
+				_host.NewIntent(new Intent(Intent.ActionView, global::Android.Net.Uri.Parse(url)));
+		}
+
+		Task<string> Evaluate(string script)
+		{
+			var result = new TaskCompletionSource<string>();
+			Show(new Dialog("Web page", script, new string[0], result.SetResult));
+			return result.Task;
+		}
 
 		void Show(Dialog dialog)
 		{

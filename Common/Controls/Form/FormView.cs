@@ -89,9 +89,12 @@ namespace Common.Controls.Form
                 BuildRoot();
         }
 
+        // The header and the footer show as the form's first and last cells.
         void BuildRoot()
         {
             var root = new TableRoot();
+            if (HeaderElement != null)
+                root.Add(new TableSection("") { new ViewCell { View = HeaderElement } });
             foreach (var section in Items ?? Enumerable.Empty<FormSection>())
             {
                 var tableSection = new TableSection(section.Title ?? "");
@@ -99,6 +102,8 @@ namespace Common.Controls.Form
                     tableSection.Add(entry.Cell);
                 root.Add(tableSection);
             }
+            if (Footer != null)
+                root.Add(new TableSection("") { new ViewCell { View = Footer } });
             Root = root;
         }
 
@@ -115,12 +120,12 @@ namespace Common.Controls.Form
                     header.BindingContext = Header;
             }
             HeaderElement = header;
+            BuildRoot();
         }
 
         void UpdateFooter()
         {
-            if (Footer != null)
-                Footer.Parent = this;
+            BuildRoot();
         }
     }
 }

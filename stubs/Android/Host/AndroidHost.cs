@@ -3,6 +3,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
@@ -36,6 +39,7 @@ namespace Android.Host
             public int RequestCode { get; }
         }
 
+        readonly Assembly app;
         readonly Thread thread;
         readonly Dictionary<string, Java.Lang.Object> services = new Dictionary<string, Java.Lang.Object>();
         readonly Dictionary<string, ISharedPreferences> preferences = new Dictionary<string, ISharedPreferences>();
@@ -85,6 +89,7 @@ namespace Android.Host
 
         AndroidHost(Assembly app, string dataDir)
         {
+            this.app = app;
             DataDir = Path.GetFullPath(dataDir ?? System.Environment.GetEnvironmentVariable("ANDROID_DATA_DIR") ?? DefaultDataDir);
             var manifest = app.GetManifestResourceNames().Contains("android/AndroidManifest.xml")
                 ? XDocument.Load(app.GetManifestResourceStream("android/AndroidManifest.xml")).Root
@@ -101,6 +106,7 @@ namespace Android.Host
             System.Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", files);
             System.Environment.SetEnvironmentVariable("XDG_DATA_HOME", AppFolder(Path.Combine("files", ".local", "share")).Path);
             System.Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", AppFolder(Path.Combine("files", ".config")).Path);
+            HttpClient.DefaultProxy = WebRequest.DefaultWebProxy = new Network();
 
             using var ready = new ManualResetEventSlim();
             thread = new Thread(() =>
@@ -204,6 +210,28 @@ namespace Android.Host
 
         #region What the user and the system do
 
+        // A push message comes: the system starts the app's service registered for the messaging intent and hands it the data.
+        public void Push(IDictionary<string, string> data) => Invoke(() =>
+        {
+            var intent = new Intent("com.google.firebase.MESSAGING_EVENT");
+            foreach (var entry in data)
+                intent.PutExtra(entry.Key, entry.Value);
+            var type = app.GetTypes().Single(t => t.IsSubclassOf(typeof(Service)) && t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(intent.Action)));
+            var service = (Service)Activator.CreateInstance(type);
+            service.OnCreate();
+            service.OnStartCommand(intent, 0, 1);
+            service.OnDestroy();
+        });
+
+        // The user presses the notification: its intent goes to the app, and it goes away if it cancels itself.
+        public void OpenNotification(int id) => Invoke(() =>
+        {
+            var notification = Notifications[id];
+            if (notification.AutoCancel)
+                ((NotificationManager)SystemService(Context.NotificationService)).Cancel(id);
+            NewIntent(notification.ContentIntent.Intent);
+        });
+
         /// <summary>The screen goes off or the user leaves the app: OnPause, OnStop.</summary>
         public void Sleep() => Invoke(() =>
         {
@@ -266,6 +294,10 @@ namespace Android.Host
                     scene.Native.SetPixel(x, y, code[x, y] ? SkiaSharp.SKColors.Black : SkiaSharp.SKColors.White);
             CameraScene = scene;
         }
+
+        // The started activity (a gallery, a camera app) returns the picture file the user chose.
+        public void ReturnFromStartedActivity(string pictureFile) =>
+            ReturnFromStartedActivity(Result.Ok, new Intent().SetData(Android.Net.Uri.FromFile(new Java.IO.File(Path.GetFullPath(pictureFile)))));
 
         public void ClickDialogButton(AlertDialog dialog, DialogButtonType which) => Invoke(() => dialog.Click(which));
 
@@ -380,6 +412,27 @@ namespace Android.Host
         {
             lock (broadcasts)
                 broadcasts.Add(intent);
+        }
+
+        // The device's network for the app's HTTP requests: while the device is offline (FM_OFFLINE, which Plugin.Connectivity also
+        // reads) they go to a port nothing listens on, so they fail to connect as on a phone without a connection.
+        sealed class Network : IWebProxy
+        {
+            static readonly Socket closed = Closed();
+            static readonly Uri nowhere = new Uri("http://" + closed.LocalEndPoint);
+
+            public ICredentials Credentials { get; set; }
+
+            public Uri GetProxy(Uri destination) => nowhere;
+
+            public bool IsBypassed(Uri host) => !(System.Environment.GetEnvironmentVariable("FM_OFFLINE") is string offline && (offline == "1" || offline.Equals("true", StringComparison.OrdinalIgnoreCase)));
+
+            static Socket Closed()
+            {
+                var socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                socket.Bind(new IPEndPoint(IPAddress.Loopback, 0));
+                return socket;
+            }
         }
 
         internal void Record(AlertDialog dialog)

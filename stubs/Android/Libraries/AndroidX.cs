@@ -73,7 +73,7 @@ namespace AndroidX.Core.App
             public Builder SetContentText(string text) { notification.Text = text; return this; }
             public Builder SetContentIntent(PendingIntent intent) { notification.ContentIntent = intent; return this; }
             public Builder SetSmallIcon(int icon) => this;
-            public Builder SetAutoCancel(bool autoCancel) => this;
+            public Builder SetAutoCancel(bool autoCancel) { notification.AutoCancel = autoCancel; return this; }
             public Builder SetPriority(int pri) => this;
             public Builder SetStyle(Style style) => this;
 

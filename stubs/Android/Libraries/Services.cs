@@ -83,6 +83,16 @@ namespace Firebase.Messaging
     {
         public override IBinder OnBind(Intent intent) => null;
 
+        // The messaging intent carries the message's data as its extras.
+        public override Android.App.StartCommandResult OnStartCommand(Intent intent, Android.App.StartCommandFlags flags, int startId)
+        {
+            var data = new Dictionary<string, string>();
+            foreach (string key in intent.Extras?.KeySet() ?? new string[0])
+                data[key] = intent.GetStringExtra(key);
+            OnMessageReceived(new RemoteMessage(data));
+            return Android.App.StartCommandResult.NotSticky;
+        }
+
         public virtual void OnMessageReceived(RemoteMessage message) { }
 
         public virtual void OnNewToken(string token) { }

@@ -105,6 +105,8 @@ namespace Xamarin.Forms.Xaml
 				group.Name = name;
 			else if (node.Instance is VisualState state)
 				state.Name = name;
+			else if (node.Instance is Element element)
+				element.StyleId ??= name;
 		}
 
 		object Template(XElement element, Node parent)

@@ -105,7 +105,21 @@ namespace Android.App
         public abstract IBinder OnBind(Intent intent);
 
         public virtual void OnCreate() { }
+        public virtual StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId) => StartCommandResult.Sticky;
         public virtual void OnDestroy() { }
+    }
+
+    public enum StartCommandResult
+    {
+        NotSticky = 2,
+        Sticky = 1,
+    }
+
+    [Flags]
+    public enum StartCommandFlags
+    {
+        Redelivery = 1,
+        Retry = 2,
     }
 
     public class ActivityManager : Java.Lang.Object

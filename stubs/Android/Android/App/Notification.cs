@@ -13,6 +13,7 @@ namespace Android.App
         public string Title { get; internal set; }
         public string Text { get; internal set; }
         public PendingIntent ContentIntent { get; internal set; }
+        public bool AutoCancel { get; internal set; }
     }
 
     public enum NotificationImportance

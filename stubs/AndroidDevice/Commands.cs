@@ -1,0 +1,89 @@
+// Stands in for the phone's user: the commands the phone takes on standard input, one a line, acted on the app's screen and the
+// Android host (README, Start). Maps, floor plans and 3D views are touched here, as the screen knows none of their engines.
+using System;
+using System.Globalization;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Android.Host;
+using Common.Controls;
+using Common.Overlay;
+using Plugin.Connectivity;
+using RalsaRo.Geometry2D;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+
+namespace AndroidDevice
+{
+	public static class Commands
+	{
+		public const string Usage = "commands: tap <text or name> | longpress <text or name> | type <placeholder or name> = <text> | pick <picker> = <item> | answer <button> | "
+			+ "back | pull | camera qr <text> | camera picture <file> | touch <x>,<y> | touch element <id> | open <url> | return <file> | "
+			+ "push <key>=<value> ... | notification <title> | offline | online | sleep | wake | quit";
+
+		public static void Run(AndroidHost host, Screen screen, string line)
+		{
+			string[] words = line.Trim().Split(' ', 2);
+			string argument = words.Length > 1 ? words[1] : "";
+			int equals = argument.IndexOf(" =", StringComparison.Ordinal);
+			string key = equals < 0 ? argument : argument.Substring(0, equals);
+			string value = equals < 0 ? null : argument.Substring(equals + 2).TrimStart();
+			if (words[0] is "tap" or "longpress" or "type" or "pick")
+				screen.WaitFor(() => screen.Find(key) != null);
+			switch (words[0])
+			{
+				case "tap": screen.Tap(key); break;
+				case "longpress": screen.LongPress(key); break;
+				case "type": screen.Type(key, value ?? throw new ArgumentException("type <placeholder or name> = <text>")); break;
+				case "pick": screen.Pick(key, value ?? throw new ArgumentException("pick <picker> = <item>")); break;
+				case "answer": screen.Answer(argument); break;
+				case "back": screen.Back(); break;
+				case "pull": screen.Pull(); break;
+				case "camera" when argument.StartsWith("qr "): host.PointCameraAtQrCode(argument.Substring(3)); break;
+				case "camera" when argument.StartsWith("picture "): host.PointCamera(argument.Substring(8)); break;
+				case "touch" when argument.StartsWith("element "):
+					int element = int.Parse(argument.Substring(8));
+					host.Invoke(() =>
+					{
+						var view = Shown<ThreeDView>(screen);
+						view.SendTap(view.Width / 2, view.Height / 2, element, view.Position + view.CameraDirection);
+					});
+					break;
+				case "touch":
+					double[] position = argument.Split(',').Select(n => double.Parse(n, CultureInfo.InvariantCulture)).ToArray();
+					host.Invoke(() => Shown<TileMapView>(screen).SendTapAt(new Double2(position[0], position[1])));
+					break;
+				case "open": screen.Open(argument); break;
+				case "return": host.ReturnFromStartedActivity(argument); break;
+				case "push":
+					host.Push(Regex.Matches(argument, @"(\w+)=(.*?)(?= \w+=|$)").ToDictionary(m => m.Groups[1].Value, m => m.Groups[2].Value));
+					break;
+				case "notification":
+					host.OpenNotification(host.Notifications.Single(n => n.Value.Title == argument).Key);
+					break;
+				case "offline":
+				case "online":
+					host.Invoke(() => CrossConnectivity.SetConnected(words[0] == "online"));
+					break;
+				case "sleep": host.Sleep(); break;
+				case "wake": host.Wake(); break;
+				case "": break;
+				default: throw new ArgumentException(Usage);
+			}
+		}
+
+		// What the maps and 3D views shown show, which the screen can't tell: a map's centre and its signs, where a touch finds them.
+		public static IEnumerable<string> Views(AndroidHost host, Screen screen) => host.Invoke(() => screen.Page?.Descendants().OfType<View>().Where(v => v.IsVisible).SelectMany(view => view switch
+		{
+			TileMapView map => map.OverlayElements.OfType<TextSignOverlayElement>().Where(o => o.Visible).SelectMany(o => o.Signs)
+				.Select(sign => $"  {sign.Text} ({Position(sign.Position)})").Prepend($"  map at {Position(map.Center)} (touch <x>,<y>)"),
+			ThreeDView _ => new[] { "  3D view (touch element <id>)" },
+			_ => Enumerable.Empty<string>(),
+		}).ToList() ?? new List<string>());
+
+		static string Position(Double2 position) => FormattableString.Invariant($"{position.X:0.####},{position.Y:0.####}");
+
+		static T Shown<T>(Screen screen) where T : VisualElement =>
+			screen.Page.Descendants().OfType<T>().FirstOrDefault(v => v.IsVisible) ?? throw new InvalidOperationException($"The screen shows no {typeof(T).Name}.");
+	}
+}
