@@ -1,16 +1,12 @@
 using System;
 using System.IO;
 using System.Linq;
-using Android.App;
 using Android.Content;
 using Common.Controls;
-using Common.Controls.Form;
 using Common.Views;
 using FM.Service;
 using FMApp.Assets.Views;
 using FMApp.Common.Views;
-using RalsaRo.Geometry2D;
-using Plugin.Connectivity;
 using SkiaSharp;
 using Xamarin.Forms;
 using Xunit;
@@ -53,7 +49,7 @@ namespace CalbedexFM.Tests
             // The actions button takes a tap within half a second of the last as a double tap: the user taps again.
             phone.WaitFor(() =>
             {
-                phone.Screen.Tap(phone.Host.Invoke(() => phone.Screen.Page.FindByName<Element>("ReplyButton")));
+                phone.Screen.Tap("ReplyButton");
                 return phone.Screen.WaitFor(action, TimeSpan.FromSeconds(1));
             }, action);
             phone.Screen.Tap(action);
@@ -75,7 +71,7 @@ namespace CalbedexFM.Tests
         {
             OpenBuilding(phone);
             Assert.True(phone.Screen.Shows("31 - Heating") && phone.Screen.Shows("43 - Electricity meters"));
-            phone.Touch("All rooms");
+            phone.Screen.Tap("All rooms");
             phone.WaitFor(() => phone.Screen.Page is FM.Common.Views.DrawingSelectionTreePage, "the drawing tree");
             foreach (string item in new[] { "Main Building", "Ground floor", "A-100", "0.03 Technical room" })
             {
@@ -83,7 +79,7 @@ namespace CalbedexFM.Tests
                 phone.Screen.Tap(item);
             }
             phone.WaitFor(() => phone.Screen.Page is AssetMainPage && phone.Screen.Shows("32 - Ventilation") && !phone.Screen.Shows("31 - Heating"), "the room's folders");
-            phone.Touch("Disciplines");
+            phone.Screen.Tap("Disciplines");
             phone.WaitFor("Electrical [ ]");
             phone.Screen.Tap("Electrical [ ]");
             phone.Screen.Tap("Save");
@@ -203,7 +199,7 @@ namespace CalbedexFM.Tests
         public void AnAssetSavedOfflineWaitsInTheOutboxUntilOnline() => Phone.Run(phone =>
         {
             OpenAsset(phone, "32 - Ventilation", "AHU-01 Air handling unit");
-            CrossConnectivity.SetConnected(false);
+            phone.Do("offline");
             try
             {
                 EditDescription(phone, "Filter changed");
@@ -216,7 +212,7 @@ namespace CalbedexFM.Tests
             }
             finally
             {
-                phone.Host.Invoke(() => CrossConnectivity.SetConnected(true));
+                phone.Do("online");
             }
             phone.WaitFor(() => Asset(phone, 601).Description == "Filter changed", "the edit on the server");
             phone.WaitFor(() => !phone.Screen.Shows("AHU-01 Air handling unit (Ventilation)"), "an empty outbox");
@@ -230,8 +226,7 @@ namespace CalbedexFM.Tests
             phone.WaitFor(() => phone.Screen.Page is QrResultPage, "the QR result");
             phone.WaitFor("Create workorder");
             Assert.False(phone.Screen.Shows("Open asset"));
-            string header = phone.Host.Invoke(() => phone.Screen.Page.FindByName<FormView>("EditView").HeaderElement.LogicalChildren.OfType<Label>().Single().FormattedText.ToString());
-            Assert.StartsWith("Technical room, 0.03 Technical room", header);
+            Assert.Contains(phone.Screen.Texts, t => t.StartsWith("Technical room, 0.03 Technical room"));
         });
 
         [Fact]
@@ -273,7 +268,7 @@ namespace CalbedexFM.Tests
             phone.WaitFor(() => phone.Screen.Page is DrawingPage && phone.Screen.Texts.Any(t => t.EndsWith(" results")), "the floor plan");
             for (int i = 0; i < 8 && !phone.Screen.Shows("0.03 (Technical room)"); i++)
             {
-                phone.Host.Invoke(() => phone.Screen.Page.Descendants().OfType<TileMapView>().First().SendTapAt(new Double2(23, 5)));
+                phone.Do("touch 23,5");
                 phone.Screen.WaitFor("0.03 (Technical room)", TimeSpan.FromSeconds(1));
             }
             phone.WaitFor("0.03 (Technical room)");
@@ -284,7 +279,7 @@ namespace CalbedexFM.Tests
             phone.Screen.Tap("Save");
             phone.WaitFor("Image registration not complete!");
             phone.Screen.Answer("OK");
-            phone.Touch("Take photo");
+            phone.Screen.Tap("Take photo");
             phone.WaitFor("Choose photo");
             phone.Host.PointCamera(phone.Gif("wall.gif"));
             phone.Screen.Tap(phone.Host.Invoke(() => phone.Screen.Page.Descendants().OfType<CameraShutterButton>().Single()));

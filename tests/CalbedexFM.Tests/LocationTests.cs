@@ -1,13 +1,10 @@
 using System;
 using System.Linq;
-using Android.App;
 using Android.Content;
 using Common.Controls;
 using FM.Common.Views;
 using FM.Controls;
 using FMApp.Common.Views;
-using Plugin.Connectivity;
-using RalsaRo.Geometry2D;
 using Xamarin.Forms;
 using Xunit;
 
@@ -16,16 +13,12 @@ namespace CalbedexFM.Tests
     /// <summary>Jobs 29-37: the locations tab, buildings, floor plans, rooms, pickers, filters, offline rooms and documents.</summary>
     public class LocationTests
     {
-        /// <summary>Taps the map (or floor plan) of the page where the map position shows.</summary>
-        static void TapMap(Phone phone, double x, double y) => phone.Host.Invoke(() =>
-            phone.Screen.Page.Descendants().OfType<TileMapView>().First().SendTapAt(new Double2(x, y)));
-
         /// <summary>Taps the room on the floor plan until its callout shows (a tap while a callout is open closes it).</summary>
-        static void TapRoom(Phone phone, double x, double y, string callout)
+        static void TapRoom(Phone phone, string position, string callout)
         {
             for (int i = 0; i < 8 && !phone.Screen.Shows(callout); i++)
             {
-                TapMap(phone, x, y);
+                phone.Do("touch " + position);
                 phone.Screen.WaitFor(callout, TimeSpan.FromSeconds(1));
             }
             phone.WaitFor(callout);
@@ -40,7 +33,7 @@ namespace CalbedexFM.Tests
             phone.WaitFor(() => phone.Host.Invoke(() => phone.Screen.Page.Descendants().OfType<BuildingMap>().Any(m => m.Buildings.Count > 3)), "the map");
             for (int i = 0; i < 5 && !phone.Screen.Shows("Select building"); i++)
             {
-                TapMap(phone, 55.6761, 12.5900);
+                phone.Do("touch 55.6761,12.5900");
                 phone.Screen.WaitFor("Select building", TimeSpan.FromSeconds(1));
             }
             phone.WaitFor("Select building");
@@ -80,7 +73,7 @@ namespace CalbedexFM.Tests
             var texts = phone.Screen.Texts;
             Assert.Equal("1", texts[texts.ToList().IndexOf("Overdue") - 1]);
             Assert.Contains("1st floor", texts);
-            phone.Touch("ImageContainer");
+            phone.Screen.Tap("ImageContainer");
             phone.Screen.Answer("Show images and set favorite");
             phone.WaitFor(() => phone.Screen.Page is Common.Views.GalleryPage, "the photos");
             phone.Screen.Back();
@@ -99,7 +92,7 @@ namespace CalbedexFM.Tests
         public void EditingABuildingSavesItsInformation() => Phone.Run(phone =>
         {
             phone.OpenBuilding();
-            phone.Touch("Havnegade 1, 1058 Copenhagen");
+            phone.Screen.Tap("Havnegade 1, 1058 Copenhagen");
             phone.WaitFor("Year built");
             Assert.Contains("Harbour Campus", phone.Screen.Texts);
             phone.Screen.Tap("Edit");
@@ -113,7 +106,7 @@ namespace CalbedexFM.Tests
         public void TheFloorPlanShowsRoomsSwitchesFloorsAndCreatesFromThePlan() => Phone.Run(phone =>
         {
             phone.OpenFloorPlan();
-            TapRoom(phone, 7, 5, "0.01 (Reception)");
+            TapRoom(phone, "7,5", "0.01 (Reception)");
             phone.Screen.Tap("Create");
             phone.WaitFor("Select object type");
             phone.Screen.Answer("Work order");
@@ -125,7 +118,7 @@ namespace CalbedexFM.Tests
         public void TheFloorIsSwitchedInTheDrawingTreeAndThe3DButtonOpensTheModel() => Phone.Run(phone =>
         {
             phone.OpenFloorPlan();
-            phone.Touch("Building Main Building (Havnegade 1, 1058 Copenhagen) ► Ground floor");
+            phone.Screen.Tap("Building Main Building (Havnegade 1, 1058 Copenhagen) ► Ground floor");
             phone.WaitFor("A-100");
             phone.Screen.Tap("1st floor");
             phone.WaitFor("A-101");
@@ -139,7 +132,7 @@ namespace CalbedexFM.Tests
         public void EditingARoomSavesItsInformation() => Phone.Run(phone =>
         {
             phone.OpenFloorPlan();
-            TapRoom(phone, 7, 5, "0.01 (Reception)");
+            TapRoom(phone, "7,5", "0.01 (Reception)");
             phone.Screen.Tap("0.01 (Reception)");
             phone.WaitFor(() => phone.Screen.Page is RoomReportPage && phone.Screen.Shows("Daily"), "the room");
             phone.Screen.Tap("Edit");
@@ -161,11 +154,11 @@ namespace CalbedexFM.Tests
                 phone.Screen.Tap("Create");
                 phone.Screen.Answer("Ticket");
                 phone.WaitFor("Room");
-                phone.Touch("Room");
+                phone.Screen.Tap("Room");
                 phone.WaitFor("0.03 Technical room");
                 phone.Screen.Tap("0.03 Technical room");
                 phone.WaitFor("0.03 Technical room (Technical room)");
-                phone.Touch("Main Building");
+                phone.Screen.Tap("Main Building");
                 phone.WaitFor(() => phone.Screen.Page is SelectLocationPage, "the location picker");
                 phone.Screen.Tap("View as list");
                 phone.WaitFor("Workshop");
@@ -212,7 +205,7 @@ namespace CalbedexFM.Tests
             Assert.DoesNotContain("Fire safety plan.txt", phone.Screen.Texts);
             phone.Screen.Tap("AHU-01 operation manual.txt");
             phone.WaitFor(() => phone.Screen.Page is FM.ModuleFileStore.Views.FileInfoPage && phone.Screen.Shows("162 B") && phone.Screen.Shows("Share"), "the file information");
-            phone.Host.Invoke(() => phone.Screen.Tap(phone.Screen.Find("Share").Parent.LogicalChildren.OfType<FrameButton>().First()));
+            phone.Screen.Tap("Share");
             phone.WaitFor(() => phone.Host.StartedActivities.Any(a => a.Intent.Action == "android.intent.action.CHOOSER"), "the share sheet");
         });
 
@@ -220,11 +213,11 @@ namespace CalbedexFM.Tests
         public void ABuildingEditSavedOfflineIsSentWhenOnline() => Phone.Run(phone =>
         {
             phone.OpenBuilding();
-            phone.Touch("Havnegade 1, 1058 Copenhagen");
+            phone.Screen.Tap("Havnegade 1, 1058 Copenhagen");
             phone.WaitFor("Year built");
             phone.Screen.Tap("Edit");
             phone.WaitFor(() => phone.Screen.Page is EditBuildingPage && phone.Screen.Shows("Year built"), "the edit form");
-            CrossConnectivity.SetConnected(false);
+            phone.Do("offline");
             try
             {
                 phone.Screen.Type("Year built", "1980");
@@ -234,7 +227,7 @@ namespace CalbedexFM.Tests
             }
             finally
             {
-                phone.Host.Invoke(() => CrossConnectivity.SetConnected(true));
+                phone.Do("online");
             }
             phone.WaitFor(() => phone.Demo.Buildings.First(b => b.MasterID == 201).LayerData.First().TextValue == "1980", "the year on the server");
         });
@@ -243,12 +236,12 @@ namespace CalbedexFM.Tests
         public void ARoomEditSavedOfflineIsSentWhenOnline() => Phone.Run(phone =>
         {
             phone.OpenFloorPlan();
-            TapRoom(phone, 7, 5, "0.01 (Reception)");
+            TapRoom(phone, "7,5", "0.01 (Reception)");
             phone.Screen.Tap("0.01 (Reception)");
             phone.WaitFor(() => phone.Screen.Page is RoomReportPage && phone.Screen.Shows("Daily"), "the room");
             phone.Screen.Tap("Edit");
             phone.WaitFor("Daily");
-            CrossConnectivity.SetConnected(false);
+            phone.Do("offline");
             try
             {
                 phone.Screen.Tap("Daily");
@@ -261,7 +254,7 @@ namespace CalbedexFM.Tests
             }
             finally
             {
-                phone.Host.Invoke(() => CrossConnectivity.SetConnected(true));
+                phone.Do("online");
             }
             phone.WaitFor(() => phone.Demo.Rooms.First(r => r.MasterID == 501).LayerData.First().SelectedValueMasterID == 952, "the cleaning on the server");
         });
@@ -284,12 +277,12 @@ namespace CalbedexFM.Tests
         {
             string picture = phone.Gif("photo.gif");
             phone.OpenBuilding();
-            phone.Touch("ImageContainer");
+            phone.Screen.Tap("ImageContainer");
             phone.Screen.Answer("Add new image");
             phone.WaitFor("Choose photo");
             phone.Screen.Tap("Choose photo");
             phone.WaitFor(() => phone.Host.StartedActivities.Any(a => a.Intent.Action == Intent.ActionGetContent), "the gallery");
-            phone.Host.ReturnFromStartedActivity(Result.Ok, new Intent().SetData(Android.Net.Uri.FromFile(new Java.IO.File(picture))));
+            phone.Do("return " + picture);
             phone.WaitFor(() => phone.Screen.Page is DisplayImagePage, "the photo to approve");
             phone.Screen.Tap("Save");
             phone.WaitFor(() => phone.Demo.Photos.Count(p => p.ObjectMasterID == 201) == 3, "the photo on the server");

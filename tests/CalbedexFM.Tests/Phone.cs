@@ -7,10 +7,10 @@ using System.Runtime.ExceptionServices;
 using System.Runtime.Loader;
 using Android.Content;
 using Android.Host;
+using AndroidDevice;
 using Common.Droid.Controls;
 using FMApp.Common.Views;
 using FMServer;
-using MR.Gestures;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
@@ -113,18 +113,8 @@ namespace CalbedexFM.Tests
             WaitFor(() => Screen.Page is DrawingPage && Screen.Title == floor && Screen.Texts.Any(t => t.EndsWith(" results")), "the floor plan");
         }
 
-        /// <summary>Taps the element found by the key (or by its name on the page), or the gesture control around it.</summary>
-        public void Touch(string key) => Host.Invoke(() =>
-        {
-            Element found = Screen.Find(key) ?? Screen.Page.FindByName<Element>(key);
-            for (Element e = found; e != null && !(e is Page); e = e.Parent)
-                if (e is IGestureAwareControl control)
-                {
-                    control.SendTap(default);
-                    return;
-                }
-            Screen.Tap(found);
-        });
+        // A command of the phone's user, as the start command takes it (README, Start).
+        public void Do(string command) => Commands.Run(Host, Screen, command);
 
         // A 64x48 GIF in the data folder: a red pixel at the top-left corner, the rest transparent.
         public string Gif(string name)

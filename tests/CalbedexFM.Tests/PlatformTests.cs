@@ -1,12 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
-using Android.App;
 using Android.Content;
 using Common.Controls;
 using Common.Views;
 using FMApp.Common.Views;
-using RalsaRo.Geometry3D;
 using Xamarin.Forms;
 using Xunit;
 
@@ -40,8 +38,7 @@ namespace CalbedexFM.Tests
             phone.WaitFor(() => phone.Screen.Page.Descendants().OfType<ImageButton>().Any(b => b.IsVisible), "the button of the element's asset");
 
         /// <summary>The user taps the Air handling unit (element 50001 of the seed's model) in the page's 3D view.</summary>
-        static void TapTheAirHandlingUnit(Phone phone) => phone.Host.Invoke(() =>
-            phone.Screen.Page.Descendants().OfType<ThreeDView>().Single(v => v.IsVisible).SendTap(100, 100, 50001, new Double3(23, 1, 4)));
+        static void TapTheAirHandlingUnit(Phone phone) => phone.Do("touch element 50001");
 
         [Fact]
         public void The3DViewerNamesATappedElementAndOffersItsModes() => Phone.Run(phone =>
@@ -143,11 +140,11 @@ namespace CalbedexFM.Tests
             string picture = phone.Gif("gallery.gif");
             phone.OpenBuilding("Workshop");
             phone.WaitFor("Take photo");
-            phone.Host.Invoke(() => MR.Gestures.GestureHost.SendTap((MR.Gestures.IGestureAwareControl)phone.Screen.Find("Take photo").Parent, new Point()));
+            phone.Screen.Tap("Take photo");
             phone.WaitFor("Choose photo");
             phone.Screen.Tap("Choose photo");
             phone.WaitFor(() => phone.Host.StartedActivities.Any(a => a.Intent.Action == Intent.ActionGetContent), "the gallery");
-            phone.Host.ReturnFromStartedActivity(Result.Ok, new Intent().SetData(Android.Net.Uri.FromFile(new Java.IO.File(picture))));
+            phone.Do("return " + picture);
             phone.WaitFor("Save");
             phone.Screen.Tap("Save");
             phone.WaitFor(() => phone.Demo.Buildings.Single(b => b.Name == "Workshop").FavoritePhotoMasterID > 0, "the building's photo on the server");

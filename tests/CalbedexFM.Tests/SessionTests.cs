@@ -1,16 +1,9 @@
-using System.Collections.Generic;
 using System.Linq;
-using System.Threading.Tasks;
-using Android.Content;
-using Common.Droid.DependencyServices;
 using Common.Models;
 using Common.Views;
 using FM.Common.Views;
 using FMApp.Common.Views;
 using FMApp.PreventiveMaintenance.Views;
-using Firebase.Messaging;
-using MR.Gestures;
-using Plugin.Connectivity;
 using WindowsAzure.Messaging;
 using Xamarin.Forms;
 using Xunit;
@@ -34,9 +27,6 @@ namespace CalbedexFM.Tests
             phone.Screen.Type("EntryPassword", "any password");
             phone.Screen.Tap("ButtonLogin");
         }
-
-        static void OpenLink(Phone phone, string link) =>
-            phone.Host.NewIntent(new Intent(Intent.ActionView, Android.Net.Uri.Parse(link)));
 
         static string DescriptionOnServer(Phone phone, int workOrder) =>
             phone.Demo.WorkOrders.First(w => w.MasterID == workOrder).Description;
@@ -86,14 +76,10 @@ namespace CalbedexFM.Tests
             OpenRealmLogin(phone);
             phone.WaitFor("Staff of Harbour Housing log in here");
             phone.Screen.Tap("Harbour staff login");
-            phone.WaitFor(() => phone.Screen.Page is ExternalLoginPage, "the external login page");
-            phone.Host.Invoke(() =>
-            {
-                var web = phone.Screen.Page.Descendants().OfType<WebView>().Single();
-                Assert.Equal("https://login.harbour.example/sso", ((UrlWebViewSource)web.Source).Url);
-                web.EvaluateJavaScriptRequested += script => Task.FromResult(script == "getAuth()" ? token : null);
-                web.SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, web.Source, "https://sso.auth-host.example/done?code=1", WebNavigationResult.Success));
-            });
+            phone.WaitFor("https://login.harbour.example/sso");
+            phone.Do("open https://sso.auth-host.example/done?code=1");
+            phone.WaitFor("getAuth()");
+            phone.Do("answer " + token);
         }
 
         [Fact]
@@ -121,15 +107,11 @@ namespace CalbedexFM.Tests
             phone.WaitFor("You are logged in as Anna Jensen on Demo Facilities (anna.jensen@demo.example)");
             phone.Screen.Tap("Help");
             Assert.Equal("https://www.calbedex.com/support", phone.Host.StartedActivities.Last().Intent.DataString);
-            phone.Screen.Back();
+            phone.Do("back");
             phone.Screen.Tap("About");
             Assert.StartsWith("App version: ", phone.Screen.Dialogs.Single().Message);
             phone.Screen.Answer("OK");
-            phone.Host.Invoke(() =>
-            {
-                var page = (TablePage)phone.Screen.Page;
-                page.MainStackLayout.SendLongPress(new Point(10, page.MainStackLayout.Bounds.Height - 10));
-            });
+            phone.Do("longpress You are logged in as Anna Jensen on Demo Facilities (anna.jensen@demo.example)");
             phone.Screen.Answer("OK");
             phone.WaitFor("Outbox files successfully sent to Calbedex server!");
             Assert.Contains(phone.Demo.Files, f => f.Kind == "backup" && f.Name == "Outbox.db3" && f.UserMasterID == 1);
@@ -152,7 +134,7 @@ namespace CalbedexFM.Tests
         {
             phone.LogIn();
             phone.WaitFor("All work orders");
-            OpenLink(phone, "calbedex:opentask/201/701");
+            phone.Do("open calbedex:opentask/201/701");
             phone.WaitFor("Work order WO-701");
             phone.WaitFor("Replace filters in AHU-01");
             Assert.IsType<PMReportPage>(phone.Screen.Page);
@@ -164,8 +146,8 @@ namespace CalbedexFM.Tests
             phone.LogIn();
             phone.WaitFor("All work orders");
             phone.WaitFor(() => NotificationHub.Registrations.Values.Any(r => r.Tags.Contains("user:anna.jensen@demo.example")), "the push registration");
-            new FCMService().OnMessageReceived(new RemoteMessage(new Dictionary<string, string> { ["action"] = "open_task", ["task_id"] = "201", ["project_id"] = "701", ["title"] = "WO-701" }));
-            phone.Host.NewIntent(phone.Host.Notifications.Values.Single().ContentIntent.Intent);
+            phone.Do("push action=open_task task_id=201 project_id=701 title=WO-701");
+            phone.Do("notification WO-701");
             phone.WaitFor("Replace filters in AHU-01");
             Assert.IsType<PMReportPage>(phone.Screen.Page);
         });
@@ -175,14 +157,14 @@ namespace CalbedexFM.Tests
         {
             phone.LogIn();
             phone.WaitFor("All work orders");
-            OpenLink(phone, "calbedex:opentask/201/799");
+            phone.Do("open calbedex:opentask/201/799");
             phone.WaitFor("The report could not be opened!");
         });
 
         [Fact]
         public void AnAppLinkBeforeLoginOpensItsReportOnceLoggedIn() => Phone.Run(phone =>
         {
-            OpenLink(phone, "calbedex:opentask/201/701");
+            phone.Do("open calbedex:opentask/201/701");
             phone.WaitFor("You must log in before you can continue.");
             phone.Screen.Answer("OK");
             phone.LogIn();
@@ -193,9 +175,9 @@ namespace CalbedexFM.Tests
         public void AVersionThatLostItsSupportWhileAsleepLogsOutOnWaking() => Phone.Run(phone =>
         {
             phone.LogIn();
-            phone.Host.Sleep();
+            phone.Do("sleep");
             phone.Server.Store.AppVersions.ForEach(v => v.Support = FM.Service.SupportLevelEnum.Unsupported);
-            phone.Host.Wake();
+            phone.Do("wake");
             phone.WaitFor("This version of the app is no longer supported. Please update the app.");
             phone.WaitFor(() => phone.Screen.Page is SelectCustomerPage, "the customer page");
             Assert.False(UserData.IsLoggedIn);
@@ -205,12 +187,12 @@ namespace CalbedexFM.Tests
         public void AChangeSavedOfflineIsSentWhenTheConnectionReturns() => Phone.Run(phone =>
         {
             phone.LogIn();
-            OpenLink(phone, "calbedex:opentask/201/701");
+            phone.Do("open calbedex:opentask/201/701");
             phone.WaitFor("Replace filters in AHU-01");
-            CrossConnectivity.SetConnected(false);
+            phone.Do("offline");
             try
             {
-                phone.Screen.Tap(phone.Screen.Page.ToolbarItems[0]);
+                phone.Screen.Tap("Edit");
                 phone.Screen.Type("Replace bag filters F7 and check the belt.", "Filters are on back order.");
                 phone.Screen.Tap("Save");
                 phone.Screen.Answer("OK");
@@ -219,7 +201,7 @@ namespace CalbedexFM.Tests
             }
             finally
             {
-                CrossConnectivity.SetConnected(true);
+                phone.Do("online");
             }
             phone.WaitFor(() => DescriptionOnServer(phone, 701) == "Filters are on back order.", "the change on the server");
         });

@@ -1,9 +1,7 @@
 using System;
 using System.Linq;
-using Common.Controls.FAB;
 using Common.Views;
 using FM.Service;
-using Plugin.Connectivity;
 using Xamarin.Forms;
 using Xunit;
 
@@ -27,7 +25,7 @@ namespace CalbedexFM.Tests
         /// <summary>Taps the report's reply button and the action in the sheet it opens.</summary>
         static void Reply(Phone phone, string action)
         {
-            phone.Host.Invoke(() => phone.Screen.Tap(phone.Screen.Page.Descendants().OfType<FloatingActionButton>().Single(b => b.IsVisible)));
+            phone.Screen.Tap("ReplyButton");
             phone.WaitFor(action);
             phone.Screen.Tap(action);
         }
@@ -51,8 +49,6 @@ namespace CalbedexFM.Tests
             phone.WaitFor(() => phone.Screen.Page is FMApp.PreventiveMaintenance.Views.PMOutboxPage, "the outbox");
             phone.WaitFor("Replace the broken window in 1.01");
         }
-
-        static void PullToResend(Phone phone) => phone.Host.Invoke(() => phone.Screen.Page.Descendants().OfType<ListView>().Single().BeginRefresh());
 
         static void Scan(Phone phone, string code)
         {
@@ -87,7 +83,7 @@ namespace CalbedexFM.Tests
             Scan(phone, RoomCode(503, 201));
             phone.WaitFor("Checked in");
             phone.Screen.Tap("OK");
-            phone.Host.Invoke(() => MR.Gestures.GestureHost.SendTap((MR.Gestures.IGestureAwareControl)phone.Screen.Find("Scan to stop time").Parent.Parent, Point.Zero));
+            phone.Screen.Tap("Scan to stop time");
             Scan(phone, RoomCode(503, 201));
             phone.WaitFor("Checked out");
             phone.Screen.Tap("Add the time to the work order");
@@ -160,7 +156,7 @@ namespace CalbedexFM.Tests
         {
             phone.LogIn();
             Open(phone, "My new work orders", "Replace the broken window in 1.01");
-            CrossConnectivity.SetConnected(false);
+            phone.Do("offline");
             try
             {
                 StartWorkOrder707(phone);
@@ -169,7 +165,7 @@ namespace CalbedexFM.Tests
             }
             finally
             {
-                CrossConnectivity.SetConnected(true);
+                phone.Do("online");
             }
             phone.WaitFor("The outbox is empty");
             Assert.Equal(WorkOrderStatusEnum.InProgress, WorkOrder(phone, 707).Status);
@@ -185,7 +181,7 @@ namespace CalbedexFM.Tests
             OpenOutbox(phone);
             phone.WaitFor("Work order WO-707 is closed");
             WorkOrder(phone, 707).Status = WorkOrderStatusEnum.Requested;
-            PullToResend(phone);
+            phone.Do("pull");
             phone.WaitFor("The outbox is empty");
             Assert.Equal(WorkOrderStatusEnum.InProgress, WorkOrder(phone, 707).Status);
         });
@@ -201,7 +197,7 @@ namespace CalbedexFM.Tests
             phone.WaitFor("Project prepared for offline use");
             phone.Screen.Answer("OK");
             phone.Screen.Tap("Work orders");
-            CrossConnectivity.SetConnected(false);
+            phone.Do("offline");
             try
             {
                 phone.Screen.Tap("My new work orders");
@@ -211,7 +207,7 @@ namespace CalbedexFM.Tests
             }
             finally
             {
-                CrossConnectivity.SetConnected(true);
+                phone.Do("online");
             }
         });
     }

@@ -1,7 +1,6 @@
 using System.Linq;
 using Common.Controls;
 using FMServer;
-using Plugin.Connectivity;
 using Xamarin.Forms;
 using Xunit;
 
@@ -27,11 +26,10 @@ namespace CalbedexFM.Tests
         static void ChooseAction(Phone phone, string action)
         {
             // The actions button takes a tap within half a second of the last as a double tap: the user taps again.
-            var reply = phone.Screen.Page.FindByName<Button>("ReplyButton");
             phone.WaitFor(() =>
             {
-                if (phone.Screen.Page is FMApp.PreventiveMaintenance.Views.PMReportPage && reply.IsVisible)
-                    phone.Screen.Tap(reply);
+                if (phone.Screen.Page is FMApp.PreventiveMaintenance.Views.PMReportPage && phone.Screen.Shows("ReplyButton"))
+                    phone.Screen.Tap("ReplyButton");
                 return phone.Screen.Find(action) != null;
             }, action);
             phone.Screen.Tap(action);
@@ -104,7 +102,7 @@ namespace CalbedexFM.Tests
             phone.WaitFor("Interval type");
             phone.Screen.Tap("Interval type");
             phone.Screen.Answer("Weekly");
-            phone.WaitFor(() => phone.Screen.Page.FindByName<Label>("FooterLabel").Text?.StartsWith("Every week on Monday, starting ") == true, "the plan's description");
+            phone.WaitFor(() => phone.Screen.Texts.Any(t => t.StartsWith("Every week on Monday, starting ")), "the plan's description");
             phone.Screen.Tap("Save");
             phone.Screen.Answer("OK");
             phone.WaitFor(() => phone.Screen.Title == "New work order" && phone.Screen.Texts.Any(t => t.StartsWith("Every week on Monday, starting ")), "the plan's description on the form");
@@ -170,7 +168,7 @@ namespace CalbedexFM.Tests
             OpenReport(phone, "My new work orders", "Replace filters in AHU-01");
             phone.Screen.Tap("Edit");
             phone.WaitFor(() => phone.Screen.Texts.Any(t => t.StartsWith("AHU-01 Air handling unit")), "the work order's asset");
-            CrossConnectivity.SetConnected(false);
+            phone.Do("offline");
             try
             {
                 phone.Screen.Type("Description", "Bag filters F9 now.");
@@ -186,7 +184,7 @@ namespace CalbedexFM.Tests
             }
             finally
             {
-                CrossConnectivity.SetConnected(true);
+                phone.Do("online");
             }
             phone.WaitFor(() => Stored(phone, 701).Description == "Bag filters F9 now.", "the edit on the server");
             phone.WaitFor(() => !phone.Screen.Shows("Outbox"), "the outbox emptied");
@@ -213,9 +211,9 @@ namespace CalbedexFM.Tests
             int first() => phone.Screen.Texts.ToList().IndexOf("Check radiator valve in office 1.01");
             int last() => phone.Screen.Texts.ToList().IndexOf("Repaint classroom A");
             bool ascending = first() < last();
-            phone.Screen.Tap(phone.Screen.Page.ToolbarItems[0]);
+            phone.Screen.Tap("SwapVertical");
             phone.WaitFor(() => first() < last() != ascending, "the list in reverse order");
-            phone.Screen.Tap(phone.Screen.Page.ToolbarItems[1]);
+            phone.Screen.Tap("FilterSelected");
             phone.WaitFor("Deadline filter");
             phone.Screen.Tap("Deadline filter");
             phone.Screen.Answer("Overdue");
