@@ -357,7 +357,7 @@ namespace Xamarin.Forms.Platform.Android
 			var picker = element as Picker ?? (element is Label ? element.Parent.Descendants().OfType<Picker>().FirstOrDefault() : null)
 				?? throw new InvalidOperationException($"\"{key}\" is no picker.");
 			int index = picker.Items.IndexOf(item);
-			picker.SelectedIndex = index >= 0 ? index : throw new InvalidOperationException($"The picker \"{key}\" has no \"{item}\".");
+			picker.SelectedIndex = index >= 0 ? index : throw new InvalidOperationException($"The picker \"{key}\" has no \"{item}\" ({string.Join(", ", picker.Items)}).");
 		});
 
 		/// <summary>Answers the dialog on top with one of its buttons (a prompt: the text typed, or its cancel button); without an open
