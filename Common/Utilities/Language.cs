@@ -48,6 +48,7 @@ namespace Common.Utilities
 
         public static void LoadFromString(string languageCode, string data)
         {
+            SaveLanguageFile(languageCode, data);
             var loaded = new Dictionary<string, string>();
             foreach (var line in (data ?? "").Split('\n'))
             {

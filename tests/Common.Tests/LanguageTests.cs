@@ -14,12 +14,12 @@ namespace Common.Tests
         public void Texts_come_from_the_servers_language_data_which_is_kept_in_a_file_and_read_back()
         {
             const string data = "\"Work orders\"=\"Arbejdsordrer\"\n\"Room {0}\"=\"Rum {0}\"\n\"Two\\nlines\"=\"To\\nlinjer\"";
-            Language.SaveLanguageFile("da-dk", data);
-            Language.LoadFromString("da-dk", "");
+            Language.LoadFromString("da-dk", data);
+            Language.LoadFromString("sv-se", "");
             Assert.Equal("Work orders", L.T("Work orders"));
 
             Assert.True(Language.TryLoadFromSavedLanguageFile("da-dk"));
-            Assert.False(Language.TryLoadFromSavedLanguageFile("sv-se"));
+            Assert.False(Language.TryLoadFromSavedLanguageFile("nb-no"));
 
             Assert.Equal("Arbejdsordrer", L.T("Work orders"));
             Assert.Equal("Rum 12", L.T("Room {0}", 12));
