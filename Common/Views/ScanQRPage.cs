@@ -8,7 +8,6 @@ namespace Common.Views
     public class ScanQRPage : ContentPage
     {
         readonly Func<string, object> Parse;
-        bool accepted;
 
         public ScanQRPage(Func<string, object> parse, ScanQRPageOptions options)
         {
@@ -47,11 +46,7 @@ namespace Common.Views
 
         void OnCodeRead(string text)
         {
-            if (accepted)
-                return;
-            var result = Parse(text);
-            accepted = result != null;
-            QRScanned?.Invoke(this, result);
+            QRScanned?.Invoke(this, Parse(text));
         }
     }
 }

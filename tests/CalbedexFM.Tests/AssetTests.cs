@@ -250,8 +250,7 @@ namespace CalbedexFM.Tests
             phone.WaitFor("Your customer ID does not match the customer ID of the QR code.");
             phone.Screen.Answer("OK");
             Assert.IsType<ScanQRPage>(phone.Screen.Page);
-            phone.Screen.Back();
-            Scan(phone, Code + "9||999||201||Lost||0.99 Lost");
+            phone.Host.PointCameraAtQrCode(Code + "9||999||201||Lost||0.99 Lost");
             phone.WaitFor("Error loading QR code data");
         });
 
