@@ -15,7 +15,9 @@ namespace Common.Extensions
 
         public static Task PopAsyncFixed(this INavigation navigation, bool animated = true)
         {
-            return OnMainThread(() => navigation.NavigationStack.Count > 1 ? navigation.PopAsync(animated) : Task.CompletedTask);
+            return OnMainThread(() => navigation.NavigationStack.Count > 1 ? navigation.PopAsync(animated)
+                : navigation.ModalStack.LastOrDefault() is NavigationPage modal && modal.RootPage == navigation.NavigationStack.FirstOrDefault() ? navigation.PopModalAsync(animated)
+                : Task.CompletedTask);
         }
 
         // iOS shows the page as a sheet unless pageSheet is false; Android always shows modal pages full screen

@@ -137,6 +137,19 @@ namespace CalbedexFM.Tests
         });
 
         [Fact]
+        public void DeletingATicketInItsEditFormClosesTheFormAndTheReport() => Phone.Run(phone =>
+        {
+            phone.LogIn();
+            Open(phone, "New tickets", "Bo Larsen - The classroom smells stuffy after lunch.");
+            phone.Screen.Tap("Edit");
+            phone.WaitFor("Delete");
+            phone.Screen.Tap("Delete");
+            phone.Screen.Answer("Delete");
+            phone.WaitFor(() => phone.Demo.Tickets.All(t => t.MasterID != 754), "the ticket gone from the server");
+            phone.WaitFor(() => phone.Screen.Page is FMApp.PreventiveMaintenance.Views.WorkOrderListPage, "the list of tickets");
+        });
+
+        [Fact]
         public void RegisteringAHelpdeskRequestOnAScannedRoomMakesATicket() => Phone.Run(phone =>
         {
             RegisterHelpdeskOnOffice(phone, "Indoor climate", "The radiator is cold.");
