@@ -63,6 +63,7 @@ namespace CalbedexFM.Tests
             phone.Screen.Answer("Cancel");
             phone.WaitFor(() => phone.Screen.Find("Button3D") != null, "the 3D button again");
             Assert.Null(phone.Screen.Find("Filter3DButton"));
+            Assert.False(phone.Screen.Shows("Loading 3D model"));
         });
 
         [Fact]

@@ -445,6 +445,10 @@ namespace Common.ViewModels
             set
             {
                 showing3D = value;
+                if (!value)
+                {
+                    Status3DLabel = null;
+                }
                 On3DStateChanged();
             }
         }
