@@ -77,16 +77,18 @@ namespace CalbedexFM.Tests
         });
 
         [Fact]
-        public void ANewWorkOrderIsSavedOnTheServer() => Phone.Run(phone =>
+        public void ANewWorkOrderFromAFolderIsSavedOnTheServerWithItsProperties() => Phone.Run(phone =>
         {
             phone.LogIn();
-            phone.WaitFor("My new work orders");
+            OpenFolder(phone, "My new work orders", "Replace filters in AHU-01");
             phone.Screen.Tap("AddFAB");
-            phone.WaitFor("New work order");
+            phone.WaitFor("Access code");
             phone.Screen.Type("Work order title", "Oil the entrance door");
             phone.Screen.Type("Description", "It squeaks.");
+            phone.Screen.Type("Access code", "1234#");
             phone.Screen.Tap("Save");
-            phone.WaitFor(() => StoredNamed(phone, "Oil the entrance door")?.Description == "It squeaks.", "the new work order on the server");
+            phone.WaitFor(() => StoredNamed(phone, "Oil the entrance door")?.WorkOrderLayerData?.Any(d => d.LayerFieldMasterID == 905 && d.TextValue == "1234#") == true, "the new work order on the server");
+            Assert.Equal("It squeaks.", StoredNamed(phone, "Oil the entrance door").Description);
             Assert.Equal(FM.Service.WorkOrderTypeEnum.Preventive, StoredNamed(phone, "Oil the entrance door").Type);
         });
 

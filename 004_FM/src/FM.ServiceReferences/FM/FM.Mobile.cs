@@ -324,9 +324,9 @@ namespace FM.Service {
         Ticket,
         TicketMobile,
         Undefined,
-        WorkOrder,
         WorkOrderMobile,
         PreventiveMaintenanceWorkOrder = RecurringWorkOrderMobile,
+        WorkOrder = OAM_WorkOrder,
     }
 
     [Obfuscation(Feature = "renaming", Exclude = true, ApplyToMembers = true)]

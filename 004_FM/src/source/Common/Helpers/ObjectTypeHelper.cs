@@ -13,7 +13,6 @@ namespace FM.Common.Helpers
 				case CalbedexFmObjectTypeEnum.HelpDeskEntry :
 					return L.T("Tickets");
 				case CalbedexFmObjectTypeEnum.OAM_WorkOrder :
-				case CalbedexFmObjectTypeEnum.WorkOrder :
 					return L.T("Work orders");
 				case CalbedexFmObjectTypeEnum.BP_BuildingPart :
 				case CalbedexFmObjectTypeEnum.Asset :
