@@ -37,7 +37,7 @@ namespace FMServer
 		{
 			if (folder.IsHeader)
 				return Enumerable.Empty<object>();
-			if (folder.ObjectType == CalbedexFmObjectTypeEnum.OAM_HelpDeskEntry)
+			if (folder.ObjectType == CalbedexFmObjectTypeEnum.OAM_HelpDeskEntry || folder.TicketStatuses.Any())
 				return c.Tickets.Where(t => (!folder.TicketStatuses.Any() || folder.TicketStatuses.Contains(t.HDStatus))
 					&& InScope(folder.Scope, t.AssignedUserMasterID, t.AssignedSectionMasterID, t.RegisteredBy)
 					&& (!folder.OverdueOnly || Deadline(t) < DateTime.UtcNow)).OrderBy(t => t.Created);
@@ -77,17 +77,20 @@ namespace FMServer
 			}).ToList();
 		}
 
+		// A folder of the work-order kind may list tickets (the building's tickets, 519): a ticket's item is the ticket's.
 		public List<FilterItemRPC> GetWorkOrderFilterItems(List<int> masterIDs)
 		{
-			return masterIDs.Select(id => c.WorkOrder(id)).Select(w =>
-			{
-				var item = FilterItem(CompactItem(w));
-				var asset = AssetOrNull(w.RelatedBuildingPartMasterID);
-				item.DisciplineMasterIDs = asset?.DisciplineMasterIDs ?? new List<int>();
-				item.AdviserDisciplines = string.Join(", ", item.DisciplineMasterIDs.Select(d => c.Disciplines.FirstOrDefault(x => x.MasterID == d)?.Name));
-				item.SectionMasterID = w.AssignedSectionMasterID;
-				return item;
-			}).ToList();
+			return masterIDs.Select(id => c.Tickets.Any(t => t.MasterID == id) ? GetHelpDeskEntryFilterItems(new List<int> { id }).Single() : WorkOrderFilterItem(c.WorkOrder(id))).ToList();
+		}
+
+		FilterItemRPC WorkOrderFilterItem(WorkOrder w)
+		{
+			var item = FilterItem(CompactItem(w));
+			var asset = AssetOrNull(w.RelatedBuildingPartMasterID);
+			item.DisciplineMasterIDs = asset?.DisciplineMasterIDs ?? new List<int>();
+			item.AdviserDisciplines = string.Join(", ", item.DisciplineMasterIDs.Select(d => c.Disciplines.FirstOrDefault(x => x.MasterID == d)?.Name));
+			item.SectionMasterID = w.AssignedSectionMasterID;
+			return item;
 		}
 
 		static FilterItemRPC FilterItem(WorkOrderCompactItem i)

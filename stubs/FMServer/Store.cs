@@ -188,7 +188,7 @@ namespace FMServer
 		public List<double> Outline { get; set; } = new List<double>();
 	}
 
-	// A folder counts and lists the work orders or tickets its rule matches.
+	// A folder counts and lists the work orders or tickets its rule matches; one that names ticket statuses lists tickets.
 	public class Folder : WorkOrderFolder
 	{
 		public List<WorkOrderStatusEnum> Statuses { get; set; } = new List<WorkOrderStatusEnum>();

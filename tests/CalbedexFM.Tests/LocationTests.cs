@@ -72,6 +72,13 @@ namespace CalbedexFM.Tests
             phone.WaitFor("Manuals");
             var texts = phone.Screen.Texts;
             Assert.Equal("1", texts[texts.ToList().IndexOf("Overdue") - 1]);
+            // The Tickets tile lists the building's new tickets, also after the Work orders tile's (4) list
+            phone.Screen.Tap("4");
+            phone.WaitFor("4 results");
+            phone.Screen.Back();
+            phone.Screen.Tap("Tickets");
+            phone.WaitFor(() => phone.Screen.Shows("1 results") && phone.Screen.Shows("Indoor climate"), "the building's new ticket");
+            phone.Screen.Back();
             Assert.Contains("1st floor", texts);
             phone.Screen.Tap("ImageContainer");
             phone.Screen.Answer("Show images and set favorite");

@@ -130,13 +130,12 @@ namespace CalbedexFM.Tests
         });
 
         [Fact]
-        public void AnAppLinkOpensTheWorkOrdersReport() => Phone.Run(phone =>
+        public void AnAppLinkOpensTheTicketsReport() => Phone.Run(phone =>
         {
             phone.LogIn();
-            phone.WaitFor("All work orders");
-            phone.Do("open calbedex:opentask/201/701");
-            phone.WaitFor("Work order WO-701");
-            phone.WaitFor("Replace filters in AHU-01");
+            phone.WaitFor("All new tickets");
+            phone.Do("open calbedex:opentask/201/751");
+            phone.WaitFor("Too warm in the meeting room in the afternoons.");
             Assert.IsType<PMReportPage>(phone.Screen.Page);
         });
 
@@ -144,11 +143,11 @@ namespace CalbedexFM.Tests
         public void APressedPushNotificationOpensItsReport() => Phone.Run(phone =>
         {
             phone.LogIn();
-            phone.WaitFor("All work orders");
+            phone.WaitFor("All new tickets");
             phone.WaitFor(() => NotificationHub.Registrations.Values.Any(r => r.Tags.Contains("user:anna.jensen@demo.example")), "the push registration");
-            phone.Do("push action=open_task task_id=201 project_id=701 title=WO-701");
-            phone.Do("notification WO-701");
-            phone.WaitFor("Replace filters in AHU-01");
+            phone.Do("push action=open_task task_id=201 project_id=751 title=T-751");
+            phone.Do("notification T-751");
+            phone.WaitFor("Too warm in the meeting room in the afternoons.");
             Assert.IsType<PMReportPage>(phone.Screen.Page);
         });
 
@@ -156,7 +155,7 @@ namespace CalbedexFM.Tests
         public void AnAppLinkToAnUnknownWorkOrderCannotBeOpened() => Phone.Run(phone =>
         {
             phone.LogIn();
-            phone.WaitFor("All work orders");
+            phone.WaitFor("All new tickets");
             phone.Do("open calbedex:opentask/201/799");
             phone.WaitFor("The report could not be opened!");
         });
@@ -164,11 +163,11 @@ namespace CalbedexFM.Tests
         [Fact]
         public void AnAppLinkBeforeLoginOpensItsReportOnceLoggedIn() => Phone.Run(phone =>
         {
-            phone.Do("open calbedex:opentask/201/701");
+            phone.Do("open calbedex:opentask/201/751");
             phone.WaitFor("You must log in before you can continue.");
             phone.Screen.Answer("OK");
             phone.LogIn();
-            phone.WaitFor("Replace filters in AHU-01");
+            phone.WaitFor("Too warm in the meeting room in the afternoons.");
         });
 
         [Fact]
@@ -187,8 +186,11 @@ namespace CalbedexFM.Tests
         public void AChangeSavedOfflineIsSentWhenTheConnectionReturns() => Phone.Run(phone =>
         {
             phone.LogIn();
-            phone.Do("open calbedex:opentask/201/701");
+            phone.WaitFor("My new work orders");
+            phone.Screen.Tap("My new work orders");
             phone.WaitFor("Replace filters in AHU-01");
+            phone.Screen.Tap("Replace filters in AHU-01");
+            phone.WaitFor("History");
             phone.Do("offline");
             try
             {
