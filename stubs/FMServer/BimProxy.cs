@@ -53,6 +53,14 @@ namespace FMServer
 			return c.BimElements.Where(e => e.BuildingMasterID == building.MasterID).Cast<BIMElement>().ToList();
 		}
 
+		// A view filter a category of the model's elements (their base info "Category"), numbered in name order from 1.
+		public List<ViewElementFilter> ElementFilterGetForBuilding(int buildingID)
+		{
+			var building = Building(buildingID);
+			return c.BimElements.Where(e => e.BuildingMasterID == building.MasterID).SelectMany(e => e.BaseInfo.Where(i => i.Name == "Category")).Select(i => i.Value)
+				.Distinct().OrderBy(n => n).Select((n, i) => new ViewElementFilter { ID = i + 1, Name = n }).ToList();
+		}
+
 		// "" filters nothing.
 		public ResponseRoom RoomGetForBuilding(int buildingID, string levelExternalID, string roomNumber)
 		{
