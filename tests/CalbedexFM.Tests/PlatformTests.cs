@@ -47,8 +47,8 @@ namespace CalbedexFM.Tests
             TapTheAirHandlingUnit(phone);
             phone.WaitFor("Air handling unit AHU-01");
             phone.Screen.Tap("Filter3DButton");
-            phone.WaitFor("3D modes");
-            phone.Screen.Tap("Full viewer");
+            phone.WaitFor("Mechanical Equipment");
+            phone.Screen.Tap("Mechanical Equipment");
             phone.WaitFor(() => phone.Screen.Page is DrawingPage, "the floor plan");
             Assert.Empty(phone.Host.Errors);
         });

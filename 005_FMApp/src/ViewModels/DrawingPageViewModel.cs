@@ -76,7 +76,7 @@ namespace Common.ViewModels
                 IsCutting = false;
                 RemoveCutGizmo?.Invoke(this, EventArgs.Empty);
             });
-            Filter3DCommand = new Command(() => Filter3DClicked?.Invoke(this, new Filter3DArguments(null, true)));
+            Filter3DCommand = new Command(async () => Filter3DClicked?.Invoke(this, new Filter3DArguments(await GetViewFilters(), true)));
             AugmentedRealityCommand = new Command(() => AugmentedRealityClicked?.Invoke(this, EventArgs.Empty));
 
             var augmentedReality = DependencyService.Get<IAugmentedRealityService>();
@@ -572,6 +572,20 @@ namespace Common.ViewModels
             }
             Status3DLabel = null;
             FreeViewerReady?.Invoke(this, EventArgs.Empty);
+        }
+
+        async Task<List<BIMProxy.ViewElementFilter>> GetViewFilters()
+        {
+            try
+            {
+                var building = await WS.Bim.BuildingGetByBaseIDAsync(Selection.BuildingFM.BIM_BuildingBaseID, false);
+                return await WS.Bim.ElementFilterGetForBuildingAsync(building.ID);
+            }
+            catch (Exception e)
+            {
+                DaluxUtil.ReportError(e);
+                return null;
+            }
         }
 
         public Double3 Get3DPosition(Double2 mapPosition)

@@ -34,6 +34,12 @@ namespace BIMProxy
 			return (ViewBuilding)serializer.GetValue(typeof(ViewBuilding), "Value", RalsaRo.Xml.Serializer.GetDBNull(), data, "Response");
 		}
 
+        async public Task<List<ViewElementFilter>> ElementFilterGetForBuildingAsync(int buildingID)
+		{
+			var data = await SendCommandXmlAsync(NewCommand("ElementFilterGetForBuilding").AddArgumentSimple("buildingID", buildingID));
+			return (List<ViewElementFilter>)serializer.GetValue(typeof(List<ViewElementFilter>), "Value", RalsaRo.Xml.Serializer.GetDBNull(), data, "Response");
+		}
+
         async public Task<List<BIMElement>> ElementGetForBuildingAsync(int buildingID)
 		{
 			var data = await SendCommandXmlAsync(NewCommand("ElementGetForBuilding").AddArgumentSimple("buildingID", buildingID));
