@@ -197,8 +197,8 @@ namespace CalbedexFM.Tests
             phone.LogIn();
             phone.Screen.Tap("More");
             phone.Screen.Tap("Fetch rooms for offline use");
-            phone.WaitFor("Harbour Campus [ ]");
-            phone.Screen.Tap("Harbour Campus [ ]");
+            phone.WaitFor("Room count: 6");
+            phone.Screen.Tap("Harbour Campus");
             phone.Screen.Tap("Download");
             phone.WaitFor("Rooms for the selected estates are now available offline.");
         });

@@ -15,6 +15,17 @@ namespace Common.Controls.Form
 
         protected override Cell CreateCell()
         {
+            // A switch cell has no detail text
+            if (!string.IsNullOrEmpty(Detail))
+            {
+                var detail = new Label();
+                detail.SetBinding(Xamarin.Forms.Label.TextProperty, nameof(Detail));
+                var toggle = new Switch();
+                toggle.SetBinding(Switch.IsToggledProperty, nameof(Value), BindingMode.TwoWay);
+                var detailCell = LabeledCell(detail);
+                ((StackLayout)detailCell.View).Children.Add(toggle);
+                return detailCell;
+            }
             var cell = new SwitchCell();
             cell.SetBinding(SwitchCell.TextProperty, nameof(Label));
             cell.SetBinding(SwitchCell.OnProperty, nameof(Value), BindingMode.TwoWay);
