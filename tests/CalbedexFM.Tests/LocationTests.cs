@@ -127,6 +127,7 @@ namespace CalbedexFM.Tests
             phone.OpenFloorPlan();
             phone.Screen.Tap("Building Main Building (Havnegade 1, 1058 Copenhagen) ► Ground floor");
             phone.WaitFor("A-100");
+            phone.Screen.Type("Search", "1st");
             phone.Screen.Tap("1st floor");
             phone.WaitFor("A-101");
             phone.Screen.Tap("A-101");

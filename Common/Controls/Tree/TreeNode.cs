@@ -112,6 +112,9 @@ namespace Common.Controls.Tree
             if (childIncluded)
                 isExpanded = true;
             isIncluded = childIncluded || words.All(title.Contains);
+            if (words.All(title.Contains))
+                foreach (var node in SelfAndDescendants())
+                    node.isIncluded = true;
             return isIncluded;
         }
 
