@@ -1,6 +1,7 @@
 // Stands in for Common.BimEngine.Loader, the engine's model loader: the model data of a building (LoadedModelData), the
 // check whether a building's model is stored on the device, and the element names of its Lucene index
-// (LuceneElementBase). No model is ever stored on this machine, so IsReady answers false and the app offers the download.
+// (LuceneElementBase). A building's model counts as stored once the app's model download has written its element index into
+// the app's store (Models/<id>/Elements/elements.txt in the files folder, Device.PlatformServices.GetUserStoreForApplication).
 // The element index stands in as the text file the app's model download writes into the elements folder (elements.txt:
 // an element's id, unique id and name a line, tab-separated); without it an element's name is unknown (null).
 using System;
@@ -10,6 +11,7 @@ using System.Linq;
 using BimServer.Rendering;
 using RalsaRo.Geometry3D;
 using RalsaRo.RPC;
+using Xamarin.Forms;
 
 namespace Common.BimEngine.Loader
 {
@@ -26,7 +28,8 @@ namespace Common.BimEngine.Loader
 
 	public static class Loader
 	{
-		public static bool IsReady(BaseClient bim, int bimBuildingBaseID, Action updateAvailable = null) => false;
+		public static bool IsReady(BaseClient bim, int bimBuildingBaseID, Action updateAvailable = null) =>
+			Device.PlatformServices.GetUserStoreForApplication().GetFileExistsAsync(Path.Combine("Models", bimBuildingBaseID.ToString(), "Elements", "elements.txt")).Result;
 
 		public static void RequestAbort(int bimBuildingBaseID)
 		{

@@ -51,6 +51,10 @@ namespace CalbedexFM.Tests
             phone.Screen.Tap("Mechanical Equipment");
             phone.WaitFor(() => phone.Screen.Page is DrawingPage, "the floor plan");
             Assert.Empty(phone.Host.Errors);
+            phone.Restart();
+            foreach (string command in new[] { "tap Locations", "tap View as list", "tap Main Building", "tap Ground floor", "tap Button3D" })
+                phone.Do(command);
+            phone.WaitFor(() => (phone.Screen.Find("ARButton") as VisualElement)?.IsEnabled == true, "the AR button, enabled by the model stored before");
         });
 
         [Fact]

@@ -23,7 +23,7 @@ namespace FMApp.ViewModels.Popups
         // elements.txt: an element's id, unique id and name a line
         public static string ElementsFolder(int bimBuildingBaseID)
         {
-            return Path.Combine(DependencyServiceFactory.FileSystem.CacheFolderPath, "Models", bimBuildingBaseID.ToString(), "Elements");
+            return Path.Combine(DependencyServiceFactory.FileSystem.RootFolderPath, "Models", bimBuildingBaseID.ToString(), "Elements");
         }
 
         public override async void Start()
