@@ -1,6 +1,6 @@
-// Stands in for the Android phone: starts the FM server replacement on a free port (unless FM_SERVER names a server), launches the
-// app from its MainActivity on the Android host and prints what the screen shows, again whenever it changes, and the activities the
-// app starts and the notifications it shows. Commands on stdin: see Commands.
+// Stands in for the Android phone: starts the FM server replacement on port FM_SERVER_PORT, else 5080, as a server keeps its address
+// (unless FM_SERVER names a server), launches the app from its MainActivity on the Android host and prints what the screen shows, again
+// whenever it changes, and the activities the app starts and the notifications it shows. Commands on stdin: see Commands.
 // The app's data stays in ANDROID_DATA_DIR (default: android-device in the temp folder), so the next start finds the user logged in.
 using System;
 using System.Collections.Generic;
@@ -23,7 +23,7 @@ namespace AndroidDevice
 			if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("FM_SERVER")))
 			{
 				server = new Server(Store.Load(Path.Combine(AppContext.BaseDirectory, "seed.json")));
-				server.Start(0);
+				server.Start(int.Parse(Environment.GetEnvironmentVariable("FM_SERVER_PORT") ?? "5080"));
 				Environment.SetEnvironmentVariable("FM_SERVER", server.BaseUrl);
 				Console.WriteLine("FM server replacement on " + server.BaseUrl);
 			}
