@@ -2,12 +2,16 @@
 // Android host (README, Start). Maps, floor plans and 3D views are touched here, as the screen knows none of their engines.
 using System;
 using System.Globalization;
+using System.IO;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Xml.Linq;
 using Android.Host;
+using Common.Caching;
 using Common.Controls;
 using Common.Overlay;
+using FM.Controls;
 using Plugin.Connectivity;
 using RalsaRo.Geometry2D;
 using Xamarin.Forms;
@@ -72,14 +76,35 @@ namespace AndroidDevice
 			}
 		}
 
-		// What the maps and 3D views shown show, which the screen can't tell: a map's centre and its signs, where a touch finds them.
+		// What the maps and 3D views shown show, which the screen can't tell: a map's centre, its signs and outlines (at a point inside each)
+		// and a floor plan's drawing (its room labels), where a touch finds them; the elements of a 3D view's model; the badges on the tabs.
 		public static IEnumerable<string> Views(AndroidHost host, Screen screen) => host.Invoke(() => screen.Page?.Descendants().OfType<View>().Where(v => v.IsVisible).SelectMany(view => view switch
 		{
-			TileMapView map => map.OverlayElements.OfType<TextSignOverlayElement>().Where(o => o.Visible).SelectMany(o => o.Signs)
-				.Select(sign => $"  {sign.Text} ({Position(sign.Position)})").Prepend($"  map at {Position(map.Center)} (touch <x>,<y>)"),
-			ThreeDView _ => new[] { "  3D view (touch element <id>)" },
+			TileMapView map => map.OverlayElements.Where(o => o.Visible).SelectMany(Shown).Concat(Drawing(map)).Prepend($"  map at {Position(map.Center)} (touch <x>,<y>)"),
+			ThreeDView view3D => Elements(view3D).Prepend("  3D view (touch element <id>)"),
 			_ => Enumerable.Empty<string>(),
-		}).ToList() ?? new List<string>());
+		}).Concat(screen.Pages.OfType<ExtendedTabbedPage>().SelectMany(t => t.Children).Where(p => p.GetValue(ExtendedTabbedPage.BadgeProperty) != null)
+			.Select(p => $"  badge {p.Title}: {p.GetValue(ExtendedTabbedPage.BadgeProperty)}")).ToList() ?? new List<string>());
+
+		static IEnumerable<string> Shown(OverlayElementBase overlay) => overlay switch
+		{
+			TextSignOverlayElement signs => signs.Signs.Select(sign => $"  {sign.Text} ({Position(sign.Position)})"),
+			PolygonOverlayElement outline when outline.IsOutline && outline.Points.Count > 0 =>
+				new[] { $"  outline ({Position(outline.Points.Aggregate((a, b) => a + b) / outline.Points.Count)})" },
+			_ => Enumerable.Empty<string>(),
+		};
+
+		// The drawing a floor plan shows is the SVG the app downloaded: its texts label the rooms at their drawing positions.
+		static IEnumerable<string> Drawing(TileMapView map) => map is RoomDrawingTileMapView plan && plan.Selection?.DrawingInfo?.URL is string url && DataCache.Instance.Contains(url)
+			? XElement.Load(DataCache.Instance.GetLocalFilePath(url)).Descendants().Where(e => e.Name.LocalName == "text")
+				.Select(text => $"  {text.Value} ({text.Attribute("x")?.Value},{text.Attribute("y")?.Value})")
+			: Enumerable.Empty<string>();
+
+		// The model's elements as the engine names them, from the index the app's model download writes (an element's id, unique id and
+		// name a line); the first few.
+		static IEnumerable<string> Elements(ThreeDView view) => view.Scene?.ElementsDirName is string folder && File.Exists(Path.Combine(folder, "elements.txt"))
+			? File.ReadLines(Path.Combine(folder, "elements.txt")).Select(line => line.Split('\t')).Where(e => e.Length > 2).Take(8).Select(e => $"  {e[2]} (element {e[0]})")
+			: Enumerable.Empty<string>();
 
 		static string Position(Double2 position) => FormattableString.Invariant($"{position.X:0.####},{position.Y:0.####}");
 

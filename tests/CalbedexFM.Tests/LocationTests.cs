@@ -24,13 +24,13 @@ namespace CalbedexFM.Tests
             phone.WaitFor(callout);
         }
 
-        /// <summary>Opens the locations tab with the device at the main building and taps the building on the map.</summary>
+        /// <summary>Opens the locations tab with the device at the main building and taps the building's outline on the map.</summary>
         static void SelectOnMap(Phone phone)
         {
             Environment.SetEnvironmentVariable("FM_GEO_POSITION", "55.6761,12.5900");
             phone.LogIn();
             phone.Screen.Tap("Locations");
-            phone.WaitFor(() => phone.Host.Invoke(() => phone.Screen.Page.Descendants().OfType<BuildingMap>().Any(m => m.Buildings.Count > 3)), "the map");
+            phone.WaitFor(() => phone.Views.Contains("outline (55.6761,12.59)"), "the building's outline on the map");
             for (int i = 0; i < 5 && !phone.Screen.Shows("Select building"); i++)
             {
                 phone.Do("touch 55.6761,12.5900");
@@ -113,6 +113,7 @@ namespace CalbedexFM.Tests
         public void TheFloorPlanShowsRoomsSwitchesFloorsAndCreatesFromThePlan() => Phone.Run(phone =>
         {
             phone.OpenFloorPlan();
+            Assert.Contains("0.01 Reception (7,5)", phone.Views);
             TapRoom(phone, "7,5", "0.01 (Reception)");
             phone.Screen.Tap("Create");
             phone.WaitFor("Select object type");
@@ -132,7 +133,7 @@ namespace CalbedexFM.Tests
             phone.WaitFor("A-101");
             phone.Screen.Tap("A-101");
             phone.WaitFor(() => phone.Screen.Page is DrawingPage && phone.Screen.Title == "1st floor", "the 1st floor");
-            phone.Screen.Tap("Button3D");
+            phone.Screen.Tap("ThreeD");
             phone.WaitFor("Download model");
         });
 

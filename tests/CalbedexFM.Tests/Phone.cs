@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -85,12 +86,12 @@ namespace CalbedexFM.Tests
         /// <summary>Chooses the customer and logs in (jobs 2 and 3), then waits for the module tabs.</summary>
         public void LogIn(string customer = "demo", string email = "anna.jensen@demo.example")
         {
-            Screen.Type("EntryCustomerNumber", customer);
+            Screen.Type("Customer", customer);
             Screen.Tap(">");
             WaitFor(() => Screen.Page is Common.Views.LoginPage, "the login page");
-            Screen.Type("EntryEmail", email);
-            Screen.Type("EntryPassword", "any password");
-            Screen.Tap("ButtonLogin");
+            Screen.Type("E-mail", email);
+            Screen.Type("Password", "any password");
+            Screen.Tap("Log in");
             WaitFor(() => Screen.Pages.FirstOrDefault() is FMApp.Common.Views.ModulesTabbedPage, "the module tabs");
         }
 
@@ -115,6 +116,9 @@ namespace CalbedexFM.Tests
 
         // A command of the phone's user, as the start command takes it (README, Start).
         public void Do(string command) => Commands.Run(Host, Screen, command);
+
+        // What the maps and 3D views shown show, as the phone prints it below the screen.
+        public IEnumerable<string> Views => Commands.Views(Host, Screen).Select(line => line.Trim());
 
         // A 64x48 GIF in the data folder: a red pixel at the top-left corner, the rest transparent.
         public string Gif(string name)

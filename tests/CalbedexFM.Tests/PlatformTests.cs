@@ -19,23 +19,22 @@ namespace CalbedexFM.Tests
         static void Open3D(Phone phone)
         {
             phone.OpenFloorPlan("Main Building");
-            phone.WaitFor(() => phone.Screen.Find("Button3D") != null, "the 3D button");
+            phone.WaitFor("ThreeD");
             phone.Screen.Answer("Download");
-            phone.Screen.Tap("Button3D");
-            phone.WaitFor(() => (phone.Screen.Find("ARButton") as VisualElement)?.IsEnabled == true, "the AR button, enabled by the downloaded model");
+            phone.Screen.Tap("ThreeD");
+            phone.WaitFor(() => phone.Views.Contains("Air handling unit AHU-01 (element 50001)"), "the downloaded model's elements");
         }
 
         static void OpenAR(Phone phone)
         {
             Open3D(phone);
-            phone.Screen.Tap("ARButton");
+            phone.Screen.Tap("AugmentedReality");
             phone.Screen.Tap("Continue");
             phone.WaitFor(() => phone.Screen.Page is ARPage && phone.Host.CameraInUse, "the AR page with the camera on");
         }
 
         /// <summary>Waits for the server's answer on the tapped element, which shows the button of the element's asset.</summary>
-        static void WaitForTheAssetButton(Phone phone) =>
-            phone.WaitFor(() => phone.Screen.Page.Descendants().OfType<ImageButton>().Any(b => b.IsVisible), "the button of the element's asset");
+        static void WaitForTheAssetButton(Phone phone) => phone.WaitFor("assetBtn");
 
         /// <summary>The user taps the Air handling unit (element 50001 of the seed's model) in the page's 3D view.</summary>
         static void TapTheAirHandlingUnit(Phone phone) => phone.Do("touch element 50001");
@@ -46,27 +45,27 @@ namespace CalbedexFM.Tests
             Open3D(phone);
             TapTheAirHandlingUnit(phone);
             phone.WaitFor("Air handling unit AHU-01");
-            phone.Screen.Tap("Filter3DButton");
+            phone.Screen.Tap("Eye");
             phone.WaitFor("Mechanical Equipment");
             phone.Screen.Tap("Mechanical Equipment");
             phone.WaitFor(() => phone.Screen.Page is DrawingPage, "the floor plan");
             Assert.Empty(phone.Host.Errors);
             phone.Restart();
-            foreach (string command in new[] { "tap Locations", "tap View as list", "tap Main Building", "tap Ground floor", "tap Button3D" })
+            foreach (string command in new[] { "tap Locations", "tap View as list", "tap Main Building", "tap Ground floor", "tap ThreeD" })
                 phone.Do(command);
-            phone.WaitFor(() => (phone.Screen.Find("ARButton") as VisualElement)?.IsEnabled == true, "the AR button, enabled by the model stored before");
+            phone.WaitFor(() => phone.Views.Contains("Air handling unit AHU-01 (element 50001)"), "the model stored before");
         });
 
         [Fact]
         public void DecliningTheModelDownloadClosesThe3DView() => Phone.Run(phone =>
         {
             phone.OpenFloorPlan("Main Building");
-            phone.WaitFor(() => phone.Screen.Find("Button3D") != null, "the 3D button");
-            phone.Screen.Tap("Button3D");
+            phone.WaitFor("ThreeD");
+            phone.Screen.Tap("ThreeD");
             phone.WaitFor("Large amounts of data will be downloaded, and it is recommended to use Wi-Fi during the data transfer.");
             phone.Screen.Answer("Cancel");
-            phone.WaitFor(() => phone.Screen.Find("Button3D") != null, "the 3D button again");
-            Assert.Null(phone.Screen.Find("Filter3DButton"));
+            phone.WaitFor("ThreeD");
+            Assert.False(phone.Screen.Shows("Eye"));
             Assert.False(phone.Screen.Shows("Loading 3D model"));
         });
 
@@ -74,20 +73,20 @@ namespace CalbedexFM.Tests
         public void AModelDownloadThatFailsSaysSoAndCloses3D() => Phone.Run(phone =>
         {
             phone.OpenFloorPlan("Main Building");
-            phone.WaitFor(() => phone.Screen.Find("Button3D") != null, "the 3D button");
+            phone.WaitFor("ThreeD");
             phone.Server.Stop();
             phone.Screen.Answer("Download");
-            phone.Screen.Tap("Button3D");
+            phone.Screen.Tap("ThreeD");
             phone.WaitFor("An error occured while downloading drawing models. Please try again.");
             phone.Screen.Tap("OK");
-            phone.WaitFor(() => phone.Screen.Find("Button3D") != null, "the 3D button again");
+            phone.WaitFor("ThreeD");
         });
 
         [Fact]
         public void AFloorPlanOfABuildingWithoutAModelOffersNo3D() => Phone.Run(phone =>
         {
             phone.OpenFloorPlan("Workshop");
-            Assert.False(phone.Screen.WaitFor(() => phone.Screen.Find("Button3D") != null, TimeSpan.FromSeconds(3)));
+            Assert.False(phone.Screen.WaitFor("ThreeD", TimeSpan.FromSeconds(3)));
         });
 
         [Fact]
@@ -128,7 +127,7 @@ namespace CalbedexFM.Tests
             Environment.SetEnvironmentVariable(DeniedPermissions, "android.permission.CAMERA");
             try
             {
-                phone.Screen.Tap("ARButton");
+                phone.Screen.Tap("AugmentedReality");
                 phone.Screen.Tap("Continue");
                 phone.WaitFor("AR needs access to the camera and an up-to-date ARCore.");
                 Assert.False(phone.Host.CameraInUse);

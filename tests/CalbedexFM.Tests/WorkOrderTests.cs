@@ -1,7 +1,5 @@
 using System.Linq;
-using Common.Controls;
 using FMServer;
-using Xamarin.Forms;
 using Xunit;
 
 namespace CalbedexFM.Tests
@@ -52,7 +50,7 @@ namespace CalbedexFM.Tests
             phone.WaitFor("My new work orders");
             Assert.Equal("3", Count(phone, "My new work orders"));
             Assert.Equal("2", Count(phone, "New tickets"));
-            Assert.Equal("5", phone.Screen.Pages.OfType<TabbedPage>().First().Children[0].GetValue(ExtendedTabbedPage.BadgeProperty));
+            Assert.Contains("badge Work orders: 5", phone.Views);
         });
 
         [Fact]
