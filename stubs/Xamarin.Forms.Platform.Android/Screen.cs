@@ -1,9 +1,11 @@
 // Stands in for the device's screen and touch: nothing is drawn, so a host reads what the Forms app shows (the current page, its
 // title, tabs, toolbar items, texts in tree order and the open dialogs) from the element tree, and acts as a user on it: tap,
-// type, pick, answer a dialog, the back button. A cell whose row a cell renderer made shows that row's texts and takes a tap on it;
-// a view whose renderer shows radio buttons (a segmented control) shows their texts, "(x)" before the checked one, and a tap on a
-// text checks its button; another rendered view takes a tap with the click of its first clickable native view (a photo view).
-// Every call runs on the host's main thread. An element without text shows the name of its icon, else its AutomationId or x:Name.
+// type, pick, answer a dialog, the back button (which closes an open dialog). A cell whose row a cell renderer made shows that
+// row's texts and takes a tap on it; a view whose renderer shows radio buttons (a segmented control) shows their texts, "(x)" before
+// the checked one, and a tap on a text checks its button; another rendered view takes a tap with the click of its first clickable
+// native view (a photo view).
+// Every call runs on the host's main thread. An element that takes a touch (also through its renderer's native view) and shows no
+// text shows the name of its icon, else its AutomationId or x:Name.
 // MR.Gestures areas take taps and long presses at the middle of the element touched. The device's web view shows its page's address
 // and opens the URLs the user gives; a script the app runs in the page is a dialog the user answers with the page's result.
 using System;
@@ -27,18 +29,22 @@ namespace Xamarin.Forms.Platform.Android
 		/// <summary>An alert, action sheet or prompt the app shows.</summary>
 		public sealed class Dialog
 		{
-			internal Dialog(string title, string message, IEnumerable<string> buttons, Action<string> answer)
+			internal Dialog(string title, string message, IEnumerable<string> buttons, Action<string> answer, string cancel = null)
 			{
 				Title = title;
 				Message = message;
 				Buttons = buttons.Where(b => b != null).ToList();
 				Answer = answer;
+				Cancel = cancel;
 			}
 
 			public string Title { get; }
 			public string Message { get; }
 			public IReadOnlyList<string> Buttons { get; }
 			internal Action<string> Answer { get; }
+
+			// The answer of the back button (an alert's cancel button; an action sheet and a prompt give none).
+			internal string Cancel { get; }
 
 			public override string ToString() => $"{Title}: {Message} {string.Concat(Buttons.Select(b => $"[{b}]"))}";
 		}
@@ -54,7 +60,7 @@ namespace Xamarin.Forms.Platform.Android
 		{
 			_host = host;
 			MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (p, a) =>
-				Show(new Dialog(a.Title, a.Message, new[] { a.Accept, a.Cancel }, b => a.SetResult(b == a.Accept))));
+				Show(new Dialog(a.Title, a.Message, new[] { a.Accept, a.Cancel }, b => a.SetResult(b == a.Accept), a.Cancel)));
 			MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (p, a) =>
 				Show(new Dialog(a.Title, null, a.Buttons.Append(a.Destruction).Append(a.Cancel), a.SetResult)));
 			MessagingCenter.Subscribe<Page, PromptArguments>(this, Page.PromptSignalName, (p, a) =>
@@ -110,10 +116,10 @@ namespace Xamarin.Forms.Platform.Android
 				lines.Add("tabs: " + string.Join(" | ", tabs.Children.Select(p => p == tabs.CurrentPage ? p.Title + "*" : p.Title)));
 			if (ToolbarItems.Count > 0)
 				lines.Add("toolbar: " + string.Join(" ", ToolbarItems.Select(t => $"[{t}]")));
-			lines.AddRange(Shown().Where(s => !string.IsNullOrWhiteSpace(s.text))
+			lines.AddRange(Shown().Where(s => !string.IsNullOrWhiteSpace(s.text) || s.element is InputView)
 				.Select(s => Radios(s.element).FirstOrDefault(r => r.Text == s.text) is RadioButton radio ? $"  ({(radio.Checked ? "x" : " ")}) {s.text}"
 					: s.element is Button || s.element is ImageButton || s.element is MenuItem || s.text == NameOf(s.element) && TakesTouch(s.element)
-					? $"  [{s.text}]" : s.element is InputView ? $"  <{s.text}>" : "  " + s.text));
+					? $"  [{s.text}]" : s.element is InputView || s.element is EntryCell cell && s.text != cell.Label ? $"  <{s.text}>" : "  " + s.text));
 			lines.AddRange(Dialogs.Select(d => "dialog " + d));
 			return string.Join(Environment.NewLine, lines);
 		});
@@ -171,7 +177,9 @@ namespace Xamarin.Forms.Platform.Android
 				case WebView web:
 					yield return (web.Source as UrlWebViewSource)?.Url;
 					break;
-				case View view when TakesTouch(view) && !view.LogicalChildren.SelectMany(Shown).Any(s => !string.IsNullOrWhiteSpace(s.text)):
+				// A view that takes a touch and shows no text (an MR.Gestures area: none but icons, as over a photo) by its name.
+				case View view when TakesTouch(view) && !view.LogicalChildren.SelectMany(Shown)
+					.Any(s => !string.IsNullOrWhiteSpace(s.text) && !(view is IGestureAwareControl && s.text == NameOf(s.element))):
 					yield return NameOf(view);
 					break;
 				case Entry entry when entry.IsPassword && !string.IsNullOrEmpty(entry.Text):
@@ -185,6 +193,9 @@ namespace Xamarin.Forms.Platform.Android
 					break;
 				case DatePicker date:
 					yield return date.Date.ToString(date.Format);
+					break;
+				case TimePicker time:
+					yield return DateTime.Today.Add(time.Time).ToString(time.Format);
 					break;
 				case Switch toggle:
 					yield return toggle.IsToggled ? "[x]" : "[ ]";
@@ -238,7 +249,8 @@ namespace Xamarin.Forms.Platform.Android
 
 		static string Icon(ImageSource source) => source is FileImageSource file && !file.IsEmpty ? Path.GetFileNameWithoutExtension(file.File) : null;
 
-		static bool TakesTouch(Element element) => element is IGestureAwareControl || element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
+		static bool TakesTouch(Element element) => element is IGestureAwareControl || element is View view && (view.GestureRecognizers.OfType<TapGestureRecognizer>().Any()
+			|| !(view is InputView) && Platform.GetRenderer(view) is IVisualElementRenderer renderer && Visible(renderer.View).Any(v => v.Clickable));
 
 		#endregion
 
@@ -345,13 +357,21 @@ namespace Xamarin.Forms.Platform.Android
 				throw new InvalidOperationException($"\"{key}\" takes no typing.");
 		});
 
-		/// <summary>Picks the item of the picker found by the key; a date picker (also one beside the label found) takes a date (yyyy-MM-dd).</summary>
+		/// <summary>Picks the item of the picker found by the key; a date picker (also one beside the label found) takes a date (yyyy-MM-dd),
+		/// a time picker a time (HH:mm).</summary>
 		public void Pick(string key, string item) => _host.Invoke(() =>
 		{
 			Element element = Get(key);
-			if ((element as DatePicker ?? (element is Label ? element.Parent : element).Descendants().OfType<DatePicker>().FirstOrDefault()) is DatePicker date)
+			Element field = element is DatePicker || element is TimePicker ? element
+				: (element is Label ? element.Parent : element).Descendants().FirstOrDefault(e => e is DatePicker || e is TimePicker);
+			if (field is DatePicker date)
 			{
 				date.Date = DateTime.ParseExact(item, "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
+				return;
+			}
+			if (field is TimePicker time)
+			{
+				time.Time = DateTime.ParseExact(item, "HH:mm", System.Globalization.CultureInfo.InvariantCulture).TimeOfDay;
 				return;
 			}
 			var picker = element as Picker ?? (element is Label ? element.Parent.Descendants().OfType<Picker>().FirstOrDefault() : null)
@@ -378,7 +398,14 @@ namespace Xamarin.Forms.Platform.Android
 			_host.Invoke(() => dialog.Answer(button));
 		}
 
-		public void Back() => _host.BackPressed();
+		// The back button closes the dialog on top, else goes back.
+		public void Back()
+		{
+			if (Dialogs.LastOrDefault() is Dialog dialog)
+				Answer(dialog.Cancel);
+			else
+				_host.BackPressed();
+		}
 
 		// Opens the URL in the web view shown, else as a link that comes to the app (a VIEW intent to its activity).
 		public void Open(string url)

@@ -2,13 +2,11 @@ using System;
 using System.IO;
 using System.Linq;
 using Android.Content;
-using Common.Controls;
 using Common.Views;
 using FM.Service;
 using FMApp.Assets.Views;
 using FMApp.Common.Views;
 using SkiaSharp;
-using Xamarin.Forms;
 using Xunit;
 
 namespace CalbedexFM.Tests
@@ -40,8 +38,8 @@ namespace CalbedexFM.Tests
 
         static void Scan(Phone phone, string code)
         {
-            phone.Host.PointCameraAtQrCode(code);
             phone.Screen.Tap("QR");
+            phone.Do("camera qr " + code);
         }
 
         static void Act(Phone phone, string action)
@@ -246,11 +244,11 @@ namespace CalbedexFM.Tests
             Scan(phone, "hello");
             phone.WaitFor("Invalid QR-code");
             phone.Screen.Answer("OK");
-            phone.Host.PointCameraAtQrCode("v2||5150||9||503||201||Technical room||0.03");
+            phone.Do("camera qr v2||5150||9||503||201||Technical room||0.03");
             phone.WaitFor("Your customer ID does not match the customer ID of the QR code.");
             phone.Screen.Answer("OK");
             Assert.IsType<ScanQRPage>(phone.Screen.Page);
-            phone.Host.PointCameraAtQrCode(Code + "9||999||201||Lost||0.99 Lost");
+            phone.Do("camera qr " + Code + "9||999||201||Lost||0.99 Lost");
             phone.WaitFor("Error loading QR code data");
         });
 
@@ -280,8 +278,8 @@ namespace CalbedexFM.Tests
             phone.Screen.Answer("OK");
             phone.Screen.Tap("Take photo");
             phone.WaitFor("Choose photo");
-            phone.Host.PointCamera(phone.Gif("wall.gif"));
-            phone.Screen.Tap(phone.Host.Invoke(() => phone.Screen.Page.Descendants().OfType<CameraShutterButton>().Single()));
+            phone.Do("camera picture " + phone.Gif("wall.gif"));
+            phone.Do("tap TakePhotoButton");
             phone.WaitFor(() => phone.Screen.Page is AddImageRegistrationPage && !phone.Screen.Shows("Take photo"), "the photo");
             phone.Screen.Tap("Save");
             phone.WaitFor(() => phone.Demo.ImageRegistrations.Any(r => r.Name == "Crack in wall" && r.RelatedRoomMasterID == 503), "the registration on the server");

@@ -15,7 +15,7 @@ namespace CalbedexFM.Tests
     {
         static void OpenRealmLogin(Phone phone)
         {
-            phone.Screen.Type("EntryCustomerNumber", "harbour");
+            phone.Screen.Type("Customer", "harbour");
             phone.Screen.Tap(">");
             phone.WaitFor(() => phone.Screen.Page is SSOLoginPage, "the realm login page");
         }
@@ -23,9 +23,9 @@ namespace CalbedexFM.Tests
         static void LogInOnRealm(Phone phone, string email)
         {
             OpenRealmLogin(phone);
-            phone.Screen.Type("EntryEmail", email);
-            phone.Screen.Type("EntryPassword", "any password");
-            phone.Screen.Tap("ButtonLogin");
+            phone.Screen.Type("E-mail", email);
+            phone.Screen.Type("Password", "any password");
+            phone.Screen.Tap("Login");
         }
 
         static string DescriptionOnServer(Phone phone, int workOrder) =>
@@ -55,7 +55,7 @@ namespace CalbedexFM.Tests
             OpenRealmLogin(phone);
             phone.Screen.Tap("Change customer");
             phone.WaitFor(() => phone.Screen.Page is SelectCustomerPage, "the customer page");
-            phone.Screen.Type("EntryCustomerNumber", "demo");
+            phone.Screen.Type("Customer", "demo");
             phone.Screen.Tap(">");
             phone.WaitFor(() => phone.Screen.Page is LoginPage, "the e-mail login page");
         });
@@ -65,7 +65,7 @@ namespace CalbedexFM.Tests
         {
             OpenRealmLogin(phone);
             Assert.False(((VisualElement)phone.Screen.Find("Forgot password")).IsEnabled);
-            phone.Screen.Type("EntryEmail", "erik.berg@harbour.example");
+            phone.Screen.Type("E-mail", "erik.berg@harbour.example");
             phone.Screen.Tap("Forgot password");
             phone.WaitFor("You will receive an e-mail shortly with a link to reset your password.");
         });

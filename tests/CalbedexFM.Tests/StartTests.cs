@@ -29,7 +29,7 @@ namespace CalbedexFM.Tests
         [Fact]
         public void ChoosingACustomerByAliasOpensItsLogin() => Phone.Run(phone =>
         {
-            phone.Screen.Type("EntryCustomerNumber", "demo");
+            phone.Screen.Type("Customer", "demo");
             phone.Screen.Tap(">");
             phone.WaitFor(() => phone.Screen.Page is LoginPage, "the login page");
             Assert.Equal("4711", UserData.CustomerID);
@@ -38,7 +38,7 @@ namespace CalbedexFM.Tests
         [Fact]
         public void AnUnknownCustomerIsNotRecognized() => Phone.Run(phone =>
         {
-            phone.Screen.Type("EntryCustomerNumber", "9999");
+            phone.Screen.Type("Customer", "9999");
             phone.Screen.Tap(">");
             phone.WaitFor("Customer number not recognized.");
             Assert.IsType<SelectCustomerPage>(phone.Screen.Page);
@@ -55,12 +55,12 @@ namespace CalbedexFM.Tests
         [Fact]
         public void AnUnknownUserIsRefused() => Phone.Run(phone =>
         {
-            phone.Screen.Type("EntryCustomerNumber", "demo");
+            phone.Screen.Type("Customer", "demo");
             phone.Screen.Tap(">");
             phone.WaitFor(() => phone.Screen.Page is LoginPage, "the login page");
-            phone.Screen.Type("EntryEmail", "nobody@demo.example");
-            phone.Screen.Type("EntryPassword", "any password");
-            phone.Screen.Tap("ButtonLogin");
+            phone.Screen.Type("E-mail", "nobody@demo.example");
+            phone.Screen.Type("Password", "any password");
+            phone.Screen.Tap("Log in");
             phone.WaitFor("Unknown user: Wrong password");
             Assert.IsType<LoginPage>(phone.Screen.Page);
             Assert.False(UserData.IsLoggedIn);

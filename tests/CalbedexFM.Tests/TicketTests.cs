@@ -53,7 +53,7 @@ namespace CalbedexFM.Tests
         static void Scan(Phone phone, string code)
         {
             phone.WaitFor(() => phone.Screen.Page is ScanQRPage, "the QR scanner");
-            phone.Host.PointCameraAtQrCode(code);
+            phone.Do("camera qr " + code);
         }
 
         /// <summary>Scans office 1.01 from the work-orders page and sends a helpdesk request on the topic.</summary>

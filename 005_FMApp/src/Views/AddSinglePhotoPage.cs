@@ -25,7 +25,7 @@ namespace FMApp.Views
             var preview = new CameraPreview { VerticalOptions = LayoutOptions.FillAndExpand };
             preview.PhotoTaken += (sender, photo) => Finished?.Invoke(this, photo);
 
-            var shutter = new CameraShutterButton { HorizontalOptions = LayoutOptions.Center, Command = new Command(preview.TakePhoto) };
+            var shutter = new CameraShutterButton { AutomationId = "TakePhotoButton", HorizontalOptions = LayoutOptions.Center, Command = new Command(preview.TakePhoto) };
 
             var gallery = new Button { Text = L.T("Choose photo"), TextColor = Color.White, HorizontalOptions = LayoutOptions.Start };
             gallery.Clicked += (sender, e) => DependencyServiceFactory.PhotoUtil.ShowPhotoPicker(photos =>

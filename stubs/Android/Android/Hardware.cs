@@ -69,6 +69,7 @@ namespace Android.Hardware
             StopPreview();
             released = true;
             AndroidHost.Current.CameraInUse = false;
+            AndroidHost.Current.CameraScene = null;
         }
 
         public void AddCallbackBuffer(byte[] callbackBuffer) => buffers.Enqueue(callbackBuffer);

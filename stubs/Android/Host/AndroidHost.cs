@@ -73,7 +73,8 @@ namespace Android.Host
         /// <summary>Whether an app holds the camera (a device shows it in the status bar).</summary>
         public bool CameraInUse { get; internal set; }
 
-        internal Graphics.Bitmap CameraScene { get; private set; }
+        // What the camera sees while it is open; the user puts the phone down when the app closes the camera.
+        internal Graphics.Bitmap CameraScene { get; set; }
 
         /// <summary>Exceptions that escaped work on the main thread (on a device: the app's crash).</summary>
         public IReadOnlyList<Exception> Errors { get { lock (errors) return errors.ToList(); } }
