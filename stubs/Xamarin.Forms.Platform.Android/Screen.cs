@@ -116,10 +116,12 @@ namespace Xamarin.Forms.Platform.Android
 				lines.Add("tabs: " + string.Join(" | ", tabs.Children.Select(p => p == tabs.CurrentPage ? p.Title + "*" : p.Title)));
 			if (ToolbarItems.Count > 0)
 				lines.Add("toolbar: " + string.Join(" ", ToolbarItems.Select(t => $"[{t}]")));
-			lines.AddRange(Shown().Where(s => !string.IsNullOrWhiteSpace(s.text) || s.element is InputView)
+			// An input shows its text or placeholder (an entry cell beside its label), also when both are empty.
+			bool input((Element element, string text) s) => s.element is InputView || s.element is EntryCell cell && s.text != cell.Label;
+			lines.AddRange(Shown().Where(s => !string.IsNullOrWhiteSpace(s.text) || input(s))
 				.Select(s => Radios(s.element).FirstOrDefault(r => r.Text == s.text) is RadioButton radio ? $"  ({(radio.Checked ? "x" : " ")}) {s.text}"
 					: s.element is Button || s.element is ImageButton || s.element is MenuItem || s.text == NameOf(s.element) && TakesTouch(s.element)
-					? $"  [{s.text}]" : s.element is InputView || s.element is EntryCell cell && s.text != cell.Label ? $"  <{s.text}>" : "  " + s.text));
+					? $"  [{s.text}]" : input(s) ? $"  <{s.text}>" : "  " + s.text));
 			lines.AddRange(Dialogs.Select(d => "dialog " + d));
 			return string.Join(Environment.NewLine, lines);
 		});

@@ -19,7 +19,8 @@ namespace Common.Controls.Form.Entries
             set => SetValue(TextProperty, value);
         }
 
-        static string Format(int minutes) => $"{minutes / 60}:{minutes % 60:00}";
+        // A negative value is a time not entered yet
+        static string Format(int minutes) => minutes < 0 ? "" : $"{minutes / 60}:{minutes % 60:00}";
 
         static int? Parse(string text)
         {

@@ -11,11 +11,13 @@ namespace FM.Common.Helpers
 			{
 				case CalbedexFmObjectTypeEnum.OAM_HelpDeskEntry :
 				case CalbedexFmObjectTypeEnum.HelpDeskEntry :
+				case CalbedexFmObjectTypeEnum.PeriodicalInspection :
 					return L.T("Tickets");
 				case CalbedexFmObjectTypeEnum.OAM_WorkOrder :
 					return L.T("Work orders");
 				case CalbedexFmObjectTypeEnum.BP_BuildingPart :
 				case CalbedexFmObjectTypeEnum.Asset :
+				case CalbedexFmObjectTypeEnum.AssetOne :
 					return L.T("Assets");
 				case CalbedexFmObjectTypeEnum.Building :
 					return L.T("Buildings");
