@@ -3,7 +3,7 @@
 // type, pick, answer a dialog, the back button (which closes an open dialog). A cell whose row a cell renderer made shows that
 // row's texts and takes a tap on it; a view whose renderer shows radio buttons (a segmented control) shows their texts, "(x)" before
 // the checked one, and a tap on a text checks its button; another rendered view takes a tap with the click of its first clickable
-// native view (a photo view).
+// native view (a photo view), and a long press with the first that takes a long click.
 // Every call runs on the host's main thread. An element that takes a touch (also through its renderer's native view) and shows no
 // text shows the name of its icon, else its AutomationId or x:Name.
 // MR.Gestures areas take taps and long presses at the middle of the element touched. The device's web view shows its page's address
@@ -246,7 +246,10 @@ namespace Xamarin.Forms.Platform.Android
 				ImageButton button => Icon(button.Source),
 				_ => null,
 			};
-			return name ?? (string.IsNullOrEmpty(element.AutomationId) ? element.StyleId : element.AutomationId);
+			// A rendered view that takes a click without a name of its own (a form's photo) by the kind of its native control.
+			return name ?? (string.IsNullOrEmpty(element.AutomationId) ? element.StyleId : element.AutomationId)
+				?? (element is View view && !(view is Button || view is ImageButton) && TakesTouch(view) && Platform.GetRenderer(view) is IVisualElementRenderer renderer
+					? Visible(renderer.View).Skip(1).FirstOrDefault()?.GetType().Name : null);
 		}
 
 		static string Icon(ImageSource source) => source is FileImageSource file && !file.IsEmpty ? Path.GetFileNameWithoutExtension(file.File) : null;
@@ -334,6 +337,8 @@ namespace Xamarin.Forms.Platform.Android
 					control.SendLongPress(Middle(element, e));
 					return;
 				}
+				else if (e is VisualElement rendered && Platform.GetRenderer(rendered) is IVisualElementRenderer renderer && Visible(renderer.View).Any(v => v.PerformLongClick()))
+					return;
 			throw new InvalidOperationException($"Nothing takes a long press at \"{key}\".");
 		});
 
