@@ -21,7 +21,6 @@ namespace SharpPNG
         public byte interlace;
     }
 
-    /// <summary>Reads a PNG stream chunk by chunk and hands the unfiltered scanlines to an output (non-interlaced images).</summary>
     public class Png
     {
         private static readonly byte[] Signature = { 137, 80, 78, 71, 13, 10, 26, 10 };
