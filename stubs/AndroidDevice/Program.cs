@@ -54,6 +54,8 @@ namespace AndroidDevice
 			while (!quit.Wait(200) && host.Activity != null)
 				Show();
 			Show();
+			if (host.Activity == null)
+				Console.WriteLine("The app has finished.");
 			screen.Dispose();
 			host.Dispose();
 			server?.Stop();

@@ -116,12 +116,18 @@ namespace Xamarin.Forms.Platform.Android
 				lines.Add("tabs: " + string.Join(" | ", tabs.Children.Select(p => p == tabs.CurrentPage ? p.Title + "*" : p.Title)));
 			if (ToolbarItems.Count > 0)
 				lines.Add("toolbar: " + string.Join(" ", ToolbarItems.Select(t => $"[{t}]")));
-			// An input shows its text or placeholder (an entry cell beside its label), also when both are empty.
-			bool input((Element element, string text) s) => s.element is InputView || s.element is EntryCell cell && s.text != cell.Label;
-			lines.AddRange(Shown().Where(s => !string.IsNullOrWhiteSpace(s.text) || input(s))
-				.Select(s => Radios(s.element).FirstOrDefault(r => r.Text == s.text) is RadioButton radio ? $"  ({(radio.Checked ? "x" : " ")}) {s.text}"
-					: s.element is Button || s.element is ImageButton || s.element is MenuItem || s.text == NameOf(s.element) && TakesTouch(s.element)
-					? $"  [{s.text}]" : input(s) ? $"  <{s.text}>" : "  " + s.text));
+			var shown = Shown().ToList();
+			for (int i = 0; i < shown.Count; i++)
+			{
+				var (element, text) = shown[i];
+				// An input shows its text or placeholder (an entry cell's after its label), also when both are empty.
+				bool input = element is InputView || element is EntryCell && i > 0 && shown[i - 1].element == element;
+				if (string.IsNullOrWhiteSpace(text) && !input)
+					continue;
+				lines.Add(Radios(element).FirstOrDefault(r => r.Text == text) is RadioButton radio ? $"  ({(radio.Checked ? "x" : " ")}) {text}"
+					: element is Button || element is ImageButton || element is MenuItem || text == NameOf(element) && TakesTouch(element) ? $"  [{text}]"
+					: input ? $"  <{text}>" : "  " + text);
+			}
 			lines.AddRange(Dialogs.Select(d => "dialog " + d));
 			return string.Join(Environment.NewLine, lines);
 		});
