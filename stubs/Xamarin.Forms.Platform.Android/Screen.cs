@@ -6,6 +6,7 @@
 // native view (a photo view), and a long press with the first that takes a long click.
 // Every call runs on the host's main thread. An element that takes a touch (also through its renderer's native view) and shows no
 // text shows the name of its icon, else its AutomationId or x:Name.
+// An image of a URL (a photo on the server) shows as "picture <file name>".
 // MR.Gestures areas take taps and long presses at the middle of the element touched. The device's web view shows its page's address
 // and opens the URLs the user gives; a script the app runs in the page is a dialog the user answers with the page's result.
 using System;
@@ -184,6 +185,9 @@ namespace Xamarin.Forms.Platform.Android
 					break;
 				case WebView web:
 					yield return (web.Source as UrlWebViewSource)?.Url;
+					break;
+				case Image image when image.Source is UriImageSource picture:
+					yield return "picture " + Path.GetFileName(picture.Uri?.LocalPath);
 					break;
 				// A view that takes a touch and shows no text (an MR.Gestures area: none but icons, as over a photo) by its name.
 				case View view when TakesTouch(view) && !view.LogicalChildren.SelectMany(Shown)
