@@ -254,6 +254,7 @@ namespace Xamarin.Forms.Platform.Android
 				MenuItem item => string.IsNullOrEmpty(item.Text) ? Icon(item.IconImageSource) : item.Text,
 				Button button => string.IsNullOrEmpty(button.Text) ? Icon(button.ImageSource) : button.Text,
 				ImageButton button => Icon(button.Source),
+				Image image => Icon(image.Source),
 				_ => null,
 			};
 			// A rendered view that takes a click without a name of its own (a form's photo) by the kind of its native control.
