@@ -210,6 +210,9 @@ namespace CalbedexFM.Tests
             phone.WaitFor("Project prepared for offline use");
             phone.Screen.Answer("OK");
             phone.Screen.Tap("Work orders");
+            phone.Screen.Tap("My new work orders");
+            phone.WaitFor("Replace the broken window in 1.01");
+            phone.Do("back");
             phone.Do("offline");
             try
             {

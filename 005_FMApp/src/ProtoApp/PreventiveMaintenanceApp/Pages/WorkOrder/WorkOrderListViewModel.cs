@@ -636,9 +636,6 @@ namespace FMApp.PreventiveMaintenance.ViewModels
     {
       FilterItemCache.CacheChanged -= FilterItemCache_CacheChanged;
       FilterItemCache.CacheChanged += FilterItemCache_CacheChanged;
-      // Without a connection and filter items kept from before, the list shows without them
-      FilterItemCache.Failed -= FilterItemCache_CacheChanged;
-      FilterItemCache.Failed += FilterItemCache_CacheChanged;
 
       if (Folder != null)
       {

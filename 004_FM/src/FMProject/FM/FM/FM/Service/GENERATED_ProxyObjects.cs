@@ -24,7 +24,7 @@ namespace BIMProxy
 		[Obfuscation(Feature = "renaming", Exclude = true, ApplyToMembers = true)]
 		public class ViewBuilding 
 		{
-			public int ID { get;set;}			
+			public int ID { get;set;}
 			public List<ViewBuildingModel> Models { get;set;}
 		}
 		#endregion ViewBuilding
