@@ -53,5 +53,15 @@ namespace Common.Controls
         {
             PhotoEdited?.Invoke(this, photo);
         }
+
+        public void SendDeleteShape()
+        {
+            DeleteShape?.Invoke(this, EventArgs.Empty);
+        }
+
+        public void SendSaveChanges()
+        {
+            SaveChanges?.Invoke(this, EventArgs.Empty);
+        }
     }
 }

@@ -10,6 +10,7 @@ using System.Xml.Linq;
 using Android.Host;
 using Common.Caching;
 using Common.Controls;
+using Common.Models;
 using Common.Overlay;
 using FM.Controls;
 using Plugin.Connectivity;
@@ -22,7 +23,8 @@ namespace AndroidDevice
 	public static class Commands
 	{
 		public const string Usage = "commands: tap <text or name> | longpress <text or name> | type <placeholder or name> = <text> | pick <picker> = <item> | answer <button> | "
-			+ "back | pull | camera qr <text> | camera picture <file> | touch <x>,<y> | touch element <id> | open <url> | return <file> | "
+			+ "drag <text or name> <x1>,<y1> <x2>,<y2> | back | pull | camera qr <text> | camera picture <file> | touch <x>,<y> | touch element <id> | "
+			+ "open <url> | return <file> | "
 			+ "push <key>=<value> ... | notification <title> | offline | online | sleep | wake | quit";
 
 		public static void Run(AndroidHost host, Screen screen, string line)
@@ -40,6 +42,14 @@ namespace AndroidDevice
 				case "longpress": screen.LongPress(key); break;
 				case "type": screen.Type(key, value ?? throw new ArgumentException("type <placeholder or name> = <text>")); break;
 				case "pick": screen.Pick(key, value ?? throw new ArgumentException("pick <picker> = <item>")); break;
+				case "drag":
+					var drag = Regex.Match(argument, @"^(.+) (-?[\d.]+),(-?[\d.]+) (-?[\d.]+),(-?[\d.]+)$");
+					if (!drag.Success)
+						throw new ArgumentException("drag <text or name> <x1>,<y1> <x2>,<y2>");
+					double At(int group) => double.Parse(drag.Groups[group].Value, CultureInfo.InvariantCulture);
+					screen.WaitFor(() => screen.Find(drag.Groups[1].Value) != null);
+					screen.Drag(drag.Groups[1].Value, new Point(At(2), At(3)), new Point(At(4), At(5)));
+					break;
 				case "answer": screen.Answer(argument); break;
 				case "back": screen.Back(); break;
 				case "pull": screen.Pull(); break;
@@ -77,11 +87,13 @@ namespace AndroidDevice
 		}
 
 		// What the maps and 3D views shown show, which the screen can't tell: a map's centre, its signs and outlines (at a point inside each)
-		// and a floor plan's drawing (its room labels), where a touch finds them; the elements of a 3D view's model; the badges on the tabs.
+		// and a floor plan's drawing (its room labels), where a touch finds them; the elements of a 3D view's model; a photo to draw marks
+		// on; the badges on the tabs.
 		public static IEnumerable<string> Views(AndroidHost host, Screen screen) => host.Invoke(() => screen.Page?.Descendants().OfType<View>().Where(v => v.IsVisible).SelectMany(view => view switch
 		{
 			TileMapView map => map.OverlayElements.Where(o => o.Visible).SelectMany(Shown).Concat(Drawing(map)).Prepend($"  map at {Position(map.Center)} (touch <x>,<y>)"),
 			ThreeDView view3D => Elements(view3D).Prepend("  3D view (touch element <id>)"),
+			EditableImage image when image.Photo?.LoadedBitmap is Android.Graphics.Bitmap photo => new[] { Shown(image, photo) },
 			_ => Enumerable.Empty<string>(),
 		}).Concat(screen.Pages.OfType<ExtendedTabbedPage>().SelectMany(t => t.Children).Where(p => p.GetValue(ExtendedTabbedPage.BadgeProperty) != null)
 			.Select(p => $"  badge {p.Title}: {p.GetValue(ExtendedTabbedPage.BadgeProperty)}")).ToList() ?? new List<string>());
@@ -93,6 +105,16 @@ namespace AndroidDevice
 				new[] { $"  outline ({Position(outline.Points.Aggregate((a, b) => a + b) / outline.Points.Count)})" },
 			_ => Enumerable.Empty<string>(),
 		};
+
+		// The photo an editable image shows, where it lies in the view (fitted and centred) and its marks, the last the one a delete removes.
+		static string Shown(EditableImage image, Android.Graphics.Bitmap photo)
+		{
+			double scale = Math.Min(image.Width / photo.Width, image.Height / photo.Height);
+			double left = (image.Width - photo.Width * scale) / 2, top = (image.Height - photo.Height * scale) / 2;
+			var marks = image.Photo.PhotoShapes.Select(shape => shape is TextShape text ? $"Text \"{text.Text}\"" : shape.ShapeType.ToString()).DefaultIfEmpty("none");
+			return FormattableString.Invariant($"  photo {photo.Width}x{photo.Height} at {left:0},{top:0} {left + photo.Width * scale:0},{top + photo.Height * scale:0}, marks: ")
+				+ string.Join(", ", marks) + $" (drag {image.AutomationId} <x1>,<y1> <x2>,<y2>)";
+		}
 
 		// The drawing a floor plan shows is the SVG the app downloaded: its texts label the rooms at their drawing positions.
 		static IEnumerable<string> Drawing(TileMapView map) => map is RoomDrawingTileMapView plan && plan.Selection?.DrawingInfo?.URL is string url && DataCache.Instance.Contains(url)

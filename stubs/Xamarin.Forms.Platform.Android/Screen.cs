@@ -3,7 +3,8 @@
 // type, pick, answer a dialog, the back button (which closes an open dialog). A cell whose row a cell renderer made shows that
 // row's texts and takes a tap on it; a view whose renderer shows radio buttons (a segmented control) shows their texts, "(x)" before
 // the checked one, and a tap on a text checks its button; another rendered view takes a tap with the click of its first clickable
-// native view (a photo view), and a long press with the first that takes a long click.
+// native view (a photo view), and a long press with the first that takes a long click; a drag over a rendered view goes to its renderer's
+// view as touches, and a text field its renderer shows of its own (a text typed on a photo) shows as an input and takes typing.
 // Every call runs on the host's main thread. An element that takes a touch (also through its renderer's native view) and shows no
 // text shows the name of its icon, else its AutomationId or x:Name.
 // An image of a URL (a photo on the server) shows as "picture <file name>".
@@ -122,7 +123,7 @@ namespace Xamarin.Forms.Platform.Android
 			{
 				var (element, text) = shown[i];
 				// An input shows its text or placeholder (an entry cell's after its label), also when both are empty.
-				bool input = element is InputView || element is EntryCell && i > 0 && shown[i - 1].element == element;
+				bool input = element is InputView || Field(element) != null || element is EntryCell && i > 0 && shown[i - 1].element == element;
 				if (string.IsNullOrWhiteSpace(text) && !input)
 					continue;
 				lines.Add(Radios(element).FirstOrDefault(r => r.Text == text) is RadioButton radio ? $"  ({(radio.Checked ? "x" : " ")}) {text}"
@@ -189,6 +190,9 @@ namespace Xamarin.Forms.Platform.Android
 				case Image image when image.Source is UriImageSource picture:
 					yield return "picture " + Path.GetFileName(picture.Uri?.LocalPath);
 					break;
+				case View view when Field(view) is EditText field:
+					yield return field.Text;
+					break;
 				// A view that takes a touch and shows no text (an MR.Gestures area: none but icons, as over a photo) by its name.
 				case View view when TakesTouch(view) && !view.LogicalChildren.SelectMany(Shown)
 					.Any(s => !string.IsNullOrWhiteSpace(s.text) && !(view is IGestureAwareControl && s.text == NameOf(s.element))):
@@ -232,6 +236,10 @@ namespace Xamarin.Forms.Platform.Android
 		// The radio buttons a view's renderer shows (the segments of a segmented control).
 		static IEnumerable<RadioButton> Radios(Element element) => element is VisualElement visual && Platform.GetRenderer(visual) is IVisualElementRenderer renderer
 			? Visible(renderer.View).OfType<RadioButton>() : Enumerable.Empty<RadioButton>();
+
+		// The text field a rendered view that is no input shows of its own (the text typed on a photo), if one shows.
+		static EditText Field(Element element) => !(element is InputView) && element is VisualElement visual && Platform.GetRenderer(visual) is IVisualElementRenderer renderer
+			? Visible(renderer.View).OfType<EditText>().FirstOrDefault() : null;
 
 		// A native view and its descendants that show (their own and every ancestor's visibility is Visible), in tree order.
 		static IEnumerable<AView> Visible(AView view) => view.Visibility != ViewStates.Visible ? Enumerable.Empty<AView>()
@@ -363,7 +371,7 @@ namespace Xamarin.Forms.Platform.Android
 		}
 
 		/// <summary>Types the text into the input found by the key (the first input inside the element found, or beside the label
-		/// found), replacing what it held.</summary>
+		/// found, or the text field a rendered view shows), replacing what it held.</summary>
 		public void Type(string key, string text) => _host.Invoke(() =>
 		{
 			Element element = Get(key);
@@ -371,8 +379,27 @@ namespace Xamarin.Forms.Platform.Android
 				cell.Text = text;
 			else if ((element as InputView ?? (element is Label ? element.Parent : element).Descendants().OfType<InputView>().FirstOrDefault()) is InputView input && input.IsEnabled && !input.IsReadOnly)
 				input.Text = text;
+			else if (Field(element) is EditText field)
+				field.Text = text;
 			else
 				throw new InvalidOperationException($"\"{key}\" takes no typing.");
+		});
+
+		// Drags a finger over the rendered view found by the key from one point to another (in the element's units from its top-left
+		// corner): its renderer's view gets the touch down, moves on the way and the touch up; the same point twice is a tap.
+		public void Drag(string key, Point from, Point to) => _host.Invoke(() =>
+		{
+			AView view = Get(key) is VisualElement rendered && Platform.GetRenderer(rendered) is IVisualElementRenderer renderer ? renderer.View
+				: throw new InvalidOperationException($"\"{key}\" takes no drag.");
+			float density = view.Resources.DisplayMetrics.Density;
+			long down = Environment.TickCount64;
+			const int steps = 10;
+			for (int step = 0; step <= steps + 1; step++)
+			{
+				Point at = step > steps ? to : new Point(from.X + (to.X - from.X) * step / steps, from.Y + (to.Y - from.Y) * step / steps);
+				var action = step == 0 ? MotionEventActions.Down : step > steps ? MotionEventActions.Up : MotionEventActions.Move;
+				view.DispatchTouchEvent(MotionEvent.Obtain(down, down + step * 10, action, (float)(at.X * density), (float)(at.Y * density), 0));
+			}
 		});
 
 		/// <summary>Picks the item of the picker found by the key; a date picker (also one beside the label found) takes a date (yyyy-MM-dd),

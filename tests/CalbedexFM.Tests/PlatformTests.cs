@@ -1,10 +1,14 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Android.Content;
 using Common.Controls;
 using Common.Views;
+using FM.Service;
 using FMApp.Common.Views;
+using FMApp.PreventiveMaintenance.Views;
+using SkiaSharp;
 using Xamarin.Forms;
 using Xunit;
 
@@ -152,6 +156,44 @@ namespace CalbedexFM.Tests
             phone.WaitFor("Save");
             phone.Screen.Tap("Save");
             phone.WaitFor(() => phone.Demo.Buildings.Single(b => b.Name == "Workshop").FavoritePhotoMasterID > 0, "the building's photo on the server");
+        });
+
+        [Fact]
+        public void MarksDrawnOnAPhotoAreSentWithTheWorkOrder() => Phone.Run(phone =>
+        {
+            string picture = Path.Combine(phone.DataDir, "white.png");
+            using (var white = new SKBitmap(64, 48))
+            {
+                white.Erase(SKColors.White);
+                File.WriteAllBytes(picture, white.Encode(SKEncodedImageFormat.Png, 100).ToArray());
+            }
+            phone.LogIn();
+            phone.Screen.Tap("AddFAB");
+            phone.WaitFor("Add photo");
+            phone.Screen.Tap("Add photo");
+            phone.Do("return " + picture);
+            phone.WaitFor("PhotoView");
+            phone.Screen.Tap("PhotoView");
+            phone.WaitFor(() => phone.Views.Any(v => v.StartsWith("photo ")), "the photo to mark");
+            // The user redacts the photo's upper left quarter: a drag from its corner to its centre.
+            var at = Regex.Match(phone.Views.First(v => v.StartsWith("photo ")), @" at (\d+),(\d+) (\d+),(\d+)").Groups;
+            int left = int.Parse(at[1].Value), top = int.Parse(at[2].Value), right = int.Parse(at[3].Value), bottom = int.Parse(at[4].Value);
+            phone.Do($"drag Photo {left},{top} {(left + right) / 2},{(top + bottom) / 2}");
+            phone.WaitFor(() => phone.Views.Any(v => v.Contains("marks: Redact")), "the redaction");
+            // Text mode opens a text editor; a tap beside it makes its text a mark.
+            phone.Screen.Tap("Text");
+            phone.Screen.Type("Photo", "Leak");
+            phone.Do($"drag Photo {left},{top} {left},{top}");
+            phone.WaitFor(() => phone.Views.Any(v => v.Contains("marks: Redact, Text \"Leak\"")), "the text");
+            phone.Screen.Tap("Save");
+            phone.WaitFor(() => phone.Screen.Page is EditWorkOrderPage, "the work order form");
+            phone.Screen.Type("Work order title", "Leaking pump");
+            phone.Screen.Tap("Save");
+            phone.WaitFor(() => phone.Demo.WorkOrders.Any(w => w.Name == "Leaking pump" && w.Log.Any(l => l.PhotoMasterIDs.Any())), "the work order's photo on the server");
+            int sent = phone.Demo.WorkOrders.Single(w => w.Name == "Leaking pump").Log.SelectMany(l => l.PhotoMasterIDs).Single();
+            using var photo = SKBitmap.Decode(phone.Demo.Photos.Single(p => p.MasterID == sent).Data);
+            Assert.True(photo.GetPixel(photo.Width / 8, photo.Height / 8).Red < 64, "the redacted quarter is black");
+            Assert.True(photo.GetPixel(photo.Width * 7 / 8, photo.Height * 7 / 8).Red > 192, "the rest stays white");
         });
     }
 }

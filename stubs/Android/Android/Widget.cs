@@ -306,6 +306,43 @@ namespace Android.Widget
 
         protected override ViewGroup.LayoutParams GenerateDefaultLayoutParams() => new LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
 
+        // Each child gets its size (the frame's where it matches it, else what it measures within it) and its place by its gravity
+        // (top left unless given) and margins; a child added to a frame laid out is laid out at once.
+        protected override void OnLayout(bool changed, int l, int t, int r, int b)
+        {
+            foreach (var child in Children.ToList())
+                LayoutChild(child, r - l, b - t);
+        }
+
+        public override void OnViewAdded(View child)
+        {
+            if (Width > 0 && Height > 0)
+                LayoutChild(child, Width, Height);
+        }
+
+        static void LayoutChild(View child, int width, int height)
+        {
+            var lp = child.LayoutParameters as MarginLayoutParams ?? new MarginLayoutParams(child.LayoutParameters.Width, child.LayoutParameters.Height);
+            child.Measure(Spec(lp.Width, width - lp.LeftMargin - lp.RightMargin), Spec(lp.Height, height - lp.TopMargin - lp.BottomMargin));
+            var gravity = (lp as LayoutParams)?.Gravity ?? (GravityFlags)(-1);
+            if (gravity == (GravityFlags)(-1))
+                gravity = GravityFlags.Top | GravityFlags.Start;
+            int x = Place((int)gravity & 7, width, child.MeasuredWidth, lp.LeftMargin, lp.RightMargin);
+            int y = Place(((int)gravity >> 4) & 7, height, child.MeasuredHeight, lp.TopMargin, lp.BottomMargin);
+            child.Layout(x, y, x + child.MeasuredWidth, y + child.MeasuredHeight);
+        }
+
+        static int Spec(int size, int available) => MeasureSpec.MakeMeasureSpec(size >= 0 ? size : available,
+            size == ViewGroup.LayoutParams.WrapContent ? MeasureSpecMode.AtMost : MeasureSpecMode.Exactly);
+
+        // A gravity axis (3 bits): 1 centres, 5 pulls to the end (right, bottom), 3 to the start.
+        static int Place(int axis, int size, int childSize, int startMargin, int endMargin) => axis switch
+        {
+            1 => (size - childSize) / 2 + startMargin - endMargin,
+            5 => size - childSize - endMargin,
+            _ => startMargin,
+        };
+
         public new class LayoutParams : MarginLayoutParams
         {
             public LayoutParams(int width, int height) : base(width, height) { }

@@ -164,6 +164,91 @@ namespace Common.Droid.CustomRenderers
             return true;
         }
 
+        public override bool OnTouchEvent(MotionEvent e)
+        {
+            Point touchPoint = new Point(e.GetX(), e.GetY());
+
+            if (isAnimatingTextShape)
+            {
+                return true;
+            }
+
+            // A touch beside the text editor ends the editing: the editor's text becomes a text shape as it loses focus
+            if (IsTextEditorVisible)
+            {
+                if (e.Action == MotionEventActions.Up)
+                {
+                    textEditor.ClearFocus();
+                }
+                return true;
+            }
+
+            switch (e.Action)
+            {
+                case MotionEventActions.Down:
+                    touchPointStart = touchPoint;
+                    touchPointPrevious = touchPoint;
+                    touchTimeStart = DateTime.Now;
+
+                    // A touch on a text moves it, else it draws a new shape
+                    CurrentShapeView = ShapeViews.LastOrDefault(x => x.Shape is TextShape && x.ContainsPoint(touchPoint));
+                    if (CurrentShapeView != null)
+                    {
+                        BringCurrentShapeViewToFront();
+                    }
+                    else if (CurrentEditMode != Common.Controls.EditMode.Text)
+                    {
+                        CurrentShapeView = MakeNewShape();
+                        AddShapeView(CurrentShapeView);
+                        CurrentShapeView.TouchStart(touchPoint);
+                    }
+                    break;
+                case MotionEventActions.Move:
+                    if (CurrentShapeView?.Shape is TextShape)
+                    {
+                        CurrentShapeView.TouchMove(touchPoint, true);
+                        ShowTrashBinView(touchPoint);
+                    }
+                    else
+                    {
+                        CurrentShapeView?.TouchMove(touchPoint);
+                    }
+                    touchPointPrevious = touchPoint;
+                    break;
+                case MotionEventActions.Up:
+                    bool isTap = (DateTime.Now - touchTimeStart).TotalMilliseconds < 500
+                        && Math.Abs(touchPoint.X - touchPointStart.X) <= touchSlop && Math.Abs(touchPoint.Y - touchPointStart.Y) <= touchSlop;
+
+                    if (CurrentShapeView?.Shape is TextShape)
+                    {
+                        if (IsTextShapeOnTrashBin(touchPointPrevious))
+                        {
+                            RemoveCurrentShapeView();
+                        }
+                        else if (isTap)
+                        {
+                            EditCurrentTextShapeView();
+                        }
+                        HideTextShapeTrashBin();
+                    }
+                    else if (CurrentShapeView != null)
+                    {
+                        CurrentShapeView.TouchUp(touchPoint);
+                        if (isTap)
+                        {
+                            RemoveCurrentShapeView();
+                        }
+                    }
+                    else if (isTap)
+                    {
+                        ShowTextEditorView();
+                    }
+                    break;
+            }
+
+            return true;
+        }
+
         private void BringCurrentShapeViewToFront()
         {
             CurrentShapeView.BringToFront();

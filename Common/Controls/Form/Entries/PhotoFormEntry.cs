@@ -5,8 +5,10 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Common.DependencyServices;
+using Common.Extensions;
 using Common.Models;
 using Common.Utilities;
+using Common.Views;
 
 namespace Common.Controls.Form.Entries
 {
@@ -19,6 +21,7 @@ namespace Common.Controls.Form.Entries
             : base(viewModel, valuePropertyName, visiblePropertyName)
         {
             Page = page;
+            PhotoClicked = photo => Page.Navigation.PushModalAsyncFixed(new ExtendedNavigationPage(new EditPhotoPage(photo, edited => Value[Value.IndexOf(photo)] = edited)));
         }
 
         public Action<DocumentFile> PhotoClicked { get; set; }
