@@ -92,6 +92,16 @@ namespace Android.Widget
         public void SetFilters(IInputFilter[] filters) { }
         public Drawable[] GetCompoundDrawables() => (Drawable[])compoundDrawables.Clone();
         public void SetCompoundDrawables(Drawable left, Drawable top, Drawable right, Drawable bottom) => compoundDrawables = new[] { left, top, right, bottom };
+
+        // Wrapping its content, a text view is as wide as its longest line and as high as its lines (at least MinLines) at its text size.
+        protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
+        {
+            var paint = new Paint { TextSize = TextSize };
+            var lines = Text.Split('\n');
+            int width = (int)Math.Ceiling(lines.Max(paint.MeasureText)) + PaddingLeft + PaddingRight;
+            int height = (int)Math.Ceiling(Math.Max(lines.Length, MinLines) * paint.Font.Spacing) + PaddingTop + PaddingBottom;
+            SetMeasuredDimension(ResolveSize(width, widthMeasureSpec), ResolveSize(height, heightMeasureSpec));
+        }
     }
 
     public class EditText : TextView
