@@ -52,15 +52,16 @@ namespace FM.Common.Caching
 
             layerFields = layerFields.OrderBy(x => x.SortOrder).ToList() ?? new List<LayerFieldMobile>();
 
-            LayerFields = new Dictionary<CalbedexFmObjectTypeEnum, List<LayerFieldMobile>>();
+            var layerFieldsByType = new Dictionary<CalbedexFmObjectTypeEnum, List<LayerFieldMobile>>();
             foreach (var item in layerFields)
             {
-                if (!LayerFields.ContainsKey(item.ObjectType))
+                if (!layerFieldsByType.ContainsKey(item.ObjectType))
                 {
-                    LayerFields[item.ObjectType] = new List<LayerFieldMobile>();
+                    layerFieldsByType[item.ObjectType] = new List<LayerFieldMobile>();
                 }
-                LayerFields[item.ObjectType].Add(item);
+                layerFieldsByType[item.ObjectType].Add(item);
             }
+            LayerFields = layerFieldsByType;
         }
 
         protected override void SaveToCache()
