@@ -111,8 +111,9 @@ namespace Common.Controls.Tree
                 childIncluded |= child.Include(words, searchString);
             if (childIncluded)
                 isExpanded = true;
-            isIncluded = childIncluded || words.All(title.Contains);
-            if (words.All(title.Contains))
+            bool matches = words.All(title.Contains);
+            isIncluded = childIncluded || matches;
+            if (matches)
                 foreach (var node in SelfAndDescendants())
                     node.isIncluded = true;
             return isIncluded;
