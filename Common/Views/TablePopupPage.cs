@@ -36,13 +36,12 @@ namespace Common.Views
             Table.Items = GetListItems();
         }
 
-        public void AddCloseButton(string text, bool closePopup = true)
+        public void AddCloseButton(string text, bool animate = true)
         {
             var button = new Button { Text = text };
             button.Clicked += async (sender, e) =>
             {
-                if (closePopup)
-                    await PopupNavigation.Instance.RemovePageAsync(this);
+                await PopupNavigation.Instance.RemovePageAsync(this, animate);
                 Closed?.Invoke(this, EventArgs.Empty);
             };
             layout.Children.Add(button);
