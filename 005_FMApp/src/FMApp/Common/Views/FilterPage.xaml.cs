@@ -54,7 +54,12 @@ namespace FMApp.Common.Views
 					Text = ObjectTypeHelper.GetStringForType(CalbedexFmObjectTypeEnum.Asset)
 				},
 			};
-			objectType = objectType == CalbedexFmObjectTypeEnum.OAM_WorkOrder ? CalbedexFmObjectTypeEnum.WorkOrder : objectType == CalbedexFmObjectTypeEnum.OAM_HelpDeskEntry ? CalbedexFmObjectTypeEnum.HelpDeskEntry : objectType;
+			objectType = objectType switch
+			{
+				CalbedexFmObjectTypeEnum.OAM_HelpDeskEntry or CalbedexFmObjectTypeEnum.PeriodicalInspection => CalbedexFmObjectTypeEnum.HelpDeskEntry,
+				CalbedexFmObjectTypeEnum.AssetOne => CalbedexFmObjectTypeEnum.Asset,
+				_ => objectType
+			};
 			RegistrationTypeSegmentedControl.SelectedOptionID = objectType.ToString();
 			ViewModel.ObjectType = objectType;
 			RegistrationTypeSegmentedControl.ValueChanged += RegistrationTypeSegmentedControl_ValueChanged;
