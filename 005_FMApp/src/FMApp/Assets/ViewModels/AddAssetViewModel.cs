@@ -10,6 +10,7 @@ using Common.ViewModels;
 using FM.Assets.Caching;
 using FM.Common.Caching;
 using FM.Common.Helpers;
+using FM.Rooms.Caching;
 using FM.Service;
 using RalsaRo.Geometry2D;
 using Xamarin.Forms;
@@ -145,7 +146,8 @@ namespace FMApp.Assets.ViewModels
             }
         }
 
-        public string RoomName => Asset.RoomName;
+        // A new asset may come with only its room's id (made with a room chosen)
+        public string RoomName => string.IsNullOrEmpty(Asset.RoomName) ? RoomReportCache.Instance.GetRoom(Asset.RelatedRoomMasterID)?.Name : Asset.RoomName;
 
         public Double2? Position
         {
