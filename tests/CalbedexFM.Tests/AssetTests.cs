@@ -36,6 +36,18 @@ namespace CalbedexFM.Tests
             phone.WaitFor("Placement");
         }
 
+        // The room picker opens on the drawing while no view type is chosen yet (job 34): the user touches the room and selects it.
+        static void PickRoomOnTheDrawing(Phone phone, string room, string position)
+        {
+            phone.WaitFor(() => phone.Screen.Describe().Contains("(x) Drawing") && phone.Views.Any(v => v.StartsWith(room) && v.EndsWith($"({position})")), "the drawing in the room picker");
+            for (int i = 0; i < 8 && !phone.Screen.Shows("Select"); i++)
+            {
+                phone.Do("touch " + position);
+                phone.Screen.WaitFor("Select", TimeSpan.FromSeconds(1));
+            }
+            phone.Screen.Tap("Select");
+        }
+
         static void Scan(Phone phone, string code)
         {
             phone.Screen.Tap("QR");
@@ -71,11 +83,12 @@ namespace CalbedexFM.Tests
             Assert.True(phone.Screen.Shows("31 - Heating") && phone.Screen.Shows("43 - Electricity meters"));
             phone.Screen.Tap("All rooms");
             phone.WaitFor(() => phone.Screen.Page is FM.Common.Views.DrawingSelectionTreePage, "the drawing tree");
-            foreach (string item in new[] { "Main Building", "Ground floor", "A-100", "0.03 Technical room" })
+            foreach (string item in new[] { "Main Building", "Ground floor", "A-100" })
             {
                 phone.WaitFor(item);
                 phone.Screen.Tap(item);
             }
+            PickRoomOnTheDrawing(phone, "0.03 Technical room", "23,5");
             phone.WaitFor(() => phone.Screen.Page is AssetMainPage && phone.Screen.Shows("32 - Ventilation") && !phone.Screen.Shows("31 - Heating"), "the room's folders");
             phone.Screen.Tap("Disciplines");
             phone.WaitFor("Electrical [ ]");
@@ -128,11 +141,12 @@ namespace CalbedexFM.Tests
             OpenAsset(phone, "32 - Ventilation", "AHU-01 Air handling unit");
             phone.Screen.Tap("Edit");
             phone.WaitFor(() => phone.Screen.Page is AddAssetPage, "the edit form");
-            foreach (string item in new[] { "0.03 Technical room", "Main Building", "Ground floor", "A-100", "0.02 Meeting room" })
+            foreach (string item in new[] { "0.03 Technical room", "Main Building", "Ground floor", "A-100" })
             {
                 phone.WaitFor(item);
                 phone.Screen.Tap(item);
             }
+            PickRoomOnTheDrawing(phone, "0.02 Meeting room", "16,5");
             phone.WaitFor(() => phone.Screen.Page is AddAssetPage && phone.Screen.Shows("0.02 Meeting room"), "the room picked");
             phone.Screen.Type("Air handling unit for the ground floor", "Serviced in May");
             phone.Screen.Tap("Save");

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using FMServer;
 using Xunit;
@@ -204,8 +205,9 @@ namespace CalbedexFM.Tests
         });
 
         [Fact]
-        public void TheSortButtonReversesTheListAndTheDeadlineFilterKeepsTheOverdue() => Phone.Run(phone =>
+        public void TheSortButtonReversesTheListAndTheDeadlineFilterKeepsTheOverdueOrTheDueToday() => Phone.Run(phone =>
         {
+            Stored(phone, 701).EndDate = DateTime.Today.AddHours(12);
             phone.LogIn();
             OpenFolder(phone, "My section's work orders", "Repaint classroom A");
             int first() => phone.Screen.Texts.ToList().IndexOf("Check radiator valve in office 1.01");
@@ -220,6 +222,20 @@ namespace CalbedexFM.Tests
             phone.Screen.Tap("Apply");
             phone.WaitFor(() => !phone.Screen.Shows("Repaint classroom A"), "the filtered list");
             Assert.True(phone.Screen.Shows("Check radiator valve in office 1.01"));
+            Assert.True(phone.Screen.Shows("1 results"));
+            // The filter button takes a tap within half a second of the last as a double tap: the user taps again.
+            phone.WaitFor(() =>
+            {
+                if (phone.Screen.Shows("FilterSelected"))
+                    phone.Screen.Tap("FilterSelected");
+                return phone.Screen.WaitFor("Deadline filter", TimeSpan.FromSeconds(1));
+            }, "the filter page");
+            phone.Screen.Tap("Deadline filter");
+            // The sheet offers "all", then the work due today
+            phone.WaitFor(() => phone.Screen.Dialogs.Any(), "the deadline choices");
+            phone.Screen.Answer(phone.Screen.Dialogs.Last().Buttons[1]);
+            phone.Screen.Tap("Apply");
+            phone.WaitFor(() => phone.Screen.Shows("Replace filters in AHU-01") && !phone.Screen.Shows("Check radiator valve in office 1.01"), "the work order due today");
             Assert.True(phone.Screen.Shows("1 results"));
         });
 

@@ -5,6 +5,6 @@ namespace FM.Common.Models
         Unknown = 0,
         Drawing = 1,
         List = 2,
-        None
+        None = Unknown
     }
 }

@@ -10,8 +10,8 @@ namespace FM.PreventiveMaintenance.Utilities
         ThisMonth,
         All,
         Due_long_term,
-        Due_this_week,
-        Due_today,
-        Upcoming
+        Upcoming,
+        Due_this_week = ThisWeek,
+        Due_today = Today
     }
 }
