@@ -95,8 +95,7 @@ namespace CalbedexFM.Tests
             Assert.Empty(phone.Host.Errors);
         });
 
-        [Fact]
-        public void EditingABuildingSavesItsInformation() => Phone.Run(phone =>
+        static void EditYearBuilt(Phone phone, string year)
         {
             phone.OpenBuilding();
             phone.Screen.Tap("Havnegade 1, 1058 Copenhagen");
@@ -104,9 +103,24 @@ namespace CalbedexFM.Tests
             Assert.Contains("Harbour Campus", phone.Screen.Texts);
             phone.Screen.Tap("Edit");
             phone.WaitFor(() => phone.Screen.Page is EditBuildingPage && phone.Screen.Shows("Year built"), "the edit form");
-            phone.Screen.Type("Year built", "1975");
+            phone.Screen.Type("Year built", year);
             phone.Screen.Tap("Save");
-            phone.WaitFor(() => phone.Demo.Buildings.First(b => b.MasterID == 201).LayerData.First().TextValue == "1975", "the year on the server");
+        }
+
+        static string YearBuilt(Phone phone) => phone.Demo.Buildings.First(b => b.MasterID == 201).LayerData.FirstOrDefault()?.TextValue;
+
+        [Fact]
+        public void EditingABuildingSavesItsInformation() => Phone.Run(phone =>
+        {
+            EditYearBuilt(phone, "1975");
+            phone.WaitFor(() => YearBuilt(phone) == "1975", "the year on the server");
+        });
+
+        [Fact]
+        public void AYearBuiltThatIsNoNumberIsClearedAndNotSaved() => Phone.Run(phone =>
+        {
+            EditYearBuilt(phone, "abc");
+            phone.WaitFor(() => string.IsNullOrEmpty(YearBuilt(phone)), "the year cleared on the server");
         });
 
         [Fact]
@@ -203,6 +217,29 @@ namespace CalbedexFM.Tests
             phone.Screen.Tap("Harbour Campus");
             phone.Screen.Tap("Download");
             phone.WaitFor("Rooms for the selected estates are now available offline.");
+            phone.Screen.Tap("OK");
+            phone.Do("offline");
+            try
+            {
+                // Offline, the room picker of a new work order lists the stored rooms of the building chosen.
+                phone.Screen.Tap("Work orders");
+                phone.Screen.Tap("AddFAB");
+                foreach (string item in new[] { "Place on building", "View as list", "Workshop", "Room" })
+                {
+                    phone.WaitFor(item);
+                    phone.Screen.Tap(item);
+                }
+                // The drawing tree can't be fetched offline: the user cancels it and lists the rooms.
+                phone.WaitFor("Retrieving drawing hierarchy..");
+                phone.Screen.Tap("Cancel");
+                phone.WaitFor("List");
+                phone.Screen.Tap("List");
+                phone.WaitFor("W.01 Workshop hall");
+            }
+            finally
+            {
+                phone.Do("online");
+            }
         });
 
         [Fact]
@@ -232,13 +269,13 @@ namespace CalbedexFM.Tests
                 phone.Screen.Type("Year built", "1980");
                 phone.Screen.Tap("Save");
                 phone.WaitFor("The task has an update in the outbox.");
-                Assert.Equal("1962", phone.Demo.Buildings.First(b => b.MasterID == 201).LayerData.First().TextValue);
+                Assert.Equal("1962", YearBuilt(phone));
             }
             finally
             {
                 phone.Do("online");
             }
-            phone.WaitFor(() => phone.Demo.Buildings.First(b => b.MasterID == 201).LayerData.First().TextValue == "1980", "the year on the server");
+            phone.WaitFor(() => YearBuilt(phone) == "1980", "the year on the server");
         });
 
         [Fact]

@@ -26,6 +26,12 @@ namespace Common.Controls.Form
         void TypedValueChanged(string text)
         {
             int? value = int.TryParse(text, NumberStyles.Integer, CultureInfo.CurrentCulture, out int number) ? number : (int?)null;
+            // Text that is no number is cleared first, so the value is taken from what the field shows
+            if (value == null && !string.IsNullOrEmpty(text))
+            {
+                TypedValue = null;
+                return;
+            }
             if (value != Value)
                 Value = value;
         }

@@ -155,7 +155,7 @@ namespace FM.Rooms.Caching
                 }
             }
 
-            if (BuildingMasterId > 0 && FloorMasterId > 0)
+            if (BuildingMasterId > 0)
             {
                 LoadRoomsForBuildingAndFloor();
                 if (FloorMasterId > 0 && FloorToRoomDictionary.ContainsKey(FloorMasterId))
