@@ -45,7 +45,7 @@ namespace AndroidDevice
 					Console.WriteLine("toast: " + toast);
 				toasts = host.Toasts.Count;
 				foreach (var activity in host.StartedActivities.Skip(started))
-					Console.WriteLine("activity: " + activity.Intent + (activity.Intent.GetParcelableExtra(Intent.ExtraIntent) is Intent target ? " " + target : "") + " (back, or return <file>)");
+					Console.WriteLine("activity: " + activity.Intent + (activity.Intent.GetParcelableExtra(Intent.ExtraIntent) is Intent target ? " " + target + (target.GetParcelableExtra(Intent.ExtraStream) is Android.Net.Uri stream ? " stream=" + stream : "") : "") + " (back, or return <file>)");
 				started = host.StartedActivities.Count;
 				foreach (var notification in host.Notifications.Where(n => notified.Add(n.Key)))
 					Console.WriteLine($"notification: {notification.Value.Title}: {notification.Value.Text}");

@@ -75,7 +75,9 @@ namespace Common.Droid.DependencyServices
 
             var intent = new Intent(Intent.ActionSend);
             intent.SetType("application/octet-stream");
-            intent.SetClipData(ClipData.NewRawUri(fileName, FileProvider.GetUriForFile(activity, activity.PackageName + ".fileprovider", new Java.IO.File(sharedPath))));
+            var uri = FileProvider.GetUriForFile(activity, activity.PackageName + ".fileprovider", new Java.IO.File(sharedPath));
+            intent.PutExtra(Intent.ExtraStream, uri);
+            intent.SetClipData(ClipData.NewRawUri(fileName, uri));
             intent.AddFlags(ActivityFlags.GrantReadUriPermission);
 
             activity.StartActivity(Intent.CreateChooser(intent, fileName), (requestCode, resultCode, data) =>
