@@ -5,7 +5,7 @@
 // (horizontal: the full height and an equal share of the width); any other element, a page among them, gives each child its whole area less its padding. The pass runs on the main thread
 // after the tree changes (an element added or removed, a page shown, a list's items changed). Before it arranges, the pass makes the
 // renderers, as the platform does for what it shows: each element of the pages shown gets the renderer registered for its type once, kept
-// while the element stays in the tree and disposed of when it leaves; each cell of a list or table gets its row through the cell renderer
+// while the element stays in the tree and disposed of when it leaves, before the new ones are made; each cell of a list or table gets its row through the cell renderer
 // registered for its type.
 using System;
 using System.Collections.Generic;
@@ -49,13 +49,23 @@ namespace Xamarin.Forms.Platform.Android
 				var pages = _application.LogicalChildren.Concat(Screen.Overlays?.Invoke() ?? new Page[0]).ToList();
 				var shown = new HashSet<Element>();
 				foreach (Element page in pages)
-					Render(page, null, shown);
+					Collect(page, shown);
 				foreach (Element gone in _shown.Where(e => !shown.Contains(e)))
 					Release(gone);
+				foreach (Element page in pages)
+					Render(page, null, shown);
 				_shown = shown;
 				foreach (Element page in pages)
 					Arrange(page, _display);
 			});
+		}
+
+		// What left the pages shown lets go (a camera, say) before what is new is made.
+		static void Collect(Element element, HashSet<Element> shown)
+		{
+			shown.Add(element);
+			foreach (Element child in Children(element))
+				Collect(child, shown);
 		}
 
 		// An element new to the pages shown gets its renderer (a cell: its row in the list's native list view), unless it has one.
