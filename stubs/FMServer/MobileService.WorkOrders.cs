@@ -160,6 +160,9 @@ namespace FMServer
 				return WorkOrderReport(c.WorkOrder(masterID));
 			if (IsTicket(objectType))
 				return TicketReport(c.Ticket(masterID));
+			// An asset's recurring work order is the work order that holds the plan.
+			if (objectType == CalbedexFmObjectTypeEnum.PreventiveMaintenanceWorkOrder && c.WorkOrder(masterID) is WorkOrder plan && Recurring(plan))
+				return WorkOrderReport(plan);
 			throw new Fault("UnknownObject", "No work-order reports of type " + objectType);
 		}
 
