@@ -50,6 +50,10 @@ namespace FMServer
 			{
 				stored = NewTicket();
 				Copy(ticket, stored, nameof(TicketMobile.MasterID), nameof(TicketMobile.HDStatus), nameof(TicketMobile.Photos), nameof(TicketMobile.RegisteredBy), nameof(TicketMobile.DeadlineDaysAfter));
+				Place(stored, ticket.PlacementMobile);
+				// A new ticket that names no section goes to its reporter's, as the app's own empty ticket does (RpcUtilities.GetEmptyTicket).
+				if (stored.AssignedSectionMasterID == 0)
+					stored.AssignedSectionMasterID = me.SectionID;
 				Reported(stored, ticket.Photos);
 				return true;
 			}
@@ -112,6 +116,31 @@ namespace FMServer
 			stored.ContactPersons = helpDesk.ContactPersons;
 			Reported(stored, helpDesk.Photos);
 			return true;
+		}
+
+		// A new ticket from the app sends its place in its placement record; what the ticket names itself comes first.
+		static void Place(Ticket ticket, PlacementMobile placement)
+		{
+			if (placement == null)
+				return;
+			if (ticket.RelatedBuildingMasterID == 0)
+				ticket.RelatedBuildingMasterID = placement.RelatedBuildingMasterID;
+			if (ticket.RelatedRoomMasterID == 0)
+				ticket.RelatedRoomMasterID = placement.RelatedRoomMasterID;
+			if (ticket.RelatedBuildingPartMasterID == 0)
+				ticket.RelatedBuildingPartMasterID = placement.RelatedAssetMasterID;
+			if (ticket.FloorMasterID == 0)
+				ticket.FloorMasterID = placement.FloorMasterID;
+			if (ticket.DrawingMasterID == 0)
+			{
+				ticket.DrawingMasterID = placement.DrawingMasterID;
+				ticket.MapX = placement.MapX ?? 0;
+				ticket.MapY = placement.MapY ?? 0;
+			}
+			ticket.LotMasterID ??= placement.RelatedLotMasterID > 0 ? placement.RelatedLotMasterID : null;
+			ticket.Latitude ??= placement.Latitude;
+			ticket.Longitude ??= placement.Longitude;
+			ticket.PlacementDescription ??= placement.PlacementDescription;
 		}
 
 		Ticket NewTicket()
