@@ -118,9 +118,10 @@ namespace FMServer
 				Key = key,
 				Value = value ?? "",
 				LineType = type,
-				IsLink = link > 0,
+				// An e-mail line links to the contact it names.
+				IsLink = link > 0 || type == ReportLineTypeEnum.Email,
 				MasterIds = link > 0 ? new List<int> { link } : new List<int>(),
-				LinkValue = ""
+				LinkValue = type == ReportLineTypeEnum.Email ? value : ""
 			};
 		}
 
