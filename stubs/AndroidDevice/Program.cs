@@ -45,7 +45,7 @@ namespace AndroidDevice
 					Console.WriteLine("toast: " + toast);
 				toasts = host.Toasts.Count;
 				foreach (var activity in host.StartedActivities.Skip(started))
-					Console.WriteLine("activity: " + activity.Intent + (activity.Intent.GetParcelableExtra(Intent.ExtraIntent) is Intent target ? " " + target + (target.GetParcelableExtra(Intent.ExtraStream) is Android.Net.Uri stream ? " stream=" + stream : "") : "") + " (back, or return <file>)");
+					Console.WriteLine("activity: " + Shown(activity.Intent) + (activity.Intent.GetParcelableExtra(Intent.ExtraIntent) is Intent target ? " " + Shown(target) : "") + " (back, or return <file>)");
 				started = host.StartedActivities.Count;
 				foreach (var notification in host.Notifications.Where(n => notified.Add(n.Key)))
 					Console.WriteLine($"notification: {notification.Value.Title}: {notification.Value.Text}");
@@ -60,6 +60,9 @@ namespace AndroidDevice
 			host.Dispose();
 			server?.Stop();
 		}
+
+		// An intent and the file it sends
+		static string Shown(Intent intent) => intent + (intent.GetParcelableExtra(Intent.ExtraStream) is Android.Net.Uri stream ? " stream=" + stream : "");
 
 		static void Read(AndroidHost host, Screen screen, ManualResetEventSlim quit)
 		{
