@@ -93,6 +93,9 @@ namespace CalbedexFM.Tests
             Screen.Type("Password", "any password");
             Screen.Tap("Log in");
             WaitFor(() => Screen.Pages.FirstOrDefault() is FMApp.Common.Views.ModulesTabbedPage, "the module tabs");
+            // A new work order takes its section from the organisation, which the app fetches after the login.
+            var user = FM.Common.Caching.UserCache.Instance;
+            WaitFor(() => !user.Settings.HasPreventiveMaintenanceAccess || user.OrganisationCache.Sections != null, "the organisation");
         }
 
         /// <summary>Logs in and opens the building's page from the locations tab's list.</summary>
