@@ -31,7 +31,7 @@ namespace Common.Controls
         {
             if (!IsPullToRefreshEnabled || IsRefreshing || RefreshCommand?.CanExecute(null) == false)
                 return;
-            IsRefreshing = true;
+            SetValueCore(IsRefreshingProperty, true);
             RefreshCommand?.Execute(null);
         }
     }

@@ -343,9 +343,18 @@ namespace Xamarin.Forms.Platform.Android
 			throw new InvalidOperationException($"Nothing takes a tap at \"{TextsOf(element).FirstOrDefault() ?? element.AutomationId}\".");
 		});
 
-		// Pulls down the list shown that refreshes when pulled.
+		// Pulls down what the screen shows first that refreshes when pulled: a list, a refresh view, or a layout of the app's own that
+		// begins its refresh when pulled, as its renderer does on a device.
 		public void Pull() => _host.Invoke(() =>
-			(Shown().Select(s => s.element).OfType<ListView>().FirstOrDefault(l => l.IsPullToRefreshEnabled) ?? throw new InvalidOperationException("The screen shows no list to pull.")).BeginRefresh());
+		{
+			Element pulled = Shown().Select(s => s.element).FirstOrDefault(e => e is ListView list ? list.IsPullToRefreshEnabled
+				: e is RefreshView || e is Layout && e.GetType().GetMethod("BeginRefresh") != null)
+				?? throw new InvalidOperationException("The screen shows nothing to pull.");
+			if (pulled is RefreshView refresh)
+				refresh.SetValueFromRenderer(RefreshView.IsRefreshingProperty, true);
+			else
+				pulled.GetType().GetMethod("BeginRefresh").Invoke(pulled, null);
+		});
 
 		public void LongPress(string key) => _host.Invoke(() =>
 		{

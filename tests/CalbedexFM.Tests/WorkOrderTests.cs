@@ -73,6 +73,10 @@ namespace CalbedexFM.Tests
             Assert.Equal("Work order WO-701", phone.Screen.Title);
             foreach (string text in new[] { "Preventive", "AHU-01 Air handling unit", "Every 3 months on day 5, starting 05-01-2026, 1 day to complete", "Created by Anna Jensen" })
                 Assert.True(phone.Screen.Shows(text), text);
+            // Pulled down, the report shows what the server holds now.
+            Stored(phone, 701).Description = "Replace the filters and the belt.";
+            phone.Screen.Pull();
+            phone.WaitFor("Replace the filters and the belt.");
         });
 
         [Fact]
