@@ -347,13 +347,20 @@ namespace Xamarin.Forms.Platform.Android
 		// begins its refresh when pulled, as its renderer does on a device.
 		public void Pull() => _host.Invoke(() =>
 		{
-			Element pulled = Shown().Select(s => s.element).FirstOrDefault(e => e is ListView list ? list.IsPullToRefreshEnabled
-				: e is RefreshView || e is Layout && e.GetType().GetMethod("BeginRefresh") != null)
-				?? throw new InvalidOperationException("The screen shows nothing to pull.");
-			if (pulled is RefreshView refresh)
-				refresh.SetValueFromRenderer(RefreshView.IsRefreshingProperty, true);
-			else
-				pulled.GetType().GetMethod("BeginRefresh").Invoke(pulled, null);
+			foreach (Element element in Shown().Select(s => s.element))
+				switch (element)
+				{
+					case ListView list when list.IsPullToRefreshEnabled:
+						list.BeginRefresh();
+						return;
+					case RefreshView refresh:
+						refresh.SetValueFromRenderer(RefreshView.IsRefreshingProperty, true);
+						return;
+					case Layout layout when layout.GetType().GetMethod("BeginRefresh") is System.Reflection.MethodInfo begin:
+						begin.Invoke(layout, null);
+						return;
+				}
+			throw new InvalidOperationException("The screen shows nothing to pull.");
 		});
 
 		public void LongPress(string key) => _host.Invoke(() =>
