@@ -266,7 +266,7 @@ namespace BimServer.Rendering
             double mintest = Math.Min(Math.Min(realmax.X, realmax.Y), realmax.Z);
             double maxtest = Math.Max(Math.Max(realmin.X, realmin.Y), realmin.Z);
 
-            return mintest >= maxtest ? (maxtest * dir + orig) : (Double3?)null;
+            return mintest >= maxtest && mintest >= 0 ? (maxtest * dir + orig) : (Double3?)null;
         }
 
         private Double3 Mul(Double3 a, Double3 b)
