@@ -41,7 +41,7 @@ namespace BimServer.Rendering
             {
                 using (Stream input = base.OpenRead(url))
                 {
-                    using (FileStream output = File.OpenWrite(file))
+                    using (FileStream output = File.Create(file))
                     {
                         const int thesize = 8192;
                         int bytesread = thesize;
@@ -168,11 +168,13 @@ namespace BimServer.Rendering
                     }
                     if (downloadedfiles.Count == 1)
                     {
+                        if (File.Exists(file))
+                            File.Delete(file);
                         File.Move(downloadedfiles[0], file);
                     }
                     else
                     {
-                        using (FileStream outp = File.OpenWrite(file))
+                        using (FileStream outp = File.Create(file))
                         {
                             foreach (string fn in downloadedfiles)
                             {
