@@ -78,22 +78,25 @@ namespace BimServer.Rendering.PointClouds.Loading
 		PendingNodes.Write((Queue<PointRenderNode> _) => new Queue<PointRenderNode>(pendingNodes));
 
 		Lanes.ForEach(lane =>
-			Task.Run(() =>
+		{
+			var previousTask = lane.Task;
+			if (previousTask != null)
 			{
-			  if (lane.Task != null)
-			  {
 				lane.TerminateInvoked = true;
-				lane.Task.Wait();
+			}
+
+			lane.Task = Task.Run(() =>
+			{
+			  if (previousTask != null)
+			  {
+				previousTask.Wait();
 				lane.TerminateInvoked = false;
 			  }
 
 				//Note this only starts a new download lane if the old one is finished
-				lane.Task = Task.Run(() =>
-				{
-					StartDownloadLane(service, lane, renderTimestamp, viewFrustum, clipPlanes);
-				});
-			})
-		);
+				StartDownloadLane(service, lane, renderTimestamp, viewFrustum, clipPlanes);
+			});
+		});
 	  }
 
 	  // This function gets run in a new Task
