@@ -224,7 +224,12 @@ namespace Common.Droid.Controls
 
             RectF rectF = new RectF(left, top, left + areaSize, top + areaSize);
             Matrix matrix = new Matrix();
-            matrix.MapRect(rectF);
+            matrix.PostRotate(LastCameraDisplayOrientationDegree);
+            matrix.PostScale(Width / 2000f, Height / 2000f);
+            matrix.PostTranslate(Width / 2f, Height / 2f);
+            Matrix inverse = new Matrix();
+            matrix.Invert(inverse);
+            inverse.MapRect(rectF);
 
             return new Rect((int)Math.Round(rectF.Left), (int)Math.Round(rectF.Top), (int)Math.Round(rectF.Right), (int)Math.Round(rectF.Bottom));
         }
