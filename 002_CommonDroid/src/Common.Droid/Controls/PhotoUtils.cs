@@ -54,7 +54,8 @@ namespace Common.Droid.Controls
 
         public static byte[] SaveResizedImage(this Bitmap bitmap, string path)
         {
-            using (var resized = ScaleDown(bitmap, PhotoFileConfiguration.QuadraticPhotoSideLength))
+            var resized = ScaleDown(bitmap, PhotoFileConfiguration.QuadraticPhotoSideLength);
+            using (resized == bitmap ? null : resized)
             using (var stream = File.Create(path))
             {
                 resized.Compress(GetCompressFormat(path), PhotoFileConfiguration.JpegCompression_Android, stream);
