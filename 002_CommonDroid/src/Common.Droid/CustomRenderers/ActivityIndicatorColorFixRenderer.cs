@@ -10,6 +10,8 @@ namespace Common.Droid.CustomRenderers
         protected override void OnElementChanged(ElementChangedEventArgs<ActivityIndicator> e)
         {
             base.OnElementChanged(e);
+            if (e.NewElement == null)
+                return;
 
             var color = e.NewElement.Color;
             if (color == Color.Default)
