@@ -35,7 +35,7 @@ namespace Common.Droid.DependencyServices
             if (!data.TryGetValue("message", out var message))
                 data.TryGetValue("body", out message);
 
-            var pendingIntent = PendingIntent.GetActivity(context, notificationId, intent, PendingIntentFlags.UpdateCurrent);
+            var pendingIntent = PendingIntent.GetActivity(context, notificationId, intent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
             var notification = new NotificationCompat.Builder(context, ChannelId)
                 .SetContentTitle(title)
                 .SetContentText(message)
