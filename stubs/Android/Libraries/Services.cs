@@ -133,5 +133,12 @@ namespace WindowsAzure.Messaging
                 registrations[hubName] = registration;
             return registration;
         }
+
+        public void UnregisterAll(string pnsHandle)
+        {
+            lock (registrations)
+                if (registrations.TryGetValue(hubName, out var registration) && registration.PNSHandle == pnsHandle)
+                    registrations.Remove(hubName);
+        }
     }
 }

@@ -16,7 +16,20 @@ namespace Common.Droid.DependencyServices
 
         public Task Stop(string hubName, string connectionString)
         {
-            return Task.Run(() => FCMService.RegisterDevice(hubName, connectionString, ""));
+            return Task.Run(() => UnregisterDevice(hubName, connectionString));
+        }
+
+        private static async Task UnregisterDevice(string hubName, string connectionString)
+        {
+            try
+            {
+                var instanceIdResult = await FirebaseInstanceId.Instance.GetInstanceId().AsAsync<IInstanceIdResult>();
+                var hub = new WindowsAzure.Messaging.NotificationHub(hubName, connectionString, Plugin.CurrentActivity.CrossCurrentActivity.Current.AppContext);
+                hub.UnregisterAll(instanceIdResult.Token);
+            }
+            catch (Exception)
+            {
+            }
         }
     }
 
