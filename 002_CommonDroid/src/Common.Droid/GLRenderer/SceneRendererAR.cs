@@ -223,8 +223,15 @@ namespace Common.Droid.GLRenderer
 			{
 				if (b.BufferSize > 0)
 				{
-					OpenTK.Graphics.ES30.GL.BufferSubData(OpenTK.Graphics.ES30.BufferTarget.ArrayBuffer, new IntPtr(bufferOffset), new IntPtr(b.BufferSize), b.Buffer);
-					bufferOffset += b.BufferSize;
+					if (bufferOffset + b.BufferSize <= bytesPerTriangle * tribuffersize)
+					{
+						OpenTK.Graphics.ES30.GL.BufferSubData(OpenTK.Graphics.ES30.BufferTarget.ArrayBuffer, new IntPtr(bufferOffset), new IntPtr(b.BufferSize), b.Buffer);
+						bufferOffset += b.BufferSize;
+					}
+					else
+					{
+						exceededBufferSize = true;
+					}
 				}
 				b.BufferSize = 0;
 			};
@@ -252,7 +259,7 @@ namespace Common.Droid.GLRenderer
 					dumpBuffer(tempbuffer);
 					tempbuffer.MRE.Reset();
 
-					if (bufferOffset > bytesPerTriangle * tribuffersize && tribuffersize < 2_000_000)
+					if (exceededBufferSize && tribuffersize < 2_000_000)
 					{
 						exceededBufferSize = true;
 						tempbuffer.MRE.Set();
@@ -275,7 +282,7 @@ namespace Common.Droid.GLRenderer
 				dumpBuffer(b);
 			}
 
-			if (exceededBufferSize)
+			if (exceededBufferSize && tribuffersize < 2_000_000)
 			{
 				return FillBuffer(transparent, buffer, cutplanes, tribuffersize * 2);
 			}
