@@ -54,7 +54,8 @@ namespace Common.Droid.Utilities
         {
             try
             {
-                var path = System.IO.Path.Combine(Application.Context.CacheDir.Path, uri.LastPathSegment ?? Guid.NewGuid().ToString());
+                var name = System.IO.Path.GetFileName(uri.LastPathSegment);
+                var path = System.IO.Path.Combine(Application.Context.CacheDir.Path, string.IsNullOrEmpty(name) ? Guid.NewGuid().ToString() : name);
                 using (var input = Application.Context.ContentResolver.OpenInputStream(uri))
                 using (var output = File.Create(path))
                 {
