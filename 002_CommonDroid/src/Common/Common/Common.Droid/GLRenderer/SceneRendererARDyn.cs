@@ -366,7 +366,7 @@ namespace Common.Droid.GLRenderer
       {
         _newmaskObject = newmask;
         //masking
-        foreach (var id in MaskingIDs)
+        foreach (var id in MaskingIDs ?? Enumerable.Empty<int>())
           newmask[id] = (newmask[id] & 0x00FFFFFF) | 0xFE000000;
         SetMask(newmask);
       }
@@ -391,10 +391,10 @@ namespace Common.Droid.GLRenderer
         new[] {"vPositionNormal", "vFaceID"}, "#define EXTERNALTEXTURE\n");
       GL.UseProgram(normDepthGBufferProgram);
 
-      var unif_near = GL.GetUniformLocation(arProgram, "Near");
+      var unif_near = GL.GetUniformLocation(normDepthGBufferProgram, "Near");
       GL.Uniform1(unif_near, (float) camera.Near);
 
-      var unif_far = GL.GetUniformLocation(arProgram, "Far");
+      var unif_far = GL.GetUniformLocation(normDepthGBufferProgram, "Far");
       GL.Uniform1(unif_far, (float) camera.Far);
 
       //wireframe program
