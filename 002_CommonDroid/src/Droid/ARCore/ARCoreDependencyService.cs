@@ -255,8 +255,8 @@ namespace Common.Droid.ARCore
                     Camera cam = frame.Camera;
                     float[] cameraProjectionMatrix = new float[16];
                     cam.GetProjectionMatrix(cameraProjectionMatrix, 0, 0.1f, 200f);
-                    controller.BaseVFOV = 2f * Math.Atan(1f / cameraProjectionMatrix[0]);
-                    controller.BaseHFOV = 2f * Math.Atan(1f / cameraProjectionMatrix[5]);
+                    controller.BaseVFOV = 2f * Math.Atan(1f / cameraProjectionMatrix[5]);
+                    controller.BaseHFOV = 2f * Math.Atan(1f / cameraProjectionMatrix[0]);
                     controller.CamAspect = cameraProjectionMatrix[5] / cameraProjectionMatrix[0];
                     Double4x4 temp = ((Common.BimEngine.Camera)controller).GetProjectionMatrix(controller.CamAspect);
                     Double4x4 flip = new Double4x4(1, 0, cameraProjectionMatrix[8] * 0, 0,
