@@ -1,3 +1,4 @@
+using System.Runtime.InteropServices;
 using OpenTK;
 using OpenTK.Graphics.ES20;
 
@@ -13,7 +14,8 @@ namespace Common.Droid.GLRenderer
             GL.ActiveTexture(TextureUnit.Texture0);
             int inpos = GL.GetAttribLocation(program, "inpos");
             GL.EnableVertexAttribArray(inpos);
-            GL.VertexAttribPointer(inpos, 2, VertexAttribPointerType.Float, false, 0, UnitSquare);
+            var squarePin = GCHandle.Alloc(UnitSquare, GCHandleType.Pinned);
+            GL.VertexAttribPointer(inpos, 2, VertexAttribPointerType.Float, false, 0, squarePin.AddrOfPinnedObject());
             foreach (var quad in quads)
             {
                 (quad.texture as GLTexture)?.Bind();
@@ -21,6 +23,7 @@ namespace Common.Droid.GLRenderer
                 GL.Uniform4(GL.GetUniformLocation(program, "uvs"), new Vector4(quad.u1, quad.v1, quad.u2, quad.v2));
                 GL.DrawArrays(BeginMode.TriangleStrip, 0, 4);
             }
+            squarePin.Free();
             GL.DisableVertexAttribArray(inpos);
         }
     }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Runtime.InteropServices;
 using Android.Opengl;
 using Common.DependencyServices;
 using Javax.Microedition.Khronos.Egl;
@@ -86,8 +87,10 @@ namespace Common.Droid.GLRenderer
             foreach (var mesh in meshes)
             {
                 GL.Uniform4(colorHandle, mesh.Color);
-                GL.VertexAttribPointer(0, 3, VertexAttribPointerType.Float, false, 0, mesh.Vertices);
+                var vertexPin = GCHandle.Alloc(mesh.Vertices, GCHandleType.Pinned);
+                GL.VertexAttribPointer(0, 3, VertexAttribPointerType.Float, false, 0, vertexPin.AddrOfPinnedObject());
                 GL.DrawArrays(BeginMode.Triangles, 0, mesh.Vertices.Length);
+                vertexPin.Free();
             }
             GL.DisableVertexAttribArray(0);
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Runtime.InteropServices;
 
 using Android.Graphics;
 
@@ -133,6 +134,7 @@ namespace Common.Droid.GLRenderer
                     currentprogram = newprogram;
                     GL.UseProgram(newprogram);
                     colorHandle = GL.GetUniformLocation(newprogram, "color");
+                    currentcolor = ~mesh.Color;
                     texsizeHandle = GL.GetUniformLocation(newprogram, "texsize");
                     currentTransformLoc = GL.GetUniformLocation(newprogram, "transform");
                     currentDepthLoc = GL.GetUniformLocation(newprogram, "depth");
@@ -181,6 +183,8 @@ namespace Common.Droid.GLRenderer
                 }
 
                 int vertexcount = 0;
+                GCHandle vertexPin = default(GCHandle);
+                GCHandle texCoordPin = default(GCHandle);
                 Float3x3? transform = null;
                 var meshgl = mesh as Colored2DMeshGL;
                 if (meshgl != null)
@@ -206,16 +210,12 @@ namespace Common.Droid.GLRenderer
                         vertexcount = colored2DMesh.TriangleVertices.Length;
                         unsafe // Ouch! Mono-style PINNING
                         {
-                            fixed (Float2* pArray = colored2DMesh.TriangleVertices)
-                            {
-                                GL.VertexAttribPointer(0, 2, VertexAttribPointerType.Float, false, 0, (System.IntPtr)pArray);
-                            }
+                            vertexPin = GCHandle.Alloc(colored2DMesh.TriangleVertices, GCHandleType.Pinned);
+                            GL.VertexAttribPointer(0, 2, VertexAttribPointerType.Float, false, 0, vertexPin.AddrOfPinnedObject());
                             if (colored2DMesh.TextureCoords != null)
                             {
-                                fixed (Float2* pArray = colored2DMesh.TextureCoords)
-                                {
-                                    GL.VertexAttribPointer(1, 2, VertexAttribPointerType.Float, false, 0, (System.IntPtr)pArray);
-                                }
+                                texCoordPin = GCHandle.Alloc(colored2DMesh.TextureCoords, GCHandleType.Pinned);
+                                GL.VertexAttribPointer(1, 2, VertexAttribPointerType.Float, false, 0, texCoordPin.AddrOfPinnedObject());
                             }
                         }
                     }
@@ -249,6 +249,10 @@ namespace Common.Droid.GLRenderer
                 }
 
                 GL.DrawArrays(currentmode, 0, vertexcount);
+                if (vertexPin.IsAllocated)
+                    vertexPin.Free();
+                if (texCoordPin.IsAllocated)
+                    texCoordPin.Free();
                 GL.BindBuffer(BufferTarget.ArrayBuffer, 0);
             }
             GL.Disable(EnableCap.DepthTest);
