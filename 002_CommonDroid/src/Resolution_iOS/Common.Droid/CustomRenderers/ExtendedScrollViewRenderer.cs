@@ -38,8 +38,8 @@ namespace Common.Droid.CustomRenderers
                 }
             }
 
-            if (e.OldElement != null)
-                Detach();
+            if (e.OldElement is ExtendedScrollView oldScrollView && oldScrollView != ExtendedScrollView)
+                oldScrollView.PropertyChanged -= ExtendedScrollView_PropertyChanged;
         }
 
         private void ExtendedScrollView_PropertyChanged(object sender, PropertyChangedEventArgs e)
