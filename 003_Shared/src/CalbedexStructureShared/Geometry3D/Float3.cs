@@ -238,7 +238,7 @@ namespace RalsaRo.Geometry3D
             try
             {
                 Float3 v = new Float3();
-                var s2 = s.Split(ar);
+                var s2 = s.Split(ar, System.StringSplitOptions.RemoveEmptyEntries);
                 v.X = float.Parse(s2[0], Globals.nfi);
                 v.Y = float.Parse(s2[1], Globals.nfi);
                 v.Z = float.Parse(s2[2], Globals.nfi);

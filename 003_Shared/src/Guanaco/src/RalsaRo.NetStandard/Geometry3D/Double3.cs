@@ -450,7 +450,7 @@ namespace RalsaRo.Geometry3D
 			try
 			{
 				Double3 result = new Double3();
-				string[] arr = s.Split(ar);
+				string[] arr = s.Split(ar, StringSplitOptions.RemoveEmptyEntries);
 				result.X = Double.Parse(arr[0], Globals.nfi);
 				result.Y = Double.Parse(arr[1], Globals.nfi);
 				result.Z = Double.Parse(arr[2], Globals.nfi);
