@@ -216,6 +216,10 @@ namespace RalsaRo.Util
                 int l = "date(".Length;
                 return DateTime.ParseExact(val.Substring(l, val.Length - 1 - l), "s", CultureInfo.InvariantCulture);
             }
+            else if (int.TryParse(val, NumberStyles.Integer, CultureInfo.InvariantCulture, out int parsedInt))
+            {
+                return parsedInt;
+            }
             else
             {
                 throw new NotImplementedException();
@@ -235,6 +239,10 @@ namespace RalsaRo.Util
             else if (val is DateTime)
             {
                 return Serialize((DateTime)val);
+            }
+            else if (val is int)
+            {
+                return ((int)val).ToString(CultureInfo.InvariantCulture);
             }
             else
             {
