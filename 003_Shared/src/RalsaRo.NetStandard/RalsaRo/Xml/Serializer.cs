@@ -273,7 +273,7 @@ namespace RalsaRo.Xml
 
         protected bool IsNullableType(Type type)
         {
-            return type == typeof(int?) || type == typeof(uint?) || type == typeof(long?) || type == typeof(ulong?) || type == typeof(double?) || type == typeof(float?) || type == typeof(DateTime?) || type == typeof(DateTimeOffset?);
+            return type == typeof(int?) || type == typeof(uint?) || type == typeof(long?) || type == typeof(ulong?) || type == typeof(double?) || type == typeof(float?) || type == typeof(DateTime?) || type == typeof(DateTimeOffset?) || type == typeof(bool?);
         }
 
         public object GetValue(Type type, string name, object defaultvalue, XElement input, string hostobjectname)
@@ -289,7 +289,7 @@ namespace RalsaRo.Xml
             if (type == typeof(string))
                 return GetString(input, name);
 
-            if (type == typeof(bool))
+            if (type == typeof(bool) || type == typeof(bool?))
                 return GetBool(input, name);
 
             if (type == typeof(byte[]))
@@ -462,6 +462,11 @@ namespace RalsaRo.Xml
             {
                 if (innerType.IsClass && innerType != typeof(string))
                 {
+                    if (el.Attribute("nil") != null && el.Attribute("nil").Value.ToLower() == "true")
+                    {
+                        yield return null;
+                        continue;
+                    }
                     var obj = CreateInstance(innerType);
                     Deserialize(el, obj, innerType);
                     yield return obj;
@@ -557,7 +562,7 @@ namespace RalsaRo.Xml
             foreach (var item in (IList)value)
             {
                 if (innerType.IsClass && innerType != typeof(string) && innerType != typeof(DateTime)&& innerType != typeof(DateTimeOffset))
-                    output.Add(Serialize(item, "Element"));
+                    output.Add(item == null ? new XElement("Element", new XAttribute("nil", "true")) : Serialize(item, "Element"));
                 else
                 {
                     var element = new XElement("Element");
@@ -588,6 +593,8 @@ namespace RalsaRo.Xml
 
             else if (propertyType == typeof(DateTime?) || propertyType == typeof(DateTime))
                 output.SetAttributeValue(propertyName, (value == null ? "" : ((long)((DateTime)value).Subtract(new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds).ToString()));
+            else if (propertyType == typeof(DateTimeOffset?) || propertyType == typeof(DateTimeOffset))
+                output.SetAttributeValue(propertyName, (value == null ? "" : ((long)((DateTimeOffset)value).Subtract(new DateTimeOffset(1970, 1, 1, 0, 0, 0, TimeSpan.Zero)).TotalMilliseconds).ToString()));
             
             // Write enum values with numeric value for backwards compatibility
             else if (propertyType.IsEnum)
