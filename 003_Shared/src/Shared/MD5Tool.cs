@@ -149,6 +149,10 @@ namespace RalsaRo.Util
 				}
 				i++;
 			}
+			if (n == 0)
+			{
+				md5.TransformFinalBlock(new byte[0], 0, 0);
+			}
 			return Convert.ToBase64String(md5.Hash);
 
 		}
