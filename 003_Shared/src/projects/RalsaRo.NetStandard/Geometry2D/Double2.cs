@@ -11,6 +11,7 @@ public struct Double2 : IComparable<Double2> {
 	public int CompareTo(Double2 other) {
 		if (X > other.X) return 1;
 		if (X == other.X && Y > other.Y) return 1;
+		if (X == other.X && Y == other.Y) return 0;
 		return -1;
 	}
 	public Double2(double x, double y) {
