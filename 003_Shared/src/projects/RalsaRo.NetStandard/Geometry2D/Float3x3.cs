@@ -58,39 +58,39 @@ public struct Float3x3
 
 	public float M11
 	{
-		get { return _values[0]; } set { _values[0] = value; }
+		get { return _values[0]; } set { _values = (float[])_values.Clone(); _values[0] = value; }
 	}
 	public float M12
 	{
-		get { return _values[1]; } set { _values[1] = value; }
+		get { return _values[1]; } set { _values = (float[])_values.Clone(); _values[1] = value; }
 	}
 	public float M13
 	{
-		get { return _values[2]; } set { _values[2] = value; }
+		get { return _values[2]; } set { _values = (float[])_values.Clone(); _values[2] = value; }
 	}
 	public float M21
 	{
-		get { return _values[3]; } set { _values[3] = value; }
+		get { return _values[3]; } set { _values = (float[])_values.Clone(); _values[3] = value; }
 	}
 	public float M22
 	{
-		get { return _values[4]; } set { _values[4] = value; }
+		get { return _values[4]; } set { _values = (float[])_values.Clone(); _values[4] = value; }
 	}
 	public float M23
 	{
-		get { return _values[5]; } set { _values[5] = value; }
+		get { return _values[5]; } set { _values = (float[])_values.Clone(); _values[5] = value; }
 	}
 	public float M31
 	{
-		get { return _values[6]; } set { _values[6] = value; }
+		get { return _values[6]; } set { _values = (float[])_values.Clone(); _values[6] = value; }
 	}
 	public float M32
 	{
-		get { return _values[7]; } set { _values[7] = value; }
+		get { return _values[7]; } set { _values = (float[])_values.Clone(); _values[7] = value; }
 	}
 	public float M33
 	{
-		get { return _values[8]; } set { _values[8] = value; }
+		get { return _values[8]; } set { _values = (float[])_values.Clone(); _values[8] = value; }
 	}
 
 	public static Float3x3 operator *(Float3x3 a, Float3x3 b)
