@@ -234,6 +234,7 @@ namespace RalsaRo.Geometry2D
             catch (Exception)
             {
                 DumpPolygon(p, holes, true);
+                throw;
             }
             return D;
         }
