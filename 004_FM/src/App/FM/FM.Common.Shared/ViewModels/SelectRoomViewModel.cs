@@ -375,6 +375,7 @@ namespace FM.Common.ViewModels
                 }
                 else
                 {
+                    floorMasterId = room.FloorMasterId;
                     Selection.FloorFM = FloorCache.Instance.GetFloor(room.FloorMasterId);
                 }
                 
