@@ -335,7 +335,12 @@ namespace FM.Common.ViewModels
                                         DisplayAlertRequested?.Invoke(this, L.T("File unavailable"));
                                     }
                                 },
-                                e => { throw e; });
+                                e =>
+                                {
+                                    PopPopupPage();
+                                    urlClicked = false;
+                                    DisplayAlertRequested?.Invoke(this, L.T("File unavailable"));
+                                });
                         }
                         else
                         {
