@@ -242,7 +242,7 @@ namespace FM.Common.ViewModels
             }
             catch (Exception e)
             {
-                DispatchLoginFailed(L.T("No internet connection"));
+                OnStatus(e, null);
             }
         }
 
