@@ -56,7 +56,11 @@ namespace FM.Common.Caching
         {
             lock (Database)
             {
-                Clear();
+                AllLots = new List<Lot>();
+                HelpDeskLots = new List<Lot>();
+                LotDictionary = new Dictionary<int, Lot>();
+                AllMapEntries = new List<MapEntry>();
+                HelpDeskMapEntries = new List<MapEntry>();
 
                 if (lots == null || !lots.Any())
                 {
