@@ -131,7 +131,7 @@ namespace FM.Common.ViewModels
                         // Filter by building regions if building is selected
                         if (selectedBuildingMasterID > 0)
                         {
-                            var regionForBuilding = BuildingCache.Instance.GetBuilding(selectedBuildingMasterID).RelatedRegionIDs ?? new List<int>();
+                            var regionForBuilding = BuildingCache.Instance.GetBuilding(selectedBuildingMasterID)?.RelatedRegionIDs ?? new List<int>();
                             externalExecutors = externalExecutors.Where((c) => c.RelatedRegionIDs == null || c.RelatedRegionIDs.Count == 0 || c.RelatedRegionIDs.Intersect(regionForBuilding).Any()).ToList();
                         }
 
@@ -145,7 +145,7 @@ namespace FM.Common.ViewModels
                     });
                     break;
                 case OrganisationObjectType.ServiceAgreement:
-                    UngroupedItems = new ObservableCollection<OrganisationItem>(Cache.ServiceContracts.Select((x) => OrganisationItem.From(x, x.MasterID == selectedMasterID)));
+                    UngroupedItems = new ObservableCollection<OrganisationItem>(Cache.ServiceContracts?.Select((x) => OrganisationItem.From(x, x.MasterID == selectedMasterID)) ?? new List<OrganisationItem>());
                     UngroupedItems.Insert(0, new OrganisationItem()
                     {
                         MasterID = 0,
@@ -229,9 +229,9 @@ namespace FM.Common.ViewModels
                 this.Items = GetUsersGroupedBySection();
             else
             {
-                var items = Cache.SectionUsers
+                var items = Cache.SectionUsers?
                     .Where(x => x.SectionID == selectedSectionMasterID)
-                    .Select(x => OrganisationItem.From(x, x.MasterID == selectedMasterID && x.SectionID == selectedSectionMasterID));
+                    .Select(x => OrganisationItem.From(x, x.MasterID == selectedMasterID && x.SectionID == selectedSectionMasterID)) ?? Enumerable.Empty<OrganisationItem>();
 
                 this.Items = new ObservableCollection<OrganisationItem>(items);
 
@@ -253,7 +253,7 @@ namespace FM.Common.ViewModels
             foreach (var g in group)
             {
                 var sectionID = g.Key;
-                var section = Cache.Sections.FirstOrDefault(x => x.MasterID == sectionID);
+                var section = Cache.Sections?.FirstOrDefault(x => x.MasterID == sectionID);
                 var entries = new ItemGroup()
                 {
                     Name = section?.Name,
