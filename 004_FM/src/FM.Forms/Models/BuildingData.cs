@@ -106,7 +106,7 @@ namespace FM.Models
 				{
 					if (i < Levels.Count - 1)
 					{
-						if (eye.Y < Levels[i + 1].Elevation) continue;
+						if (eye.Y >= Levels[i + 1].Elevation) continue;
 					}
 
 					return Levels[i];
