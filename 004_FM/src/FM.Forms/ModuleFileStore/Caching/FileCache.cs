@@ -37,7 +37,11 @@ namespace FM.ModuleFileStore.Caching
 				{
 					Documents = await FM.Service.WS.S.GetBuildingDocumentsAsync(filters, orderBy);
 				}
-				catch { }
+				catch (Exception e)
+				{
+					LoadRemoteFailed(e);
+					return;
+				}
 
 			var fileList = new List<APP_FileStoreFile>();
 
