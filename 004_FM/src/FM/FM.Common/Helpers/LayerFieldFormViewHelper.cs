@@ -334,10 +334,9 @@ namespace FM.Common.Helpers
 		{
 			var value = LayerFieldUtil.GetLayerFieldStringValue(LayerData, layerField);
 
-			if (!string.IsNullOrEmpty(layerField.DefaultValue))
+			if (string.IsNullOrEmpty(value) && int.TryParse(layerField.DefaultValue, out int defaultValueMasterID))
 			{
 				// Find default value in hierarchy
-				var defaultValueMasterID = int.Parse(layerField.DefaultValue);
 				List<LayerFieldValueMobile> defaultValues = new List<LayerFieldValueMobile>();
 				var defaultValue = GetDefaultValueRec(layerField.LayerFieldValues, defaultValueMasterID, defaultValues).FirstOrDefault();
 
