@@ -62,8 +62,10 @@ namespace FM.Common.ViewModels
                     });
                 }, LoginUser);
             }
-            catch
+            catch (Exception ex)
             {
+                IsBusy = false;
+                DispatchLoginFailed(ex.Message);
             }
         }
 

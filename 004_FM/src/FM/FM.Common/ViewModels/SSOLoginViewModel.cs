@@ -335,6 +335,8 @@ namespace FM.Common.ViewModels
             }
             catch (Exception ex)
             {
+                IsBusy = false;
+                DispatchLoginFailed(ex.Message);
             }
         }
 
