@@ -349,6 +349,11 @@ namespace FM.Controls
 
         public void RefreshBuildings(List<MapEntry> buildings, int? selectedBuildingId, Double2? userGeoPos)
         {
+            foreach (var oldPolygon in buildingPolygons)
+                tileRender.RemoveOverlayElement(oldPolygon);
+            buildingPolygons.Clear();
+            BuildingToPolygon.Clear();
+            PolygonToEntry.Clear();
             Buildings = buildings?.Where(x => x.Coordinates != null && x.Coordinates.Count > 0).ToList() ?? new List<MapEntry>();
             if (Buildings.Any())
             {
@@ -390,6 +395,8 @@ namespace FM.Controls
                 {
                     foreach (var entry in Buildings)
                     {
+                        if (BuildingToPolygon.ContainsKey(Tuple.Create(entry.ObjectType, entry.ID)))
+                            continue;
                         var isselected = SelectedEntry != null && SelectedEntry.ID == entry.ID;
                         var polygon = new PolygonOverlayElement(tileRender.TileProvider, entry.Coordinates, true)
                         {
@@ -663,8 +670,8 @@ namespace FM.Controls
             var lat1 = point1.X;
             var lon1 = point1.Y;
             var theta = lon1 - point2.Y;
-            var dist = Math.Acos(Math.Sin(Deg2Rad(lat1)) * Math.Sin(Deg2Rad(point2.X))
-                          + Math.Cos(Deg2Rad(lat1)) * Math.Cos(Deg2Rad(point2.X)) * Math.Cos(Deg2Rad(theta)));
+            var dist = Math.Acos(Math.Max(-1.0, Math.Min(1.0, Math.Sin(Deg2Rad(lat1)) * Math.Sin(Deg2Rad(point2.X))
+                          + Math.Cos(Deg2Rad(lat1)) * Math.Cos(Deg2Rad(point2.X)) * Math.Cos(Deg2Rad(theta)))));
             var result = Rad2Deg(dist) * COLLAPSING_DISTANCE_CONSTANT * 1.1515 * 1.609344;
             return result;
         }
