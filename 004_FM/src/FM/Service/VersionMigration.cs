@@ -28,8 +28,10 @@ namespace FM.Service
                 try
                 {
                     string migrationVersion = WS.IsHelpDesk ? "1.8.0" : "3.2.0";
-                    _ = VersionCheckBase.IsVersionV1LessThanV2(previousVersion, migrationVersion) | forceDeleteCaches;
-                    DeleteOldCache();
+                    if (VersionCheckBase.IsVersionV1LessThanV2(previousVersion, migrationVersion) | forceDeleteCaches)
+                    {
+                        DeleteOldCache();
+                    }
                 }
                 catch (Exception ex)
                 {
