@@ -229,10 +229,8 @@ namespace CalbedexFM.Tests
                     phone.WaitFor(item);
                     phone.Screen.Tap(item);
                 }
-                // The drawing tree can't be fetched offline: the user cancels it and lists the rooms.
-                phone.WaitFor("Retrieving drawing hierarchy..");
-                phone.Screen.Tap("Cancel");
-                phone.WaitFor("List");
+                // The drawing tree can't be fetched offline: its popup closes, and the user lists the rooms.
+                phone.WaitFor(() => phone.Screen.Shows("List") && !phone.Screen.Shows("Retrieving drawing hierarchy.."), "the rooms without the drawing tree");
                 phone.Screen.Tap("List");
                 phone.WaitFor("W.01 Workshop hall");
             }

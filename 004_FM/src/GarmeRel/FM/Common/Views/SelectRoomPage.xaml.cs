@@ -195,6 +195,7 @@ namespace FM.Common.Views
             }
             catch (Exception)
             {
+                await Navigation.PopAllPopupAsyncFixed(true);
                 return;
             }
 
@@ -225,7 +226,7 @@ namespace FM.Common.Views
 
             // Get the drawing for the selected floor.
             var drawingMasterID = floor.DefaultDrawingMasterID > 0 ?
-                floor.DefaultDrawingMasterID : floor.DrawingMasterIds.First();
+                floor.DefaultDrawingMasterID : floor.DrawingMasterIds.FirstOrDefault();
 
             // Get the "real" drawing info and update the Selection.
             if (ViewModel.Selection.DrawingInfo == null || ViewModel.Selection.DrawingInfo.DrawingMasterID != drawingMasterID)
