@@ -83,8 +83,11 @@ namespace FM.Rooms.Caching
             Updating = true;
             if (MasterID > 0)
             {
-                WS.S.BeginGetRoomReport(MasterID, this.LoadRemoteFailed, r =>
+                int masterId = MasterID;
+                WS.S.BeginGetRoomReport(masterId, this.LoadRemoteFailed, r =>
                 {
+                    if (masterId != MasterID)
+                        return;
                     Report = r.Report;
                     Room = r.Room;
                     FinishedUpdating(true);
