@@ -130,7 +130,7 @@ namespace FM.Common.Views
             ViewModel.IsEditing = isEditing;
 
             InitializeComponent();
-            ViewModel.TicketMobile.LayerData = new List<LayerFieldInstanceMobile>();
+            ViewModel.TicketMobile.LayerData = ViewModel.TicketMobile.LayerData ?? new List<LayerFieldInstanceMobile>();
             FormViewHelper = new LayerFieldFormViewHelper(ViewModel.TicketMobile.LayerData, Navigation);
 
             SendButton = new ToolbarItem
