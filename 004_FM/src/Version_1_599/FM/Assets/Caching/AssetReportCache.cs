@@ -50,6 +50,10 @@ namespace FM.Assets.Caching
 
 					FinishedUpdating(true);
 				}
+				else
+				{
+					LoadRemoteFailed(new Exception("Report could not be prepared."), null);
+				}
 			}
 			catch (Exception e)
 			{
