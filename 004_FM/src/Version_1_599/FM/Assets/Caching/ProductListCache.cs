@@ -82,7 +82,7 @@ namespace FM.Assets.Caching
 				ProductListEntry e;
 				if (string.IsNullOrEmpty(Filter.ClassificationCode))
 				{
-					e = Database.Table<ProductListEntry>().FirstOrDefault();
+					e = Database.Table<ProductListEntry>().Where(o => o.ClassificationCode == null || o.ClassificationCode == "").FirstOrDefault();
 				}
 				else
 				{
