@@ -163,13 +163,7 @@ namespace FM.Common.Caching
 
         public override void Clear()
         {
-            BuildingDict = new Dictionary<int, Building>();
-            lock (AccessibleBuildingMapEntries) AccessibleBuildingMapEntries = new List<MapEntry>();
-            lock (HelpDeskBuildingMapEntries) HelpDeskBuildingMapEntries = new List<MapEntry>();
-
-            AllBuildings = new List<Building>();
-            HelpDeskBuildings = new List<Building>();
-            AccessibleBuildings = new List<Building>();
+            ClearInMemory();
 
             lock (Database)
             {
@@ -181,11 +175,22 @@ namespace FM.Common.Caching
             }
         }
 
+        private void ClearInMemory()
+        {
+            BuildingDict = new Dictionary<int, Building>();
+            lock (lockThis) AccessibleBuildingMapEntries = new List<MapEntry>();
+            lock (lockThis) HelpDeskBuildingMapEntries = new List<MapEntry>();
+
+            AllBuildings = new List<Building>();
+            HelpDeskBuildings = new List<Building>();
+            AccessibleBuildings = new List<Building>();
+        }
+
         void Initialize(List<Building> buildings)
         {
             lock (lockThis)
             {
-                Clear();
+                ClearInMemory();
 
                 AllBuildings = buildings;
 
@@ -284,12 +289,12 @@ namespace FM.Common.Caching
         public List<MapEntry> GetMapEntries(LocationContext type)
         {
             if (type == LocationContext.HelpDesk)
-                lock (HelpDeskBuildingMapEntries)
+                lock (lockThis)
                 if (HelpDeskBuildingMapEntries != null)
                     return HelpDeskBuildingMapEntries;
 
             if (type != LocationContext.HelpDesk)
-                lock (AccessibleBuildingMapEntries)
+                lock (lockThis)
                     if (AccessibleBuildingMapEntries != null)
                         return AccessibleBuildingMapEntries;
 
