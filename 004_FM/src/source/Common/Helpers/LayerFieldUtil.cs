@@ -94,8 +94,9 @@ namespace FM.Common.Helpers
         public static bool GetLayerFieldBooleanValue(List<LayerFieldInstanceMobile> layerData,
             LayerFieldMobile layerField)
         {
-            var value = layerData?.FirstOrDefault(x=>x.LayerFieldMasterID == layerField.MasterID)?.BoolValue ?? false;
-            if (!value && !string.IsNullOrEmpty(layerField.DefaultValue))
+            var instance = layerData?.FirstOrDefault(x=>x.LayerFieldMasterID == layerField.MasterID);
+            var value = instance?.BoolValue ?? false;
+            if (instance == null && !string.IsNullOrEmpty(layerField.DefaultValue))
             {
                 value = bool.Parse(layerField.DefaultValue);
             }
