@@ -108,6 +108,7 @@ namespace Common.ViewModels
             lastCancelSource?.Cancel();
             string search = searchString.ToLower();
             lastCancelSource = new CancellationTokenSource();
+            var token = lastCancelSource.Token;
             System.Threading.Tasks.Task.Run(() =>
             {
                 if (search == "" && Filter == null)
@@ -124,8 +125,12 @@ namespace Common.ViewModels
                     }
                     return;
                 }
-                IEnumerable<ViewObject> searchedItems = this.GetFilteredAndSortedItems(FilterItems, search);
-                this.SearchedItems = new ObservableCollection<ViewObject>(searchedItems);
+                var searchedItems = new ObservableCollection<ViewObject>(this.GetFilteredAndSortedItems(FilterItems, search));
+                if (token.IsCancellationRequested)
+                {
+                    return;
+                }
+                this.SearchedItems = searchedItems;
             }, lastCancelSource.Token).ContinueWith(CalbedexUtil.ReportError, TaskContinuationOptions.OnlyOnFaulted);
         }
 
