@@ -256,6 +256,10 @@ namespace FMApp.Common.Views
                     }
                     ViewModel.NextGeneratedWorkOrder = nextWorkOrderDate;
                 }
+                else
+                {
+                    ViewModel.NextGeneratedWorkOrder = DateTime.Today;
+                }
             }
             else
             {
