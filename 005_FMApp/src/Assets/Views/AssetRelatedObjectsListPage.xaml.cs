@@ -41,6 +41,8 @@ namespace FMApp.Assets.Views
             if (ViewModel.FolderType == AssetRelatedObjectsListType.Recurring)
             {
                 var item = WorkOrderView.SelectedItem as FM.Service.WorkOrderListItem;
+                if (item == null)
+                    return;
 
                 FM.Service.WorkOrderCompactItem workOrderItem = new FM.Service.WorkOrderCompactItem()
                 {
@@ -57,6 +59,8 @@ namespace FMApp.Assets.Views
             if (ViewModel.FolderType == AssetRelatedObjectsListType.ServiceAgreements)
             {
                 var item = WorkOrderView.SelectedItem as FM.Service.WorkOrderListItem;
+                if (item == null)
+                    return;
                 var page = new FMApp.Common.Views.ServiceAgreementReportPage(item.MasterID, item.Title);
 
                 await Navigation.PushAsyncFixed(page, true);
