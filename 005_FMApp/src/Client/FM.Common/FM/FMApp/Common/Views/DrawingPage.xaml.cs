@@ -266,6 +266,7 @@ namespace FMApp.Common.Views
             {
                 if (!string.IsNullOrEmpty(ViewModel.Selection?.ElementExternalID) && selectedAsset == null)
                 {
+                    var elementId = ViewModel.Selection.ElementID;
 
                     // get map position
                     var mapPos = ViewModel.Selection.Mapping.To2D(new Double3(selectedBimElement.MapX, 0, selectedBimElement.MapY));
@@ -362,7 +363,7 @@ namespace FMApp.Common.Views
                             BuildingMasterID = ViewModel.Selection.BuildingFM.MasterID,
                             BuildingName = ViewModel.Selection.BuildingFM.Name,
                             BIMElementName = selectedBimElement.Name,
-                            BIMElementID = ViewModel.Selection.ElementID,
+                            BIMElementID = elementId,
                         };
                         if (room != null)
                         {
@@ -432,7 +433,7 @@ namespace FMApp.Common.Views
                 // placement based on asset
                 var options = new List<string>();
 
-                if (UserCache.Instance.Settings.AllowEditBuildingParts)
+                if (UserCache.Instance.Settings.AllowEditPreventiveMaintenance)
                     options.Add(L.T("Work order"));
 
                 // ask whether user wants to create a workorder
