@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using Common.Extensions;
 using Common.Utilities;
 using RalsaRo.Geometry2D;
@@ -17,6 +19,14 @@ namespace FMApp.Common.Views
     public class FMAppReportPage : FMReportPageBase
     {
         BimSelection bimSelection;
+        readonly Dictionary<string, Func<BimSelection>> bimSelections = new Dictionary<string, Func<BimSelection>>();
+
+        private BimSelection FindBimSelection(int drawingMasterID, int floorMasterID)
+        {
+            Func<BimSelection> create;
+            var key = drawingMasterID > 0 ? "D" + drawingMasterID + "/" + floorMasterID : "F" + floorMasterID;
+            return bimSelections.TryGetValue(key, out create) ? create() : null;
+        }
 
         public FMAppReportPage(FMAppReportViewModel viewModel)
             : base(viewModel)
@@ -36,6 +46,7 @@ namespace FMApp.Common.Views
                     {
                         if (placement.BuildingMasterID > 0)
                         {
+                            var bimSelection = FindBimSelection(placement.DrawingMasterID, placement.FloorMasterID);
                             if (bimSelection == null)
                             {
                                 if (placement.DrawingMasterID > 0)
@@ -117,9 +128,11 @@ namespace FMApp.Common.Views
                         if (drawingInfo.Status == DrawingStatusEnum.Active)
                         {
                             bimSelection = BimSelection.From(building, floor, drawingInfo);
+                            bimSelections["D" + drawingMasterID + "/" + floorMasterID] = () => BimSelection.From(building, floor, drawingInfo);
                         }
                         else
                         {
+                            bimSelections["D" + drawingMasterID + "/" + floorMasterID] = () => FindBimSelection(0, floorMasterID);
                             GetBimSelection(buildingMasterID, floorMasterID);
                         }
                     });
@@ -156,6 +169,7 @@ namespace FMApp.Common.Views
                         if (drawingInfo.Status == DrawingStatusEnum.Active)
                         {
                             bimSelection = BimSelection.From(building, floor, drawingInfo);
+                            bimSelections["F" + floorMasterID] = () => BimSelection.From(building, floor, drawingInfo);
                         }
                     });
                 }
@@ -172,6 +186,7 @@ namespace FMApp.Common.Views
 
                 grid.TappingCommand = new ClickCommand(o =>
                 {
+                    var bimSelection = FindBimSelection(placement.DrawingMasterID, placement.FloorMasterID);
                     if (bimSelection == null)
                     {
                         if (placement.DrawingMasterID > 0)
