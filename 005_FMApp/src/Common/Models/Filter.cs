@@ -78,7 +78,17 @@ namespace FMApp.Common.Models
 
         public IItemFilter<FilterItem> Clone()
         {
-            return new Filter();
+            return new Filter
+            {
+                SearchText = SearchText,
+                Building = Building,
+                Room = Room,
+                WorkOrderPriority = new List<WorkOrderPriority>(WorkOrderPriority),
+                WorkOrderStatus = new List<WorkOrderStatusEnum>(WorkOrderStatus),
+                WorkOrderDueFilter = WorkOrderDueFilter,
+                Sections = new List<Section>(Sections),
+                Disciplines = new List<int>(Disciplines)
+            };
         }
 
         public bool IncludeItem(FilterItem item)
@@ -121,9 +131,9 @@ namespace FMApp.Common.Models
                 else if (item.SortDate.Date == DateTime.Today.AddDays(1).Date && WorkOrderDueFilter == WorkOrderDueFilterEnum.Tomorrow)
                     include_due = true;
 
-                else if ((item.SortDate.Month - CurrentMonth == 0) && WorkOrderDueFilter == WorkOrderDueFilterEnum.ThisMonth)
+                else if ((item.SortDate.Month - CurrentMonth == 0) && item.SortDate.Year == DateTime.Today.Year && WorkOrderDueFilter == WorkOrderDueFilterEnum.ThisMonth)
                     include_due = true;
-                else if ((MyCal.GetWeekOfYear(item.SortDate.Date, MyCWR, MyFirstDOW) - CurrentWeek == 0) && WorkOrderDueFilter == WorkOrderDueFilterEnum.ThisWeek)
+                else if ((MyCal.GetWeekOfYear(item.SortDate.Date, MyCWR, MyFirstDOW) - CurrentWeek == 0) && item.SortDate.Year == DateTime.Today.Year && WorkOrderDueFilter == WorkOrderDueFilterEnum.ThisWeek)
                     include_due = true;
             }
 
