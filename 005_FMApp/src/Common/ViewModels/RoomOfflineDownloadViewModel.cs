@@ -15,6 +15,7 @@ namespace FMApp.Common.ViewModels
         private int fetchedEstates;
 
         private bool isStopped;
+        private bool failed;
 
         public RoomOfflineDownloadViewModel(List<int> ids)
         {
@@ -54,7 +55,7 @@ namespace FMApp.Common.ViewModels
                     0,
                     0,
                     pageNumber,
-                    (e, x) => { },
+                    (e, x) => { failed = true; if (!isStopped) LoadNextEstate(); },
                     response => { RoomsReceived(response, id); }
                 );
             }
@@ -90,8 +91,8 @@ namespace FMApp.Common.ViewModels
             ShowProgress = false;
             Device.BeginInvokeOnMainThread(() =>
             {
-                Label = L.T("Rooms for the selected estates are now available offline.");
-                HeaderLabel = L.T("Done");
+                Label = failed ? L.T("An error occurred") : L.T("Rooms for the selected estates are now available offline.");
+                HeaderLabel = failed ? L.T("Download failed") : L.T("Done");
                 ButtonLabel = L.T("OK");
                 ShowCancelButton = false;
                 ShowButton = true;
