@@ -58,7 +58,7 @@ namespace FMApp.Common.ViewModels
             IsBusy = false;
             UpdateBusy();
 
-            DispatchReportReady(serviceAgreement.Report);
+            if (serviceAgreement != null) DispatchReportReady(serviceAgreement.Report);
         }
 
         protected override void UpdateBusy()
