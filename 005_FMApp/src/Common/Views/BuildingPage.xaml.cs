@@ -105,7 +105,7 @@ namespace FMApp.Common.Views
 
         private async void ClosePopupPage(object sender, ActivityPopupViewModelBase.ClosedEvent e)
         {
-            (sender as SetFavoriteActivityPopupViewModel).Closed += ClosePopupPage;
+            (sender as SetFavoriteActivityPopupViewModel).Closed -= ClosePopupPage;
 
             if (Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Count > 0)
             {
@@ -350,6 +350,12 @@ namespace FMApp.Common.Views
                     }
                     catch (Exception)
                     {
+                        if (Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Count > 0)
+                        {
+                            await Navigation.PopPopupAsyncFixed();
+                        }
+
+                        await DisplayAlert(L.T("Drawing material is not available"), "", L.T("OK"));
                         return;
                     }
                 }
