@@ -1132,7 +1132,10 @@ namespace FM.Common.Views
 		/// </summary>
 		private void CloseCallout2D()
 		{
-			CustomMap.ShowGPSPosition = false;
+			if (CustomMap != null)
+			{
+				CustomMap.ShowGPSPosition = false;
+			}
 
 			if (Callout2D != null)
 			{
