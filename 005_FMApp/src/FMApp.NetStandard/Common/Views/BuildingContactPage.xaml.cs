@@ -91,13 +91,14 @@ namespace FMApp.Common.Views
             string contact = contactPerson.Name;
             var pickerOptions = new List<string>();
             ContactPersonsView.SelectedItem = null;
+            SuppliersView.SelectedItem = null;
 
             string action;
 
             if (!string.IsNullOrEmpty(contactPerson.PhoneNumber) && contactPerson.PhoneNumber.Contains("/") && contactPerson.PhoneNumber.Contains(" "))
             {
-                var parseResult = ComplexParsePhonenumber(contactPerson.PhoneNumber);
-                contactPerson.PhoneNumber = parseResult.Count > 0 ? parseResult.First().ToString() : "";
+                var firstNumber = contactPerson.PhoneNumber.Split('/').Select(p => p.Trim()).FirstOrDefault(p => IsPhoneNumber(p));
+                contactPerson.PhoneNumber = firstNumber ?? "";
             }
 
             if (!string.IsNullOrEmpty(contactPerson.Email))
