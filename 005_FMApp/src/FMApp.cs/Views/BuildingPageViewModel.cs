@@ -385,6 +385,8 @@ namespace Common.Views
             }
             catch
             {
+                await Application.Current.MainPage.DisplayAlert(L.T("Error"), L.T("The picture could not be saved."), L.T("OK"));
+                return;
             }
 
             RefreshDashboard();
