@@ -142,9 +142,9 @@ namespace FMApp.Assets.ViewModels
             }
 
             string meterNumber = string.Empty;
-            if (assetReportEntry?.Data?.Report?.BodyParts[0]?.ReportLines[0]?.Key == L.T("Meter number"))
+            if (assetReportEntry?.Data?.Report?.BodyParts?.FirstOrDefault()?.ReportLines?.FirstOrDefault()?.Key == L.T("Meter number"))
             {
-                meterNumber = assetReportEntry?.Data?.Report?.BodyParts[0]?.ReportLines[0].Value;
+                meterNumber = assetReportEntry?.Data?.Report?.BodyParts?.FirstOrDefault()?.ReportLines?.FirstOrDefault()?.Value;
             }
 
             var detail = "";
