@@ -151,7 +151,7 @@ namespace FMApp.Common.Views
             newWorkOrder.DrawingMasterID = DrawingMasterID;
 
 			EditWorkOrderViewModel vm = new EditWorkOrderViewModel(newWorkOrder, FM.PreventiveMaintenance.Caching.WorkOrderMobileAction.Add, null);
-            vm.SetPlacement(GetPlacementResponse());
+            vm.SetPlacement(Placement ?? GetPlacementResponse());
 			EditWorkOrderPage itemEditPage = new EditWorkOrderPage(vm);
 			Navigation.PushModalAsyncFixed(new ExtendedNavigationPage(itemEditPage));
             Navigation.PopPopupAsyncFixed();
