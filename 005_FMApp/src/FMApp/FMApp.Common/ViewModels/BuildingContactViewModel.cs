@@ -230,16 +230,16 @@ namespace FMApp.Common.ViewModels
             if (item == null || searchString == null)
                 return true;
 
-            if (item.Company.ToLower().Contains(searchString))
+            if (item.Company?.ToLower().Contains(searchString) ?? false)
                 return true;
 
             if (item.Name.ToLower().Contains(searchString))
                 return true;
 
-            if (item.Description.ToLower().Contains(searchString))
+            if (item.Description?.ToLower().Contains(searchString) ?? false)
                 return true;
 
-            if (item.PhoneNumber.ToLower().Contains(searchString))
+            if (item.PhoneNumber?.ToLower().Contains(searchString) ?? false)
                 return true;
 
             return false;
