@@ -74,6 +74,8 @@ namespace FMApp.PreventiveMaintenance.ViewModels
 
 		private Lot _Lot;
 
+		private string _LotName;
+
 		private BuildingInfo _Building;
 
 		private RoomMobile _Room;
@@ -832,7 +834,7 @@ namespace FMApp.PreventiveMaintenance.ViewModels
 			{
 				if (!string.Equals(LotName, value, StringComparison.Ordinal))
 				{
-					LotName = value;
+					_LotName = value;
 					OnPropertyChanged("LotName");
 				}
 			}
