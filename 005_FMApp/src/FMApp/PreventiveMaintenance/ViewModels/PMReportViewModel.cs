@@ -273,7 +273,7 @@ namespace FMApp.PreventiveMaintenance.ViewModels {
                     InitTimer();
                 }
             } else if (Ticket != null) {
-                HasOutboxItem = Outbox<HelpDeskAction>.Instance.ContainsAction(Ticket.MasterID);
+                HasOutboxItem = Outbox<TicketAction>.Instance.ContainsAction(Ticket.MasterID);
                 if (!HasOutboxItem && Outbox<WorkOrderAction>.Instance.GetActions(0).Any(x=>x.Data.WorkOrderMobile.RelatedHelpDeskMasterIDs?.Contains(MasterID) == true)) {
                     HasOutboxItem = true;
                 }
