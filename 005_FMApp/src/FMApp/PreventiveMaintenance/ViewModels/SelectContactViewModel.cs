@@ -225,18 +225,18 @@ namespace FMApp.PreventiveMaintenance.ViewModels
         {
             if (item == null || searchString == null)
                 return true;
-            if (item.Company.ToLower().Contains(searchString))
+            if (item.Company?.ToLower().Contains(searchString) == true)
                 return true;
 
             if (item.Name.ToLower().Contains(searchString))
                 return true;
 
 
-            if (item.Description.ToLower().Contains(searchString))
+            if (item.Description?.ToLower().Contains(searchString) == true)
                 return true;
 
 
-            if (item.PhoneNumber.ToLower().Contains(searchString))
+            if (item.PhoneNumber?.ToLower().Contains(searchString) == true)
                 return true;
 
             return false;
