@@ -65,9 +65,9 @@ namespace FMApp.Common.Models
 
         public double GetDistanceTo(GeoPosition other) => Distance(Latitude, Longitude, other.Latitude, other.Longitude);
 
-        public static double Distance(double lat1, double lon1, double lat2, double lon2) => Rad2Deg(Math.Acos(Math.Sin(Deg2Rad(lat1)) *
+        public static double Distance(double lat1, double lon1, double lat2, double lon2) => Rad2Deg(Math.Acos(Math.Min(1d, Math.Max(-1d, Math.Sin(Deg2Rad(lat1)) *
                           Math.Sin(Deg2Rad(lat2)) + Math.Cos(Deg2Rad(lat1)) *
-                          Math.Cos(Deg2Rad(lat2)) * Math.Cos(Deg2Rad(lon1 - lon2)))) * 60d * 1.1515d * 1.609344D;
+                          Math.Cos(Deg2Rad(lat2)) * Math.Cos(Deg2Rad(lon1 - lon2)))))) * 60d * 1.1515d * 1.609344D;
 
         private static double Deg2Rad(double deg) => (deg * Math.PI / 180.0);
 
