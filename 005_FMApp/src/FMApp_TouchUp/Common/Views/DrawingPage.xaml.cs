@@ -314,6 +314,12 @@ namespace FMApp.Common.Views
             }
             catch (Exception e)
             {
+                drawingSelectionActivityPopupPageViewModel.Completed();
+                await Navigation.PopAllPopupAsyncFixed(true);
+                if (!popupCancelled)
+                {
+                    await DisplayAlert(L.T("Download failed"), L.T("An error occured while downloading the drawing list. Please try again."), L.T("OK"));
+                }
                 return;
             }
 
