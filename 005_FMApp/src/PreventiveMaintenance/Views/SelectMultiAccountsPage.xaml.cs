@@ -219,6 +219,7 @@ namespace FMApp.PreventiveMaintenance.Views
 
         void MultiAccount_Tapped(NavigateFormEntry entry, AccountMobile account)
         {
+            createNew = false;
             currentAccount = account;
             currentEntry = entry;
             OpenOrganisationMultiAccountPage(GetOrganisationPage(account));
