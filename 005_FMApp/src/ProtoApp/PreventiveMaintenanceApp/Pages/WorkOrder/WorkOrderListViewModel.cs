@@ -265,6 +265,7 @@ namespace FMApp.PreventiveMaintenance.ViewModels
 
     public override void DisposeViewModel()
     {
+      FilterItemCache.CacheChanged -= FilterItemCache_CacheChanged;
       Cache.CacheChanged -= Cache_CacheChanged;
       Cache.Failed -= Cache_Failed;
     }
@@ -312,7 +313,10 @@ namespace FMApp.PreventiveMaintenance.ViewModels
       int currentYear = DateTime.Today.Year;
 
       if (Cache.WorkOrders == null || Cache.WorkOrders.Count == 0)
+      {
+        FlattenAndSetCollection(list);
         return;
+      }
 
       foreach (var item in Cache.WorkOrders.OrderBy(f => f.SortDate))
       {
@@ -421,7 +425,7 @@ namespace FMApp.PreventiveMaintenance.ViewModels
       var gpsGroup = new List<WorkOrderItemGroup>();
       var dictionary = new Dictionary<int, WorkOrderItemGroup>();
 
-      foreach (var item in Cache.WorkOrders)
+      foreach (var item in Cache.WorkOrders ?? Enumerable.Empty<WorkOrderCompactItem>())
       {
         if (item.RelatedBuildingMasterIDs != null)
         {
@@ -556,7 +560,7 @@ namespace FMApp.PreventiveMaintenance.ViewModels
 
       Dictionary<int, WorkOrderItemGroup> grouped = new Dictionary<int, WorkOrderItemGroup>();
 
-      foreach (var item in Cache.WorkOrders)
+      foreach (var item in Cache.WorkOrders ?? Enumerable.Empty<WorkOrderCompactItem>())
       {
         if (item.RelatedEstateMasterIDs != null)
         {
@@ -577,7 +581,8 @@ namespace FMApp.PreventiveMaintenance.ViewModels
               continue;
             }
           }
-          continue;
+          if (item.RelatedEstateMasterIDs.Any(id => grouped.ContainsKey(id)))
+            continue;
         }
 
         if (grouped.ContainsKey(Int32.MaxValue))
