@@ -104,7 +104,7 @@ namespace FMApp.Common.Views
 
 					if (ViewModel.Selection != null && !string.IsNullOrEmpty(((BimSelection)ViewModel.Selection).ElementExternalID) && _selectedAsset == null)
 					{
-						Double2 mapPos = ViewModel.Selection.Mapping.To2D(new Double3(_selectedBimElement.MapX, 0, _selectedBimElement.MapY));
+						Double2 mapPos = _selectedBimElement == null ? new Double2(double.NaN, double.NaN) : ViewModel.Selection.Mapping.To2D(new Double3(_selectedBimElement.MapX, 0, _selectedBimElement.MapY));
 						var roomId = TileView.SelectedRoomFromMapPosition(mapPos);
 						SelectedRoomMasterID = roomId;
 						var room = RoomReportCache.Instance.GetRoom(roomId.GetValueOrDefault());
@@ -119,7 +119,7 @@ namespace FMApp.Common.Views
 						var objectTypeList = new List<string>();
 						if (UserCache.Instance.Settings.AllowEditBuildingParts)
 							objectTypeList.Add(L.T("Asset"));
-						if (UserCache.Instance.Settings.AllowEditBuildingParts)
+						if (UserCache.Instance.Settings.AllowEditPreventiveMaintenance)
 							objectTypeList.Add(L.T("Work order"));
 
 						var result = await DisplayActionSheet(L.T("Select object type"), L.T("Cancel"), null, objectTypeList.ToArray());
@@ -132,7 +132,7 @@ namespace FMApp.Common.Views
 							if (room != null)
 								asset.RelatedRoomMasterID = room.MasterID;
 
-							if (!double.IsNaN(mapPos.X) && !double.IsNaN(mapPos.X))
+							if (!double.IsNaN(mapPos.X) && !double.IsNaN(mapPos.Y))
 							{
 								asset.MapX = mapPos.X;
 								asset.MapY = mapPos.Y;
@@ -147,7 +147,7 @@ namespace FMApp.Common.Views
 							{
 								BuildingMasterID = ((BimSelection)ViewModel.Selection).BuildingFM.MasterID,
 								BuildingName = ((BimSelection)ViewModel.Selection).BuildingFM.Name,
-								BIMElementName = _selectedBimElement.Name,
+								BIMElementName = _selectedBimElement?.Name,
 								BIMElementID = ((BimSelection)ViewModel.Selection).ElementID,
 							};
 							if (room != null)
@@ -159,7 +159,7 @@ namespace FMApp.Common.Views
 							var wo = RpcUtilities.GetEmptyWorkOrder();
 							ViewModel.Selection.Mapping.To2D(ViewModel.Selection.WorldPosition.Value);
 							var clickMapPos = ViewModel.Selection.Mapping.To2D(pickInfo.Position.ToDouble3() + ViewModel.FreeModelData.RenderOffset);
-							if (!double.IsNaN(mapPos.X) && !double.IsNaN(mapPos.X))
+							if (!double.IsNaN(clickMapPos.X) && !double.IsNaN(clickMapPos.Y))
 							{
 								wo.MapX = clickMapPos.X;
 								wo.MapY = clickMapPos.Y;
@@ -189,8 +189,8 @@ namespace FMApp.Common.Views
 							var vm = new EditWorkOrderViewModel(wo, WorkOrderMobileAction.Add);
 							vm.SetPlacement(placement);
 
-							vm.WorkOrder.RelatedBIMElementName = _selectedBimElement.Name;
-							vm.WorkOrder.RelatedBIMElementID = _selectedBimElement.RenderColor;
+							vm.WorkOrder.RelatedBIMElementName = _selectedBimElement?.Name;
+							vm.WorkOrder.RelatedBIMElementID = _selectedBimElement?.RenderColor ?? 0;
 							var editWorkOrderPage = new EditWorkOrderPage(vm);
 
 							await Navigation.PushModalAsync(new ExtendedNavigationPage(editWorkOrderPage));
@@ -199,7 +199,7 @@ namespace FMApp.Common.Views
 					else if (_selectedAsset != null)
 					{
 						var objectTypeList = new List<string>();
-						if (UserCache.Instance.Settings.AllowEditBuildingParts)
+						if (UserCache.Instance.Settings.AllowEditPreventiveMaintenance)
 							objectTypeList.Add(L.T("Work order"));
 
 						var result = await DisplayActionSheet(L.T("Select object type"), L.T("Cancel"), null, objectTypeList.ToArray());
@@ -257,7 +257,7 @@ namespace FMApp.Common.Views
 							Callout3D.AssetButtonEnabled = true;
 						}
 
-						if (r.BIMElement != null) _selectedBimElement = r.BIMElement;
+						_selectedBimElement = r.BIMElement;
 
 						Callout3D.Title = r.BIMElement?.Name;
 						Callout3D.ShowBusyTitle = false;

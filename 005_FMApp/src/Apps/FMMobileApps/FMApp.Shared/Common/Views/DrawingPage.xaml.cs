@@ -49,9 +49,7 @@ namespace FMApp.Common.Views
                         Callout3D.Items = new List<DrawingCalloutItem> { new DrawingCalloutItem { Text = assetReport.Asset.Name, ID = assetReport.MasterID, Detail = assetReport.Asset.Detail, TypeID = (int)ItemType.ASSET, Icon = "Dot_Brown.png"} };
                     }
 
-                    if (bimElement != null) {
-                        selectedBimElement = bimElement;
-                    }
+                    selectedBimElement = bimElement;
                     Callout3D.TitleText = title;
                     Callout3D.TitleIcon = "Info.png";
 

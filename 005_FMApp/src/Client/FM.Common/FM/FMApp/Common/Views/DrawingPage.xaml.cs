@@ -269,7 +269,7 @@ namespace FMApp.Common.Views
                     var elementId = ViewModel.Selection.ElementID;
 
                     // get map position
-                    var mapPos = ViewModel.Selection.Mapping.To2D(new Double3(selectedBimElement.MapX, 0, selectedBimElement.MapY));
+                    var mapPos = selectedBimElement == null ? new Double2(double.NaN, double.NaN) : ViewModel.Selection.Mapping.To2D(new Double3(selectedBimElement.MapX, 0, selectedBimElement.MapY));
 
                     // get roommasterid from click position
                     var roomMasterId = TileView.SelectedRoomFromMapPosition(mapPos);
@@ -316,7 +316,7 @@ namespace FMApp.Common.Views
 
                         // save tap position lcoation
                         var tapPos = ViewModel.Selection.Mapping.To2D(CubeView.ClickPosition);
-                        if (!double.IsNaN(mapPos.X) && !double.IsNaN(mapPos.X))
+                        if (!double.IsNaN(tapPos.X) && !double.IsNaN(tapPos.Y))
                         {
                             newAsset.MapX = tapPos.X;
                             newAsset.MapY = tapPos.Y;
@@ -362,7 +362,7 @@ namespace FMApp.Common.Views
                         {
                             BuildingMasterID = ViewModel.Selection.BuildingFM.MasterID,
                             BuildingName = ViewModel.Selection.BuildingFM.Name,
-                            BIMElementName = selectedBimElement.Name,
+                            BIMElementName = selectedBimElement?.Name,
                             BIMElementID = elementId,
                         };
                         if (room != null)
@@ -376,7 +376,7 @@ namespace FMApp.Common.Views
 
                         // save tap position lcoation
                         var tapPos = ViewModel.Selection.Mapping.To2D(CubeView.ClickPosition);
-                        if (!double.IsNaN(mapPos.X) && !double.IsNaN(mapPos.X))
+                        if (!double.IsNaN(tapPos.X) && !double.IsNaN(tapPos.Y))
                         {
                             wo.MapX = tapPos.X;
                             wo.MapY = tapPos.Y;
@@ -417,8 +417,8 @@ namespace FMApp.Common.Views
                             new PreventiveMaintenance.ViewModels.EditWorkOrderViewModel(wo,
                                                                                         FM.PreventiveMaintenance.Caching.WorkOrderMobileAction.Post);
                         woViewModel.SetPlacement(placement);
-                        woViewModel.WorkOrder.RelatedBIMElementName = selectedBimElement.Name;
-                        woViewModel.WorkOrder.RelatedBIMElementID = selectedBimElement.RenderColor;
+                        woViewModel.WorkOrder.RelatedBIMElementName = selectedBimElement?.Name;
+                        woViewModel.WorkOrder.RelatedBIMElementID = selectedBimElement?.RenderColor ?? 0;
 
                         var woPage = new PreventiveMaintenance.Views.EditWorkOrderPage(woViewModel);
                         await Navigation.PushModalAsync(new ExtendedNavigationPage(woPage));
