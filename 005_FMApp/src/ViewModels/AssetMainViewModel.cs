@@ -424,6 +424,8 @@ namespace FMApp.Assets.ViewModels
             Cache.CacheChanged -= AssetFolderCache_CacheChanged;
             Cache.StatusChanged -= AssetFolderCache_CacheChanged;
             Cache.Failed -= CacheFailed;
+            Outbox.Changed -= OutboxChanged;
+            UserCache.Instance.AssetHierarchyCache.CacheChanged -= AssetHierarchyCache_CacheChanged;
         }
 
 		public void Initialize()
