@@ -110,8 +110,8 @@ namespace FMApp.PreventiveMaintenance.Views
 
             if (!string.IsNullOrEmpty(contactPerson.PhoneNumber) && contactPerson.PhoneNumber.Contains("/") && contactPerson.PhoneNumber.Contains(" "))
             {
-                var numbers = ComplexParsePhonenumber(contactPerson.PhoneNumber);
-                contactPerson.PhoneNumber = numbers.Count>0 ? numbers.First().ToString() : "";
+                var numbers = contactPerson.PhoneNumber.Split('/').Select(s => s.Trim()).Where(s => IsPhoneNumber(s)).ToList();
+                contactPerson.PhoneNumber = numbers.Count>0 ? numbers.First() : "";
             }
 
             if (!string.IsNullOrEmpty(contactPerson.Email))
