@@ -74,7 +74,7 @@ namespace FMApp
 
             VersionMigration.Run();
 
-            if (UserData.IsLoggedIn && !crashReportingStarted)
+            if (UserData.IsLoggedIn)
             {
                 ReloadConfig();
 
