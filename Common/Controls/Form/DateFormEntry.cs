@@ -24,6 +24,7 @@ namespace Common.Controls.Form
         {
             picker = new DatePicker { MinimumDate = MinimumDate, MaximumDate = MaximumDate, Date = Value ?? DateTime.Today };
             picker.DateSelected += (sender, e) => Value = e.NewDate;
+            picker.Unfocused += (sender, e) => { if (!Value.HasValue) Value = picker.Date; };
             return LabeledCell(picker);
         }
 
