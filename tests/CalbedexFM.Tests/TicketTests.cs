@@ -116,6 +116,9 @@ namespace CalbedexFM.Tests
         [Fact]
         public void EditingATicketSendsTheChange() => Phone.Run(phone =>
         {
+            // T-754 is kept not urgent, where a ticket is urgent by default
+            phone.Demo.LayerFields.Single(f => f.MasterID == 904).DefaultValue = "true";
+            phone.Demo.Tickets.Single(t => t.MasterID == 754).LayerData.Add(new LayerFieldInstanceMobile { LayerFieldMasterID = 904, LayerFieldType = LayerFieldTypeEnum.TYPE_BOOLEAN, BoolValue = false });
             phone.LogIn();
             Open(phone, "New tickets", "Bo Larsen - The classroom smells stuffy after lunch.");
             phone.Screen.Tap("Edit");
@@ -123,6 +126,7 @@ namespace CalbedexFM.Tests
             phone.Screen.Type("The classroom smells stuffy after lunch.", "Stuffy all day.");
             phone.Screen.Tap("Save");
             phone.WaitFor(() => phone.Demo.Tickets.Single(t => t.MasterID == 754).Description == "Stuffy all day.", "the change on the server");
+            Assert.False(phone.Demo.Tickets.Single(t => t.MasterID == 754).LayerData.Single(d => d.LayerFieldMasterID == 904).BoolValue);
         });
 
         [Fact]
