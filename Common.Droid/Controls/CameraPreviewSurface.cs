@@ -147,9 +147,9 @@ namespace Common.Droid.Controls
                 if (!cameraParameters.IsZoomSupported)
                     return;
 
-                float newZoomFactor = (float)Math.Max(Math.Min(CurrentZoomFactor * scaleFactor, MaxZoomFactor), MinZoomFactor);
+                float newZoomFactor = Math.Max(Math.Min(CurrentZoomFactor * scaleFactor, MaxZoomFactor), MinZoomFactor);
                 int desiredZoomRatio = (int)(newZoomFactor * 100);
-                int targetZoomRatio = (int)CameraZoomRatios.Aggregate((x, y) => Math.Abs(x - desiredZoomRatio) < Math.Abs(y - desiredZoomRatio) ? x : y);
+                int targetZoomRatio = CameraZoomRatios.Aggregate((x, y) => Math.Abs(x - desiredZoomRatio) < Math.Abs(y - desiredZoomRatio) ? x : y);
                 int targetZoomIndex = CameraZoomRatios.IndexOf(targetZoomRatio);
 
                 CurrentZoomFactor = newZoomFactor;
@@ -548,8 +548,7 @@ namespace Common.Droid.Controls
         {
             int delta = Math.Abs(w - h) / 2;
 
-            Rect languageRect = new Rect(delta, 0, w - delta, h);
-            return languageRect;
+            return new Rect(delta, 0, w - delta, h);
         }
         #endregion
 

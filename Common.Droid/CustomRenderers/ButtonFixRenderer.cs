@@ -31,7 +31,7 @@ namespace Common.Droid.CustomRenderers
             if (Control == null || Element == null)
                 return;
 
-            var color = (Color)Element.TextColor;
+            var color = Element.TextColor;
 
             if (color != Color.Default)
             {

@@ -154,9 +154,9 @@ namespace Common.Droid.CustomRenderers
         {
             Android.Graphics.Rect r = new Android.Graphics.Rect();
             textEditor?.GetHitRect(r);
-            var hitRay = r.Contains ((int)ev.GetX(), (int)ev.GetY());
+            var isOnTextEditor = r.Contains ((int)ev.GetX(), (int)ev.GetY());
 
-            if (hitRay && IsTextEditorVisible)
+            if (isOnTextEditor && IsTextEditorVisible)
             {
                 return false;
             }
@@ -375,10 +375,10 @@ namespace Common.Droid.CustomRenderers
                     return;
                 }
 
-                var redFilter1 = new PorterDuffColorFilter(Android.Graphics.Color.Red, PorterDuff.Mode.SrcIn);
+                var redFilter = new PorterDuffColorFilter(Android.Graphics.Color.Red, PorterDuff.Mode.SrcIn);
                 var trashBinBackgroundDrawable = trashBinView.Background as GradientDrawable;
                 trashBinBackgroundDrawable.SetStroke(Utils.PixelsFromDp(2), Android.Graphics.Color.Red);
-                trashBinView.SetColorFilter(redFilter1);
+                trashBinView.SetColorFilter(redFilter);
                 CurrentShapeView.Alpha = 0.4f;
                 trashBinView.PerformHapticFeedback(FeedbackConstants.VirtualKey);
                 isAlreadyOnTrashBin = true;
@@ -408,8 +408,7 @@ namespace Common.Droid.CustomRenderers
         {
             Android.Graphics.Rect r = new Android.Graphics.Rect();
             trashBinView?.GetHitRect(r);
-            var hitRay = r.Contains((int)touchPoint.X, (int)touchPoint.Y);
-            return hitRay;
+            return r.Contains((int)touchPoint.X, (int)touchPoint.Y);
         }
 
         private void TranslateAnimateView(EditableImageViewShape view, Point fromGlobalPoint, Point toGlobalPoint, Action<EditableImageViewShape> animationEnded)
@@ -485,8 +484,8 @@ namespace Common.Droid.CustomRenderers
 
         public Point GlobalToLocal(Point globalPoint)
         {
-            var x = (double)globalPoint.X;
-            var y = (double)globalPoint.Y;
+            var x = globalPoint.X;
+            var y = globalPoint.Y;
 
             var bounds = ComputeBounds();
             x -= bounds.Left;
@@ -499,8 +498,8 @@ namespace Common.Droid.CustomRenderers
 
         public Point LocalToGlobal(Point localPoint)
         {
-            var x = (double)localPoint.X;
-            var y = (double)localPoint.Y;
+            var x = localPoint.X;
+            var y = localPoint.Y;
 
             var bounds = ComputeBounds();
             x *= bounds.Right - bounds.Left;
@@ -556,7 +555,7 @@ namespace Common.Droid.CustomRenderers
         {
             try
             {
-                var textTypeSize = Android.Util.TypedValue.ApplyDimension(Android.Util.ComplexUnitType.Sp, 22, Resources.DisplayMetrics);
+                var textTypeSize = Android.Util.TypedValue.ApplyDimension(Android.Util.ComplexUnitType.Sp, EditableImageViewShape.TEXT_SIZE, Resources.DisplayMetrics);
 
                 var originalBitmap = BitmapFactory.DecodeFile(photo.OriginalPath);
                 var bitmap = originalBitmap.Copy(Bitmap.Config.Argb8888, true);
@@ -601,7 +600,7 @@ namespace Common.Droid.CustomRenderers
         {
             try
             {
-                var textTypeSize = Android.Util.TypedValue.ApplyDimension(Android.Util.ComplexUnitType.Sp, 22, Resources.DisplayMetrics);
+                var textTypeSize = Android.Util.TypedValue.ApplyDimension(Android.Util.ComplexUnitType.Sp, EditableImageViewShape.TEXT_SIZE, Resources.DisplayMetrics);
 
                 var originalBitmap = BitmapFactory.DecodeFile(photo.OriginalPath);
                 var bitmap = originalBitmap.Copy(Bitmap.Config.Argb8888, true);
@@ -679,13 +678,13 @@ namespace Common.Droid.CustomRenderers
             }
 
 
-    private static Point GetAbsolutePoint(Android.Graphics.Rect canvas, Point point)
+    private static Point GetAbsolutePoint(Android.Graphics.Rect bounds, Point point)
     {
-        return new Point(point.X * canvas.Width(), point.Y * canvas.Height());
+        return new Point(point.X * bounds.Width(), point.Y * bounds.Height());
     }
-    private static Point GetRelativePoint(Android.Graphics.Rect canvas, Point point)
+    private static Point GetRelativePoint(Android.Graphics.Rect bounds, Point point)
     {
-        return new Point(point.X / canvas.Width(), point.Y / canvas.Height());
+        return new Point(point.X / bounds.Width(), point.Y / bounds.Height());
     }
 
 
@@ -707,14 +706,14 @@ namespace Common.Droid.CustomRenderers
         string fileName = "Calbedex_" + DateTime.Now.ToString("yyyyMMddHHmmssfff") + Path.GetExtension(Photo.EditedImagePathTemp);
         File newFile = new File(sdImageMainDirectory, fileName);
 
-        string partFilename = newFile.AbsolutePath;
+        string filePath = newFile.AbsolutePath;
         try
         {
             var fileBytes = System.IO.File.ReadAllBytes(Photo.EditedImagePathTemp);
-            System.IO.File.WriteAllBytes(partFilename, fileBytes);
+            System.IO.File.WriteAllBytes(filePath, fileBytes);
 
             Intent scanIntent = new Intent(Intent.ActionMediaScannerScanFile);
-            scanIntent.SetData(Android.Net.Uri.FromFile(new File(partFilename)));
+            scanIntent.SetData(Android.Net.Uri.FromFile(new File(filePath)));
             Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity.SendBroadcast(scanIntent);
 
             ShowSavedToAlbumToast();
@@ -730,9 +729,9 @@ namespace Common.Droid.CustomRenderers
     {
         var activity = Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity;
 
-        var display = activity.WindowManager;
+        var windowManager = activity.WindowManager;
         var realDisplaySize = new Android.Graphics.Point();
-        display.DefaultDisplay.GetSize(realDisplaySize);
+        windowManager.DefaultDisplay.GetSize(realDisplaySize);
 
         var onScreenLocation = new int[2];
         GetLocationOnScreen(onScreenLocation);

@@ -251,7 +251,7 @@ namespace Common.Droid.DependencyServices
         {
             string dateTimeExif, dateTimeOriginalExif, orientationExif;
 
-            if ((int)Build.VERSION.SdkInt >= 24)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.N)
             {
                 ExifInterface exif = new ExifInterface(photoStream);
                 dateTimeExif = exif.GetAttribute("DateTime").ConvertExifDateTimeToCalbedexDateTimeStringUTC();

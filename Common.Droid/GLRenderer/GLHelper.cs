@@ -21,7 +21,7 @@ namespace Common.Droid.GLRenderer
         {
             if (!Renderer.InGLContext)
                 return;
-            if ((int)Build.VERSION.SdkInt >= 21)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
                 GL.DeleteProgram(program);
         }
 

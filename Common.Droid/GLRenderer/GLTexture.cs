@@ -248,7 +248,7 @@ namespace Common.Droid.GLRenderer
                             if (bitmaps[i].Bitmap != null)
                                 GLUtils.TexImage2D((int)(TextureTarget.TextureCubeMapPositiveX + i), 0, bitmaps[i].Bitmap, 0);
                             else
-                                GL.TexImage2D((TextureTarget)(TextureTarget.TextureCubeMapPositiveX + i), 0, bitmaps[i].Format, bitmaps[i].Width, bitmaps[i].Height, 0, bitmaps[i].Format, PixelType.UnsignedByte, bitmaps[i].Data);
+                                GL.TexImage2D(TextureTarget.TextureCubeMapPositiveX + i, 0, bitmaps[i].Format, bitmaps[i].Width, bitmaps[i].Height, 0, bitmaps[i].Format, PixelType.UnsignedByte, bitmaps[i].Data);
                         }
                     }
                     else if (bitmaps != null)

@@ -263,7 +263,7 @@ gl_FragColor =  vec4(vec3(1.0), 0.3);
 
         public void DrawSecondary(IEnumerable<Mesh3D> meshes)
         {
-            SharedSetup1();
+            SharedSetup();
             SetupInputStage(RenderMode.Color);
             GL.BindFramebuffer(FramebufferTarget.Framebuffer, secondaryFboHandle);
             GL.Viewport(0, 0, SecondaryTexture.Width, SecondaryTexture.Height);
@@ -358,7 +358,7 @@ gl_FragColor =  vec4(vec3(1.0), 0.3);
             return false;
         }
 
-        protected void SharedSetup1()
+        protected void SharedSetup()
         {
             this.ioexception = null;
             GL.GetInteger(GetPName.FramebufferBinding, out rc.screenFBO);
@@ -565,8 +565,7 @@ gl_FragColor =  vec4(vec3(1.0), 0.3);
             bool timeout = false;
             try
             {
-                var ensureresult = GPUBuffers.Ensure(sn, this.nodes);
-                bool newbuffers = ensureresult;
+                bool newbuffers = GPUBuffers.Ensure(sn, this.nodes);
                 if (newbuffers)
                 {
                     var dt = DateTime.Now - rc.StartTime;
@@ -681,7 +680,7 @@ gl_FragColor =  vec4(vec3(1.0), 0.3);
         public int Render(int firstObject, int maxpolys, Action backgroundColorFill)
         {
             rc.maxpolys = maxpolys;
-            SharedSetup1();
+            SharedSetup();
             if(!EnsureRenderBuffer())
                 firstObject = 0;
             bool clear = firstObject == 0;
@@ -692,7 +691,7 @@ gl_FragColor =  vec4(vec3(1.0), 0.3);
             if (nodes == null)
                 return -1;
 
-            int cull = 0;
+            int drawnCount = 0;
             var query = GetOcclusionNodes(false);
             while (firstObject < nodes.Count && !abort)
             {
@@ -729,7 +728,7 @@ gl_FragColor =  vec4(vec3(1.0), 0.3);
                     }
                     else
                     {
-                        cull++;
+                        drawnCount++;
 
                         // we absolutely need to call this in clip mode
                         if (clipPlane != Float4.Zero && leaf.TouchesClipPlane)
@@ -740,7 +739,7 @@ gl_FragColor =  vec4(vec3(1.0), 0.3);
                         abort = DrawNode(leaf, RenderMode.Color, OcclusionEnabled);
                     }
 
-                    if (cull > 25)
+                    if (drawnCount > 25)
                         query = GetOcclusionNodes(false);
                 }
             }
@@ -963,7 +962,7 @@ gl_FragColor =  vec4(vec3(1.0), 0.3);
 
         public int Pick(Float3 origin, Float3 dir, out  Float3 hitpos, out  Float3 hitnormal)
         {
-            SharedSetup1();
+            SharedSetup();
             SetupInputStage(RenderMode.Pick);
             SetupOutputStage();
             var view = this.SetupPickProjection(origin: origin, dir: dir);
@@ -1116,7 +1115,7 @@ gl_FragColor =  vec4(vec3(1.0), 0.3);
 
         private void SetupPick()
         {
-            this.SharedSetup1();
+            this.SharedSetup();
             this.SetupInputStage(RenderMode.Pick);
             this.SetupOutputStage();
             GL.Disable(EnableCap.CullFace);
@@ -1192,7 +1191,7 @@ gl_FragColor =  vec4(vec3(1.0), 0.3);
                 pixels = null;
                 return;
             }
-            SharedSetup1();
+            SharedSetup();
             int width = (int)this.camera.ScreenResolution.X*2;
             int height = (int)this.camera.ScreenResolution.Y;
 
@@ -1207,8 +1206,8 @@ gl_FragColor =  vec4(vec3(1.0), 0.3);
             GL.BindRenderbuffer(RenderbufferTarget.Renderbuffer, 0);
 
             // Build the framebuffer
-            GL.GenFramebuffers(1, out int rbi);
-            GL.BindFramebuffer(FramebufferTarget.Framebuffer, rbi);
+            GL.GenFramebuffers(1, out int gbufferFbo);
+            GL.BindFramebuffer(FramebufferTarget.Framebuffer, gbufferFbo);
             GL.FramebufferRenderbuffer(FramebufferTarget.Framebuffer, FramebufferSlot.DepthAttachment, RenderbufferTarget.Renderbuffer, depthhandle);
             GL.FramebufferRenderbuffer(FramebufferTarget.Framebuffer, FramebufferSlot.ColorAttachment0, RenderbufferTarget.Renderbuffer, colorhandle);
             FramebufferErrorCode error = GL.CheckFramebufferStatus(FramebufferTarget.Framebuffer);
@@ -1245,7 +1244,7 @@ gl_FragColor =  vec4(vec3(1.0), 0.3);
 
             SharedCleanup();
             GL.DeleteRenderbuffers(2, new int[] { colorhandle, depthhandle });
-            GL.DeleteFramebuffers(1, new int[] { rbi });
+            GL.DeleteFramebuffers(1, new int[] { gbufferFbo });
         }
 
         private class GPUBuffers : ISlimNodeGPU

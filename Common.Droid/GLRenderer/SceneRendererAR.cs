@@ -97,20 +97,20 @@ namespace Common.Droid.GLRenderer
 
 					foreach (var cutplane in cutplanes)
 					{
-						int allInside = 0;
+						int insideCount = 0;
 						foreach (var p in lverts)
 						{
 							if (p.X * cutplane.X + p.Y * cutplane.Y + p.Z * cutplane.Z >= -cutplane.W)
 							{
-								allInside++;
+								insideCount++;
 							}
 						}
-						if (allInside == 0)
+						if (insideCount == 0)
 						{
 							anyOutside = true;
 							break;
 						}
-						else if (allInside < 3)
+						else if (insideCount < 3)
 						{
 							cutplanes2.Add(cutplane);
 						}
@@ -240,12 +240,10 @@ namespace Common.Droid.GLRenderer
 			{
 				if (sn.IsTransparent == transparent && !sn.Cull(cutplanes))
 				{
-					var indexCount = sn.IndexBuffer;
-
-					var trianglecount2 = indexCount.Count / 3;
+					var nodeTriangleCount = sn.IndexBuffer.Count / 3;
 
 					nodeCount++;
-					triangleCount += trianglecount2;
+					triangleCount += nodeTriangleCount;
 
 					OutputBuffer tempbuffer = null;
 					while (tempbuffer == null)
@@ -330,7 +328,7 @@ namespace Common.Droid.GLRenderer
 		{
 			if (!Renderer.GLES3) throw new NotImplementedException("only supported in es3 contexts");
 
-			SharedSetup1();
+			SharedSetup();
 
 			if (fromProgram <= 0)
 			{
@@ -362,7 +360,7 @@ namespace Common.Droid.GLRenderer
 			GL.ActiveTexture(TextureUnit.Texture1);
 			GL.BindTexture(((GLTexture)bgtex).Target, ((GLTexture)bgtex).Handle);
 
-			var planemodelochaid = GL.GetUniformLocation(fromProgram, $"PlaneMode");
+			var planeModeHandle = GL.GetUniformLocation(fromProgram, "PlaneMode");
 
 			for (int i = 0; i < 3; i++)
 			{
@@ -386,7 +384,7 @@ namespace Common.Droid.GLRenderer
 					GL.BlendEquation(BlendEquationMode.FuncAdd);
 				}
 
-				GL.Uniform1(planemodelochaid, i == 2 ? 1 : 0);
+				GL.Uniform1(planeModeHandle, i == 2 ? 1 : 0);
 
 				GL.DrawArrays(BeginMode.Triangles, 0, i == 1 ? numTransparentTriangles * 3 : numTriangles * 3);
 			}
@@ -406,7 +404,7 @@ namespace Common.Droid.GLRenderer
 		{
 			if (!Renderer.GLES3) throw new NotImplementedException("only supported in es3 contexts");
 
-			SharedSetup1();
+			SharedSetup();
 
 			if (pickProgram <= 0)
 			{
@@ -421,9 +419,9 @@ namespace Common.Droid.GLRenderer
 
 			SetupPlanes(pickProgram, maskplanes.Take(4).ToList());
 
-			var proj = SetupPickProjection(origin, dir, 0.5f, 1_000);
+			var view = SetupPickProjection(origin, dir, 0.5f, 1_000);
 
-			var invproj = Double4x4.Invert(proj);
+			var invview = Double4x4.Invert(view);
 
 			var mvp = rc.projection * rc.view;
 
@@ -448,7 +446,7 @@ namespace Common.Droid.GLRenderer
 			GL.DisableVertexAttribArray(3);
 			GL.BindBuffer(BufferTarget.ArrayBuffer, 0);
 
-			int hit = ReadPickBuffer(invproj, out hitpos, out hitnormal);
+			int hit = ReadPickBuffer(invview, out hitpos, out hitnormal);
 
 			SharedCleanup();
 

@@ -60,40 +60,38 @@ namespace Common.Droid.GLRenderer
 
     public void RenderWireframe(Action backgroundColorFill = null)
     {
-      SharedSetup1();
+      SharedSetup();
       ARProgramSetup();
       UpdateSorting();
 
       rc.maxpolys = MaxPolyCount;
 
-      var _arProgram = normDepthGBufferProgram;
-
       SetupTarget(false, true, backgroundColorFill);
       EnsureRenderBuffer();
       SetupTarget(true, true);
 
-      SetupInputStage(RenderMode.Color, _arProgram);
+      SetupInputStage(RenderMode.Color, normDepthGBufferProgram);
       SetupOutputStage();
       if (nodes == null) return;
 
-      var transparentDrawn = false;
+      var aborted = false;
 
       foreach (var node in Nodes)
         if (!node.Cull(rc.frustum, clipPlane))
           if (node.IsTransparent) transparents.Add(node);
           else if (DrawNode(node, RenderMode.Color))
           {
-            transparentDrawn = true;
+            aborted = true;
             break;
           }
 
-      if (!transparentDrawn)
+      if (!aborted)
       {
         GL.DepthMask(false);
         foreach (var node in transparents)
           if (DrawNode(node, RenderMode.Color))
           {
-            transparentDrawn = true;
+            aborted = true;
             break;
           }
       }
@@ -197,7 +195,7 @@ namespace Common.Droid.GLRenderer
       var meshids = meshlookup?.GetMeshIDs(rc.frustum, cullPlanes);
 
       //normal rendering
-      var transparentDrawn = false;
+      var aborted = false;
       var unif_Matrix = GL.GetUniformLocation(_arProgram, "World");
 
       var culled = 0;
@@ -231,12 +229,12 @@ namespace Common.Droid.GLRenderer
           drawn++;
           if (DrawNode(node, RenderMode.Color))
           {
-            transparentDrawn = true;
+            aborted = true;
             break;
           }
         }
 
-      if (!transparentDrawn)
+      if (!aborted)
       {
         GL.DepthMask(false);
         GL.Enable(EnableCap.Blend);
@@ -249,7 +247,7 @@ namespace Common.Droid.GLRenderer
           GL.UniformMatrix4(unif_Matrix, true, ref m_wrld);
           if (DrawNode(node, RenderMode.Color))
           {
-            transparentDrawn = true;
+            aborted = true;
             break;
           }
 
@@ -286,7 +284,7 @@ namespace Common.Droid.GLRenderer
           GL.UniformMatrix4(unif_Matrix, true, ref m_wrld);
           if (DrawNode(node, RenderMode.Color))
           {
-            transparentDrawn = true;
+            aborted = true;
             break;
           }
         }
@@ -371,7 +369,7 @@ namespace Common.Droid.GLRenderer
         SetMask(newmask);
       }
 
-      SharedSetup1();
+      SharedSetup();
     }
 
     private void ARProgramSetup()

@@ -115,7 +115,7 @@ namespace Common.Droid.CustomRenderers.Cells
 
 		void InitializeUI(Context context, FileStoreCell cell)
 		{
-			fileStoreCell = cell as FileStoreCell;
+			fileStoreCell = cell;
 			(context as Android.App.Activity)?.LayoutInflater.Inflate(Resource.Layout.file_store_cell, this, true);
 			iconImageView = FindViewById<ImageView>(Resource.Id.fileStoreCellIcon);
 			titleTextView = FindViewById<TextView>(Resource.Id.fileStoreCellText);
