@@ -8,52 +8,52 @@ namespace RalsaRo.Geometry2D
 		#region Computation of stuff
 		public static List<Double2> GetConvexHull(List<Double2> vertices, double tau = 1E-05)
 		{
-			int num = 0;
+			int lowestIndex = 0;
 			for (int i = 1; i < vertices.Count; i++)
 			{
-				if (vertices[i].Y < vertices[num].Y)
+				if (vertices[i].Y < vertices[lowestIndex].Y)
 				{
-					num = i;
+					lowestIndex = i;
 				}
 			}
-			return Geometry2DUtils.GetConvexHull(vertices, num, tau);
+			return Geometry2DUtils.GetConvexHull(vertices, lowestIndex, tau);
 		}
 		private static List<Double2> GetConvexHull(List<Double2> vertices, int minidx, double tau = 1E-05)
 		{
-			Double2 a = vertices[minidx];
-			Double2 right = new Double2(1.0, 0.0);
-			List<Double2> list = new List<Double2>();
-			while (list.Count < vertices.Count)
+			Double2 current = vertices[minidx];
+			Double2 direction = new Double2(1.0, 0.0);
+			List<Double2> hull = new List<Double2>();
+			while (hull.Count < vertices.Count)
 			{
-				list.Add(a);
-				Double2 a2 = default(Double2);
-				double num = double.MinValue;
-				foreach (Double2 current in vertices)
+				hull.Add(current);
+				Double2 next = default(Double2);
+				double bestCos = double.MinValue;
+				foreach (Double2 candidate in vertices)
 				{
-					Double2 v = current - a;
-					double num2 = v.Length();
-					if (num2 >= tau)
+					Double2 v = candidate - current;
+					double distance = v.Length();
+					if (distance >= tau)
 					{
-						double num3 = v.Dot(right) / num2;
-						if (num3 > num)
+						double cos = v.Dot(direction) / distance;
+						if (cos > bestCos)
 						{
-							num = num3;
-							a2 = current;
+							bestCos = cos;
+							next = candidate;
 						}
 					}
 				}
-				if (num == double.MinValue || a2.Dist(list[0]) < tau)
+				if (bestCos == double.MinValue || next.Dist(hull[0]) < tau)
 				{
 					break;
 				}
-				if (list.Count > 1 && Double2.Normalize(list[0] - a).Dot(right) >= num - tau)
+				if (hull.Count > 1 && Double2.Normalize(hull[0] - current).Dot(direction) >= bestCos - tau)
 				{
 					break;
 				}
-				right = Double2.Normalize(a2 - a);
-				a = a2;
+				direction = Double2.Normalize(next - current);
+				current = next;
 			}
-			return list;
+			return hull;
 		}
 		public static List<Double2> GetOutline(List<Double2> vertices)
 		{
@@ -61,206 +61,204 @@ namespace RalsaRo.Geometry2D
 			{
 				return new List<Double2>();
 			}
-			AABS aABS = new AABS();
-			int num = 0;
+			AABS bounds = new AABS();
+			int lowestIndex = 0;
 			for (int i = 1; i < vertices.Count; i++)
 			{
-				aABS.Update(vertices[i]);
-				if (vertices[i].Y < vertices[num].Y)
+				bounds.Update(vertices[i]);
+				if (vertices[i].Y < vertices[lowestIndex].Y)
 				{
-					num = i;
+					lowestIndex = i;
 				}
 			}
-			double num2 = Math.Max(aABS.Max.X - aABS.Min.X, aABS.Max.Y - aABS.Min.Y) * 0.005;
-			double num3 = num2 * 0.05;
-			List<Double2> list = Geometry2DUtils.GetConvexHull(vertices, num, 1E-05);
-			if (list.Count < 3)
+			double reach = Math.Max(bounds.Max.X - bounds.Min.X, bounds.Max.Y - bounds.Min.Y) * 0.005;
+			double tolerance = reach * 0.05;
+			List<Double2> hull = Geometry2DUtils.GetConvexHull(vertices, lowestIndex, 1E-05);
+			if (hull.Count < 3)
 			{
-				return list;
+				return hull;
 			}
-			List<Double2> list2 = new List<Double2>();
-			for (int j = 0; j < list.Count; j++)
+			List<Double2> outline = new List<Double2>();
+			for (int j = 0; j < hull.Count; j++)
 			{
-				Double2 double2 = list[j];
-				Double2 double3 = list[(j - 1 + list.Count) % list.Count];
-				bool flag = false;
+				Double2 edgeEnd = hull[j];
+				Double2 edgeStart = hull[(j - 1 + hull.Count) % hull.Count];
+				bool edgeIsInputLine = false;
 				for (int k = 0; k < vertices.Count; k += 2)
 				{
-					if ((!(vertices[k] == double2) || !(vertices[k + 1] == list[(j + 1) % list.Count])) && (!(vertices[k + 1] == double2) || !(vertices[k] == list[(j + 1) % list.Count])))
+					if ((!(vertices[k] == edgeEnd) || !(vertices[k + 1] == hull[(j + 1) % hull.Count])) && (!(vertices[k + 1] == edgeEnd) || !(vertices[k] == hull[(j + 1) % hull.Count])))
 					{
 						continue;
 					}
-					flag = true;
+					edgeIsInputLine = true;
 					break;
 				}
-				if (flag)
+				if (edgeIsInputLine)
 				{
-					list2.Add(double2);
+					outline.Add(edgeEnd);
 				}
 				else
 				{
-					List<Double2> list3 = new List<Double2>();
-					bool flag2 = false;
-					while (list3.Count < vertices.Count)
+					List<Double2> detour = new List<Double2>();
+					bool detourValid = false;
+					while (detour.Count < vertices.Count)
 					{
-						Double2 double4 = new Double2(0.0, 0.0);
-						Double2 double5 = double4;
-						Double2 double6 = double3;
-						Double2 double7 = double2;
-						Double2 v = double2 - double3;
-						Double2 v2 = Double2.Normalize(v) * num2;
-						double7 += v2;
-						Double2 double8 = double6;
-						Double2 double9 = double6;
-						if (double7.X < double6.X)
+						Double2 nextEnd = new Double2(0.0, 0.0);
+						Double2 nextStart = nextEnd;
+						Double2 segStart = edgeStart;
+						Double2 segEnd = edgeEnd;
+						Double2 dir = edgeEnd - edgeStart;
+						Double2 extension = Double2.Normalize(dir) * reach;
+						segEnd += extension;
+						Double2 segMin = segStart;
+						Double2 segMax = segStart;
+						if (segEnd.X < segStart.X)
 						{
-							double8.X = double7.X;
+							segMin.X = segEnd.X;
 						}
 						else
 						{
-							double9.X = double7.X;
+							segMax.X = segEnd.X;
 						}
-						if (double7.Y < double6.Y)
+						if (segEnd.Y < segStart.Y)
 						{
-							double8.Y = double7.Y;
+							segMin.Y = segEnd.Y;
 						}
 						else
 						{
-							double9.Y = double7.Y;
+							segMax.Y = segEnd.Y;
 						}
-						double num4 = double.MaxValue;
-						double value = double.MaxValue;
+						double bestDistance = double.MaxValue;
+						double bestAngle = double.MaxValue;
 						for (int k = 0; k < vertices.Count; k += 2)
 						{
-							Double2 double10 = vertices[k];
-							Double2 double11 = vertices[k + 1];
-							Double2 double13;
-							if (double10.Dist(double2) < double11.Dist(double2) && double10.Dist(double2) < num2)
+							Double2 lineA = vertices[k];
+							Double2 lineB = vertices[k + 1];
+							Double2 hit;
+							if (lineA.Dist(edgeEnd) < lineB.Dist(edgeEnd) && lineA.Dist(edgeEnd) < reach)
 							{
-								Double2 double12 = double10;
-								double13 = double12;
+								hit = lineA;
 							}
-							else if (double11.Dist(double2) < num2)
+							else if (lineB.Dist(edgeEnd) < reach)
 							{
-								Double2 double12 = double11;
-								double13 = double12;
+								hit = lineB;
 							}
 							else
 							{
-								Double2 v3 = Double2.Normalize(double11 - double10) * num2;
-								double10 -= v3;
-								double11 += v3;
-								Double2 double14 = double10;
-								Double2 double15 = double10;
-								if (double11.X < double10.X)
+								Double2 lineExtension = Double2.Normalize(lineB - lineA) * reach;
+								lineA -= lineExtension;
+								lineB += lineExtension;
+								Double2 lineMin = lineA;
+								Double2 lineMax = lineA;
+								if (lineB.X < lineA.X)
 								{
-									double14.X = double11.X;
+									lineMin.X = lineB.X;
 								}
 								else
 								{
-									double15.X = double11.X;
+									lineMax.X = lineB.X;
 								}
-								if (double11.Y < double10.Y)
+								if (lineB.Y < lineA.Y)
 								{
-									double14.Y = double11.Y;
+									lineMin.Y = lineB.Y;
 								}
 								else
 								{
-									double15.Y = double11.Y;
+									lineMax.Y = lineB.Y;
 								}
-								if (double15.X < double8.X || double15.Y < double8.Y || double14.Y > double9.Y || double14.X > double9.X)
+								if (lineMax.X < segMin.X || lineMax.Y < segMin.Y || lineMin.Y > segMax.Y || lineMin.X > segMax.X)
 								{
 									continue;
 								}
-								double13 = Tools2D.LineLineIntersect(double3, double2, vertices[k], vertices[k + 1]);
-								if (Double2.Dot(v, double13 - double6) < 0.0 || Double2.Dot(v, double13 - double7) > 0.0 || Double2.Dot(double11 - double10, double13 - double10) < 0.0 || Double2.Dot(double11 - double10, double13 - double11) > 0.0)
+								hit = Tools2D.LineLineIntersect(edgeStart, edgeEnd, vertices[k], vertices[k + 1]);
+								if (Double2.Dot(dir, hit - segStart) < 0.0 || Double2.Dot(dir, hit - segEnd) > 0.0 || Double2.Dot(lineB - lineA, hit - lineA) < 0.0 || Double2.Dot(lineB - lineA, hit - lineB) > 0.0)
 								{
 									continue;
 								}
 							}
-							double num5 = (double13 - double3).Length();
-							if (num5 <= num3 && !(double13 == double2))
+							double hitDistance = (hit - edgeStart).Length();
+							if (hitDistance <= tolerance && !(hit == edgeEnd))
 							{
 								continue;
 							}
-							if (num5 >= num4 + num2)
+							if (hitDistance >= bestDistance + reach)
 							{
 								continue;
 							}
-							double num6 = 6.2831854820251465;
-							double num7 = num6;
-							double num8 = (vertices[k] - double13).Length();
-							double num9 = (vertices[k + 1] - double13).Length();
-							double num10 = (float)Math.Atan2(v.Y, v.X);
-							if (num8 > num3 || num8 > num9)
+							double angleA = (float)(2 * Math.PI);
+							double angleB = angleA;
+							double distA = (vertices[k] - hit).Length();
+							double distB = (vertices[k + 1] - hit).Length();
+							double heading = (float)Math.Atan2(dir.Y, dir.X);
+							if (distA > tolerance || distA > distB)
 							{
-								num6 = (Math.Atan2(vertices[k].Y - double13.Y, vertices[k].X - double13.X) - num10 + 9.4247779607693793 - 0.01) % 6.2831853071795862 - 3.1415926535897931;
+								angleA = (Math.Atan2(vertices[k].Y - hit.Y, vertices[k].X - hit.X) - heading + 3 * Math.PI - 0.01) % (2 * Math.PI) - Math.PI;
 							}
-							if (num9 > num3 || num9 > num8)
+							if (distB > tolerance || distB > distA)
 							{
-								num7 = (Math.Atan2(vertices[k + 1].Y - double13.Y, vertices[k + 1].X - double13.X) - num10 + 9.4247779607693793 - 0.01) % 6.2831853071795862 - 3.1415926535897931;
+								angleB = (Math.Atan2(vertices[k + 1].Y - hit.Y, vertices[k + 1].X - hit.X) - heading + 3 * Math.PI - 0.01) % (2 * Math.PI) - Math.PI;
 							}
-							if (num6 > num3 && num7 > num3 && (value < num3 || num5 < v.Length()))
-							{
-								continue;
-							}
-							if (value < num3 && num4 + num3 < num5)
+							if (angleA > tolerance && angleB > tolerance && (bestAngle < tolerance || hitDistance < dir.Length()))
 							{
 								continue;
 							}
-							if (num6 >= value && num7 >= value && num5 > num4 - num3)
+							if (bestAngle < tolerance && bestDistance + tolerance < hitDistance)
 							{
 								continue;
 							}
-							num4 = Math.Min(num5, num4);
-							value = ((num6 < num7) ? num6 : num7);
-							double5 = double13;
-							double4 = ((num6 < num7) ? vertices[k] : vertices[k + 1]);
+							if (angleA >= bestAngle && angleB >= bestAngle && hitDistance > bestDistance - tolerance)
+							{
+								continue;
+							}
+							bestDistance = Math.Min(hitDistance, bestDistance);
+							bestAngle = ((angleA < angleB) ? angleA : angleB);
+							nextStart = hit;
+							nextEnd = ((angleA < angleB) ? vertices[k] : vertices[k + 1]);
 						}
-						if (!(num4 < 3.4028234663852886E+38))
+						if (!(bestDistance < float.MaxValue))
 						{
 							break;
 						}
-						flag2 = true;
-						if (list3.Count > 0 && double5.Dist(list[(j + 1) % list.Count]) < num3)
+						detourValid = true;
+						if (detour.Count > 0 && nextStart.Dist(hull[(j + 1) % hull.Count]) < tolerance)
 						{
 							break;
 						}
-						for (int k = 0; k < list3.Count; k++)
+						for (int k = 0; k < detour.Count; k++)
 						{
-							if (double5 == list3[k])
+							if (nextStart == detour[k])
 							{
-								flag2 = false;
+								detourValid = false;
 								break;
 							}
 						}
-						for (int l = 0; l < list.Count; l++)
+						for (int l = 0; l < hull.Count; l++)
 						{
-							if (l != j && l != (j + 1) % list.Count && double5.Dist(list[l]) < num3)
+							if (l != j && l != (j + 1) % hull.Count && nextStart.Dist(hull[l]) < tolerance)
 							{
-								flag2 = false;
+								detourValid = false;
 								break;
 							}
 						}
-						if (!flag2)
+						if (!detourValid)
 						{
 							break;
 						}
-						list3.Add(double5);
-						double3 = double5;
-						double2 = double4;
+						detour.Add(nextStart);
+						edgeStart = nextStart;
+						edgeEnd = nextEnd;
 					}
-					if (flag2)
+					if (detourValid)
 					{
-						list2.AddRange(list3);
+						outline.AddRange(detour);
 					}
 					else
 					{
-						list2.Add(list[j]);
+						outline.Add(hull[j]);
 					}
 				}
 			}
-			return list2;
+			return outline;
 		}
 		#endregion
 

@@ -23,13 +23,13 @@ namespace RalsaRo.Geometry2D
             // produce monotone polygons
             var monotonePolygons = MakeMonotone(polygon, holes);
             // assume polygon is monotone -> proceed to triangulation
-            var monotones = ExtrudePolygon(monotonePolygons);
+            var monotones = ExtractPolygons(monotonePolygons);
             var triangles = new List<List<HalfEdge2D>>();
             foreach (var monotone in monotones)
             {
                 // triangulate each monotone polygon
                 TriangulateMonotone(monotone);
-                triangles.AddRange(ExtrudePolygon(monotone));
+                triangles.AddRange(ExtractPolygons(monotone));
             }
 
             var mesh = new List<Double2[]>();
@@ -71,13 +71,13 @@ namespace RalsaRo.Geometry2D
             // produce monotone polygons
             var monotonePolygons = MakeMonotone(polygon, holes);
             // assume polygon is monotone -> proceed to triangulation
-            var monotones = ExtrudePolygon(monotonePolygons);
+            var monotones = ExtractPolygons(monotonePolygons);
             var triangles = new List<List<HalfEdge2D>>();
             foreach (var monotone in monotones)
             {
                 // triangulate each monotone polygon
                 TriangulateMonotone(monotone);
-                triangles.AddRange(ExtrudePolygon(monotone));
+                triangles.AddRange(ExtractPolygons(monotone));
             }
 
             var mesh = new int[triangles.Count * 3];
@@ -199,7 +199,7 @@ namespace RalsaRo.Geometry2D
             D.Sort(CompareSweep);
 
             List<HalfEdge2D> T = new List<HalfEdge2D>();
-            List<HalfEdge2D[]> monotonePolygons = new List<HalfEdge2D[]>();
+            List<HalfEdge2D[]> diagonals = new List<HalfEdge2D[]>();
 
             try
             {
@@ -209,24 +209,24 @@ namespace RalsaRo.Geometry2D
                     switch (current.Touched)
                     {
                         case VertexType.START_VERTEX:
-                            HandleStartVertex(current, T, monotonePolygons);
+                            HandleStartVertex(current, T, diagonals);
                             break;
                         case VertexType.END_VERTEX:
-                            HandleEndVertex(current, T, monotonePolygons);
+                            HandleEndVertex(current, T, diagonals);
                             break;
                         case VertexType.MERGE_VERTEX:
-                            HandleMergeVertex(current, T, monotonePolygons);
+                            HandleMergeVertex(current, T, diagonals);
                             break;
                         case VertexType.REGULAR_VERTEX:
-                            HandleRegularVertex(current, T, monotonePolygons);
+                            HandleRegularVertex(current, T, diagonals);
                             break;
                         case VertexType.SPLIT_VERTEX:
-                            HandleSplitVertex(current, T, monotonePolygons);
+                            HandleSplitVertex(current, T, diagonals);
                             break;
                     }
                 }
 
-                foreach (var diag in monotonePolygons)
+                foreach (var diag in diagonals)
                     InsertDiagonal(diag[0], diag[1], D);
 
                 D.Sort(CompareSweep);
@@ -387,7 +387,7 @@ namespace RalsaRo.Geometry2D
             return 3 * Math.PI / 2;
         }
 
-        List<List<HalfEdge2D>> ExtrudePolygon(List<HalfEdge2D> halfEdgeMesh)
+        List<List<HalfEdge2D>> ExtractPolygons(List<HalfEdge2D> halfEdgeMesh)
         {
             foreach (var half in halfEdgeMesh)
                 half.Touched = VertexType.UNDEFINED;

@@ -209,11 +209,11 @@ namespace RalsaRo.Geometry2D
         public static SimplePolygon2D CreateFromXML(XElement polygonXML)
         {
             var poly = new SimplePolygon2D();
-            foreach (var pub2Xml in polygonXML.Elements("Double2"))
+            foreach (var pointXml in polygonXML.Elements("Double2"))
             {
                 var p = Double2.Parse(
-                    pub2Xml.Attribute("x").Value + " " +
-                    pub2Xml.Attribute("y").Value);
+                    pointXml.Attribute("x").Value + " " +
+                    pointXml.Attribute("y").Value);
                 poly.AddPoint(p);
             }
             return poly;

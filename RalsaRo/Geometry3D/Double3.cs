@@ -450,7 +450,7 @@ namespace RalsaRo.Geometry3D
 			try
 			{
 				Double3 result = new Double3();
-				string[] arr = s.Split(ar, StringSplitOptions.RemoveEmptyEntries);
+				string[] arr = s.Split(Separators, StringSplitOptions.RemoveEmptyEntries);
 				result.X = Double.Parse(arr[0], Globals.nfi);
 				result.Y = Double.Parse(arr[1], Globals.nfi);
 				result.Z = Double.Parse(arr[2], Globals.nfi);
@@ -462,7 +462,7 @@ namespace RalsaRo.Geometry3D
 			throw new ArgumentException("Can not convert '" + s + "' to type Double3");
 		}
 
-		static char[] ar = new char[] { ',', '\r', '\t', ' ' };
+		static char[] Separators = new char[] { ',', '\r', '\t', ' ' };
 
 	}
 }

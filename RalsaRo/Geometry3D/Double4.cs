@@ -337,7 +337,7 @@ namespace RalsaRo.Geometry3D
 			try
 			{
 				Double4 result = new Double4();
-				string[] arr = s.Split(ar, StringSplitOptions.RemoveEmptyEntries);
+				string[] arr = s.Split(Separators, StringSplitOptions.RemoveEmptyEntries);
 				result.X = Double.Parse(arr[0], Globals.nfi);
 				result.Y = Double.Parse(arr[1], Globals.nfi);
 				result.Z = Double.Parse(arr[2], Globals.nfi);
@@ -350,7 +350,7 @@ namespace RalsaRo.Geometry3D
 			throw new ArgumentException("Can not convert '" + s + "' to type Double4");
 		}
 
-		static char[] ar = new char[] { ',', '\r', '\t', ' ' };
+		static char[] Separators = new char[] { ',', '\r', '\t', ' ' };
 
 	}
 }

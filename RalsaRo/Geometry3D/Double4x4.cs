@@ -119,7 +119,7 @@ namespace RalsaRo.Geometry3D
 		{
 			try
 			{
-				string[] arr = s.Split(ar, StringSplitOptions.RemoveEmptyEntries);
+				string[] arr = s.Split(Separators, StringSplitOptions.RemoveEmptyEntries);
 				if (arr.Length == 16)
 					return FromArray(Array.ConvertAll(arr, x => Double.Parse(x, Globals.nfi)));
 			}
@@ -129,6 +129,6 @@ namespace RalsaRo.Geometry3D
 			throw new ArgumentException("Can not convert '" + s + "' to type Double4x4");
 		}
 
-		static char[] ar = new char[] { ',', '\r', '\t', ' ' };
+		static char[] Separators = new char[] { ',', '\r', '\t', ' ' };
 	}
 }

@@ -49,17 +49,17 @@ namespace RalsaRo.Geometry3D
         #endregion //operator
 
         #region parsing
-        static char[] ar = new char[] { ',', '\r', '\t', ' ' };
+        static char[] Separators = new char[] { ',', '\r', '\t', ' ' };
         public static Float4 Parse(string s)
         {
             try
             {
                 Float4 v = new Float4();
-                var s2 = s.Split(ar, System.StringSplitOptions.RemoveEmptyEntries);
-                v.X = float.Parse(s2[0], Globals.nfi);
-                v.Y = float.Parse(s2[1], Globals.nfi);
-                v.Z = float.Parse(s2[2], Globals.nfi);
-                v.W = float.Parse(s2[3], Globals.nfi);
+                var parts = s.Split(Separators, System.StringSplitOptions.RemoveEmptyEntries);
+                v.X = float.Parse(parts[0], Globals.nfi);
+                v.Y = float.Parse(parts[1], Globals.nfi);
+                v.Z = float.Parse(parts[2], Globals.nfi);
+                v.W = float.Parse(parts[3], Globals.nfi);
                 return v;
             }
             catch { }

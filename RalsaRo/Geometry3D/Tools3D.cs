@@ -9,72 +9,72 @@ public class Tools3D
 	{
 		const double epsilon = 1.0E-5;
 		result = new Double3();
-		Double3 result2 = Double3.Cross(p2.Normal, p3.Normal);
-		double num = Double3.Dot(p1.Normal, result2);
-		if (Math.Abs(num) <= epsilon)
+		Double3 cross = Double3.Cross(p2.Normal, p3.Normal);
+		double det = Double3.Dot(p1.Normal, cross);
+		if (Math.Abs(det) <= epsilon)
 		{
 			return false;
 		}
-		num = 1.0 / num;
-		result.X = p1.D * result2.X * num;
-		result.Y = p1.D * result2.Y * num;
-		result.Z = p1.D * result2.Z * num;
-		Double3.Cross(p3.Normal, p1.Normal, ref result2);
-		result.X += p2.D * result2.X * num;
-		result.Y += p2.D * result2.Y * num;
-		result.Z += p2.D * result2.Z * num;
-		Double3.Cross(p1.Normal, p2.Normal, ref result2);
-		result.X += p3.D * result2.X * num;
-		result.Y += p3.D * result2.Y * num;
-		result.Z += p3.D * result2.Z * num;
+		det = 1.0 / det;
+		result.X = p1.D * cross.X * det;
+		result.Y = p1.D * cross.Y * det;
+		result.Z = p1.D * cross.Z * det;
+		Double3.Cross(p3.Normal, p1.Normal, ref cross);
+		result.X += p2.D * cross.X * det;
+		result.Y += p2.D * cross.Y * det;
+		result.Z += p2.D * cross.Z * det;
+		Double3.Cross(p1.Normal, p2.Normal, ref cross);
+		result.X += p3.D * cross.X * det;
+		result.Y += p3.D * cross.Y * det;
+		result.Z += p3.D * cross.Z * det;
 		return true;
 	}
 
 	public static bool RayPlaneIntersection(Double3 rayDir, Double3 rayOrg, PlaneD plane, out Double3 result)
 	{
 		const double epsilon = 1.0 / 100000;
-		double num = Double3.Dot(rayDir, plane.Normal);
-		if (Math.Abs(num) <= epsilon)
+		double denom = Double3.Dot(rayDir, plane.Normal);
+		if (Math.Abs(denom) <= epsilon)
 		{
 			result = new Double3();
 			return false;
 		}
-		double num2 = (plane.D - rayOrg.Dot(plane.Normal)) / num;
-		result = rayOrg + rayDir * num2;
+		double t = (plane.D - rayOrg.Dot(plane.Normal)) / denom;
+		result = rayOrg + rayDir * t;
 		return true;
 	}
 
 	public static List<Double3> ClipPolygonToPlane(List<Double3> polygon, PlaneD plane)
 	{
-		List<Double3> list = new List<Double3>();
+		List<Double3> clipped = new List<Double3>();
 		for (int i = 0; i < polygon.Count; i++)
 		{
-			Double3 double2 = polygon[i];
-			Double3 double3 = polygon[(i + 1) % polygon.Count];
-			Double3 rayDir = double3 - double2;
+			Double3 start = polygon[i];
+			Double3 end = polygon[(i + 1) % polygon.Count];
+			Double3 rayDir = end - start;
 			rayDir.Normalize();
-			double num = plane.Normal.Dot(double2);
-			double num2 = plane.Normal.Dot(double3);
-			if (num < plane.D)
+			double startDist = plane.Normal.Dot(start);
+			double endDist = plane.Normal.Dot(end);
+			if (startDist < plane.D)
 			{
-				if (num2 < plane.D)
+				if (endDist < plane.D)
 				{
-					list.Add(double3);
+					clipped.Add(end);
 				}
-				else if (RayPlaneIntersection(rayDir, double2, plane, out var result))
+				else if (RayPlaneIntersection(rayDir, start, plane, out var result))
 				{
-					list.Add(result);
+					clipped.Add(result);
 				}
 			}
-			else if (num2 < plane.D)
+			else if (endDist < plane.D)
 			{
-				if (RayPlaneIntersection(rayDir, double2, plane, out var result))
+				if (RayPlaneIntersection(rayDir, start, plane, out var result))
 				{
-					list.Add(result);
+					clipped.Add(result);
 				}
-				list.Add(double3);
+				clipped.Add(end);
 			}
 		}
-		return list;
+		return clipped;
 	}
 }

@@ -88,9 +88,9 @@ namespace RalsaRo.RPC
 		{
 			var request = CreateDefaultRequest(url);
 
-			using (Stream memoryStream = request.GetRequestStream())
+			using (Stream requestStream = request.GetRequestStream())
 			{
-				WriteContentStream(memoryStream, postdata);
+				WriteContentStream(requestStream, postdata);
 			}
 
 			return request;
@@ -100,9 +100,9 @@ namespace RalsaRo.RPC
 		{
 			var boundary = CreateRequestBoundary();
 			var request = CreateDefaultRequest(url, boundary);
-			using (Stream memoryStream = request.GetRequestStream())
+			using (Stream requestStream = request.GetRequestStream())
 			{
-				WriteContentStream(memoryStream, postdata, binaries, boundary);
+				WriteContentStream(requestStream, postdata, binaries, boundary);
 			}
 
 			return request;
@@ -128,9 +128,9 @@ namespace RalsaRo.RPC
 			{
 				try
 				{
-					using (Stream memoryStream = request.EndGetRequestStream(ar))
+					using (Stream requestStream = request.EndGetRequestStream(ar))
 					{
-						WriteContentStream(memoryStream, postdata);
+						WriteContentStream(requestStream, postdata);
 
 						if (callback != null)
 							callback(request);
@@ -159,9 +159,9 @@ namespace RalsaRo.RPC
 			{
 				try
 				{
-					using (Stream memoryStream = request.EndGetRequestStream(ar))
+					using (Stream requestStream = request.EndGetRequestStream(ar))
 					{
-						WriteContentStream(memoryStream, postdata, binaries, boundary);
+						WriteContentStream(requestStream, postdata, binaries, boundary);
 
 						if (callback != null)
 							callback(request);
@@ -224,19 +224,19 @@ namespace RalsaRo.RPC
 			return request;
 		}
 
-		private void WriteContentStream(Stream memStream, string postdata)
+		private void WriteContentStream(Stream requestStream, string postdata)
 		{
 			var bs = System.Text.Encoding.UTF8.GetBytes(postdata);
-			memStream.Write(bs, 0, bs.Length);
+			requestStream.Write(bs, 0, bs.Length);
 		}
 
-		private void WriteContentStream(Stream memStream, string postData, Dictionary<string, byte[]> binaries, string boundary)
+		private void WriteContentStream(Stream requestStream, string postData, Dictionary<string, byte[]> binaries, string boundary)
 		{
 			var postDataTemplate = "--" + boundary + "\r\n" +
 				"Content-Disposition: form-data; name=\"{0}\";\r\n\r\n{1}\r\n";
 			string postDataContent = string.Format(postDataTemplate, "xml", postData);
 			var bs = System.Text.Encoding.UTF8.GetBytes(postDataContent);
-			memStream.Write(bs, 0, bs.Length);
+			requestStream.Write(bs, 0, bs.Length);
 
 			var boundarybytes = System.Text.Encoding.ASCII.GetBytes("--" + boundary + "\r\n");
 			var boundaryfooter = System.Text.Encoding.ASCII.GetBytes("--" + boundary + "--");
@@ -245,15 +245,15 @@ namespace RalsaRo.RPC
 								"Content-Type: application/octet-stream\r\n\r\n";
 			foreach (var content in binaries)
 			{
-				memStream.Write(boundarybytes, 0, boundarybytes.Length);
+				requestStream.Write(boundarybytes, 0, boundarybytes.Length);
 				string header = string.Format(multipartBinaryTemplate, content.Key, content.Key);
 				byte[] headerbytes = System.Text.Encoding.UTF8.GetBytes(header);
-				memStream.Write(headerbytes, 0, headerbytes.Length);
-				memStream.Write(content.Value, 0, content.Value.Length);
+				requestStream.Write(headerbytes, 0, headerbytes.Length);
+				requestStream.Write(content.Value, 0, content.Value.Length);
 
-				memStream.Write(lineendingbytes, 0, lineendingbytes.Length);
+				requestStream.Write(lineendingbytes, 0, lineendingbytes.Length);
 			}
-			memStream.Write(boundaryfooter, 0, boundaryfooter.Length);
+			requestStream.Write(boundaryfooter, 0, boundaryfooter.Length);
 		}
 
 		private string CreateRequestBoundary()
@@ -537,9 +537,9 @@ namespace RalsaRo.RPC
 		{
 			var request = CreateDefaultRequest(url);
 
-			using (Stream memoryStream = await request.GetRequestStreamAsync())
+			using (Stream requestStream = await request.GetRequestStreamAsync())
 			{
-				WriteContentStream(memoryStream, postdata);
+				WriteContentStream(requestStream, postdata);
 			}
 
 			return request;
@@ -549,9 +549,9 @@ namespace RalsaRo.RPC
 		{
 			var boundary = CreateRequestBoundary();
 			var request = CreateDefaultRequest(url, boundary);
-			using (Stream memoryStream = await request.GetRequestStreamAsync())
+			using (Stream requestStream = await request.GetRequestStreamAsync())
 			{
-				WriteContentStream(memoryStream, postdata, binaries, boundary);
+				WriteContentStream(requestStream, postdata, binaries, boundary);
 			}
 
 			return request;

@@ -48,16 +48,13 @@ namespace RalsaRo.Util
 		{
 			Geometry2D.Double2 gis = new Geometry2D.Double2(lat, lon);
 			Geometry2D.Double2 sph = LatLongToSphericalMercator(gis);
-			Geometry3D.Double3 res = SphericalMercatorToWorld(sph);
-
-			return res;
+			return SphericalMercatorToWorld(sph);
 		}
 
 		private Geometry2D.Double2 ManualWorldToLatLong(Geometry3D.Double3 pos)
 		{
 			Geometry2D.Double2 sph = WorldToSphericalMercator(pos);
-			Geometry2D.Double2 res = SphericalMercatorToLatLong(sph);
-			return res;
+			return SphericalMercatorToLatLong(sph);
 		}
 
         private Geometry3D.Double3 Proj4LatLongToWorld(double lat, double lon)
@@ -121,9 +118,7 @@ namespace RalsaRo.Util
 
 			Geometry2D.Double2 p2 = p + GPSMapping.WorldOrigo;
 
-			Geometry3D.Double3 res = new Geometry3D.Double3(p2.X, 0, p2.Y);
-
-			return res;
+			return new Geometry3D.Double3(p2.X, 0, p2.Y);
 		}
 
 		private Geometry2D.Double2 WorldToSphericalMercator(Geometry3D.Double3 pos) //Inverted  Sphere to world function.
@@ -134,11 +129,9 @@ namespace RalsaRo.Util
 
 			double north = -GPSMapping.North;
 
-			Geometry2D.Double2 p = new Geometry2D.Double2(
+			return new Geometry2D.Double2(
 				 p2.X * Math.Cos(north) - p2.Y * Math.Sin(north),
 				 p2.X * Math.Sin(north) + p2.Y * Math.Cos(north));
-
-			return p;
 		}
 
 		private const double EarthSize = 40075016.68557849;

@@ -100,7 +100,7 @@ namespace RalsaRo.Util
 
             foreach (var line in lines)
             {
-                var kvp = Split2(line);
+                var kvp = SplitKeyValue(line);
                 if (kvp == null)
                 {
                     //Annotated is only interresting if a key is present and if all maps fine. Otherwise it's just a string.
@@ -183,7 +183,7 @@ namespace RalsaRo.Util
             throw new NotImplementedException();
         }
 
-        private static KeyValuePair<string, object>? Split2(string line)
+        private static KeyValuePair<string, object>? SplitKeyValue(string line)
         {
             int index = line.IndexOf("=");
             if (index <= 0)
@@ -261,7 +261,7 @@ namespace RalsaRo.Util
         private static string Serialize(string val)
         {
             string encoded = EncodeString(val);
-            return '"' + encoded.ToString() + '"';
+            return '"' + encoded + '"';
         }
 
         private static string EncodeString(string value)

@@ -49,8 +49,8 @@ namespace RalsaRo.Util
 			{
 				return null;
 			}
-			MD5CryptoServiceProvider mD5CryptoServiceProvider = new MD5CryptoServiceProvider();
-			return Convert.ToBase64String(mD5CryptoServiceProvider.ComputeHash(data));
+			MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
+			return Convert.ToBase64String(md5.ComputeHash(data));
 		}
 
 		/// <summary>
@@ -95,8 +95,8 @@ namespace RalsaRo.Util
 			{
 				return null;
 			}
-			SHA256CryptoServiceProvider mD5CryptoServiceProvider = new SHA256CryptoServiceProvider();
-			return Convert.ToBase64String(mD5CryptoServiceProvider.ComputeHash(data));
+			SHA256CryptoServiceProvider sha256 = new SHA256CryptoServiceProvider();
+			return Convert.ToBase64String(sha256.ComputeHash(data));
 		}
 
 		public static string UrlSafeSHA256(Stream stream)
@@ -114,8 +114,8 @@ namespace RalsaRo.Util
 			{
 				return null;
 			}
-			SHA256CryptoServiceProvider mD5CryptoServiceProvider = new SHA256CryptoServiceProvider();
-			return Convert.ToBase64String(mD5CryptoServiceProvider.ComputeHash(stream));
+			SHA256CryptoServiceProvider sha256 = new SHA256CryptoServiceProvider();
+			return Convert.ToBase64String(sha256.ComputeHash(stream));
 		}
 
 		/// <summary>

@@ -68,7 +68,7 @@ namespace RalsaRo.Xml
                     value = 0L;
                     return;
                 }
-                value = (DateTime?)value != null ? (long)((DateTime)(DateTime?)value).Subtract(new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds : 0L;
+                value = (long)((DateTime)value).Subtract(new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds;
                 return;
             }
             if (propertyType == typeof(DateTimeOffset?) || propertyType == typeof(DateTimeOffset))
@@ -79,7 +79,7 @@ namespace RalsaRo.Xml
                     value = 0L;
                     return;
                 }
-                value = (DateTimeOffset?)value != null ? (long)((DateTimeOffset)(DateTimeOffset?)value).Subtract(new DateTimeOffset(1970, 1, 1, 0, 0, 0, TimeSpan.FromHours(0))).TotalMilliseconds : 0L;
+                value = (long)((DateTimeOffset)value).Subtract(new DateTimeOffset(1970, 1, 1, 0, 0, 0, TimeSpan.FromHours(0))).TotalMilliseconds;
                 return;
             }
         }
