@@ -126,7 +126,7 @@ namespace BimServer.Rendering
             grid.OffsetY = offsetY;
             grid.OffsetZ = offsetZ;
 
-            Cell[,,] gar = new Cell[grid.SizeX, grid.SizeY, grid.SizeZ];
+            Cell[,,] cells = new Cell[grid.SizeX, grid.SizeY, grid.SizeZ];
 
 
 
@@ -144,10 +144,10 @@ namespace BimServer.Rendering
                     if (!grid.IsWithinGrid(X, Y, Z))
                         throw new InvalidDataException("Cell coordinates lie outside the grid dimensions.");
 
-                    if (gar[X, Y, Z] == null)
+                    if (cells[X, Y, Z] == null)
                     {
 
-                        gar[X, Y, Z] = new Cell
+                        cells[X, Y, Z] = new Cell
                         { 
                             Center = ( new Double3(X + (float)0.5, 
                                        Y + (float)0.5, Z + (float)0.5) 
@@ -156,7 +156,7 @@ namespace BimServer.Rendering
                         };
 
                     }
-                    gar[X, Y, Z].Add(n);
+                    cells[X, Y, Z].Add(n);
 
                     stream.ReadExactly(vb, 0, 2);
 
@@ -166,7 +166,7 @@ namespace BimServer.Rendering
 
             grid.CellBoundingRadius = Math.Sqrt((cellSize * 0.5) * (cellSize * 0.5) * 3);
 
-            grid.Grid = gar;
+            grid.Grid = cells;
             return grid;
         }
 
@@ -207,7 +207,7 @@ namespace BimServer.Rendering
             grid.OffsetZ = offsetZ;
 
             var maxMeshID = -1;
-            Cell[,,] gar = new Cell[grid.SizeX, grid.SizeY, grid.SizeZ];
+            Cell[,,] cells = new Cell[grid.SizeX, grid.SizeY, grid.SizeZ];
 
             while (stream.ReadAtLeast(vb.AsSpan(0, 6), 6, false) > 0)
             {
@@ -230,16 +230,16 @@ namespace BimServer.Rendering
                         throw new InvalidDataException("Cell coordinates lie outside the grid dimensions.");
 
 
-                    if (gar[X, Y, Z] == null)
+                    if (cells[X, Y, Z] == null)
                     {
 
-                        gar[X, Y, Z] = new Cell
+                        cells[X, Y, Z] = new Cell
                         {
                             Center = (new Double3(X + (float)0.5, Y + (float)0.5, Z + (float)0.5) * cellsize)
                             + new Double3(offsetX, offsetY, offsetZ)
                         };
                     }
-                    gar[X, Y, Z].Add(meshID);
+                    cells[X, Y, Z].Add(meshID);
                     stream.ReadExactly(vb, 0, 2);
 
                     n = BitConverter.ToInt16(vb, 0);
@@ -249,7 +249,7 @@ namespace BimServer.Rendering
 
             grid.CellBoundingRadius = Math.Sqrt((cellsize * 0.5) * (cellsize * 0.5) * 3);
 
-            grid.Grid = gar;
+            grid.Grid = cells;
             return grid;
         }
 

@@ -80,7 +80,7 @@ namespace BimServer.Rendering
                             //We need one more! (yeaaa)
                             var pr = new PartialResult();
                             results.Add(pr);
-                            ThreadPool.QueueUserWorkItem(new WaitCallback((object xxx) =>
+                            ThreadPool.QueueUserWorkItem(new WaitCallback((object state) =>
                             {
                                 PartialDownload(url, file, startoffset + chunksize, id + 1, pr, results);
                             }));
@@ -156,7 +156,7 @@ namespace BimServer.Rendering
                     }
 
                     //download done?
-                    var downloadedfiles = (results.Select(xxx => xxx.FileName).Where(xxx => xxx != null)).ToList();
+                    var downloadedfiles = (results.Select(r => r.FileName).Where(f => f != null)).ToList();
                     if (MultiDownloadException != null)
                     {
                         //Let's delete crap

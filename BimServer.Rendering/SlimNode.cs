@@ -66,8 +66,8 @@ namespace BimServer.Rendering
                     WriteStream(tempbasename + ".xml.tmp", a);
                     tempfiles.Add(tempbasename + ".xml.tmp");
                 }
-                XDocument hest; using (var xst = File.OpenRead(tempbasename + ".xml.tmp")) hest = XDocument.Load(xst);
-                var streams = hest.Element("Scene").Elements("Stream").ToList();
+                XDocument structure; using (var xst = File.OpenRead(tempbasename + ".xml.tmp")) structure = XDocument.Load(xst);
+                var streams = structure.Element("Scene").Elements("Stream").ToList();
                 if (streams.Count < 1) // Old format
                 {
                     using (Stream s = za.GetEntry("data.bin").Open())
@@ -235,9 +235,9 @@ namespace BimServer.Rendering
 
         public static IEnumerable<SlimNode> Load(string structurexml, string databin, RalsaRo.Geometry3D.Double3 offset)
         {
-            XDocument hest; using (var fs = File.OpenRead(structurexml)) hest = XDocument.Load(fs);
+            XDocument structure; using (var fs = File.OpenRead(structurexml)) structure = XDocument.Load(fs);
 
-            var scene = hest.Element("Scene");
+            var scene = structure.Element("Scene");
 
             var binaryfiles = new List<string>();
             if (File.Exists(databin))
@@ -254,13 +254,13 @@ namespace BimServer.Rendering
             if (scene == null || scene.Attribute("compact") == null || scene.Attribute("compact").Value.ToLower() != "true")
                 throw new Exception("Not compact format");
 
-            var fiers = new List<SlimNode>();
+            var nodes = new List<SlimNode>();
             foreach (var x in scene.Elements("Shape"))
             {
-                LoadShapesCompact(x, binaryfiles, Float4x4.CreateTranslation(new Float3((float)offset.X, (float)offset.Y, (float)offset.Z)), fiers);
+                LoadShapesCompact(x, binaryfiles, Float4x4.CreateTranslation(new Float3((float)offset.X, (float)offset.Y, (float)offset.Z)), nodes);
             }
 
-            return fiers;
+            return nodes;
         }
 
         private static Float3 ReadFloat3(XElement element, string attribute, Float3 defvalue)
@@ -326,7 +326,7 @@ namespace BimServer.Rendering
 
         public static void PruneMemory(List<SlimNode> nodes, int maxmemkb, ref bool firstInFrame)
         {
-            Action<SlimNode> f = sn =>
+            Action<SlimNode> releaseGpuBuffers = sn =>
             {
                 if (sn.GPUBuffers != null)
                 {
@@ -343,7 +343,7 @@ namespace BimServer.Rendering
                 {
                     if (node.CulledLastFrame || node.OccludedLastFrame)
                     {
-                        f.Invoke(node);
+                        releaseGpuBuffers.Invoke(node);
                     }
                 }
             }
@@ -352,7 +352,7 @@ namespace BimServer.Rendering
             {
                 if (MemoryUsageKb < maxmemkb)
                     break;
-                f.Invoke(nodes[i]);
+                releaseGpuBuffers.Invoke(nodes[i]);
             }
         }
 
@@ -435,7 +435,7 @@ namespace BimServer.Rendering
                     if (status == ViewFrustum.IntersectStatus.Intersecting && SubMeshes != null)
                     {
                         int low = 0, high = 0;
-                        Action check = () =>
+                        Action appendVisibleRange = () =>
                         {
                             if (VisibleIndexRanges == null)
                                 VisibleIndexRanges = new int[2];
@@ -457,14 +457,14 @@ namespace BimServer.Rendering
                                 else
                                 {
                                     if (low < high)
-                                        check();
+                                        appendVisibleRange();
                                     low = sm.IdxLow;
                                     high = sm.IdxHigh;
                                 }
                             }
                         }
                         if (low < high && (low > 0 || high < IndexBuffer.Count))
-                            check();
+                            appendVisibleRange();
                     }
                 }
             }
@@ -518,12 +518,12 @@ namespace BimServer.Rendering
             var geoelement = shapeelement.Element("Geometry");
             if (geoelement != null)
             {
-                var fier = new SlimNode();
-                fier.World = transform;
-                fier.Color = new Float3(0.5f, 0.5f, 0.5f);
-                fier.IsTransparent = false;
-                fier.Alpha = 1.0f;
-                fier.ColorSpecular = new Float3(0, 0, 0);
+                var node = new SlimNode();
+                node.World = transform;
+                node.Color = new Float3(0.5f, 0.5f, 0.5f);
+                node.IsTransparent = false;
+                node.Alpha = 1.0f;
+                node.ColorSpecular = new Float3(0, 0, 0);
 
                 var materialelement = shapeelement.Element("Material");
 
@@ -536,24 +536,24 @@ namespace BimServer.Rendering
                     if (trAttr != null && trAttr.Value.ToLower() == "true" && tAttr != null)
                         transparency = 1.0f - float.Parse(tAttr.Value, CultureInfo.InvariantCulture);
 
-                    fier.IsTransparent = transparency < 0.99f;
-                    fier.Alpha = transparency;
+                    node.IsTransparent = transparency < 0.99f;
+                    node.Alpha = transparency;
 
                     if (matparamelement.Attribute("diffuse") != null)
                     {
                         var diffarr = matparamelement.Attribute("diffuse").Value.Split(' ', ',').Select(x => int.Parse(x)).ToArray();
-                        fier.Color = new Float3(diffarr[0] / 255.0f, diffarr[1] / 255.0f, diffarr[2] / 255.0f);
+                        node.Color = new Float3(diffarr[0] / 255.0f, diffarr[1] / 255.0f, diffarr[2] / 255.0f);
                     }
 
                     if (matparamelement.Attribute("specular") != null)
                     {
                         var specarr = matparamelement.Attribute("specular").Value.Split(' ', ',').Select(x => int.Parse(x)).ToArray();
-                        fier.ColorSpecular = new Float3(specarr[0] / 255.0f, specarr[1] / 255.0f, specarr[2] / 255.0f);
+                        node.ColorSpecular = new Float3(specarr[0] / 255.0f, specarr[1] / 255.0f, specarr[2] / 255.0f);
 
                         // Scale it down so it's not too shiny
-                        float len = fier.ColorSpecular.Length();
+                        float len = node.ColorSpecular.Length();
                         if (len > 1)
-                            fier.ColorSpecular *= (1f / len);
+                            node.ColorSpecular *= (1f / len);
                     }
                 }
 
@@ -563,62 +563,62 @@ namespace BimServer.Rendering
                     var center = transform.TransformCoordinate(boundingcenter);
                     var radius = ReadFloat(geoelement, "boundingradius", 0);
                     var radcornerdist = (center - transform.TransformCoordinate(boundingcenter + new Float3(radius / 1.73f, radius / 1.73f, radius / 1.73f))).Length();
-                    fier.WorldBoundingSphere = new BoundingSphere() { Center = center, Radius = radcornerdist };
+                    node.WorldBoundingSphere = new BoundingSphere() { Center = center, Radius = radcornerdist };
 
                     // We make a scaling matrix to check intersect against a unit-sphere
-                    fier.World = Float4x4.CreateScaling(new Float3(radius, radius, radius)) *
+                    node.World = Float4x4.CreateScaling(new Float3(radius, radius, radius)) *
                                  Float4x4.CreateTranslation(boundingcenter) * transform;
                 }
 
                 Func<XElement, BoundingBox> getBB = (XElement xe) =>
                 {
-                    var worldbb = new[] { ReadFloat3(xe, "bbmin", Float3.Zero), ReadFloat3(xe, "bbmax", Float3.Zero) };
-                    var worldboundingbox = transform.TransformCoordinate(worldbb[0]);
-                    var worldmaxbb = worldboundingbox;
+                    var localCorners = new[] { ReadFloat3(xe, "bbmin", Float3.Zero), ReadFloat3(xe, "bbmax", Float3.Zero) };
+                    var worldMin = transform.TransformCoordinate(localCorners[0]);
+                    var worldMax = worldMin;
                     for (int i = 0; i < 2; i++)
                     {
                         for (int j = 0; j < 2; j++)
                         {
                             for (int k = 0; k < 2; k++)
                             {
-                                var cp = transform.TransformCoordinate(new Float3(worldbb[i].X, worldbb[j].Y, worldbb[k].Z));
-                                worldboundingbox = Float3.Min(worldboundingbox, cp);
-                                worldmaxbb = Float3.Max(worldmaxbb, cp);
+                                var cp = transform.TransformCoordinate(new Float3(localCorners[i].X, localCorners[j].Y, localCorners[k].Z));
+                                worldMin = Float3.Min(worldMin, cp);
+                                worldMax = Float3.Max(worldMax, cp);
                             }
                         }
                     }
 
-                    return new BoundingBox() { Min = worldboundingbox, Max = worldmaxbb };
+                    return new BoundingBox() { Min = worldMin, Max = worldMax };
                 };
                 if (geoelement.Attribute("bbmin") != null)
                 {
-                    fier.WorldBoundingBox = getBB(geoelement);
+                    node.WorldBoundingBox = getBB(geoelement);
                 }
                 else
-                    fier.WorldBoundingBox = null;
+                    node.WorldBoundingBox = null;
 
                 foreach (var smeshElement in geoelement.Elements("SubMesh"))
                 {
                     int idxlow = int.Parse(smeshElement.Attribute("idxlow").Value);
                     int idxhigh = int.Parse(smeshElement.Attribute("idxhigh").Value);
 
-                    if (fier.SubMeshes == null)
-                        fier.SubMeshes = new List<SubMesh>();
+                    if (node.SubMeshes == null)
+                        node.SubMeshes = new List<SubMesh>();
 
-                    fier.SubMeshes.Add(new SubMesh() { WorldBoundingBox = getBB(smeshElement), IdxLow = idxlow, IdxHigh = idxhigh });
+                    node.SubMeshes.Add(new SubMesh() { WorldBoundingBox = getBB(smeshElement), IdxLow = idxlow, IdxHigh = idxhigh });
                 }
 
-                fier.Area = ReadFloat(geoelement, "trianglearea", -1.0f / 1000);
+                node.Area = ReadFloat(geoelement, "trianglearea", -1.0f / 1000);
 
-                fier.VertexBuffer = DataSet.Get(binaryfiles, geoelement, "Coordinates", "4in16");
-                fier.IndexBuffer = DataSet.Get(binaryfiles, geoelement, "TriangleIndices", "1u16");
-                fier.VertexIDBuffer = DataSet.Get(binaryfiles, geoelement, "VertexIds", "1u32");
+                node.VertexBuffer = DataSet.Get(binaryfiles, geoelement, "Coordinates", "4in16");
+                node.IndexBuffer = DataSet.Get(binaryfiles, geoelement, "TriangleIndices", "1u16");
+                node.VertexIDBuffer = DataSet.Get(binaryfiles, geoelement, "VertexIds", "1u32");
 
                 var el = DataSet.Get(binaryfiles, geoelement, "ContainedIds", null);
                 if (el != null)
-                    fier.ContainedIDs = el.ReadIndices();
+                    node.ContainedIDs = el.ReadIndices();
 
-                result.Add(fier);
+                result.Add(node);
             }
 
             var children = shapeelement.Element("Children");

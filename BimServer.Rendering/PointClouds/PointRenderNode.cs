@@ -119,9 +119,9 @@ namespace BimServer.Rendering.PointClouds
 
 	public void UpdateScore(int imageHeight, Double4x4 inverseView, Double4x4 projection)
 	{
-		var xScaleSqr = 1.0 / projection.M22;
+		var invYScale = 1.0 / projection.M22;
 
-		Score = ((double)imageHeight / 2.0 * (BoundingSphere.W / (xScaleSqr * BoundingSphere.XYZ.Dist(new Double3(inverseView.M41, inverseView.M42, inverseView.M43)))));
+		Score = ((double)imageHeight / 2.0 * (BoundingSphere.W / (invYScale * BoundingSphere.XYZ.Dist(new Double3(inverseView.M41, inverseView.M42, inverseView.M43)))));
 		if (Level == 0)
 		{
 			Score = 1.0 + Math.Pow(Score, 2);

@@ -104,9 +104,9 @@ namespace BimServer.Rendering.PointClouds.Loading
 			using (var input = new MemoryStream(rawInputBytes))
 			{
 				input.Seek(0, SeekOrigin.Begin);
-				var array = new byte[4]; //8 for Double
-				input.Read(array, 0, 4);
-				int numPoints = BitConverter.ToInt32(array, 0);
+				var countBytes = new byte[SIZE_OF_INT]; //8 for Double
+				input.Read(countBytes, 0, SIZE_OF_INT);
+				int numPoints = BitConverter.ToInt32(countBytes, 0);
 				if (numPoints < 0 || numPoints > MAX_NUM_POINTS_PER_NODE)
 				{
 					throw new InvalidDataException("Point count out of range: " + numPoints);
@@ -118,14 +118,12 @@ namespace BimServer.Rendering.PointClouds.Loading
 					destBuffer = new byte[bufferLength];
 				}
 
-				var destbytes = destBuffer;
+				var colorByte = new byte[BYTES_PER_COLOR_CHANNEL_IN];
+				var coordinateBytes = new byte[BYTES_PER_COORDINATE_AXIS];
+				var axisBlockLength = numPoints * BYTES_PER_COORDINATE_AXIS;
+				var colorOffset = SIZE_OF_INT + axisBlockLength * NUMBER_OF_COORDINATE_AXES;
 
-				var tmp = new byte[BYTES_PER_COLOR_CHANNEL_IN];
-				var tmp2 = new byte[BYTES_PER_COORDINATE_AXIS];
-				var dist = numPoints * BYTES_PER_COORDINATE_AXIS;
-				var colorOffset = SIZE_OF_INT + dist * NUMBER_OF_COORDINATE_AXES;
-
-				using (var destination = new MemoryStream(destbytes))
+				using (var destination = new MemoryStream(destBuffer))
 				{
 					destination.Seek(0, SeekOrigin.Begin);
 
@@ -133,18 +131,18 @@ namespace BimServer.Rendering.PointClouds.Loading
 					{
 						// x
 						input.Seek(SIZE_OF_INT + i * BYTES_PER_COORDINATE_AXIS, SeekOrigin.Begin);
-						input.Read(tmp2, 0, BYTES_PER_COORDINATE_AXIS);
-						destination.Write(tmp2, 0, BYTES_PER_COORDINATE_AXIS); //16-bit to XYZ
+						input.Read(coordinateBytes, 0, BYTES_PER_COORDINATE_AXIS);
+						destination.Write(coordinateBytes, 0, BYTES_PER_COORDINATE_AXIS); //16-bit to XYZ
 
 						// y
-						input.Seek(SIZE_OF_INT + i * BYTES_PER_COORDINATE_AXIS + dist, SeekOrigin.Begin);
-						input.Read(tmp2, 0, BYTES_PER_COORDINATE_AXIS);
-						destination.Write(tmp2, 0, BYTES_PER_COORDINATE_AXIS); //16-bit to XYZ
+						input.Seek(SIZE_OF_INT + i * BYTES_PER_COORDINATE_AXIS + axisBlockLength, SeekOrigin.Begin);
+						input.Read(coordinateBytes, 0, BYTES_PER_COORDINATE_AXIS);
+						destination.Write(coordinateBytes, 0, BYTES_PER_COORDINATE_AXIS); //16-bit to XYZ
 
 						// z
-						input.Seek(SIZE_OF_INT + i * BYTES_PER_COORDINATE_AXIS + dist * 2, SeekOrigin.Begin);
-						input.Read(tmp2, 0, BYTES_PER_COORDINATE_AXIS);
-						destination.Write(tmp2, 0, BYTES_PER_COORDINATE_AXIS); //16-bit to XYZ
+						input.Seek(SIZE_OF_INT + i * BYTES_PER_COORDINATE_AXIS + axisBlockLength * 2, SeekOrigin.Begin);
+						input.Read(coordinateBytes, 0, BYTES_PER_COORDINATE_AXIS);
+						destination.Write(coordinateBytes, 0, BYTES_PER_COORDINATE_AXIS); //16-bit to XYZ
 
 						// RGB
 						ushort shortColor = 0;
@@ -153,25 +151,25 @@ namespace BimServer.Rendering.PointClouds.Loading
 						{
 							// R to RGB565
 							input.Seek(colorOffset + i, SeekOrigin.Begin);
-							input.Read(tmp, 0, BYTES_PER_COLOR_CHANNEL_IN);
-							shortColor += (ushort)((tmp[0] & 0xf8) << 8);
+							input.Read(colorByte, 0, BYTES_PER_COLOR_CHANNEL_IN);
+							shortColor += (ushort)((colorByte[0] & 0xf8) << 8);
 
 							// G to RGB565
 							input.Seek(colorOffset + numPoints * BYTES_PER_COLOR_CHANNEL_IN + i, SeekOrigin.Begin);
-							input.Read(tmp, 0, BYTES_PER_COLOR_CHANNEL_IN);
-							shortColor += (ushort)((tmp[0] & 0xfc) << 3);
+							input.Read(colorByte, 0, BYTES_PER_COLOR_CHANNEL_IN);
+							shortColor += (ushort)((colorByte[0] & 0xfc) << 3);
 
 							// B to RGB565
 							input.Seek(colorOffset + numPoints * BYTES_PER_COLOR_CHANNEL_IN * 2 + i, SeekOrigin.Begin);
-							input.Read(tmp, 0, BYTES_PER_COLOR_CHANNEL_IN);
-							shortColor += (ushort)((tmp[0] & 0xf8) >> 3);
+							input.Read(colorByte, 0, BYTES_PER_COLOR_CHANNEL_IN);
+							shortColor += (ushort)((colorByte[0] & 0xf8) >> 3);
 						}
 						else if (colorMode == 1)
 						{
 							// Constant color
 							input.Seek(colorOffset + i, SeekOrigin.Begin);
-							input.Read(tmp, 0, BYTES_PER_COLOR_CHANNEL_IN);
-							shortColor += (ushort)(tmp[0]);
+							input.Read(colorByte, 0, BYTES_PER_COLOR_CHANNEL_IN);
+							shortColor += (ushort)(colorByte[0]);
 						}
 
 						destination.WriteByte((byte)(shortColor & 0xff));
@@ -194,9 +192,9 @@ namespace BimServer.Rendering.PointClouds.Loading
 			using (var input = new MemoryStream(rawInputBytes))
 			{
 				input.Seek(0, SeekOrigin.Begin);
-				var array = new byte[4]; //8 for Double
-				input.Read(array, 0, 4);
-				int numPoints = BitConverter.ToInt32(array, 0);
+				var countBytes = new byte[SIZE_OF_INT]; //8 for Double
+				input.Read(countBytes, 0, SIZE_OF_INT);
+				int numPoints = BitConverter.ToInt32(countBytes, 0);
 				if (numPoints < 0 || numPoints > MAX_NUM_POINTS_PER_NODE)
 				{
 					throw new InvalidDataException("Point count out of range: " + numPoints);
@@ -208,10 +206,10 @@ namespace BimServer.Rendering.PointClouds.Loading
 					destBuffer = new byte[bufferLength];
 				}
 
-				var tmp = new byte[BYTES_PER_COLOR_CHANNEL_IN];
-				var tmp2 = new byte[BYTES_PER_COORDINATE_AXIS];
-				var dist = numPoints * BYTES_PER_COORDINATE_AXIS;
-				var colorOffset = SIZE_OF_INT + dist * NUMBER_OF_COORDINATE_AXES;
+				var colorByte = new byte[BYTES_PER_COLOR_CHANNEL_IN];
+				var coordinateBytes = new byte[BYTES_PER_COORDINATE_AXIS];
+				var axisBlockLength = numPoints * BYTES_PER_COORDINATE_AXIS;
+				var colorOffset = SIZE_OF_INT + axisBlockLength * NUMBER_OF_COORDINATE_AXES;
 
 				using (var destination = new MemoryStream(destBuffer))
 				{
@@ -223,18 +221,18 @@ namespace BimServer.Rendering.PointClouds.Loading
  
 						// x
 						input.Seek(SIZE_OF_INT + i * BYTES_PER_COORDINATE_AXIS, SeekOrigin.Begin);
-						input.Read(tmp2, 0, BYTES_PER_COORDINATE_AXIS);
-						destination.Write(tmp2, 0, BYTES_PER_COORDINATE_AXIS); //16-bit to XYZ
+						input.Read(coordinateBytes, 0, BYTES_PER_COORDINATE_AXIS);
+						destination.Write(coordinateBytes, 0, BYTES_PER_COORDINATE_AXIS); //16-bit to XYZ
 
 						// y
-						input.Seek(SIZE_OF_INT + i * BYTES_PER_COORDINATE_AXIS + dist, SeekOrigin.Begin);
-						input.Read(tmp2, 0, BYTES_PER_COORDINATE_AXIS);
-						destination.Write(tmp2, 0, BYTES_PER_COORDINATE_AXIS); //16-bit to XYZ
+						input.Seek(SIZE_OF_INT + i * BYTES_PER_COORDINATE_AXIS + axisBlockLength, SeekOrigin.Begin);
+						input.Read(coordinateBytes, 0, BYTES_PER_COORDINATE_AXIS);
+						destination.Write(coordinateBytes, 0, BYTES_PER_COORDINATE_AXIS); //16-bit to XYZ
 
 						// z
-						input.Seek(SIZE_OF_INT + i * BYTES_PER_COORDINATE_AXIS + dist * 2, SeekOrigin.Begin);
-						input.Read(tmp2, 0, BYTES_PER_COORDINATE_AXIS);
-						destination.Write(tmp2, 0, BYTES_PER_COORDINATE_AXIS); //16-bit to XYZ
+						input.Seek(SIZE_OF_INT + i * BYTES_PER_COORDINATE_AXIS + axisBlockLength * 2, SeekOrigin.Begin);
+						input.Read(coordinateBytes, 0, BYTES_PER_COORDINATE_AXIS);
+						destination.Write(coordinateBytes, 0, BYTES_PER_COORDINATE_AXIS); //16-bit to XYZ
 
 						if (colorMode > 0)
 						{
@@ -245,25 +243,25 @@ namespace BimServer.Rendering.PointClouds.Loading
 						{
 							// R
 							input.Seek(colorOffset + i, SeekOrigin.Begin);
-							input.Read(tmp, 0, 1);
-							destination.WriteByte(tmp[0]);
+							input.Read(colorByte, 0, BYTES_PER_COLOR_CHANNEL_IN);
+							destination.WriteByte(colorByte[0]);
 
 							// G
 							input.Seek(colorOffset + numPoints + i, SeekOrigin.Begin);
-							input.Read(tmp, 0, 1);
-							destination.WriteByte(tmp[0]);
+							input.Read(colorByte, 0, BYTES_PER_COLOR_CHANNEL_IN);
+							destination.WriteByte(colorByte[0]);
 
 							// B
 							input.Seek(colorOffset + numPoints*2 + i, SeekOrigin.Begin);
-							input.Read(tmp, 0, 1);
-							destination.WriteByte(tmp[0]);
+							input.Read(colorByte, 0, BYTES_PER_COLOR_CHANNEL_IN);
+							destination.WriteByte(colorByte[0]);
 						}
 						else if (colorMode == 1)
 						{
 							// Constant color
 							input.Seek(colorOffset + i, SeekOrigin.Begin);
-							input.Read(tmp, 0, BYTES_PER_COLOR_CHANNEL_IN);
-							destination.WriteByte(tmp[0]);
+							input.Read(colorByte, 0, BYTES_PER_COLOR_CHANNEL_IN);
+							destination.WriteByte(colorByte[0]);
 						}
 					}
 				}
