@@ -126,7 +126,7 @@ namespace FM.Common
 			if (action == "open_task")
 			{
 				int taskId = 0;
-				success = (data.TryGetValue("task_id", out string taskIdSring) && int.TryParse(taskIdSring, out taskId)) & success;
+				success = (data.TryGetValue("task_id", out string taskIdString) && int.TryParse(taskIdString, out taskId)) & success;
 				if (success)
 				{
 					appLink = new AppLink(AppLinkTypeEnum.OpenTask, AppLinkOrigin.PushNotification)
@@ -139,8 +139,8 @@ namespace FM.Common
 
 			if (appLink == null)
 			{
-				string dictionaryType = JsonConvert.SerializeObject(data);
-				CalbedexUtil.ReportError($"Failed to parse and convert notification data to AppLink. Data dictionary: {dictionaryType}");
+				string dataJson = JsonConvert.SerializeObject(data);
+				CalbedexUtil.ReportError($"Failed to parse and convert notification data to AppLink. Data dictionary: {dataJson}");
 			}
 
 			return appLink;

@@ -274,9 +274,9 @@ namespace FM.Controls
 
             if (IsClustered)
             {
-                var polygons = GetClusterPolygonsForZoomLevel(NearestZoomLevel);
-                if (polygons != null)
-                    polygons.Visible = true;
+                var clusterSigns = GetClusterSignsForZoomLevel(NearestZoomLevel);
+                if (clusterSigns != null)
+                    clusterSigns.Visible = true;
             }
             else
             {
@@ -321,7 +321,7 @@ namespace FM.Controls
             RequestRefresh();
         }
 
-        TextSignOverlayElement GetClusterPolygonsForZoomLevel(int zoomLevel)
+        TextSignOverlayElement GetClusterSignsForZoomLevel(int zoomLevel)
         {
             while (true)
             {
@@ -480,8 +480,7 @@ namespace FM.Controls
 
         double GetScalingFactor(double zoomLevel)
         {
-            var result = Math.Pow(2, CLOSE_ZOOM_LEVEL - zoomLevel) / 1000;
-            return result;
+            return Math.Pow(2, CLOSE_ZOOM_LEVEL - zoomLevel) / 1000;
         }
 
         MapCluster GetClosestCluster(List<MapCluster> newClusters, Double2 point, double zoomLevel)
@@ -512,12 +511,12 @@ namespace FM.Controls
 
             if (IsClustered)
             {
-                var sign = GetClusterPolygonsForZoomLevel(NearestZoomLevel);
-                if (sign != null)
+                var clusterSigns = GetClusterSignsForZoomLevel(NearestZoomLevel);
+                if (clusterSigns != null)
                 {
-                    if (sign.ContainsPoint(point, TileRenderPixelScale(), this))
+                    if (clusterSigns.ContainsPoint(point, TileRenderPixelScale(), this))
                     {
-                        var s = sign.GetSignAtPosition(point, TileRenderPixelScale());
+                        var s = clusterSigns.GetSignAtPosition(point, TileRenderPixelScale());
                         if (s != null && SignToClusterDict.ContainsKey(s))
                         {
                             var cluster = SignToClusterDict[s];
@@ -558,7 +557,7 @@ namespace FM.Controls
             MapEntry me;
             if (lot != null)
             {
-                me = new MapEntry(lot.NameAndAlternativeName, (int)lot.MasterID, new List<Double2> { mapSpacePoint });
+                me = new MapEntry(lot.NameAndAlternativeName, lot.MasterID, new List<Double2> { mapSpacePoint });
                 me.ObjectType = CalbedexFmObjectTypeEnum.Lot;
             }
             else
@@ -672,8 +671,7 @@ namespace FM.Controls
             var theta = lon1 - point2.Y;
             var dist = Math.Acos(Math.Max(-1.0, Math.Min(1.0, Math.Sin(Deg2Rad(lat1)) * Math.Sin(Deg2Rad(point2.X))
                           + Math.Cos(Deg2Rad(lat1)) * Math.Cos(Deg2Rad(point2.X)) * Math.Cos(Deg2Rad(theta)))));
-            var result = Rad2Deg(dist) * COLLAPSING_DISTANCE_CONSTANT * 1.1515 * 1.609344;
-            return result;
+            return Rad2Deg(dist) * COLLAPSING_DISTANCE_CONSTANT * 1.1515 * 1.609344;
         }
 
         static double Deg2Rad(double deg)

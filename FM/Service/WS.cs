@@ -107,21 +107,21 @@ namespace FM.Service
 			get
 			{
 				var org = "";
-				var performSyncOn = IsHelpDesk ? Database.Settings.CustomerID : UserData.CustomerID;
-				if (performSyncOn.Contains('/'))
+				var customerId = IsHelpDesk ? Database.Settings.CustomerID : UserData.CustomerID;
+				if (customerId.Contains('/'))
 				{
-					var split = performSyncOn.Split('/');
-					performSyncOn = split[0];
+					var split = customerId.Split('/');
+					customerId = split[0];
 					org = split[1];
 				}
 
 				if (!string.IsNullOrEmpty(org))
 				{
-					return performSyncOn + "/" + org;
+					return customerId + "/" + org;
 				}
 				else
 				{
-					return performSyncOn;
+					return customerId;
 				}
 			}
 		}

@@ -170,14 +170,14 @@ namespace FM.Common.Caching
                 return null;
 
             var list = new List<Lot>();
-            foreach (var kvp in LotDictionary.Values)
+            foreach (var candidate in LotDictionary.Values)
             {
-                var points = kvp.Coordinates?.Select(c => new Double2(c.Latitude, c.Longitude)).ToList();
+                var points = candidate.Coordinates?.Select(c => new Double2(c.Latitude, c.Longitude)).ToList();
                 if (points != null)
                 {
                     if (Tools2D.PointPolygonIntersection(pos, points))
                     {
-                        list.Add(kvp);
+                        list.Add(candidate);
                     }
                 }
             }
@@ -187,16 +187,16 @@ namespace FM.Common.Caching
                 return list.First();
             }
 
-            var maxDist = double.MaxValue;
+            var smallestArea = double.MaxValue;
             Lot lot = null;
-            foreach (var kvp in list)
+            foreach (var candidate in list)
             {
-                var points = kvp.Coordinates?.Select(c => new Double2(c.Latitude, c.Longitude)).ToList();
-                var dist = Math.Abs(Tools2D.Area2D(points));
-                if (dist < maxDist)
+                var points = candidate.Coordinates?.Select(c => new Double2(c.Latitude, c.Longitude)).ToList();
+                var area = Math.Abs(Tools2D.Area2D(points));
+                if (area < smallestArea)
                 {
-                    maxDist = dist;
-                    lot = kvp;
+                    smallestArea = area;
+                    lot = candidate;
                 }
             }
             return lot;
@@ -204,15 +204,15 @@ namespace FM.Common.Caching
 
         public Lot GetClosestLot(GeoPosition position, double threshold, LocationContext context)
         {
-            var maxDist = double.MaxValue;
+            var closestDist = double.MaxValue;
             Lot lot = null;
-            foreach (var kvp in GetLots(context))
+            foreach (var candidate in GetLots(context))
             {
-                var dist = position.GetDistanceTo(kvp.Latitude, kvp.Longitude);
-                if (dist < maxDist && dist < threshold)
+                var dist = position.GetDistanceTo(candidate.Latitude, candidate.Longitude);
+                if (dist < closestDist && dist < threshold)
                 {
-                    maxDist = dist;
-                    lot = kvp;
+                    closestDist = dist;
+                    lot = candidate;
                 }
             }
             return lot;

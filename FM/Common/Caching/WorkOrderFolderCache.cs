@@ -49,10 +49,10 @@ namespace FM.Common.Caching {
         }
 
         public string GetHeaderOfFolder(WorkOrderFolder folder) {
-            var indexOfInfol = Folders.IndexOf(folder);
-            if (indexOfInfol > 0) {
-                var answer = Folders.Take(indexOfInfol).LastOrDefault(x => x.IsHeader);
-                return answer?.Name;
+            var index = Folders.IndexOf(folder);
+            if (index > 0) {
+                var header = Folders.Take(index).LastOrDefault(x => x.IsHeader);
+                return header?.Name;
             }
 
             return null;

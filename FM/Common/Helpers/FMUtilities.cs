@@ -115,10 +115,10 @@ namespace FM.Common.Helpers
 
         public static string GetAppSecret(AppType appType)
         {
-            var mobileOS = Device.RuntimePlatform == "Android" ? true : false;
+            var isAndroid = Device.RuntimePlatform == "Android" ? true : false;
             if (appType == AppType.FM)
             {
-                if (mobileOS == false)
+                if (isAndroid == false)
                 {
                     return "<FM_APP_SECRET_NON_ANDROID>";
                 }
@@ -129,7 +129,7 @@ namespace FM.Common.Helpers
             }
             else
             {
-                if (mobileOS == false)
+                if (isAndroid == false)
                 {
                     return "<HELPDESK_APP_SECRET_NON_ANDROID>";
                 }

@@ -509,7 +509,7 @@ namespace FM.Common.Helpers
 			section.Children.Add(entry);
 		}
 
-		private void FloatFormEntry_ValueChanged(object sender, double? intValue)
+		private void FloatFormEntry_ValueChanged(object sender, double? value)
 		{
 			var floatFormEntry = (FloatFormEntry)sender;
 			var layerField = (LayerFieldMobile)((FormEntry)sender).DataObject;

@@ -126,12 +126,12 @@ namespace FM.Common.Models
 
                 while (startIndex < title.Length)
                 {
-                    var tmp = title.IndexOf(eachSearchString, startIndex, StringComparison.InvariantCultureIgnoreCase);
-                    if (tmp >= 0)
+                    var matchIndex = title.IndexOf(eachSearchString, startIndex, StringComparison.InvariantCultureIgnoreCase);
+                    if (matchIndex >= 0)
                     {
-                        var newIndex = tmp + eachSearchString.Length;
+                        var newIndex = matchIndex + eachSearchString.Length;
                         startIndex = newIndex;
-                        searchData.Add(new KeyValuePair<int, int>(tmp, newIndex));
+                        searchData.Add(new KeyValuePair<int, int>(matchIndex, newIndex));
                     }
                     else
                     {

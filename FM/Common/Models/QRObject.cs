@@ -247,11 +247,11 @@ namespace FM.Common.Models
                     break;
 
                 case CalbedexFmObjectTypeEnum.BP_BuildingPart:
-                    var lobeledNr = parts[3];
+                    var assetLabel = parts[3];
                     var typeName = parts[4];
 
                     obj.ClassificationName = typeName;
-                    obj.AssetLabel = lobeledNr;
+                    obj.AssetLabel = assetLabel;
                     break;
 
 				default:

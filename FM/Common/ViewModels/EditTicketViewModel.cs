@@ -420,7 +420,7 @@ namespace FM.Common.ViewModels
                 else if (Placement.SelectedBuilding != null)
                 {
                     TicketMobile.ObjectMasterID = Placement.SelectedBuilding.MasterID;
-                    TicketMobile.CalbedexFmObjectType = 5;
+                    TicketMobile.CalbedexFmObjectType = (int)CalbedexFmObjectTypeEnum.Building;
                     if (Placement.SelectedFloor != null)
                     {
                         TicketMobile.FloorMasterID = Placement.FloorMasterID;
@@ -437,7 +437,7 @@ namespace FM.Common.ViewModels
                     {
                         TicketMobile.ObjectMasterID = Placement.SelectedLot.MasterID;
                         TicketMobile.LotMasterID = Placement.SelectedLot.MasterID;
-                        TicketMobile.CalbedexFmObjectType = 55;
+                        TicketMobile.CalbedexFmObjectType = (int)CalbedexFmObjectTypeEnum.Lot;
                     }
                     TicketMobile.Latitude = Placement.SelectedGpsPosition.Value.X;
                     TicketMobile.Longitude = Placement.SelectedGpsPosition.Value.Y;
@@ -446,7 +446,7 @@ namespace FM.Common.ViewModels
                 {
                     TicketMobile.ObjectMasterID = Placement.SelectedLot.MasterID;
                     TicketMobile.LotMasterID = Placement.SelectedLot.MasterID;
-                    TicketMobile.CalbedexFmObjectType = 55;
+                    TicketMobile.CalbedexFmObjectType = (int)CalbedexFmObjectTypeEnum.Lot;
                 }
                 TicketMobile.TopicMasterID = Topic.MasterId;
                 TicketMobile.IsComplaint = IsComplaint;

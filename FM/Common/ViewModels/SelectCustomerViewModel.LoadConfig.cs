@@ -11,7 +11,7 @@ namespace FM.Common.ViewModels
         {
             ConfigService.Instance.ApplyConfig(config);
 
-            WS.S.BeginGetCalbedexFmInstanceSettings(OnStatus, settings =>
+            WS.S.BeginGetCalbedexFmInstanceSettings(OnLoadFailed, settings =>
             {
                 var fmSettings = DaluxFmSettings.Instance;
                 fmSettings.RealmID = settings.RealmID;

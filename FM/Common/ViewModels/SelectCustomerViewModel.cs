@@ -242,7 +242,7 @@ namespace FM.Common.ViewModels
             }
             catch (Exception e)
             {
-                OnStatus(e, null);
+                OnLoadFailed(e, null);
             }
         }
 
@@ -253,7 +253,7 @@ namespace FM.Common.ViewModels
 
         public event EventHandler<string> LoginFailed;
 
-        private void OnStatus(Exception e, System.Xml.Linq.XElement x)
+        private void OnLoadFailed(Exception e, System.Xml.Linq.XElement x)
         {
             IsBusy = false;
             DispatchLoginFailed(L.T("Dalux could not be contacted"));

@@ -156,20 +156,20 @@ namespace FM.Common.ViewModels
                 case OrganisationObjectType.Account:
                     UngroupedItems = new ObservableCollection<OrganisationItem>();
 
-                    var tmpLot = lot?.AvailableAccountMasterIds ?? new List<int>();
-                    List<RPC_Account> lotAccounts = Cache.Accounts?.Where(p => tmpLot.Contains(p.MasterID)).ToList() ?? new List<RPC_Account>();
-                    var tmpBuilding = building?.AvailableAccountMasterIds ?? new List<int>();
-                    List<RPC_Account> buildingAccounts = Cache.Accounts?.Where(a => tmpBuilding.Contains(a.MasterID)).ToList() ?? new List<RPC_Account>();
-                    var accouns = new List<RPC_Account>();
-                    accouns.AddRange(lotAccounts);
-                    accouns.AddRange(buildingAccounts);
+                    var lotAccountIds = lot?.AvailableAccountMasterIds ?? new List<int>();
+                    List<RPC_Account> lotAccounts = Cache.Accounts?.Where(p => lotAccountIds.Contains(p.MasterID)).ToList() ?? new List<RPC_Account>();
+                    var buildingAccountIds = building?.AvailableAccountMasterIds ?? new List<int>();
+                    List<RPC_Account> buildingAccounts = Cache.Accounts?.Where(a => buildingAccountIds.Contains(a.MasterID)).ToList() ?? new List<RPC_Account>();
+                    var accounts = new List<RPC_Account>();
+                    accounts.AddRange(lotAccounts);
+                    accounts.AddRange(buildingAccounts);
 
                     if (selectedAccountMasterIDs != null && selectedAccountMasterIDs.Any())
                     {
-                        accouns = accouns.Where(a => !selectedAccountMasterIDs.Contains(a.MasterID)).ToList();
+                        accounts = accounts.Where(a => !selectedAccountMasterIDs.Contains(a.MasterID)).ToList();
                     }
 
-                    if (!accouns.Any())
+                    if (!accounts.Any())
                     {
                         NoData = true;
                         NoDataText = L.T("No accounts");
@@ -177,7 +177,7 @@ namespace FM.Common.ViewModels
                     }
                     else
                     {
-                        UngroupedItems = new ObservableCollection<OrganisationItem>(accouns.Select((x) => OrganisationItem.From(x, x.MasterID == selectedMasterID)));
+                        UngroupedItems = new ObservableCollection<OrganisationItem>(accounts.Select((x) => OrganisationItem.From(x, x.MasterID == selectedMasterID)));
                     }
 
                     UngroupedItems.Insert(0, new OrganisationItem()
@@ -335,12 +335,12 @@ namespace FM.Common.ViewModels
         {
             MasterID = ex.MasterID,
             Name = ex.Name + (!string.IsNullOrEmpty(ex.CVR) ? $" ({ex.CVR})" : ""),
-            Detail = TrimStrings(ex.Disclipine, ex.Description),
+            Detail = JoinNonEmpty(ex.Disclipine, ex.Description),
             Checked = @checked,
             HasAnyAccess = ex.HasAnyAccess
         };
 
-        public static string TrimStrings(string s1, string s2)
+        public static string JoinNonEmpty(string s1, string s2)
         {
             if (!string.IsNullOrEmpty(s1) &&
                 !string.IsNullOrEmpty(s2))

@@ -320,8 +320,8 @@ namespace FM.Common.ViewModels
                     AppendTopics(topics, roomTopics);
                     if (Placement.SelectedRoom != null)
                     {
-                        var roomTopics2 = Caching.TopicCache.Instance.GetTopics(Placement.SelectedRoom);
-                        AppendTopics(topics, roomTopics2);
+                        var selectedRoomTopics = Caching.TopicCache.Instance.GetTopics(Placement.SelectedRoom);
+                        AppendTopics(topics, selectedRoomTopics);
                     }
                 }
                 SetTopics(topics);

@@ -318,10 +318,10 @@ namespace FM.Common.Views
 
         async void OnRoomClick()
         {
-            var selectAssetPage = new SelectRoomFromListPage(ViewModel.Placement.SelectedBuilding, false);
-            selectAssetPage.RoomSelected += RoomSelectionFinished;
+            var selectRoomPage = new SelectRoomFromListPage(ViewModel.Placement.SelectedBuilding, false);
+            selectRoomPage.RoomSelected += RoomSelectionFinished;
 
-            await Navigation.PushAsyncFixed(selectAssetPage);
+            await Navigation.PushAsyncFixed(selectRoomPage);
         }
 
         async void RoomSelectionFinished(object sender, RoomMobile e)

@@ -578,9 +578,9 @@ namespace FM.Common.Views
                         imagegrid.RowDefinitions.Add(new RowDefinition { Height = DependencyServiceFactory.AppUtils.GetDeviceDimensions().Width / 2 });
                     }
 
-                    var imagegoggles = GetImage(att, entry.Attachments);
+                    var imageView = GetImage(att, entry.Attachments);
 
-                    imagegrid.Children.Add(imagegoggles, column, row);
+                    imagegrid.Children.Add(imageView, column, row);
 
                     column++;
 
@@ -594,15 +594,15 @@ namespace FM.Common.Views
                 layout.Children.Add(imagegrid);
             }
 
-            var foo = new CardFrame(layout);
+            var card = new CardFrame(layout);
             
             if (Device.RuntimePlatform == Device.iOS &&
                 isTitle)
             {
-                foo.Margin = new Thickness(-2, 50, -2, 0);
+                card.Margin = new Thickness(-2, 50, -2, 0);
             }
             
-            ReportStackLayout.Children.Add(foo);
+            ReportStackLayout.Children.Add(card);
         }
 
         private void AddFooterText(string text)
@@ -646,9 +646,9 @@ namespace FM.Common.Views
 
             layout.Children.Add(grid);
 
-            var foo = new CardFrame(layout);
+            var card = new CardFrame(layout);
 
-            ReportStackLayout.Children.Add(foo);
+            ReportStackLayout.Children.Add(card);
 
             grid.LayoutChanged += LocationViewGrid_LayoutChanged;
 
@@ -698,9 +698,9 @@ namespace FM.Common.Views
 
             layout.Children.Add(grid);
 
-            var foo = new CardFrame(layout);
+            var card = new CardFrame(layout);
 
-            ReportStackLayout.Children.Add(foo);
+            ReportStackLayout.Children.Add(card);
 
             grid.LayoutChanged += LocationViewGrid_LayoutChanged;
 
@@ -842,7 +842,7 @@ namespace FM.Common.Views
 
         private Grid GetPlacementImage(string url, Aspect aspect = Aspect.AspectFit)
         {
-            var imageFar = new CachedImage(url.HTTPSify(), true)
+            var image = new CachedImage(url.HTTPSify(), true)
             {
                 BackgroundColor = Color.White,
                 Aspect = aspect,
@@ -854,7 +854,7 @@ namespace FM.Common.Views
             placementImage.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
             placementImage.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
 
-            placementImage.Children.Add(imageFar, 0, 0);
+            placementImage.Children.Add(image, 0, 0);
 
 
             var placementIndicator = new ActivityIndicator
@@ -864,9 +864,9 @@ namespace FM.Common.Views
                 IsRunning = true,
                 IsVisible = true
             };
-            placementIndicator.SetBinding(ActivityIndicator.IsRunningProperty, nameof(imageFar.ImageLoading));
-            placementIndicator.SetBinding(VisualElement.IsVisibleProperty, nameof(imageFar.ImageLoading));
-            placementIndicator.BindingContext = imageFar;
+            placementIndicator.SetBinding(ActivityIndicator.IsRunningProperty, nameof(image.ImageLoading));
+            placementIndicator.SetBinding(VisualElement.IsVisibleProperty, nameof(image.ImageLoading));
+            placementIndicator.BindingContext = image;
 
             placementImage.Children.Add(placementIndicator, 0, 0);
 
@@ -893,13 +893,13 @@ namespace FM.Common.Views
 
             AddRows(grid, block.ReportLines, false, currentRow);
             AddActionRow(grid, block.ActionList, 2);
-            var foo = new CardFrame(grid);
+            var card = new CardFrame(grid);
             if (Device.RuntimePlatform == Device.iOS &&
                 isTitle)
             {
-                foo.Margin = new Thickness(0, 50, 0, 0);
+                card.Margin = new Thickness(0, 50, 0, 0);
             }
-            ReportStackLayout.Children.Add(foo);
+            ReportStackLayout.Children.Add(card);
         }
 
         private void AddDoubleColumn(FMReportBlock block)
@@ -923,13 +923,13 @@ namespace FM.Common.Views
             AddRows(grid, block.ReportLines, true, currentRow);
             AddActionRow(grid, block.ActionList, 4);
 
-            var foo = new CardFrame(grid);
+            var card = new CardFrame(grid);
             if (Device.RuntimePlatform == Device.iOS &&
                 isTitle)
             {
-                foo.Margin = new Thickness(0, 50, 0, 0);
+                card.Margin = new Thickness(0, 50, 0, 0);
             }
-            ReportStackLayout.Children.Add(foo);
+            ReportStackLayout.Children.Add(card);
         }
 
         private Label GetTitle(string header)
@@ -1003,7 +1003,7 @@ namespace FM.Common.Views
                 return;
 
             var row = rowOffset;
-            var rindex2 = 0;
+            var column = 0;
 
             foreach (var cd in grid.ColumnDefinitions)
             {
@@ -1012,7 +1012,7 @@ namespace FM.Common.Views
 
             foreach (var item in items)
             {
-                if (rindex2 == 0)
+                if (column == 0)
                 {
                     grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
                 }
@@ -1031,10 +1031,10 @@ namespace FM.Common.Views
                 {
                     grid.RowSpacing = 0;
 
-                    if (rindex2 == 1)
+                    if (column == 1)
                     {
                         row += 3;
-                        rindex2 = 0;
+                        column = 0;
                     }
 
                     grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
@@ -1055,7 +1055,7 @@ namespace FM.Common.Views
                 {
                     grid.RowSpacing = 0;
 
-                    if (rindex2 == 0)
+                    if (column == 0)
                     {
                         grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
 
@@ -1065,19 +1065,19 @@ namespace FM.Common.Views
                         }
                     }
 
-                    grid.AddChild(keyLabel, row, 2 * rindex2, 1, 2);
-                    grid.AddChild(valueLabel, row+1, 2 * rindex2, 1, 2);
+                    grid.AddChild(keyLabel, row, 2 * column, 1, 2);
+                    grid.AddChild(valueLabel, row+1, 2 * column, 1, 2);
 
                     if (doubleColumn)
                     {
-                        if (rindex2 == 1)
+                        if (column == 1)
                         {
                             row += 3;
-                            rindex2 = 0;
+                            column = 0;
                         }
                         else
                         {
-                            rindex2 = 1;
+                            column = 1;
                         }
                     }
                     else

@@ -600,9 +600,9 @@ namespace FM.Common.Views
 					lock (BuildingCache.Instance)
 					lock (LotCache.Instance)
 					{
-						var customMapMapPos = CustomMap.Position;
+						var mapPosition = CustomMap.Position;
 						CustomMap.Initialize(ViewModel.MapEntries, 0, new Double2(LocationHelper.SavedPosition.Latitude, LocationHelper.SavedPosition.Longitude));
-						CustomMap.Position = customMapMapPos;
+						CustomMap.Position = mapPosition;
 					}
 					break;
 				case SelectLocationType.Building:
@@ -806,13 +806,13 @@ namespace FM.Common.Views
 
 			try
 			{
-				var locationVar = await locator.GetPositionAsync(TimeSpan.FromMilliseconds(5000));
+				var currentPosition = await locator.GetPositionAsync(TimeSpan.FromMilliseconds(5000));
 
-				if (LocationHelper.IsValidLocation(locationVar))
+				if (LocationHelper.IsValidLocation(currentPosition))
 				{
-					CustomMap.CurrentLocation = new Double2(locationVar.Latitude, locationVar.Longitude);
+					CustomMap.CurrentLocation = new Double2(currentPosition.Latitude, currentPosition.Longitude);
 
-					if (position == null || GeoPosition.Distance(locationVar.Latitude, locationVar.Longitude, position.Latitude, position.Longitude) > 0.5)
+					if (position == null || GeoPosition.Distance(currentPosition.Latitude, currentPosition.Longitude, position.Latitude, position.Longitude) > 0.5)
 					{
 						this.CustomMap?.AnimateTo(new MapPosition(CustomMap.CurrentLocation, 17));
 					}
@@ -1155,58 +1155,58 @@ namespace FM.Common.Views
 
 		private string FilterToString()
 		{
-			string searchText = FM.Common.Helpers.ObjectTypeHelper.GetStringForType(this.ViewModel.ObjectTypeToDisplay);
+			string filterText = FM.Common.Helpers.ObjectTypeHelper.GetStringForType(this.ViewModel.ObjectTypeToDisplay);
 
 			if (this.Filter.Disciplines.Any())
 			{
 				var disciplines = UserCache.Instance.AssetHierarchyCache.Disciplines.Where(d => this.Filter.Disciplines.Contains(d.MasterID)).ToList();
-				searchText += " " + String.Join(", ", disciplines.Select(mobile => mobile.Name).ToList());
+				filterText += " " + String.Join(", ", disciplines.Select(mobile => mobile.Name).ToList());
 			}
 			if (!string.IsNullOrEmpty(Filter.SearchText))
 			{
-				searchText += " " + L.T("containing") + " '" + Filter.SearchText + "'";
+				filterText += " " + L.T("containing") + " '" + Filter.SearchText + "'";
 			}
 			if (this.Filter.WorkOrderPriority.Any())
 			{
-				searchText += " " + L.T("Priority") + " " + String.Join(", ", Filter.WorkOrderPriority.Select(WorkOrderUtilities.PriorityToString));
+				filterText += " " + L.T("Priority") + " " + String.Join(", ", Filter.WorkOrderPriority.Select(WorkOrderUtilities.PriorityToString));
 			}
 			if (this.Filter.Sections.Any())
 			{
-				searchText += " " + String.Join(", ", Filter.Sections.Select(x => x.Name));
+				filterText += " " + String.Join(", ", Filter.Sections.Select(x => x.Name));
 			}
 			if (this.Filter.WorkOrderStatus.Any())
 			{
-				searchText += " " + L.T("Status") + " " + String.Join(", ", Filter.WorkOrderStatus.Select(WorkOrderUtilities.StatusToString));
+				filterText += " " + L.T("Status") + " " + String.Join(", ", Filter.WorkOrderStatus.Select(WorkOrderUtilities.StatusToString));
 			}
 			if (this.Filter.WorkOrderDueFilter != WorkOrderDueFilterEnum.All)
 			{
 				switch (this.Filter.WorkOrderDueFilter)
 				{
 					case WorkOrderDueFilterEnum.All:
-						searchText += " " + L.T("All");
+						filterText += " " + L.T("All");
 						break;
 					case WorkOrderDueFilterEnum.Overdue:
-						searchText += " " + L.T("Overdue");
+						filterText += " " + L.T("Overdue");
 						break;
 					case WorkOrderDueFilterEnum.Today:
-						searchText += " " + L.T("Today");
+						filterText += " " + L.T("Today");
 						break;
 					case WorkOrderDueFilterEnum.Tomorrow:
-						searchText += " " + L.T("Tomorrow");
+						filterText += " " + L.T("Tomorrow");
 						break;
 					case WorkOrderDueFilterEnum.ThisWeek:
-						searchText += " " + L.T("This week");
+						filterText += " " + L.T("This week");
 						break;
 					case WorkOrderDueFilterEnum.ThisMonth:
-						searchText += " " + L.T("This month");
+						filterText += " " + L.T("This month");
 						break;
 					default:
-						searchText += " ";
+						filterText += " ";
 						break;
 				}
 			}
 
-			return searchText;
+			return filterText;
 		}
 
 		#endregion

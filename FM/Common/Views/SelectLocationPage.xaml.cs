@@ -155,8 +155,8 @@ namespace FM.Common.Views
                     }
                     break;
                 case (SelectLocationType.BuildingLotAndGps):
-                    var selectedBuildingMapEntry = BuildingPolygonCache.Instance.GetClosestBuilding(userGeoPos, 0.5, ViewModel.LocationContext);
-                    CustomMap?.SelectMapEntry(selectedBuildingMapEntry?.MasterID);
+                    var nearestBuilding = BuildingPolygonCache.Instance.GetClosestBuilding(userGeoPos, 0.5, ViewModel.LocationContext);
+                    CustomMap?.SelectMapEntry(nearestBuilding?.MasterID);
                     break;
                 case (SelectLocationType.LotAndGPS):
                     if (ViewModel.SelectedLot?.MasterID > 0)
@@ -165,8 +165,8 @@ namespace FM.Common.Views
                     }
                     else
                     {
-                        var selectedLotMapEntry = LotCache.Instance.GetClosestLot(userGeoPos, 0.5, ViewModel.LocationContext);
-                        CustomMap?.SelectMapEntry(selectedLotMapEntry?.MasterID);
+                        var nearestLot = LotCache.Instance.GetClosestLot(userGeoPos, 0.5, ViewModel.LocationContext);
+                        CustomMap?.SelectMapEntry(nearestLot?.MasterID);
                     }
                     break;
             }

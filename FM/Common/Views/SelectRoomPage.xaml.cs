@@ -420,9 +420,9 @@ namespace FM.Common.Views
 
             var tapPoint = e.Center;
 
-            var room = TileView.SelectedRoom(tapPoint);
+            var roomMasterId = TileView.SelectedRoom(tapPoint);
 
-            ViewModel.SelectedRoomMasterID = room;
+            ViewModel.SelectedRoomMasterID = roomMasterId;
 
             if (ViewModel.PositionSelectable)
             {

@@ -206,9 +206,9 @@ namespace FM.Controls.PlacementControl
                 return;
             }
             var selectLocationPageSettings = new SelectLocationPageSettings(SelectLocationType.BuildingLotAndGps, WS.IsHelpDesk ? LocationContext.COBie : LocationContext.FM);
-            var location = new SelectLocationPage(selectLocationPageSettings);
-            location.SelectionFinishedHandler += SelectionFinishedHandler;
-            Navigation.PushAsync(location);
+            var selectLocationPage = new SelectLocationPage(selectLocationPageSettings);
+            selectLocationPage.SelectionFinishedHandler += SelectionFinishedHandler;
+            Navigation.PushAsync(selectLocationPage);
         }
 
         void SelectionFinishedHandler(object sender, SelectedLocation e)
@@ -240,8 +240,8 @@ namespace FM.Controls.PlacementControl
 
         void SelectRoomClicked(object sender, EventArgs eventArgs)
         {
-            var big = ViewModel.SelectedDrawingPosition.HasValue;
-            if(big)
+            var hasDrawingPosition = ViewModel.SelectedDrawingPosition.HasValue;
+            if(hasDrawingPosition)
             {
                 var selectRoom = new SelectRoomPage(ViewModel.Placement.SelectedBuilding?.MasterID ?? 0, ViewModel.Placement.SelectedRoom?.MasterID ?? 0, ViewModel.SelectedDrawingPosition, true, Selection);
                 selectRoom.RoomSelected += RoomSelectedHandler;

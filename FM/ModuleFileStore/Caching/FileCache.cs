@@ -54,9 +54,9 @@ namespace FM.ModuleFileStore.Caching
 				file.SizeString = d.FileSizeValue + d.FileSizeUnit;
 				if (string.IsNullOrEmpty(file.SizeString))
 					file.SizeString = L.T("An error occurred");
-				int check;
-				if (int.TryParse(d.Version, out check))
-					file.Version = check;
+				int version;
+				if (int.TryParse(d.Version, out version))
+					file.Version = version;
 				file.Uploaded = default(DateTime);
 				if (d.UploadedDate != null)
 					file.Uploaded = d.UploadedDate.Value.ToLocalTime();

@@ -96,19 +96,17 @@ namespace FM.ModuleFileStore.Utilities
 			var fileType = file.GetFileType();
 			if (fileClass == FileClass.Image)
 			{
-				return GetImageImage(file, modal, relatedGalleryItems ?? new List<GalleryItem> { GetGalleryItem(file) });
+				return GetImagePage(file, modal, relatedGalleryItems ?? new List<GalleryItem> { GetGalleryItem(file) });
 			}
 			else if (fileType == FileType.PDF)
 			{
 				return GetPDFPage(file, modal);
 			}
 
-			Page page = new FileInfoPage(file, modal);
-
-			return page;
+			return new FileInfoPage(file, modal);
 		}
 
-		private static Page GetImageImage(APP_FileStoreFile file, bool modal, List<GalleryItem> galleryItems)
+		private static Page GetImagePage(APP_FileStoreFile file, bool modal, List<GalleryItem> galleryItems)
 		{
 			var pageStyle = modal ? PageStyle.CloseToLeft : PageStyle.Push;
 			var closeStyle = modal ? CloseStyle.XToLeft : CloseStyle.BackToRight;
@@ -141,11 +139,11 @@ namespace FM.ModuleFileStore.Utilities
 		private static Page GetPDFPage(APP_FileStoreFile file, bool modal)
 		{
 			var url = file.DownloadURL.Split(new[] { "?" }, System.StringSplitOptions.None).FirstOrDefault() + ".pdf";
-			var iosFragment = file.DownloadURL.Split(new[] { "?" }, System.StringSplitOptions.None).LastOrDefault();
+			var query = file.DownloadURL.Split(new[] { "?" }, System.StringSplitOptions.None).LastOrDefault();
 
-			var model = new PDFViewerViewModel(url + "?" + iosFragment, file.Filename);
+			var model = new PDFViewerViewModel(url + "?" + query, file.Filename);
 
-			var zoomIn = new ExtendedToolbarItem
+			var infoButton = new ExtendedToolbarItem
 			{
 				Order = ToolbarItemOrder.Primary,
 				Priority = 1,
@@ -153,8 +151,7 @@ namespace FM.ModuleFileStore.Utilities
 				Command = new ClickCommand(() => InfoClicked(file))
 			};
 
-			var page = new PDFViewerPage(model, modal, new[] { zoomIn });
-			return page;
+			return new PDFViewerPage(model, modal, new[] { infoButton });
 		}
 	}
 }

@@ -79,8 +79,8 @@ namespace FM.ModuleFileStore.Views
 				PropertiesGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
                 var p = properties[i];
 
-	            var l1 = new Label { Text = p.Name, TextColor = Color.Gray, HorizontalTextAlignment = TextAlignment.End };
-                var l2 = new Label { Text = p.Value, TextColor = Color.Black };
+	            var nameLabel = new Label { Text = p.Name, TextColor = Color.Gray, HorizontalTextAlignment = TextAlignment.End };
+                var valueLabel = new Label { Text = p.Value, TextColor = Color.Black };
 
 
                 View value;
@@ -91,16 +91,16 @@ namespace FM.ModuleFileStore.Views
                     
                     var stackLayout = new StackLayout{Orientation=StackOrientation.Horizontal};
                     stackLayout.Children.Add(icon);
-                    stackLayout.Children.Add(l2);
+                    stackLayout.Children.Add(valueLabel);
 
                     value = stackLayout;
                 }
                 else
                 {
-					value = l2;
+					value = valueLabel;
                 }
 
-                PropertiesGrid.AddChild(l1,i,0);
+                PropertiesGrid.AddChild(nameLabel,i,0);
                 PropertiesGrid.AddChild(value,i,1);
             }
 		}
@@ -167,8 +167,8 @@ namespace FM.ModuleFileStore.Views
 
 		void OpenShareSheet(APP_FileStoreFile file)
 		{
-            var pathToSaveFolder = file.DownloadURL;
-			string localFile = DataCache.Instance.GetLocalFilePath(pathToSaveFolder);
+            var downloadUrl = file.DownloadURL;
+			string localFile = DataCache.Instance.GetLocalFilePath(downloadUrl);
 			AppUtils.OpenShareSheet(file.Filename, localFile, false);
         }
 	}

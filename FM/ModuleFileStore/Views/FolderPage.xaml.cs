@@ -66,14 +66,14 @@ namespace FM.ModuleFileStore.Views {
 			var page = await FileStoreUtilities.GetFilePage(item, false);
 
 			if (page is GalleryPage gp) {
-				gp.Closed += FolderPage_Closed;	
+				gp.Closed += GalleryPage_Closed;	
 			}
 
 			await Navigation.PushAsyncFixed(page);
 		}
 
-        void FolderPage_Closed(object sender, EventArgs e) {
-			(sender as GalleryPage).Closed -= FolderPage_Closed;
+        void GalleryPage_Closed(object sender, EventArgs e) {
+			(sender as GalleryPage).Closed -= GalleryPage_Closed;
 			Navigation.PopAsyncFixed();
         }
 

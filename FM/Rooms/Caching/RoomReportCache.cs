@@ -293,8 +293,7 @@ namespace FM.Rooms.Caching
             }
             try
             {
-                var task = await WS.S.GetRoomUnrestrictedAsync(masterId);
-                return task;
+                return await WS.S.GetRoomUnrestrictedAsync(masterId);
             }
             catch (Exception)
             {
