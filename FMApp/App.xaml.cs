@@ -193,16 +193,16 @@ namespace FMApp
 
         SelectCustomerViewModel GetSelectCustomerViewModel()
         {
-            SelectCustomerViewModel loginViewModel = new SelectCustomerViewModel();
+            SelectCustomerViewModel selectCustomerViewModel = new SelectCustomerViewModel();
             EventHandler completeHandler = null;
             completeHandler = (s, e) =>
             {
-                loginViewModel.CustomerLoaded -= completeHandler;
+                selectCustomerViewModel.CustomerLoaded -= completeHandler;
                 ShowLoginPage();
             };
-            loginViewModel.CustomerLoaded += completeHandler;
+            selectCustomerViewModel.CustomerLoaded += completeHandler;
 
-            return loginViewModel;
+            return selectCustomerViewModel;
         }
 
         LoginViewModel GetLoginViewModel()
@@ -439,13 +439,13 @@ namespace FMApp
 
                 var realmPaths = GetRealmPaths();
                 var realmDbs = realmPaths.dbs;
-                var db4os = realmPaths.db4os;
+                var realmDirs = realmPaths.realmDirs;
 
                 toDeletePaths.Add(b3dCacheFolderPath);
                 toDeletePaths.Add(dataCacheFolderPath);
                 toDeletePaths.Add(tileCacheFolderPath);
                 toDeletePaths.AddRange(tilesPaths);
-                toDeletePaths.AddRange(db4os);
+                toDeletePaths.AddRange(realmDirs);
 
                 fileDeletePaths.AddRange(realmDbs);
 
@@ -511,7 +511,7 @@ namespace FMApp
             return tileCachePaths;
         }
 
-        static (List<string> dbs, List<string> db4os) GetRealmPaths()
+        static (List<string> dbs, List<string> realmDirs) GetRealmPaths()
         {
             var fs = DependencyServiceFactory.FileSystem;
 

@@ -231,8 +231,8 @@ namespace FMApp.Assets.ViewModels
 			    if (building != null)
 			    {
 					// Get building title from given masterid
-					FilterBuildingName = ((BuildingInfo)building)?.NameAndAlternativeName ?? "";
-					FilterBuildingAddress = ((BuildingInfo)building)?.Detail ?? "";
+					FilterBuildingName = building?.NameAndAlternativeName ?? "";
+					FilterBuildingAddress = building?.Detail ?? "";
 
 					// Notify
 					OnPropertyChanged("FilterBuildingName");
@@ -300,10 +300,9 @@ namespace FMApp.Assets.ViewModels
 			{
 				try
 				{
-					int count = Outbox<AssetAction>.Instance.GetAllActions().Count;
-					int mcount = Outbox<MeasurementAction>.Instance.GetAllActions().Count;
-					var total = count + mcount;
-					return total.ToString();
+					int assetActionCount = Outbox<AssetAction>.Instance.GetAllActions().Count;
+					int measurementActionCount = Outbox<MeasurementAction>.Instance.GetAllActions().Count;
+					return (assetActionCount + measurementActionCount).ToString();
 				}
 				catch (Exception)
 				{
@@ -485,8 +484,8 @@ namespace FMApp.Assets.ViewModels
 				var b = BuildingCache.Instance.GetBuilding(buildingMasterId);
 				if(b != null)
 				{
-					FilterBuildingName = ((BuildingInfo)b).Name;
-					FilterBuildingAddress = ((BuildingInfo)b).Address;
+					FilterBuildingName = b.Name;
+					FilterBuildingAddress = b.Address;
 
 					// Change filter title
 					OnPropertyChanged("FilterBuildingName");

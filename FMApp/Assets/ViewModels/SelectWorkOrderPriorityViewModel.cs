@@ -15,10 +15,10 @@ namespace FMApp.Assets.ViewModels
         public event EventHandler SaveClicked;
         public List<WorkOrderPriority> SelectedPriorities = new List<WorkOrderPriority>();
 
-        public SelectWorkOrderPriorityViewModel(List<WorkOrderPriority> currentSelectedDisciplinesMasterIDs)
+        public SelectWorkOrderPriorityViewModel(List<WorkOrderPriority> currentSelectedPriorities)
         {
-            if (currentSelectedDisciplinesMasterIDs.Count > 0)
-                SelectedPriorities.AddRange(currentSelectedDisciplinesMasterIDs);
+            if (currentSelectedPriorities.Count > 0)
+                SelectedPriorities.AddRange(currentSelectedPriorities);
 
             PageTitle = L.T("Select priority to filter");
 
@@ -39,13 +39,13 @@ namespace FMApp.Assets.ViewModels
                 OnPropertyChanged(nameof(SaveCommand));
             }
         }
-        public void UpdateSelection(WorkOrderPriority status, bool include)
+        public void UpdateSelection(WorkOrderPriority priority, bool include)
         {
-            if (include && !SelectedPriorities.Contains(status))
-                SelectedPriorities.Add(status);
+            if (include && !SelectedPriorities.Contains(priority))
+                SelectedPriorities.Add(priority);
 
-            if (!include && SelectedPriorities.Contains(status))
-                SelectedPriorities.Remove(status);
+            if (!include && SelectedPriorities.Contains(priority))
+                SelectedPriorities.Remove(priority);
         }
     }
 }

@@ -181,7 +181,7 @@ namespace FMApp.Assets.Views
         {
             var addBuildingEntry = new NavigateFormEntry(ViewModel, "", null, null)
             {
-                Image = Device.RuntimePlatform == "iOS" ? "Add.png" : "Plus.png",
+                Image = Device.RuntimePlatform == Device.iOS ? "Add.png" : "Plus.png",
                 ImageTintColor = DaluxUtil.DaluxGreenColor,
                 LabelColor = DaluxUtil.DaluxGreenColor
             };
@@ -191,7 +191,7 @@ namespace FMApp.Assets.Views
 
             var addMapEntry = new NavigateFormEntry(ViewModel, "", null, null)
             {
-                Image = Device.RuntimePlatform == "iOS" ? "Add.png" : "Plus.png",
+                Image = Device.RuntimePlatform == Device.iOS ? "Add.png" : "Plus.png",
                 ImageTintColor = DaluxUtil.DaluxGreenColor,
                 LabelColor = DaluxUtil.DaluxGreenColor
             };
@@ -280,7 +280,7 @@ namespace FMApp.Assets.Views
 
         void Product_Tapped()
         {
-            var page = new ProductListPage(CreateFilterForFolder(""), ViewModel.ClassificationName);
+            var page = new ProductListPage(CreateProductFilter(""), ViewModel.ClassificationName);
             page.ProductEventHandler += SelectProduct;
             Navigation.PushAsyncFixed(page);
         }
@@ -302,12 +302,12 @@ namespace FMApp.Assets.Views
             }
         }
 
-		public FM.Service.ProductFilter CreateFilterForFolder(string classificationCode)
+		public FM.Service.ProductFilter CreateProductFilter(string classificationCode)
 		{
-			var pf = new FM.Service.ProductFilter();
-            pf.ClassificationCode = classificationCode;
+			var filter = new FM.Service.ProductFilter();
+            filter.ClassificationCode = classificationCode;
 
-			return pf;
+			return filter;
 		}
 
         public FormSection GetWarrantyItems()

@@ -63,7 +63,7 @@ namespace FMApp.Assets.Views
 
         private void SetSphericalViewVisibility(bool visible)
         {
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
             {
                 this.SphericalView?.SetRendererVisibility(visible);
             }

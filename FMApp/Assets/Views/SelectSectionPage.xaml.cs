@@ -19,9 +19,9 @@ namespace FMApp.Assets.Views
 
         SelectSectionViewModel ViewModel;
 
-		public SelectSectionPage (List<FM.Service.Section> selectedSectionsStatus)
+		public SelectSectionPage (List<FM.Service.Section> selectedSections)
 		{
-            ViewModel = new SelectSectionViewModel(selectedSectionsStatus);
+            ViewModel = new SelectSectionViewModel(selectedSections);
             ViewModel.SaveClicked += ViewModel_SaveClicked;
 
 			this.BindingContext = ViewModel;
@@ -68,13 +68,13 @@ namespace FMApp.Assets.Views
         private void SectionEntry_ValueChanged(object sender, bool selected)
         {
             BoolFormEntry entry = (BoolFormEntry)sender;
-            Section status = (Section)entry.DataObject;
-            Selection_Changed(entry, selected, status);
+            Section section = (Section)entry.DataObject;
+            Selection_Changed(entry, selected, section);
         }
 
-        private void Selection_Changed(BoolFormEntry entry, bool selected, Section status)
+        private void Selection_Changed(BoolFormEntry entry, bool selected, Section section)
         {
-            ViewModel.UpdateSelection(status, selected);
+            ViewModel.UpdateSelection(section, selected);
         }
     }
 

@@ -32,7 +32,7 @@ namespace FMApp.Common.Helpers
                 }
 
             } else {
-                if (Device.RuntimePlatform == "Android") {
+                if (Device.RuntimePlatform == Device.Android) {
                     return GetFormattedBreadCrumbLabel(selection.FloorFM?.Name);
                 } else {
                     return GetFormattedBreadCrumbLabel(selection.Building?.Name, selection.FloorFM?.Name);

@@ -102,7 +102,7 @@ namespace FMApp.Common.Views
 
 					AR?.OnPause();
 
-					if (ViewModel.Selection != null && !string.IsNullOrEmpty(((BimSelection)ViewModel.Selection).ElementExternalID) && _selectedAsset == null)
+					if (ViewModel.Selection != null && !string.IsNullOrEmpty(ViewModel.Selection.ElementExternalID) && _selectedAsset == null)
 					{
 						Double2 mapPos = _selectedBimElement == null ? new Double2(double.NaN, double.NaN) : ViewModel.Selection.Mapping.To2D(new Double3(_selectedBimElement.MapX, 0, _selectedBimElement.MapY));
 						var roomId = TileView.SelectedRoomFromMapPosition(mapPos);
@@ -126,9 +126,9 @@ namespace FMApp.Common.Views
 						if (result == L.T("Asset"))
 						{
 							var asset = RpcUtilities.GetNewAsset();
-							asset.RelatedBuildingMasterID = ((BimSelection)ViewModel.Selection).BuildingFM.MasterID;
-							asset.ExternalID = ((BimSelection)ViewModel.Selection).ElementExternalID;
-							asset.RelatedFloorMasterID = ((BimSelection)ViewModel.Selection).FloorFM.MasterID;
+							asset.RelatedBuildingMasterID = ViewModel.Selection.BuildingFM.MasterID;
+							asset.ExternalID = ViewModel.Selection.ElementExternalID;
+							asset.RelatedFloorMasterID = ViewModel.Selection.FloorFM.MasterID;
 							if (room != null)
 								asset.RelatedRoomMasterID = room.MasterID;
 
@@ -145,10 +145,10 @@ namespace FMApp.Common.Views
 						{
 							var placement = new PlacementResponse
 							{
-								BuildingMasterID = ((BimSelection)ViewModel.Selection).BuildingFM.MasterID,
-								BuildingName = ((BimSelection)ViewModel.Selection).BuildingFM.Name,
+								BuildingMasterID = ViewModel.Selection.BuildingFM.MasterID,
+								BuildingName = ViewModel.Selection.BuildingFM.Name,
 								BIMElementName = _selectedBimElement?.Name,
-								BIMElementID = ((BimSelection)ViewModel.Selection).ElementID,
+								BIMElementID = ViewModel.Selection.ElementID,
 							};
 							if (room != null)
 							{
@@ -165,8 +165,8 @@ namespace FMApp.Common.Views
 								wo.MapY = clickMapPos.Y;
 							}
 
-							wo.FloorMasterID = ((BimSelection)ViewModel.Selection).FloorFM.MasterID;
-							wo.DrawingMasterID = ((BimSelection)ViewModel.Selection).DrawingInfo.DrawingMasterID;
+							wo.FloorMasterID = ViewModel.Selection.FloorFM.MasterID;
+							wo.DrawingMasterID = ViewModel.Selection.DrawingInfo.DrawingMasterID;
 							wo.PlacementImages = new PlacementImages();
 							wo.PlacementImages.Screenshot3D = new PlacementImage3D
 							{
@@ -227,7 +227,7 @@ namespace FMApp.Common.Views
 		{
 			ViewModel.Selection.ElementID = elementID;
 			ViewModel.Selection.ElementName = null;
-			((BimSelection)ViewModel.Selection).ElementExternalID = null;
+			ViewModel.Selection.ElementExternalID = null;
 			if (ViewModel.FreeModelData?.ElementsDirName != null)
 			{
 				var (name, uid) = LuceneElementBase.GetBimElementName(
@@ -239,11 +239,11 @@ namespace FMApp.Common.Views
 					ViewModel.Selection.ElementUniqueID = uid;
 				}
 
-				WS.S.BeginCheckBIMUniqueID(((BimSelection)ViewModel.Selection).BuildingFM.BIM_BuildingBaseID, uid, (e, x) =>
+				WS.S.BeginCheckBIMUniqueID(ViewModel.Selection.BuildingFM.BIM_BuildingBaseID, uid, (e, x) =>
 				{
 				}, r =>
 				{
-					((BimSelection)ViewModel.Selection).ElementExternalID = r.UniqueID;
+					ViewModel.Selection.ElementExternalID = r.UniqueID;
 					ViewModel.Selection.ElementName = r.BIMElement?.Name ?? "BIM element";
 					Device.BeginInvokeOnMainThread(() =>
 					{
@@ -274,7 +274,7 @@ namespace FMApp.Common.Views
 		{
 			try
 			{
-				var building = await WS.Bim.BuildingGetByBaseIDAsync(((BimSelection)ViewModel.Selection).BuildingFM.BIM_BuildingBaseID, true);
+				var building = await WS.Bim.BuildingGetByBaseIDAsync(ViewModel.Selection.BuildingFM.BIM_BuildingBaseID, true);
 				return await WS.Bim.LevelGetForBuildingAsync(building.ID, false);
 			}
 			catch (Exception e)
@@ -289,7 +289,7 @@ namespace FMApp.Common.Views
 			{
 				var result = new List<ResponseRoom>();
 
-				var building = await WS.Bim.BuildingGetByBaseIDAsync(((BimSelection)ViewModel.Selection).BuildingFM.BIM_BuildingBaseID, true);
+				var building = await WS.Bim.BuildingGetByBaseIDAsync(ViewModel.Selection.BuildingFM.BIM_BuildingBaseID, true);
 				var room = await WS.Bim.RoomGetForBuildingAsync(building.ID, "", "");
 
 				result.Add(room);

@@ -160,9 +160,9 @@ namespace FMApp.Common.Views
 
                 setFavoriteActivityPopupViewModel.Completed();
 
-                string opdateText = L.T("Favorite image updated");
+                string updatedText = L.T("Favorite image updated");
 
-                await DisplayAlert(string.Empty, opdateText, L.T("OK"));
+                await DisplayAlert(string.Empty, updatedText, L.T("OK"));
 
             });
 

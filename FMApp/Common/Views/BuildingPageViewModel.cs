@@ -441,8 +441,7 @@ namespace Common.Views
                 ?? Enumerable.Empty<FloorItem>()
             ).ToList();
 
-            var items = new ObservableCollection<FloorItem>(localDrawingInfo);
-            DrawingItems = items;
+            DrawingItems = new ObservableCollection<FloorItem>(localDrawingInfo);
             DocumentItems = new ObservableCollection<BuildingDocumentInfo>(docs);
 
             Device.BeginInvokeOnMainThread(() =>

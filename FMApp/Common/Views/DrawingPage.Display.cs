@@ -277,8 +277,7 @@ namespace FMApp.Common.Views
 
 			Stack3DBottomLeftButtons.Margin = margin;
 
-            var isFullScreen = true;
-			Stack2DTopCenterButtons.WidthRequest = Math.Min(size.Width, size.Height) - (isFullScreen ? 0 : 160);
+			Stack2DTopCenterButtons.WidthRequest = Math.Min(size.Width, size.Height);
         }
 
         protected void SetOpenGLVisibility(bool visible)

@@ -76,8 +76,8 @@ namespace FMApp.Common.Views
 			var existingSections = new List<FormSection>(EditView.Items);
 
 			var formSections = FormViewHelper.GetFormSections(ViewModel.LayerFields);
-			var existingSections2 = formSections.Select(p => p.UID);
-			var toBeRemoved = existingSections.Where(x => existingSections2.Contains(x.UID)).ToList();
+			var newSectionUIDs = formSections.Select(p => p.UID);
+			var toBeRemoved = existingSections.Where(x => newSectionUIDs.Contains(x.UID)).ToList();
 
 			if (toBeRemoved != null)
 				foreach (var removed in toBeRemoved)

@@ -296,9 +296,9 @@ namespace FMApp.Common.Views
 			await Navigation.PushAsyncFixed(page);
 		}
 
-		void PrioritiesSelected(object sender, List<WorkOrderPriority> workOrderStatusEnums)
+		void PrioritiesSelected(object sender, List<WorkOrderPriority> priorities)
         {
-			ViewModel.PriorityFilter = workOrderStatusEnums;
+			ViewModel.PriorityFilter = priorities;
 			Navigation.PopAsyncFixed();
         }
 

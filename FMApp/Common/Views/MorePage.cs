@@ -54,7 +54,7 @@ namespace FMApp.Common.Views
                 Children = new List<FormEntry>
                                 {
                                     new NavigateFormEntry{Label = L.T("Fetch PM for offline use"), Clicked = this.OpenPreventitiveMaintenanceOffline, CellAccessory = AccessoryType.None},
-                                    new NavigateFormEntry{Label = L.T("Fetch rooms for offline use"), Clicked = this.OpenAssetOffline, CellAccessory = AccessoryType.None}
+                                    new NavigateFormEntry{Label = L.T("Fetch rooms for offline use"), Clicked = this.OpenRoomsOffline, CellAccessory = AccessoryType.None}
                                 }
             });
 
@@ -117,7 +117,7 @@ namespace FMApp.Common.Views
             }
         }
 
-        private void OpenAssetOffline()
+        private void OpenRoomsOffline()
         {
             var page = new RoomOfflinePage();
             page.StartDownload += this.Page_StartDownload;

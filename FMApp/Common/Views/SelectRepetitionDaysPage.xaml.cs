@@ -25,7 +25,7 @@ namespace FMApp.Common.Views
             if (Device.OS == TargetPlatform.iOS)
             {
                 // remove save image-icon
-                (SendButton as MenuItem).Icon = null;
+                SendButton.Icon = null;
 
                 // cancel button
                 var CancelButton = new ToolbarItem() { Text = L.T("Cancel"), Order = ToolbarItemOrder.Primary };
@@ -46,7 +46,7 @@ namespace FMApp.Common.Views
         {
             Device.BeginInvokeOnMainThread(() =>
             {
-                FormSection section1 = new FormSection()
+                FormSection section = new FormSection()
                 {
                     Title = L.T("Days"),
                 };
@@ -54,20 +54,19 @@ namespace FMApp.Common.Views
                 int Counter = 1;
                 foreach (string Day in DayList)
                 {
-                    int Counter2 = Counter;
                     BoolFormEntry boolEntry = new BoolFormEntry
                     {
                         Label = Day,
                         Value = this.SelectedDays.Contains(Counter),
-                        DataObject = Counter2
+                        DataObject = Counter
                     };
                     boolEntry.ValueChanged += this.BoolFormEntry_ValueChanged;
 
-                    section1.Children.Add(boolEntry);
+                    section.Children.Add(boolEntry);
                     Counter++;
                 };
 
-                this.EditView.Items = new List<FormSection> { section1 };
+                this.EditView.Items = new List<FormSection> { section };
             });
         }
 

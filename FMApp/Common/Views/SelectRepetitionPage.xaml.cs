@@ -99,7 +99,7 @@ namespace FMApp.Common.Views
         {
             UpdateItems();
             NavigationPage.SetBackButtonTitle(this, L.T("Back"));
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
                 SaveButton.Icon = null;
             }

@@ -323,20 +323,18 @@ namespace FMApp.PreventiveMaintenance.ViewModels
 		{
 			get
 			{
-				string s = L.T("{0} are locked because the work order contains stock items.");
-				string oldValue = "{0}";
-				string s2 = L.T("Expected cost");
-				string text;
+				string template = L.T("{0} are locked because the work order contains stock items.");
+				string expectedCostLabel = L.T("Expected cost");
+				string accountSuffix;
 				if (!UserCache.Instance.Settings.IncludeInvoices || !(UserCache.Instance.OrganisationCache.Accounts?.Count > 0))
 				{
-					text = "";
+					accountSuffix = "";
 				}
 				else
 				{
-					string s3 = L.T("Account");
-					text = ", " + s3;
+					accountSuffix = ", " + L.T("Account");
 				}
-				return s.Replace(oldValue, s2 + text);
+				return template.Replace("{0}", expectedCostLabel + accountSuffix);
 			}
 		}
 
@@ -1197,8 +1195,8 @@ namespace FMApp.PreventiveMaintenance.ViewModels
 			{
 				return;
 			}
-			bool flag = ExternalExecutor != null && ExternalExecutor.HasAnyAccess && _ExternalExecutorChanged;
-			if (!actionEnum.HasValue && flag && WorkOrder != null && (WorkOrder.Status == WorkOrderStatusEnum.Created || WorkOrder.Status == WorkOrderStatusEnum.HelpDesk))
+			bool externalExecutorChanged = ExternalExecutor != null && ExternalExecutor.HasAnyAccess && _ExternalExecutorChanged;
+			if (!actionEnum.HasValue && externalExecutorChanged && WorkOrder != null && (WorkOrder.Status == WorkOrderStatusEnum.Created || WorkOrder.Status == WorkOrderStatusEnum.HelpDesk))
 			{
 				ShowOrderNowPopup?.Invoke(this, EventArgs.Empty);
 				return;
@@ -1269,9 +1267,9 @@ namespace FMApp.PreventiveMaintenance.ViewModels
 				{
 					WorkOrder.Accounts[0].Amount = WorkOrder.ExpectedCost;
 				}
-				List<AccountMobile> accounts2 = WorkOrder.Accounts;
-				double num = ((accounts2 == null) ? 0.0 : accounts2.Sum((AccountMobile a) => a.Amount));
-				if (ExpectedCost.HasValue && Math.Abs(num - ExpectedCost.Value) > 1E-06)
+				List<AccountMobile> accountsToSum = WorkOrder.Accounts;
+				double accountsTotal = ((accountsToSum == null) ? 0.0 : accountsToSum.Sum((AccountMobile a) => a.Amount));
+				if (ExpectedCost.HasValue && Math.Abs(accountsTotal - ExpectedCost.Value) > 1E-06)
 				{
 					AccountsErrorHandler?.Invoke(this, EventArgs.Empty);
 					return false;
@@ -1311,16 +1309,16 @@ namespace FMApp.PreventiveMaintenance.ViewModels
 				foreach (LayerFieldMobile lf in LayerFields)
 				{
 					LayerFieldInstanceMobile layerFieldInstanceMobile = WorkOrder.WorkOrderLayerData?.FirstOrDefault((LayerFieldInstanceMobile x) => x.LayerFieldMasterID == lf.MasterID);
-					bool flag = string.IsNullOrEmpty(layerFieldInstanceMobile?.TextValue);
-					if (lf != null && lf.IsObligatory && flag)
+					bool valueMissing = string.IsNullOrEmpty(layerFieldInstanceMobile?.TextValue);
+					if (lf != null && lf.IsObligatory && valueMissing)
 					{
 						list.Add(lf.Name);
 					}
 					foreach (LayerFieldMobile child in lf.Children)
 					{
 						LayerFieldInstanceMobile layerFieldInstanceMobile2 = WorkOrder.WorkOrderLayerData?.FirstOrDefault((LayerFieldInstanceMobile x) => x.LayerFieldMasterID == child.MasterID);
-						flag = string.IsNullOrEmpty(layerFieldInstanceMobile2?.TextValue);
-						if (child != null && child.IsObligatory && flag)
+						valueMissing = string.IsNullOrEmpty(layerFieldInstanceMobile2?.TextValue);
+						if (child != null && child.IsObligatory && valueMissing)
 						{
 							list.Add(child.Name);
 						}

@@ -343,9 +343,9 @@ namespace FMApp.PreventiveMaintenance.ViewModels {
                 }
                 case WorkOrderMobileAction.ChangeTicket:
                 {
-                    var page1 = new EditWorkOrderPage(Ticket);
-                    page1.OnCompleted += StartHelpDeskCompleted;
-                    await page.Navigation.PushModalAsyncFixed(new ExtendedNavigationPage(page1));
+                    var editTicketPage = new EditWorkOrderPage(Ticket);
+                    editTicketPage.OnCompleted += StartHelpDeskCompleted;
+                    await page.Navigation.PushModalAsyncFixed(new ExtendedNavigationPage(editTicketPage));
                     break;
                 }
                 case WorkOrderMobileAction.CheckIn:

@@ -364,15 +364,15 @@ namespace FMApp.PreventiveMaintenance.Views
 
         private void Account_Tapped()
         {
-            var plantGroupMasterIDs = new List<int>();
+            var accountMasterIDs = new List<int>();
             foreach (var item in ViewModel.WorkOrder.Accounts)
             {
-                plantGroupMasterIDs.Add(item.AccountMasterID);
+                accountMasterIDs.Add(item.AccountMasterID);
             }
 
             var type = OrganisationObjectType.Account;
             var selectedItem = ViewModel.WorkOrder.Accounts?.FirstOrDefault()?.AccountMasterID;
-            var page = new SelectOrganizationPage(type, selectedItem ?? 0, buildingMasterID: ViewModel.Building?.MasterID ?? 0, accountMasterIDs: plantGroupMasterIDs, lotMasterID: ViewModel.WorkOrder.RelatedLotMasterID);
+            var page = new SelectOrganizationPage(type, selectedItem ?? 0, buildingMasterID: ViewModel.Building?.MasterID ?? 0, accountMasterIDs: accountMasterIDs, lotMasterID: ViewModel.WorkOrder.RelatedLotMasterID);
             OpenOrganisationPage(page);
         }
 
@@ -1003,7 +1003,7 @@ namespace FMApp.PreventiveMaintenance.Views
             int lotMasterID = 0;
             if (ViewModel.Lot != null)
             {
-                lotMasterID = ((LotMobile)ViewModel.Lot).MasterID;
+                lotMasterID = ViewModel.Lot.MasterID;
             }
             var page = new SelectOrganizationPage(OrganisationObjectType.Project, ViewModel.Project?.MasterID ?? 0, 0, 0, ViewModel.Building?.MasterID ?? 0, 0, null, lotMasterID);
             OpenOrganisationPage(page);

@@ -103,7 +103,7 @@ namespace FMApp.PreventiveMaintenance.Views
             foreach (AccountMobile account in ViewModel.Accounts)
             {
                 int localAccountIndex = i;
-                FormSection sectionAsset = new FormSection {
+                FormSection accountSection = new FormSection {
                     UID = $"Account_{localAccountIndex}",
                     Children = new List<FormEntry>()
                 };
@@ -124,7 +124,7 @@ namespace FMApp.PreventiveMaintenance.Views
                 {
                     MultiAccount_Tapped(accountEntry, account);
                 };
-                sectionAsset.Children.Add(accountEntry);
+                accountSection.Children.Add(accountEntry);
                 accountsNavigateFormEntries.Add(accountEntry);
 
                 var amountEntry = new FloatFormEntry
@@ -135,7 +135,7 @@ namespace FMApp.PreventiveMaintenance.Views
                     DataObject = account
                 };
                 amountEntry.ValueChanged += AmountEntry_ValueChanged;
-                sectionAsset.Children.Add(amountEntry);
+                accountSection.Children.Add(amountEntry);
 
                 var removeRowEntry = new NavigateFormEntry(viewModel: ViewModel) {
                     Image = "Close.png",
@@ -148,16 +148,16 @@ namespace FMApp.PreventiveMaintenance.Views
                         RemoveMultiAccount_Tapped(localAccountIndex);
                     },
                 };
-                sectionAsset.Children.Add(removeRowEntry);
+                accountSection.Children.Add(removeRowEntry);
 
-                items.Add(sectionAsset);
+                items.Add(accountSection);
 
                 ++i;
             }
 
             if (ViewModel.Accounts.Count < UserCache.Instance.Settings.MultiAccountLimit )
             {
-                FormSection addSectionAsset = new FormSection {
+                FormSection addAccountSection = new FormSection {
                     Children = new List<FormEntry> {
                         new NavigateFormEntry(viewModel: ViewModel) {
                             Image = Device.RuntimePlatform == Device.iOS ? "Add.png" : "Plus.png",
@@ -169,17 +169,17 @@ namespace FMApp.PreventiveMaintenance.Views
                         }
                     }
                 };
-                items.Add(addSectionAsset);
+                items.Add(addAccountSection);
             }
 
             return items;
         }
 
-        void AmountEntry_ValueChanged(object sender, double? intValue)
+        void AmountEntry_ValueChanged(object sender, double? amount)
         {
             FloatFormEntry formEntry = sender as FloatFormEntry;
             AccountMobile account = formEntry.DataObject as AccountMobile;
-            MultiAccountPriceChanged(formEntry, account, intValue);
+            MultiAccountPriceChanged(formEntry, account, amount);
         }
         
         async void RemoveMultiAccount_Tapped(int i)
@@ -207,14 +207,14 @@ namespace FMApp.PreventiveMaintenance.Views
 
         SelectOrganizationPage GetOrganisationPage(AccountMobile account = null)
         {
-            List<int> organizationMasterIds = new List<int>();
+            List<int> accountMasterIDs = new List<int>();
             foreach (AccountMobile a in ViewModel.Accounts)
             {
-                organizationMasterIds.Add(a.AccountMasterID);
+                accountMasterIDs.Add(a.AccountMasterID);
             }
             return new SelectOrganizationPage(OrganisationObjectType.Account,
                 account?.AccountMasterID ?? 0,
-                0, 0, ViewModel.BuildingMasterID, 0, organizationMasterIds, 0);
+                0, 0, ViewModel.BuildingMasterID, 0, accountMasterIDs, 0);
         }
 
         void MultiAccount_Tapped(NavigateFormEntry entry, AccountMobile account)

@@ -165,8 +165,7 @@ namespace FMApp.PreventiveMaintenance.ViewModels.EditWorkOrderAction
 			var defaultTimeAccountMasterID = -1;
 			try
 			{
-				var result = await WS.S.GetDefaultTimeAccountMobileMasterIDAsync(WorkOrder.MasterID);
-				defaultTimeAccountMasterID = result;
+				defaultTimeAccountMasterID = await WS.S.GetDefaultTimeAccountMobileMasterIDAsync(WorkOrder.MasterID);
 			}
 			catch (Exception)
 			{
@@ -180,8 +179,7 @@ namespace FMApp.PreventiveMaintenance.ViewModels.EditWorkOrderAction
 			var items = new List<FM.Service.TimeAccountMobile>();
 			try
 			{
-				var tmp = await WS.S.GetTimeAccountMobilesAsync();
-				items = tmp;
+				items = await WS.S.GetTimeAccountMobilesAsync();
 			}
 			catch (Exception)
 			{
