@@ -138,34 +138,6 @@ namespace FMApp.Common.Views
             return long.TryParse(number, out var value);
         }
 
-        List<int> ComplexParsePhonenumber(string phoneNumber)
-        {
-            var numbers = new List<int>();
-            if (phoneNumber.Contains("/"))
-            {
-                foreach (string pn in phoneNumber.Split('/'))
-                {
-                    if (int.TryParse(pn.Trim(), out var intNo))
-                    {
-                        numbers.Add(intNo);
-                    }
-                }
-            }
-            else if (phoneNumber.Contains(" "))
-            {
-                foreach (string pn in phoneNumber.Split(' '))
-                {
-                    if (int.TryParse(pn.Trim(), out var intNo))
-                    {
-                        numbers.Add(intNo);
-                    }
-                }
-            }
-
-            return numbers;
-
-        }
-
         void SendMail(string email)
         {
             Device.OpenUri(new Uri("mailto:" + email));

@@ -110,8 +110,8 @@ namespace FMApp.PreventiveMaintenance.Views
 
             if (!string.IsNullOrEmpty(contactPerson.PhoneNumber) && contactPerson.PhoneNumber.Contains("/") && contactPerson.PhoneNumber.Contains(" "))
             {
-                var numbers = contactPerson.PhoneNumber.Split('/').Select(s => s.Trim()).Where(s => IsPhoneNumber(s)).ToList();
-                contactPerson.PhoneNumber = numbers.Count>0 ? numbers.First() : "";
+                var firstNumber = contactPerson.PhoneNumber.Split('/').Select(s => s.Trim()).FirstOrDefault(s => IsPhoneNumber(s));
+                contactPerson.PhoneNumber = firstNumber ?? "";
             }
 
             if (!string.IsNullOrEmpty(contactPerson.Email))
@@ -143,36 +143,6 @@ namespace FMApp.PreventiveMaintenance.Views
             number = number.Replace("+", "").Replace(" ", "").Replace("/", "");
             long res;
             return long.TryParse(number, out res);
-        }
-
-        private List<int> ComplexParsePhonenumber(string phoneNumber)
-        {
-            List<int> res = new List<int>();
-            if(phoneNumber.Contains("/"))
-            {
-                string[] numbers = phoneNumber.Split('/');
-                foreach (var number in numbers)
-                {
-                    int n;
-                    if (int.TryParse(number.Trim(), out n))
-                    {
-                        res.Add(n);
-                    }
-                }
-            }
-            else if (phoneNumber.Contains(" "))
-            {
-                string[] numbers = phoneNumber.Split(' ');
-                foreach (var number in numbers)
-                {
-                    int n;
-                    if (int.TryParse(number.Trim(), out n))
-                    {
-                        res.Add(n);
-                    }
-                }
-            }
-            return res;
         }
 
         async void SendMail(string email)
