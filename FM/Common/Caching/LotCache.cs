@@ -56,11 +56,7 @@ namespace FM.Common.Caching
         {
             lock (Database)
             {
-                AllLots = new List<Lot>();
-                HelpDeskLots = new List<Lot>();
-                LotDictionary = new Dictionary<int, Lot>();
-                AllMapEntries = new List<MapEntry>();
-                HelpDeskMapEntries = new List<MapEntry>();
+                ClearInMemory();
 
                 if (lots == null || !lots.Any())
                 {
@@ -142,16 +138,21 @@ namespace FM.Common.Caching
 
         public override void Clear()
         {
-            AllLots = new List<Lot>();
-            HelpDeskLots = new List<Lot>();
-            LotDictionary = new Dictionary<int, Lot>();
-            AllMapEntries = new List<MapEntry>();
-            HelpDeskMapEntries = new List<MapEntry>();
+            ClearInMemory();
 
             lock (Database)
             {
                 Database.DeleteAll<LotEntry>();
             }
+        }
+
+        private void ClearInMemory()
+        {
+            AllLots = new List<Lot>();
+            HelpDeskLots = new List<Lot>();
+            LotDictionary = new Dictionary<int, Lot>();
+            AllMapEntries = new List<MapEntry>();
+            HelpDeskMapEntries = new List<MapEntry>();
         }
 
         public Lot GetLot(int lotMasterID)
