@@ -18,14 +18,14 @@ namespace FMApp.Common.Views
 {
     public class FMAppReportPage : FMReportPageBase
     {
-        BimSelection bimSelection;
         readonly Dictionary<string, Func<BimSelection>> bimSelections = new Dictionary<string, Func<BimSelection>>();
+
+        static string BimSelectionKey(int drawingMasterID, int floorMasterID) => drawingMasterID > 0 ? "D" + drawingMasterID + "/" + floorMasterID : "F" + floorMasterID;
 
         private BimSelection FindBimSelection(int drawingMasterID, int floorMasterID)
         {
             Func<BimSelection> create;
-            var key = drawingMasterID > 0 ? "D" + drawingMasterID + "/" + floorMasterID : "F" + floorMasterID;
-            return bimSelections.TryGetValue(key, out create) ? create() : null;
+            return bimSelections.TryGetValue(BimSelectionKey(drawingMasterID, floorMasterID), out create) ? create() : null;
         }
 
         public FMAppReportPage(FMAppReportViewModel viewModel)
@@ -127,12 +127,11 @@ namespace FMApp.Common.Views
 
                         if (drawingInfo.Status == DrawingStatusEnum.Active)
                         {
-                            bimSelection = BimSelection.From(building, floor, drawingInfo);
-                            bimSelections["D" + drawingMasterID + "/" + floorMasterID] = () => BimSelection.From(building, floor, drawingInfo);
+                            bimSelections[BimSelectionKey(drawingMasterID, floorMasterID)] = () => BimSelection.From(building, floor, drawingInfo);
                         }
                         else
                         {
-                            bimSelections["D" + drawingMasterID + "/" + floorMasterID] = () => FindBimSelection(0, floorMasterID);
+                            bimSelections[BimSelectionKey(drawingMasterID, floorMasterID)] = () => FindBimSelection(0, floorMasterID);
                             GetBimSelection(buildingMasterID, floorMasterID);
                         }
                     });
@@ -168,8 +167,7 @@ namespace FMApp.Common.Views
 
                         if (drawingInfo.Status == DrawingStatusEnum.Active)
                         {
-                            bimSelection = BimSelection.From(building, floor, drawingInfo);
-                            bimSelections["F" + floorMasterID] = () => BimSelection.From(building, floor, drawingInfo);
+                            bimSelections[BimSelectionKey(0, floorMasterID)] = () => BimSelection.From(building, floor, drawingInfo);
                         }
                     });
                 }
