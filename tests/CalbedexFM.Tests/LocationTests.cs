@@ -251,6 +251,13 @@ namespace CalbedexFM.Tests
             phone.WaitFor(() => phone.Screen.Page is FM.ModuleFileStore.Views.FileInfoPage && phone.Screen.Shows("162 B") && phone.Screen.Shows("Share"), "the file information");
             phone.Screen.Tap("Share");
             phone.WaitFor(() => phone.Host.StartedActivities.Any(a => a.Intent.Action == "android.intent.action.CHOOSER"), "the share sheet");
+
+            // With the app's cache cleared since, sharing fetches the file again
+            phone.Do("back");
+            foreach (var cached in System.IO.Directory.GetFiles(phone.DataDir, "*.txt", System.IO.SearchOption.AllDirectories).Where(f => f.Contains("DataCache")))
+                System.IO.File.Delete(cached);
+            phone.Screen.Tap("Share");
+            phone.WaitFor(() => phone.Host.StartedActivities.Count(a => a.Intent.Action == "android.intent.action.CHOOSER") == 2, "the share sheet once more");
         });
 
         [Fact]

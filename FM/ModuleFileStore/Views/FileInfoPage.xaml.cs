@@ -11,6 +11,7 @@ using Common.Utilities;
 using Common.DependencyServices;
 using Common.Views;
 using Common.ViewModels;
+using FMApp.Common.ViewModels;
 
 namespace FM.ModuleFileStore.Views
 {
@@ -115,13 +116,34 @@ namespace FM.ModuleFileStore.Views
             Device.OpenUri(new Uri(FileExtensions.GetURL(ViewModel.File)));
         }
 
-        private void Export_Clicked(object sender, EventArgs e)
+        private async void Export_Clicked(object sender, EventArgs e)
         {
             var filePath = ViewModel.File.DownloadURL;
 
             if (DataCache.Instance.Contains(filePath))
             {
                 OpenShareSheet(ViewModel.File);
+            }
+            else
+            {
+                var downloadViewModel = new DownloadReportViewModel();
+                var downloadPage = new ActivityPopupPage(downloadViewModel, true);
+                downloadPage.Closed += DownloadPage_Closed;
+                downloadPage.Succeeded += DownloadPage_Succeeded;
+                await Navigation.PushPopupAsyncFixed(downloadPage);
+
+                try
+                {
+                    if (await DataCache.Instance.DownloadAndAddAsync(filePath) != null)
+                    {
+                        downloadViewModel.Completed();
+                        return;
+                    }
+                }
+                catch (Exception)
+                {
+                }
+                downloadViewModel.OnFailed();
             }
         }
 
