@@ -106,6 +106,20 @@ namespace CalbedexFM.Tests
         {
             phone.LogIn();
             Open(phone, "My new work orders", "Replace filters in AHU-01");
+
+            // Without a connection the popup says the download failed, until it is cancelled
+            phone.Do("offline");
+            Reply(phone, "Download PDF report");
+            phone.WaitFor("Download report");
+            phone.Screen.Answer("For internal");
+            phone.WaitFor("Download failed");
+            phone.Screen.Tap("Cancel");
+            phone.WaitFor(() => !phone.Screen.Shows("Download failed"), "the popup closed");
+            phone.Do("online");
+            phone.Do("back");
+
+            phone.Screen.Tap("Replace filters in AHU-01");
+            phone.WaitFor("History");
             Reply(phone, "Download PDF report");
             phone.WaitFor("Download report");
             phone.Screen.Answer("For internal");

@@ -33,8 +33,6 @@ namespace FMApp.Common.ViewModels
             ShowProgress = false;
 
             Label = L.T("Download failed");
-
-            DispatchClosedEvent(ClosedEvent.Success);
         }
 
         #endregion Start / complete
