@@ -60,7 +60,7 @@ namespace BimServer.Rendering
 
             Exception MultiDownloadException;
 
-            private void PartialDownload(string url, string file, int startoffset, int id, PartialResult myresult, List<PartialResult> results)
+            private void PartialDownload(string url, string file, long startoffset, int id, PartialResult myresult, List<PartialResult> results)
             {
                 try
                 {
