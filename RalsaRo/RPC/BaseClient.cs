@@ -571,7 +571,7 @@ namespace RalsaRo.RPC
 			return serializer.Deserialize<T>(res);
 		}
 
-		protected async void SendCommandBoxedAsync(CommandBuilder command)
+		protected async Task SendCommandBoxedAsync(CommandBuilder command)
 		{
 			var res = await SendCommandXmlAsync(command);
 		}
