@@ -16,7 +16,16 @@ namespace Common.Caching
             }
             Task.Run(async () =>
             {
-                var entry = await DataCache.Instance.DownloadAndAddAsync(photoUrl);
+                DataCacheEntry entry;
+                try
+                {
+                    entry = await DataCache.Instance.DownloadAndAddAsync(photoUrl);
+                }
+                catch (Exception e)
+                {
+                    failed(e, photoUrl);
+                    return;
+                }
                 if (entry == null)
                 {
                     failed(new Exception(Utilities.L.T("The photo could not be downloaded")), photoUrl);
