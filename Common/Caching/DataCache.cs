@@ -41,7 +41,7 @@ namespace Common.Caching
                 File.WriteAllBytes(path, bytes);
                 return new DataCacheEntry(path);
             }
-            catch (HttpRequestException)
+            catch (Exception)
             {
                 return null;
             }

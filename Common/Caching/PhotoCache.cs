@@ -16,16 +16,7 @@ namespace Common.Caching
             }
             Task.Run(async () =>
             {
-                DataCacheEntry entry;
-                try
-                {
-                    entry = await DataCache.Instance.DownloadAndAddAsync(photoUrl);
-                }
-                catch (Exception e)
-                {
-                    failed(e, photoUrl);
-                    return;
-                }
+                var entry = await DataCache.Instance.DownloadAndAddAsync(photoUrl);
                 if (entry == null)
                 {
                     failed(new Exception(Utilities.L.T("The photo could not be downloaded")), photoUrl);

@@ -132,18 +132,10 @@ namespace FM.ModuleFileStore.Views
                 downloadPage.Succeeded += DownloadPage_Succeeded;
                 await Navigation.PushPopupAsyncFixed(downloadPage);
 
-                try
-                {
-                    if (await DataCache.Instance.DownloadAndAddAsync(filePath) != null)
-                    {
-                        downloadViewModel.Completed();
-                        return;
-                    }
-                }
-                catch (Exception)
-                {
-                }
-                downloadViewModel.OnFailed();
+                if (await DataCache.Instance.DownloadAndAddAsync(filePath) != null)
+                    downloadViewModel.Completed();
+                else
+                    downloadViewModel.OnFailed();
             }
         }
 
